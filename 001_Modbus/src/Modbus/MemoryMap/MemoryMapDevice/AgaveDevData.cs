@@ -1,0 +1,12 @@
+using Modbus.MemoryMap.AgaveDevices;
+
+namespace Modbus.MemoryMap.MemoryMapDevice
+{
+    public class AgaveDevData:DevData
+    {
+        public AgaveDevData()
+        {
+
+        }
+    }
+}

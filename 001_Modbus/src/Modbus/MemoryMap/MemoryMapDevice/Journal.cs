@@ -1,0 +1,7 @@
+namespace Modbus.MemoryMap.MemoryMapDevice
+{
+    public class Journal
+    {
+
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+
+namespace REPEI.Model
+{
+    /// <summary>
+    /// Installed and candidate firmware versions; choosing a file works out the new version and
+    /// whether an update is needed.
+    /// </summary>
+    internal class FirmwareInfo_Model : Notifier
+    {
+        public String StrIdenteficationFirmware { get; set; }
+        public String Name { get; set; }
+
+        private String CurrentVershion_;
+        public String CurrentVershion
+        {
+            get { return CurrentVershion_; }
+            set { CurrentVershion_ = value; NotifyPropertyChangedNew("CurrentVershion"); }
+        }
+
+        private String NewVershion_;
+        public String NewVershion
+        {
+            get { return NewVershion_; }
+            set { NewVershion_ = value; NotifyPropertyChangedNew("NewVershion"); }
+        }
+
+        private String PathToNewFIle_;
+        public String PathToNewFIle
+        {
+            get { return PathToNewFIle_; }
+            set {
+                PathToNewFIle_ = value;
+
+                // The dots in both patterns are unescaped, so they match any character.
+                string pattern1 = "([0-9]." + "[0-9]" + "." + "[0-9])";
+                string pattern2 = "(.#\\w+.)";
+
+                string FileNameNew = Path.GetFileNameWithoutExtension(PathToNewFIle_);
+
+                // Versions are compared as strings by ordinal-like CompareTo, so only same-length
+                // forms compare as numbers would; an empty match compares lower than any version.
+                string matchedVershionNew = Regex.Match(FileNameNew, pattern1).Value;                                       
+                string matchedVershionOld = Regex.Match(CurrentVershion_, pattern1).Value;
+
+                string matchedFormatindNew = Regex.Match(FileNameNew, pattern2).Value;
+
+                if (matchedVershionNew.CompareTo(matchedVershionOld) > 0)
+                {
+                    IsNeedUpdate = true;                   
+                }
+                else
+                {
+                    IsNeedUpdate = false;                    
+                }
+                // The shown new version joins the matched version with the format tag found in the
+                // file name.
+                this.NewVershion = matchedVershionNew + matchedFormatindNew;
+                NotifyPropertyChanged("NewVershion");
+
+                NotifyPropertyChanged("IsNeedUpdate");
+                NotifyPropertyChangedNew("PathToNewFIle");
+            }
+        }
+
+        private bool IsNeedUpdate_;
+        public bool IsNeedUpdate
+        {
+            get { return IsNeedUpdate_; }
+            set { IsNeedUpdate_ = value; NotifyPropertyChangedNew("IsNeedUpdate"); }
+        }
+
+        private String FileFormat_;
+        public String FileFormat
+        {
+            get
+            {
+                return FileFormat_;
+            }
+            set
+            {
+                FileFormat_ = value;
+                NotifyPropertyChangedNew("FileFormat");
+            }
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using Modbus.MemoryMap;
+using ModbusLib;
+using ModbusLib.Units;
+using OxyPlot.Wpf;
+using Repey_ViewModel.Settings;
+using REPEI.Model;
+using REPEI_View;
+using REPEI_View.windows;
+using System;
+using System.Collections.ObjectModel;
+using System.Threading;
+using System.Windows.Controls;
+
+namespace REPEI.ModelView.Settings
+{
+    /// <summary>
+    /// Settings screen with no settings of its own; its refresh cycle only applies a pending save.
+    /// </summary>
+    class Functions_ModelView : BaseModelView
+    {
+        public static MemoryMapDevice.RepeyIdUst[] ListEnumSettings =  { };
+
+        public bool IsHaveSign
+        {
+            get { return IsHaveSign_; }
+            set { IsHaveSign_ = value; NotifyPropertyChangedNew("IsHaveSign"); }
+        }
+        private bool IsHaveSign_ = true;
+        public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();
+        private readonly object _collectionOfObjectsSync = new object();
+        public Functions_ModelView()
+        {
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Settings, _collectionOfObjectsSync);
+            }));
+        }
+        public override void UpdateCurrentModel(CancellationToken cancellationToken)
+        {
+            base.UpdateCurrentModel(cancellationToken);
+
+            // Same save sequence as the outputs screen: clear the flag, set IsWaitSetUst, apply,
+            // wait 2.5 s, clear it.
+            if (Settings_ModelView.IsNeedSaveSettings)
+            {
+                Settings_ModelView.IsNeedSaveSettings = false;
+                Global.IsWaitSetUst = true;
+                Global.modbusClient.GetMemMap().ApplyUsts();
+                Thread.Sleep(2500);
+                Global.IsWaitSetUst = false;
+            }
+            Settings_ModelView.IsNeedSaveSettings = false;
+        }
+    }
+}

@@ -1,0 +1,314 @@
+using IRIS.Controls;
+using Modbus.MemoryMap;
+using Modbus.ModbusClient;
+using Modbus.Utility;
+using ModbusLib.ModbusClient;
+using ModbusLib.ModbusClient.MemoryMapDevice.Param;
+using REPEI.Model;
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Forms;
+using System.Xml;
+using Settings = Modbus.MemoryMap.MemoryMapDevice.Settings;
+using FileInfomations = Modbus.MemoryMap.MemoryMapDevice.FileInfomations;
+using RepeyIdUst = Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst;
+
+namespace REPEI.ModelView
+{
+    class Settings_ModelView : BaseModelView
+    {
+        public static bool IsNeedSaveSettings = false;
+
+        public ObservableCollection<Setting_Model> Settings1 { get; set; } = new ObservableCollection<Setting_Model>();
+        public ObservableCollection<Setting_Model> Settings2 { get; set; } = new ObservableCollection<Setting_Model>();
+        public ObservableCollection<Setting_Model> Settings3 { get; set; } = new ObservableCollection<Setting_Model>();
+        public ObservableCollection<Setting_Model> SettingComment { get; set; } = new ObservableCollection<Setting_Model>();
+
+        public Settings_ModelView()
+        {
+            // Collection synchronization must be enabled on the UI thread, so it is queued to the
+            // dispatcher.
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                BindingOperations.EnableCollectionSynchronization(Settings1, _collectionOfObjectsSync);
+                BindingOperations.EnableCollectionSynchronization(Settings2, _collectionOfObjectsSync);
+                BindingOperations.EnableCollectionSynchronization(Settings3, _collectionOfObjectsSync);
+            })
+            );
+        }
+
+
+        public bool IsHaveSign
+        {
+            get => IsHaveSign_;
+            set { IsHaveSign_ = value; NotifyPropertyChangedNew("IsHaveSign"); }
+        }
+        bool IsHaveSign_ = true;
+
+        private readonly object _collectionOfObjectsSync = new object();
+        public static RepeyIdUst[] ListEnumSettingsGroup1 =
+        {
+            RepeyIdUst.CONST_StartCurrent,
+            RepeyIdUst.CONST_StartTime,
+            RepeyIdUst.CONST_MidlCurrent,
+            RepeyIdUst.CONST_LastCurrent
+        };
+        public static RepeyIdUst[] ListEnumSettingsGroup2 =
+        {
+            RepeyIdUst.CONST_END_RESIST,
+            RepeyIdUst.Settings_NominReserv,
+            RepeyIdUst.Settings_RReserv
+        };
+        public static RepeyIdUst[] ListEnumSettingsGroup3 =
+        {
+            RepeyIdUst.BalanceVoltage,
+            RepeyIdUst.BalanceDelta
+        };
+
+        private string NameFileConfig = "/PRJ/project.bin";
+        public override void Preload()
+        {
+            // Rebuilds all three groups if any one is empty, so their order always matches the
+            // ListEnumSettingsGroup arrays that UpdateSettings indexes.
+            if ((Settings1.Count == 0) || (Settings2.Count == 0) || (Settings3.Count == 0))
+            {
+                Settings1.Clear();
+                Settings2.Clear();
+                Settings3.Clear();
+                for (int iii = 0; iii < ListEnumSettingsGroup1.Length; iii++)
+                {
+                    Settings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup1[iii]);
+                    Settings1.Add(new Setting_Model((int)ListEnumSettingsGroup1[iii],
+                        (int)s0.groupID, "", s0.LongName, 101,
+                        s0.Divider, (short)s0.AddrMb, s0.Dimension, (EnumUstType)s0.TypeUst, 0, null)
+                    { min_ = s0.Min, max_ = s0.Max });
+
+                }
+                for (int iii = 0; iii < ListEnumSettingsGroup2.Length; iii++)
+                {
+                    Settings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup2[iii]);
+                    Settings2.Add(new Setting_Model((int)ListEnumSettingsGroup2[iii], (int)s0.groupID, "", s0.LongName, 101,
+                       s0.Divider, (short)s0.AddrMb, s0.Dimension, EnumUstType.EUT_Dounble, 0, null) { min_ = s0.Min, max_ = s0.Max });
+
+
+                }
+                for (int iii = 0; iii < ListEnumSettingsGroup3.Length; iii++)
+                {
+                    Settings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup3[iii]);
+                    Settings3.Add(new Setting_Model((int)ListEnumSettingsGroup3[iii], (int)s0.groupID, "", s0.LongName, 101,
+                         s0.Divider, (short)s0.AddrMb, s0.Dimension, EnumUstType.EUT_Dounble, 0, null)
+                    { min_ = s0.Min, max_ = s0.Max });
+                }
+
+
+                Settings s = RepeyUst.Instance.GetSetting((int)RepeyIdUst.Comment);
+                SettingComment.Add(new Setting_Model((int)RepeyIdUst.Comment, (int)s.groupID, "", s.LongName, 101,
+                      s.Divider, (short)s.AddrMb, s.Dimension, (EnumUstType)s.TypeUst, 0, null));
+
+            }
+
+        }
+
+        protected override bool UpdateSettings(CancellationToken cancellationToken)
+        {
+            // Holds the same lock given to WPF for Settings1 to Settings3, so bound views never
+            // see a half-filled list.
+            lock (_collectionOfObjectsSync)
+            {
+                Preload();
+                // Values are read only while the serial port is open; otherwise the lists keep
+                // their previous contents.
+                if (Global.modbusClient.GetMemMap().modbusTransport.SerialIsOpen())
+                {
+                    for (int zzz = 0; zzz < ListEnumSettingsGroup1.Length; zzz++)
+                    {
+                        Settings1[zzz].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)ListEnumSettingsGroup1[zzz]);
+                    }
+                    // Group 2 and 3 values come from one bulk read of COMMON_SETTINGS_1 and are
+                    // matched to their slots by id.
+                    int[] list = Global.modbusClient.GetMemMap().GetUstsCons(RepeyUst.COMMON_SETTINGS_1);
+                    // A failed bulk read returns false after group 1 has already been updated.
+                    if (list == null)
+                        return false;
+                    for (int k = 0; k < list.Length; k++)
+                    {
+                        for (int c = 0; c < ListEnumSettingsGroup2.Length; c++)
+                            if (RepeyUst.COMMON_SETTINGS_1[k] == ListEnumSettingsGroup2[c])
+                                Settings2[c].Value = (int)list[k];
+                    }
+                    for (int k = 0; k < list.Length; k++)
+                    {
+                        for (int c = 0; c < ListEnumSettingsGroup3.Length; c++)
+                            if (RepeyUst.COMMON_SETTINGS_1[k] == ListEnumSettingsGroup3[c])
+                                Settings3[c].Value = (int)list[k];
+                    }
+
+                    SettingComment[0].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.Comment);
+                }
+            }
+            return true;
+        }
+
+        public override void UpdateCurrentModel(CancellationToken cancellationToken)
+        {
+            base.UpdateCurrentModel(cancellationToken);
+            // Applies pending settings on the refresh cycle, then waits 2.5 s with IsWaitSetUst
+            // set before clearing the flag.
+            if (IsNeedSaveSettings)
+            {
+                Global.IsWaitSetUst = true;
+                Global.modbusClient.GetMemMap().ApplyUsts();
+                Thread.Sleep(2500);
+                Global.IsWaitSetUst = false;
+            }
+            IsNeedSaveSettings = false;
+        }
+
+        public bool SetConfigToPk(string initialDirectory = null)
+        {
+            SaveFileDialog openFileDialog1 = new SaveFileDialog
+            {
+                InitialDirectory = initialDirectory == null ? "c:\\" : initialDirectory,
+                Filter = "All files (*.*)|*.*|Repey Settings (*.bin)|*.bin",
+                FilterIndex = 2,
+                RestoreDirectory = true
+            };
+
+            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            {
+                // The copy runs on a background task so the dialog returns at once; its bool
+                // result is not observed.
+                Task t = new Task(delegate { GetConfigWithoutDialog(openFileDialog1.FileName); });
+                t.Start();
+            }
+            else return true;
+            return true;
+        }
+
+        public bool GetConfigWithoutDialog(string path)
+        {
+            // Opens the device configuration file with mode 0x02; its reported size sets the
+            // buffer length.
+            FileInfomations temp = Global.modbusClient.GetMemMap().OpenFileInf(0x02, NameFileConfig);
+            int size = (int)temp.sizeFile;
+            byte[] fileContent = new byte[size];
+            int cur = 0;
+            while (cur < size)
+            {
+                // Reads at most 241 bytes per request; a final partial block takes the remainder,
+                // e.g. size 500 gives blocks of 241, 241 and 18.
+                byte len = ((size - cur) / 241) > 0 ? (byte)241 : (byte)((size - cur) % 241);
+
+                byte[] d = Global.modbusClient.GetMemMap().GetBlockFile(temp.id, cur, len);
+                // An empty or missing block stops the copy and returns false without closing the
+                // file or writing anything to disk.
+                if ((d == null) || (d.Length == 0))
+                    return false;
+                // Each reply starts with a one-byte length and a four-byte packet number, so the
+                // file data begins at offset 5.
+                byte len_temp = d[0];
+                UInt32 pkt_num = Modbus.Utility.Convert.GetDWord(d, 1);
+                // Copies the requested length, not the length in the reply, so the reply must
+                // carry at least len bytes after the five-byte header.
+                Array.Copy(d, 5, fileContent, cur, len);
+                cur += len;
+            }
+            Global.modbusClient.GetMemMap().CloseFilePack(temp.id);
+
+            FileStream fs = new FileStream(path, FileMode.Create);
+            fs.Write(fileContent, 0, fileContent.Length);
+            fs.Close();
+
+            return true;
+        }
+
+        public bool SetSettingsToXml(string initialDirectory = null)
+        {
+            SaveFileDialog openFileDialog1 = new SaveFileDialog
+            {
+
+                InitialDirectory = initialDirectory==null? "c:\\": initialDirectory ,
+                Filter = "All files (*.*)|*.*|Repey Settings (*.repey)|*.repey",
+                FilterIndex = 2,
+                RestoreDirectory = true
+            };
+
+            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            {
+                Task t = new Task(delegate { SetSettingsToXmlWithoutDialog(openFileDialog1.FileName); });
+                t.Start();
+            }
+            else return true;
+            return true;
+        }
+        public bool SetSettingsToXmlWithoutDialog(string path)
+        {
+            Settings[] list = RepeyUst.Instance.GetSettings();
+            XmlDocument xmlDoc = new XmlDocument();
+            XmlElement rootNode = xmlDoc.CreateElement("SettingsRepey");
+            xmlDoc.AppendChild(rootNode);
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+            {
+                // Settings
+                for (int k = 0; k < list.Length; k++)
+                {
+                    // The loop index is used as the setting id, so the device list must be indexed
+                    // by id.
+                    object obj = Global.modbusClient.GetMemMap().GetUstObj(k);
+                    if (obj == null)
+                        return false;
+
+                    XmlElement userEl = xmlDoc.CreateElement("Setting");
+                    ushort addr = 0;
+                    // A missing setting entry is written with the name EMPTY and address 0.
+                    if (list[k] != null)
+                        addr = (ushort)list[k].AddrMb;
+                    if (list[k] != null)
+                        userEl.SetAttribute("Name", list[k].LongName.ToString());
+                    else
+                        userEl.SetAttribute("Name", "EMPTY");
+                    userEl.SetAttribute("Value", obj.ToString());
+                    rootNode.AppendChild(userEl);
+                }
+
+
+                // Имена АКБ
+                object objTemp = Global.modbusClient.GetMemMap().GetUstObj(7);
+                if (objTemp == null)
+                    return false;
+                int count = (int)objTemp;
+
+                for (int k = 0; k < count; k++)
+                {
+                    XmlElement userEl = xmlDoc.CreateElement("Setting");
+                    userEl.SetAttribute("Name", "Имя аккумулятора 1");
+                    string str = Global.modbusClient.GetMemMap().GetNameAkk(k);
+                    userEl.SetAttribute("Value", str);
+                    rootNode.AppendChild(userEl);
+                }
+
+
+                // Даты АКБ
+                DateTime[] listdt = Global.modbusClient.GetMemMap().GetDateTimeAkks(count, 0);
+                if (listdt == null)
+                    return false;
+
+                for (int k = 0; k < count; k++)
+                {
+                    XmlElement userEl = xmlDoc.CreateElement("Setting");
+                    userEl.SetAttribute("Name", "Имя аккумулятора 1");
+                    userEl.SetAttribute("Value", listdt[k].ToString());
+                    rootNode.AppendChild(userEl);
+                }
+
+                xmlDoc.Save(fs);
+            }
+            return true;
+        }
+    }
+}

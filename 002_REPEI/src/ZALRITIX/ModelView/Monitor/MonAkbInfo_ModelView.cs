@@ -1,0 +1,487 @@
+using Modbus.MemoryMap.MemoryMapDevice;
+using ModbusLib.ModbusClient.MemoryMapDevice.Param;
+using Modbus.ModbusClient;
+using ZALRITIX.Dictionary;
+using ZALRITIX.Model;
+using ZALRITIX.ModelView.Lists;
+using ZALRITIX.View;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading;
+using System.Windows;
+using System.Windows.Data;
+
+namespace ZALRITIX.ModelView.Monitor
+{
+  /// <summary>
+  /// View model for the single-battery monitor screen: Akk is the chosen battery, Akb holds bank
+  /// totals, AkkInfo its name and date.
+  /// </summary>
+  internal class MonAkbInfo_ModelView : BaseModelView
+  {
+    public MonAkbInfo_ModelView()
+    {
+      Akk = new Akb_model(0);
+      Akb = new Akb_model(0);
+      AkkInfo = new InfoAkbs_Model(0);
+      // Collection synchronization is enabled on the UI dispatcher so UpdateData can change
+      // SostAkk and ObsPointsMin from a worker thread under the shared lock.
+      Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+      {
+        BindingOperations.EnableCollectionSynchronization(ObsPointsMin, _collectionOfObjectsSync);
+        BindingOperations.EnableCollectionSynchronization(SostAkk, _collectionOfObjectsSync);
+      }), new object[0]);
+    }
+
+    public ObservableCollection<Point> ObsPointsMin { get; set; } = new ObservableCollection<Point>();
+    public ObservableCollection<CheckBox_Model> SostAkk { get; set; } = new ObservableCollection<CheckBox_Model>();
+
+    public Akb_model akb_ { get; set; }
+
+    public Akb_model Akb
+    {
+      get
+      {
+        return akb_;
+      }
+      set
+      {
+        akb_ = value;
+        NotifyPropertyChangedNew("Akb");
+      }
+    }
+
+    public Akb_model akk_ { get; set; }
+
+    /// <summary>
+    /// Setting Akk also pushes its number into both statistic controls on the view when one is
+    /// attached, so they follow the chosen battery.
+    /// </summary>
+    public Akb_model Akk
+    {
+      get
+      {
+        return akk_;
+      }
+      set
+      {
+        akk_ = value;
+        if (userControl != null)
+        {
+          ((MonAkbInfo_View)userControl).MaiStat.NumAkk = akk_.NumAkb;
+          ((MonAkbInfo_View)userControl).MaiStatViravn.NAkk = akk_.NumAkb;
+        }
+        NotifyPropertyChangedNew("Akk");
+      }
+    }
+
+    public InfoAkbs_Model akkInfo_ { get; set; }
+
+    public InfoAkbs_Model AkkInfo
+    {
+      get
+      {
+        return akkInfo_;
+      }
+      set
+      {
+        akkInfo_ = value;
+        NotifyPropertyChangedNew("AkkInfo");
+      }
+    }
+
+    /// <summary>
+    /// IsChart, IsStatistic and IsStatisticViravn share sostViewAkb_ (0, 1, 2); any setter selects
+    /// its mode regardless of the value passed, and all three are raised so radio-style bindings
+    /// update together.
+    /// </summary>
+    public bool IsChart
+    {
+      get
+      {
+        return sostViewAkb_ == 0;
+      }
+      set
+      {
+        sostViewAkb_ = 0;
+        NotifyPropertyChangedNew("IsChart");
+        NotifyPropertyChangedNew("IsStatistic");
+        NotifyPropertyChangedNew("IsStatisticViravn");
+      }
+    }
+
+    public bool IsStatistic
+    {
+      get
+      {
+        return sostViewAkb_ == 1;
+      }
+      set
+      {
+        sostViewAkb_ = 1;
+        NotifyPropertyChangedNew("IsChart");
+        NotifyPropertyChangedNew("IsStatistic");
+        NotifyPropertyChangedNew("IsStatisticViravn");
+      }
+    }
+
+    public bool IsStatisticViravn
+    {
+      get
+      {
+        return sostViewAkb_ == 2;
+      }
+      set
+      {
+        sostViewAkb_ = 2;
+        NotifyPropertyChangedNew("IsChart");
+        NotifyPropertyChangedNew("IsStatistic");
+        NotifyPropertyChangedNew("IsStatisticViravn");
+      }
+    }
+
+    /// <summary>
+    /// Assumes userControl is a MonAkbInfo_View; unlike Akk there is no null check here.
+    /// </summary>
+    public bool IsVolt
+    {
+      get
+      {
+        return IsVolt_;
+      }
+      set
+      {
+        IsVolt_ = value;
+        ((MonAkbInfo_View)userControl).MaiStat.AccessEdit = value;
+        NotifyPropertyChanged("IsVolt");
+      }
+    }
+
+    public bool IsViewInfJournalEvent
+    {
+      get
+      {
+        return isViewInfJournalEvent_;
+      }
+      set
+      {
+        isViewInfJournalEvent_ = value;
+        NotifyPropertyChangedNew("IsViewInfJournalEvent");
+      }
+    }
+
+    /// <summary>
+    /// SostAkk is rebuilt in a fixed order; UpdateData writes by index, so indices 0-4 must match
+    /// listSignForViewAkk and 5 and 6 are the unbound and sensor-alarm flags.
+    /// </summary>
+    protected override bool UpdateSettings(CancellationToken cancellationToken)
+    {
+      SostAkk.Clear();
+      SostAkk.Add(new CheckBox_Model
+      {
+        Name = ((string)Application.Current.Resources["m_strUskoreniiIsnos"])
+      });
+      SostAkk.Add(new CheckBox_Model
+      {
+        Name = ((string)Application.Current.Resources["m_strDegradaciya"])
+      });
+      SostAkk.Add(new CheckBox_Model
+      {
+        Name = ((string)Application.Current.Resources["m_strTeplovoiRazgonDO"])
+      });
+      SostAkk.Add(new CheckBox_Model
+      {
+        Name = ((string)Application.Current.Resources["m_strViravnivanieRazresheno"])
+      });
+      SostAkk.Add(new CheckBox_Model
+      {
+        Name = ((string)Application.Current.Resources["m_strViravnivanie"])
+      });
+      SostAkk.Add(new CheckBox_Model
+      {
+        Name = ((string)Application.Current.Resources["m_strNotBind"])
+      });
+      SostAkk.Add(new CheckBox_Model
+      {
+        Name = ((string)Application.Current.Resources["m_strAlarmSensor"])
+      });
+      AkkInfo.NumAkb = Akk.NumAkb;
+      return true;
+    }
+
+    protected override bool UpdateData(CancellationToken cancellationToken)
+    {
+      // Nothing is refreshed while the port is closed, yet the method still returns true.
+      if (Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).modbusTransport.SerialIsOpen())
+      {
+        // Batteries are numbered from 1; num is the zero-based offset. Each battery has 6 analog
+        // slots, voltage at num*6 and temperature at num*6+1, e.g. battery 3 reads slots 12 and
+        // 13.
+        var num = Akk.NumAkb - 1;
+        var count = 6;
+        var aosSecondaryAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondaryAkk(num * count);
+        var aosSecondaryAkk2 = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondaryAkk(num * count + 1);
+        var dos = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetDOS();
+        if (dos == null || dos.Length == 0)
+        {
+          return false;
+        }
+
+        var bss = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetBSS();
+        if (bss == null)
+        {
+          return false;
+        }
+
+        var ustsConsBool = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetUstsConsBool(VelralioUst.ALG_SETTINGS_BOOL);
+        if (ustsConsBool == null)
+        {
+          return false;
+        }
+
+        var chanelSensorOnAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetChanelSensorOnAkk(num);
+        // Only sensor channel 1 or 2 counts as an assigned battery; any other value resets the
+        // shown battery state.
+        if (chanelSensorOnAkk != 1 && chanelSensorOnAkk != 2)
+        {
+          Akk.Reset();
+        }
+        else
+        {
+          var flag = num;
+          var flag2 = false;
+          var flag3 = false;
+          var flag4 = false;
+          // Each signal ID is the base of a block, one bit per battery, so base + num picks this
+          // battery's bit, e.g. 96 + 2 = 98 for battery 3.
+          for (var i = 0; i < ListBaseSign.Length; i++)
+          {
+            var flag5 = dos[(int)ListBaseSign[i] + flag];
+            for (var j = 0; j < listSignForViewAkk.Length; j++)
+            {
+              if (ListBaseSign[i] == listSignForViewAkk[j])
+              {
+                SostAkk[j].Value = flag5;
+              }
+            }
+
+            // Signal 672 sets the balancing state, which overrides every other state below.
+            if (flag5 && ListBaseSign[i] == (bfsw_BinaryOutputSignalID)672)
+            {
+              flag2 = true;
+            }
+
+            // Once a signal whose setting is true has been found, later signals still update the
+            // check boxes but no longer change the state.
+            if (flag4)
+            {
+              continue;
+            }
+
+            if (!flag5)
+            {
+              continue;
+            }
+
+            if (ListBaseSign[i] == (bfsw_BinaryOutputSignalID)192)
+            {
+              flag3 = true;
+              continue;
+            }
+
+            // Signals without a setting mapping (608, 672) only feed the check boxes.
+            if (!mapBosToUstBool.ContainsKey(ListBaseSign[i]))
+            {
+              continue;
+            }
+
+            var velralioIdUst = mapBosToUstBool[ListBaseSign[i]];
+            // A set signal whose setting is true raises the state to level 3; if false, to level
+            // 2.
+            for (var k = 0; k < ustsConsBool.Length; k++)
+            {
+              if (VelralioUst.ALG_SETTINGS_BOOL[k] != velralioIdUst)
+              {
+                continue;
+              }
+
+              if (ustsConsBool[k])
+              {
+                flag4 = true;
+                break;
+              }
+
+              flag3 = true;
+              break;
+            }
+          }
+
+          var flag6 = false;
+          var flag7 = false;
+          // Same rule for alarm signals; 512 always gives level 2. Every other entry here must be
+          // in mapBosSignToUstBool or the lookup throws.
+          for (var l = 0; l < ListBaseAvarSign.Length; l++)
+          {
+            if (flag7)
+            {
+              break;
+            }
+
+            if (!dos[(int)ListBaseAvarSign[l] + flag])
+            {
+              continue;
+            }
+
+            if (ListBaseAvarSign[l] == (bfsw_BinaryOutputSignalID)512)
+            {
+              flag6 = true;
+              continue;
+            }
+
+            var velralioIdUst = mapBosSignToUstBool[ListBaseAvarSign[l]];
+            for (var m = 0; m < ustsConsBool.Length; m++)
+            {
+              if (VelralioUst.ALG_SETTINGS_BOOL[m] != velralioIdUst)
+              {
+                continue;
+              }
+
+              if (ustsConsBool[m])
+              {
+                flag7 = true;
+                break;
+              }
+
+              flag6 = true;
+              break;
+            }
+          }
+          
+          // A disconnected battery keeps its last voltage and temperature and clears the
+          // short-circuit flag.
+          if (bss[6 + flag])
+          {
+            Akk.SostValue = SostAkb.SA_Disconnect;
+            Akk.IsNotConnectBle = true;
+            Akk.IsKz = false;
+          }
+          else
+          {
+            // State priority: balancing, then 3, then 2, else 1.
+            Akk.SostValue = flag2 ? SostAkb.SA_AlgViravnivanie : (SostAkb)(flag4 ? 3 : flag3 ? 2 : 1);
+            Akk.SostValueSignalization = (SostAkb)(flag7 ? 3 : flag6 ? 2 : 1);
+            Akk.IsKz = dos[256 + flag];
+            Akk.IsNotConnectBle = false;
+            Akk.VoltValue = aosSecondaryAkk;
+            Akk.TempValue = aosSecondaryAkk2;
+          }
+          
+          SostAkk[5].Value = dos[480 + flag];
+          SostAkk[6].Value = bss[28 + flag];
+          // Voltage alarm when either of blocks 64 or 96 is set for this battery.
+          if (dos[96 + flag] || dos[64 + flag])
+          {
+            Akk.isAlarmU = true;
+          }
+          else
+          {
+            Akk.isAlarmU = false;
+          }
+
+          if (dos[128 + flag] || dos[160 + flag] || dos[288 + flag])
+          {
+            Akk.isAlarmT = true;
+          }
+          else
+          {
+            Akk.isAlarmT = false;
+          }
+        }
+
+        // Totals: slot 0 voltage, 1 current, 17 temperature.
+        var aosSecondary = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondary();
+        if (aosSecondary == null)
+        {
+          return false;
+        }
+
+        Akb.VoltValue = aosSecondary[0];
+        Akb.TokValue = aosSecondary[1];
+        Akb.TempValue = aosSecondary[17];
+        AkkInfo.NameAkb = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetNameAkk(num);
+        var dateTimeAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetDateTimeAkk(num);
+        AkkInfo.DateTimeAkb = dateTimeAkk;
+      }
+
+      return true;
+    }
+
+    public override void UpdateCurrentModel(CancellationToken cancellationToken)
+    {
+      NotifyPropertyChanged("IsVolt");
+      NotifyPropertyChanged("IsViewAllSings");
+      base.UpdateCurrentModel(cancellationToken);
+      // Reset to -1 each time this screen becomes current.
+      SignalsList_ModelView.NumAkk = -1;
+    }
+
+    /// <summary>
+    /// Order here sets the check order; a change alters which signal stops the state search first.
+    /// </summary>
+    public static bfsw_BinaryOutputSignalID[] ListBaseSign =
+    {
+      (bfsw_BinaryOutputSignalID)32, (bfsw_BinaryOutputSignalID)64, (bfsw_BinaryOutputSignalID)96,
+      (bfsw_BinaryOutputSignalID)128, (bfsw_BinaryOutputSignalID)160, (bfsw_BinaryOutputSignalID)192,
+      (bfsw_BinaryOutputSignalID)224, (bfsw_BinaryOutputSignalID)256, (bfsw_BinaryOutputSignalID)288,
+      (bfsw_BinaryOutputSignalID)608, (bfsw_BinaryOutputSignalID)672
+    };
+
+    public static bfsw_BinaryOutputSignalID[] ListBaseAvarSign =
+    {
+      (bfsw_BinaryOutputSignalID)352, (bfsw_BinaryOutputSignalID)384, (bfsw_BinaryOutputSignalID)416,
+      (bfsw_BinaryOutputSignalID)448, (bfsw_BinaryOutputSignalID)512
+    };
+
+    private readonly object _collectionOfObjectsSync = new object();
+
+    /// <summary>
+    /// Several signals share one setting ID, so a single setting can decide the level for all of
+    /// them.
+    /// </summary>
+    private readonly Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst> mapBosToUstBool =
+      new Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst>
+      {
+        { (bfsw_BinaryOutputSignalID)32, (VelralioIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)64, (VelralioIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)96, (VelralioIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)128, (VelralioIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)160, (VelralioIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)224, (VelralioIdUst)100 },
+        { (bfsw_BinaryOutputSignalID)256, (VelralioIdUst)101 },
+        { (bfsw_BinaryOutputSignalID)288, (VelralioIdUst)102 }
+      };
+
+    private readonly Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst> mapBosSignToUstBool =
+      new Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst>
+      {
+        { (bfsw_BinaryOutputSignalID)352, (VelralioIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)384, (VelralioIdUst)100 },
+        { (bfsw_BinaryOutputSignalID)416, (VelralioIdUst)101 },
+        { (bfsw_BinaryOutputSignalID)448, (VelralioIdUst)102 }
+      };
+
+    public bool IsVolt_ = true;
+    private ModbusLib.ModbusClient.MemoryMapDevice.Param.bfsw_BinaryOutputSignalID[] listSignForViewAkk =
+    {
+      (bfsw_BinaryOutputSignalID)32, (bfsw_BinaryOutputSignalID)224, (bfsw_BinaryOutputSignalID)288,
+      (bfsw_BinaryOutputSignalID)608, (bfsw_BinaryOutputSignalID)672
+    };
+
+    private kiwi_BinarySystemSignalID[] listBSSForViewAkk =
+      { (kiwi_BinarySystemSignalID)6, (kiwi_BinarySystemSignalID)28 };
+
+    public int sostViewAkb_;
+    private bool isViewInfJournalEvent_;
+  }
+}

@@ -1,0 +1,353 @@
+using ModbusLib.ModbusClient.MemoryMapDevice.Param;
+using OxyPlot;
+using OxyPlot.Axes;
+using OxyPlot.Series;
+using ZALRITIX.Utilites;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+using UST = Modbus.MemoryMap.MemoryMapDevice.VelralioIdUst;
+
+namespace ZALRITIX.ModelView.Monitor
+{
+
+    internal class MonDiagram_ModelView : BaseModelView
+    {
+        public double MaxValueU
+        {
+            get => MaxValueU_;
+            set { MaxValueU_ = value; NotifyPropertyChangedNew(); }
+        }
+        double MaxValueU_;
+
+        public double MaxValueT
+        {
+            get => MaxValueT_;
+            set { MaxValueT_ = value; NotifyPropertyChangedNew(); }
+        }
+        double MaxValueT_;
+
+        public double MinValueU
+        {
+            get => MinValueU_;
+            set { MinValueU_ = value; NotifyPropertyChangedNew(); }
+        }
+        double MinValueU_;
+
+        public double MinValueT
+        {
+            get => MinValueT_;
+            set { MinValueT_ = value; NotifyPropertyChangedNew(); }
+        }
+        double MinValueT_;
+
+        public PlotModel PlotModel
+        {
+            get => PlotModel_;
+            set { PlotModel_ = value; NotifyPropertyChangedNew(); }
+        }
+        PlotModel PlotModel_;
+
+        public PlotModel PlotModel1
+        {
+            get => PlotModel1_;
+            set { PlotModel1_ = value; NotifyPropertyChangedNew(); }
+        }
+        PlotModel PlotModel1_;
+
+        int CurentCountAkb;
+        Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolU = new Dictionary<bfsw_BinaryOutputSignalID, UST>
+        {
+            { bfsw_BinaryOutputSignalID.AK_AVARIYNYY_OSTATOCHNYY_RESURS, UST.KONTR_STATE_LOW_VOLTAGE1 },
+            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_VNUTRENNEGO_SOPROTIVLENIYA, UST.KONTR_STATE_LOW_VOLTAGE1 },
+            { bfsw_BinaryOutputSignalID.AK_PONIZHENNOE_ZNACHENIE_NAPR, UST.KONTR_STATE_LOW_VOLTAGE2 },
+            { bfsw_BinaryOutputSignalID.AK_AVARIINOE_ZNACHENIE_NAPR, UST.KONTR_STATE_LOW_VOLTAGE3 },
+        };
+
+        Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolT = new Dictionary<bfsw_BinaryOutputSignalID, UST>
+        {
+            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_TEMPERATURY, UST.KONTR_STATE_LOW_VOLTAGE1 },
+            { bfsw_BinaryOutputSignalID.AK_NEGATIVNOE_ZNACHENIE_TEMPERATURY, UST.KONTR_STATE_LOW_VOLTAGE1 },
+            { bfsw_BinaryOutputSignalID.CH_PROGREV_AKB_NEVOZMOZEN_IZ_ZA_NEZNACHITELNOY_YOMKOSTI, UST.KONTR_STATE_LOW_T }
+        };
+
+        public static UST[] ListEnumSettings =
+        {
+            UST.KONTR_stateLowVTUEac1,
+            UST.KONTR_stateLowVTUEac2,
+            UST.KONTR_stateLowVTUEac3,
+            UST.KONTR_stateHighTsr1,
+            UST.KONTR_stateHighTsr2,
+            UST.KONTR_stateHighTsr3
+        };
+
+        protected override bool UpdateSettings(CancellationToken cancellationToken)
+        {
+            var mapVelralio = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.Broadcast);
+            object valueCount = mapVelralio.GetUstObj(7);
+
+            if (valueCount == null)
+                return false;
+            int coutnAkk = (int)valueCount;
+            CurentCountAkb = coutnAkk;
+            if (PlotModel == null || ((CustomColumnSeries)PlotModel.Series[0]).GetValidItems().Count != coutnAkk)
+            {
+                PlotModel = ColumnSeries(CurentCountAkb, "{0:.##}");
+                PlotModel1 = ColumnSeries(CurentCountAkb, "{0:.##}");
+            }
+            float[] SettingsUST = mapVelralio.GetUstsConsReadEachAddrFloat(ListEnumSettings);
+            if (SettingsUST == null)
+                return false;
+            bool[] dos = mapVelralio.GetDOS(16, 0);
+            if (dos == null)
+                return false;
+            var lowBoundU = SettingsUST[0];
+            var highBoundU = SettingsUST[1];
+            var lowBoundT = SettingsUST[3];
+            var highBoundT = SettingsUST[4];
+
+            if (dos[5] || dos[4]) highBoundU = SettingsUST[2];
+            if (dos[5]) highBoundT = SettingsUST[5];
+
+            ((LineSeries)PlotModel.Series[1]).Points.Clear();
+            ((LineSeries)PlotModel.Series[2]).Points.Clear();
+
+            ((LineSeries)PlotModel1.Series[1]).Points.Clear();
+            ((LineSeries)PlotModel1.Series[2]).Points.Clear();
+
+
+            for (int i = 0; i < CurentCountAkb; i++)
+            {
+                ((LineSeries)PlotModel1.Series[1]).Points.Add(new OxyPlot.DataPoint(i, lowBoundU));
+                ((LineSeries)PlotModel1.Series[2]).Points.Add(new OxyPlot.DataPoint(i, highBoundU));
+                ((LineSeries)PlotModel.Series[1]).Points.Add(new OxyPlot.DataPoint(i, lowBoundT));
+                ((LineSeries)PlotModel.Series[2]).Points.Add(new OxyPlot.DataPoint(i, highBoundT));
+
+            }
+            PlotModel.InvalidatePlot(true);
+            PlotModel1.InvalidatePlot(true);
+
+            return true;
+        }
+        protected override bool UpdateData(CancellationToken cancellationToken)
+        {
+            if (((CustomColumnSeries)PlotModel.Series[0]).GetValidItems() == null)
+                return true;
+                int coefficientPlot = 6;
+               var memMap = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.Broadcast);
+
+                if (memMap.modbusTransport.SerialIsOpen())
+                {
+                    float[] AOS = memMap.GetAOSSecondaryAkk();
+                    if (AOS == null)
+                        return false;
+
+                    bool[] ds = memMap.GetDOS();
+                    if (ds == null)
+                        return false;
+
+                var uustic = memMap.GetUstsConsBool(VelralioUst.ALG_SETTINGS_BOOL);
+                    if (uustic == null)
+                        return false;
+
+                    int nn = Math.Min(AOS.Length / coefficientPlot, CurentCountAkb);
+
+                    double tminU = 300, tmaxU = -300;
+                    double tminT = 273, tmaxT = -273;
+
+                    if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[0]))
+                    {
+                        tminU = (double)AOS[0];
+                        tmaxU = (double)AOS[0];
+                    }
+                    if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[1]))
+                    {
+                        tminT = (double)AOS[1];
+                        tmaxT = (double)AOS[1];
+                    }
+
+                    for (int i = 0; i < nn; i++)
+                    {
+                        bool isLowVoltage = false, isHighVoltage = false, isBlockingVoltage = false;
+                        bool isLowTemp = false, isHighTemp = false;
+
+                        // Обработка напряжений
+                        for (int k = 0; k < MapBosToUstBoolU.Count; k++)
+                        {
+                            if (ds[(int)MapBosToUstBoolU.Keys.ElementAt(k) + i])
+                            {
+                                var val = MapBosToUstBoolU[MapBosToUstBoolU.Keys.ElementAt(k)];
+                                for (int j = 0; j < uustic.Length; j++)
+                                {
+                                    if (VelralioUst.ALG_SETTINGS_BOOL[j] == val)
+                                    {
+                                        if (uustic[j])
+                                        {
+                                            isBlockingVoltage = true;
+                                            break;
+                                        }
+                                        else
+                                        {
+                                            isHighVoltage = true;
+                                            break;
+                                        }
+                                    }
+                                }
+
+                            }
+                        }
+
+
+                        // Обработка температуры
+                        for (int k = 0; k < MapBosToUstBoolT.Count; k++)
+                        {
+                            if (ds[(int)MapBosToUstBoolT.Keys.ElementAt(k) + i])
+                            {
+                                var val = MapBosToUstBoolT[MapBosToUstBoolT.Keys.ElementAt(k)];
+                                for (int j = 0; j < uustic.Length; j++)
+                                {
+                                    if (VelralioUst.ALG_SETTINGS_BOOL[j] == val)
+                                    {
+                                        if (uustic[j])
+                                        {
+                                            isHighTemp = true;
+                                            break;
+                                        }
+                                        else
+                                        {
+                                            isLowTemp = true;
+                                            break;
+                                        }
+                                    }
+                                }
+
+                            }
+                        }
+
+                        if (((CustomColumnSeries)PlotModel.Series[0]).GetValidItems().Count > i)
+                        {
+                            ((CustomColumnSeries)PlotModel.Series[0]).GetValidItems()[i].Color = OxyColor.Parse(isBlockingVoltage ? "#80FF675C" : isHighVoltage ? "#80FFD633" : "#80FFFFFF");
+                            ((CustomColumnSeries)PlotModel1.Series[0]).GetValidItems()[i].Color = OxyColor.Parse(isHighTemp ? "#80FF675C" : isLowTemp ? "#80FFD633" : "#80FFFFFF");
+                        }
+
+                        if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot]))
+                        {
+                            ((CustomColumnSeries)PlotModel.Series[0]).GetValidItems()[i].Value = (double)AOS[i * coefficientPlot];
+                            tminU = Math.Min(tminU, (double)AOS[i * coefficientPlot]);
+                            tmaxU = Math.Max(tmaxU, (double)AOS[i * coefficientPlot]);
+                        }
+                        if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot + 1]))
+                        {
+                            ((CustomColumnSeries)PlotModel1.Series[0]).GetValidItems()[i].Value = (double)AOS[i * coefficientPlot + 1];
+                            tminT = Math.Min(tminT, (double)AOS[i * coefficientPlot + 1]);
+                            tmaxT = Math.Max(tmaxT, (double)AOS[i * coefficientPlot + 1]);
+                        }
+                    }
+                    MinValueT = tminT;
+                    MaxValueT = tmaxT;
+                    MinValueU = tminU;
+                    MaxValueU = tmaxU;
+                }
+                PlotModel.InvalidatePlot(true);
+                PlotModel1.InvalidatePlot(true);
+
+            return true;
+        }
+
+        public override void UpdateCurrentModel(CancellationToken cancellationToken)
+        {
+            base.UpdateCurrentModel(cancellationToken);
+
+        }
+
+        public PlotModel ColumnSeries(int countAkb, string labelFormat)
+        {
+
+            PlotModel pm = new PlotModel
+            {
+                LegendOrientation = LegendOrientation.Horizontal,
+                LegendPlacement = LegendPlacement.Outside,
+                LegendPosition = LegendPosition.BottomCenter,
+                LegendBorderThickness = 0,
+            };
+
+            CustomColumnSeries columnSeries = new CustomColumnSeries
+            {
+                Title = "",
+                StrokeColor = OxyColors.Gray,
+                StrokeThickness = 1,
+                ColumnWidth = 1,
+                LabelPlacement = LabelPlacement.Base,
+                LabelMargin = 25,
+                LabelFormatString = labelFormat,
+            };
+
+            LineSeries lineSeriesMax = new LineSeries
+            {
+                LineStyle = LineStyle.Dash,
+                Color = OxyColor.FromRgb(255, 103, 92),
+
+            };
+            LineSeries lineSeriesMin = new LineSeries
+            {
+                LineStyle = LineStyle.Dash,
+                Color = OxyColor.FromRgb(255, 103, 92),
+            };
+            lineSeriesMax.Points.Add(new DataPoint(-1, 0));
+            lineSeriesMax.Points.Add(new DataPoint(countAkb, 0));
+            for (int innerT = 0; innerT < countAkb; innerT++)
+            {
+                columnSeries.Items.Add(new ColumnItem { Value = 0, Color = OxyColor.Parse("#b0fff444") });
+                lineSeriesMax.Points.Add(new DataPoint(innerT, 0));
+                lineSeriesMin.Points.Add(new DataPoint(innerT, 0));
+            }
+
+            CustomCategoryAxis axisHg = new CustomCategoryAxis
+            {
+                Position = AxisPosition.Bottom,
+                MajorGridlineThickness = 1,
+                MajorGridlineStyle = LineStyle.Automatic,
+                MajorGridlineColor = OxyColor.Parse("#38CECECE"),
+                MinorGridlineThickness = 1,
+                MinorGridlineStyle = LineStyle.Automatic,
+                MinorGridlineColor = OxyColor.Parse("#38CECECE"),
+                MajorTickSize = 0,
+                Key = "ValAxis",
+                Font = "Segoe UI Semibold",
+                FontSize = 14,
+            };
+            for (int xxi = 0; xxi < countAkb; xxi++)
+            {
+                axisHg.Labels.Add((xxi + 1).ToString());
+            }
+
+            LinearAxis axisVerticalG = new LinearAxis
+            {
+                Position = AxisPosition.Right,
+                MinimumPadding = 0.05,
+                MaximumPadding = 0.20,
+                MajorGridlineThickness = 1,
+                MajorGridlineStyle = LineStyle.Automatic,
+                MajorGridlineColor = OxyColor.Parse("#38CECECE"),
+                MinorGridlineThickness = 1,
+                MinorGridlineStyle = LineStyle.Automatic,
+                MinorGridlineColor = OxyColor.Parse("#38CECECE"),
+                MajorTickSize = 0,
+                FontSize = 14,
+            };
+            pm.Series.Add(columnSeries);
+            pm.Series.Add(lineSeriesMax);
+            pm.Series.Add(lineSeriesMin);
+            pm.Axes.Add(axisHg);
+            pm.Axes.Add(axisVerticalG);
+            pm.PlotAreaBorderColor = OxyColor.Parse("#44CECECE");
+            pm.TextColor = OxyColor.Parse("#ffffff");
+            pm.TitleColor = OxyColor.Parse("#116699");
+            return pm;
+        }
+
+
+    }
+}

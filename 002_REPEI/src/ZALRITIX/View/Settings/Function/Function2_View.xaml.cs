@@ -1,0 +1,49 @@
+using ZALRITIX.ModelView.Settings.Function;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ZALRITIX.View.Settings.Function
+{
+    /// <summary>
+    /// Interaction logic for Function2_View.xaml
+    /// </summary>
+    public partial class Function2_View : UserControl
+    {
+        Function2_ModelView modelView;
+
+        Task UpdateDataTask_;
+        CancellationTokenSource UpdateDataTask_CancelSource;
+
+        /// <summary>
+        /// The DataContext set in XAML must be a Function2_ModelView, or modelView is null and the
+        /// next line throws.
+        /// </summary>
+        public Function2_View()
+        {
+            InitializeComponent();            
+            modelView = this.DataContext as Function2_ModelView;
+            modelView.userControl = this;
+
+            // Each time the page is shown, a fresh token and background refresh task start; hiding
+            // cancels that token, so the refresh must check it to end.
+            this.IsVisibleChanged += (s, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    UpdateDataTask_CancelSource = new CancellationTokenSource();
+                    UpdateDataTask_ = new Task(() => { modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token); });
+                    UpdateDataTask_.Start();
+                }
+                else
+                {
+                    if (UpdateDataTask_ != null)
+                        UpdateDataTask_CancelSource.Cancel();
+                }
+            };
+        }
+
+        
+    }
+}

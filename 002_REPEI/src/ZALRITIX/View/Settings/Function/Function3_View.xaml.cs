@@ -1,0 +1,48 @@
+using ZenteZo;
+using ZALRITIX.ModelView.Settings.Function;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ZALRITIX.View.Settings.Function
+{
+    /// <summary>
+    /// Interaction logic for Function3_View.xaml
+    /// </summary>
+    public partial class Function3_View : UserControl
+    {
+        Function3_ModelView modelView;
+        Task UpdateDataTask_;
+        CancellationTokenSource UpdateDataTask_CancelSource;
+
+        /// <summary>
+        /// The DataContext set in XAML must be a Function3_ModelView, or modelView is null and the
+        /// next line throws.
+        /// </summary>
+        public Function3_View()
+        {
+            InitializeComponent();
+            modelView = this.DataContext as Function3_ModelView;
+            modelView.userControl = this;
+            // Each time the page is shown, a fresh token and background refresh task start; hiding
+            // cancels that token, so the refresh must check it to end.
+            this.IsVisibleChanged += (s, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    UpdateDataTask_CancelSource = new CancellationTokenSource();
+                    UpdateDataTask_ = new Task(() => { modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token); });
+                    UpdateDataTask_.Start();
+                }
+                else
+                {
+                    if (UpdateDataTask_ != null)
+                        UpdateDataTask_CancelSource.Cancel();
+                }
+            };
+        }
+
+
+    }
+}

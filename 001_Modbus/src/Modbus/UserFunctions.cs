@@ -1,4 +1,3 @@
-using Transport;
 
 namespace Modbus
 {    

@@ -2,8 +2,12 @@ using IrisTransport;
 using Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClient.MemoryMapDevice;
 using Modbus.Utility;
+using ModbusLib.ModbusClient.MemoryMapDevice.RepeyData;
 using NLog;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
 using System.Threading;
 
 namespace Modbus.MemoryMap
@@ -454,6 +458,1026 @@ namespace Modbus.MemoryMap
             return buff != null;
 
         }
+        #region Члены, переопределяемые картами памяти устройств
+
+        public virtual byte[] GetMaskFlagPO()
+        {
+            return new byte[1];
+        }
+
+        public virtual void SetPoFlag(int numDo, bool val)
+        {
+        }
+
+        public virtual void SetPoFlags(bool[] maskEdit, bool[] maskVal)
+        {
+        }
+
+        public virtual void SetOscPoFlag(int numDo, bool val)
+        {
+        }
+
+        public virtual void SetOscPoFlags(bool[] maskEdit, bool[] maskVal)
+        {
+        }
+
+        public virtual Maximetr GetMaximetr(int numMaxim)
+        {
+            return null;
+        }
+
+        public virtual List<Maximetr> GetMaximetrs()
+        {
+            return null;
+        }
+
+        public virtual float GetAOSSecondary(int numAos, int baseAddr)
+        {
+            return 0;
+        }
+
+        public virtual float[] GetAOSPowerSecondary()
+        {
+            return new float[1];
+        }
+
+        public virtual float GetAOSPrimary(int numAos, int baseAddr)
+        {
+            return 0;
+        }
+
+        public virtual float[] GetAOSPrimary()
+        {
+            return new float[1];
+        }
+
+        public virtual float[] GetAOSPowerPrimary()
+        {
+            return new float[1];
+        }
+
+        public virtual float GetAOSFreqPrimary()
+        {
+            return 0;
+        }
+
+        public virtual float GetKoef(int numAos)
+        {
+            return 0;
+        }
+
+        public virtual bool SetKoef(int numAos, float val)
+        {
+            return false;
+        }
+
+        public virtual bool SetKoefT(int numAos, float val)
+        {
+            return false;
+        }
+
+        public virtual bool SetKoefTransformT(int numAos, float val)
+        {
+            return false;
+        }
+
+        public virtual float GetKoefGarmonic(int numAos)
+        {
+            return 0;
+        }
+
+        public virtual bool SetKoefGarmonic(int numAos, float val, int numGarmonic = 0)
+        {
+            return false;
+        }
+
+        public virtual bool SetLeftGranRange(int numAos, int numRange, float val)
+        {
+            return false;
+        }
+
+        public virtual bool SetKoefKRange(int numAos, int numRange, float val)
+        {
+            return false;
+        }
+
+        public virtual bool SetKoefBRange(int numAos, int numRange, float val)
+        {
+            return false;
+        }
+
+        public virtual float GetAdcChanelNumGarmonic(int numAos, int numGarmonic)
+        {
+            return 0;
+        }
+
+        public virtual byte[] GetSettingsUsb()
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] SetSettingsRs485Usb(byte[] settings)
+        {
+            return new byte[1];
+        }
+
+        public virtual bool checkIsFirmware()
+        {
+            return false;
+        }
+
+        public virtual bool checkIsFirmwareForTest(int timeWaitResponse_ms)
+        {
+            return false;
+        }
+
+        public virtual bool SetTestWd()
+        {
+            return false;
+        }
+
+        public virtual byte[] GetSostTestWd()
+        {
+            return new byte[1];
+        }
+
+        public virtual bool SetTestKeyboard(byte timeoutTest = 0)
+        {
+            return false;
+        }
+
+        public virtual byte[] GetSostTestKb()
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] get4toto()
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetDevInfo(byte[] listParam)
+        {
+            return new byte[1];
+        }
+
+        public virtual bool RebootToBootloader()
+        {
+            return false;
+        }
+
+        public virtual bool SetSostDiods(int Sost)
+        {
+            return false;
+        }
+
+        public virtual bool SetSostDiod(int Sost, int numSign)
+        {
+            return false;
+        }
+
+        public virtual bool SetSostBlinkers(int Sost)
+        {
+            return false;
+        }
+
+        public virtual bool SetSostBlinkers(int numBlinker, int Sost)
+        {
+            return false;
+        }
+
+        public virtual FileInfomations OpenFileInf(byte typeOpen, string pathFile)
+        {
+            return null;
+        }
+
+        public virtual bool PuskOscill()
+        {
+            return false;
+        }
+
+        public virtual bool ResetMaxim()
+        {
+            return false;
+        }
+
+        public virtual bool RestartDevice()
+        {
+            return false;
+        }
+
+        public virtual bool DeleteAllOscill()
+        {
+            return false;
+        }
+
+        public virtual bool SaveCurrTermoSnapshot()
+        {
+            return false;
+        }
+
+        public virtual bool EraseAllTermoSnapshot()
+        {
+            return false;
+        }
+
+        public virtual DateTime GetDateTimeWarrningSet()
+        {
+            return new DateTime();
+        }
+
+        public virtual DateTime GetDateTimeWarrningReset()
+        {
+            return new DateTime();
+        }
+
+        public virtual int GetSerialNum()
+        {
+            return 0;
+        }
+
+        public virtual DateTime GetDateTimeAlertSet()
+        {
+            return new DateTime();
+        }
+
+        public virtual DateTime GetDateTimeAlertReset()
+        {
+            return new DateTime();
+        }
+
+        public virtual uint GetDeviceWorkHours()
+        {
+            return 0;
+        }
+
+        public virtual uint GetDeviceWorkSeconds()
+        {
+            return 0;
+        }
+
+        public virtual void SetSerialNum(uint SerialNum)
+        {
+        }
+
+        public virtual JournalListInformation GetJournal(ushort typeJounal)
+        {
+            return null;
+        }
+
+        public virtual uint GetJournalMaxCount()
+        {
+            return 0;
+        }
+
+        public virtual bool RebootDevice()
+        {
+            return false;
+        }
+
+        public virtual void SetSerialNum(string SerialNum)
+        {
+        }
+
+        public virtual bool SetFileCalib(FileStream fileFk)
+        {
+            return false;
+        }
+
+        public virtual bool GetFileCalib(ref FileStream fileFk)
+        {
+            return false;
+        }
+
+        public virtual bool SaveSettings(bool isAccessSettings = true)
+        {
+            return false;
+        }
+
+        public virtual bool ApplyUst()
+        {
+            return false;
+        }
+
+        public virtual bool RestoreUst()
+        {
+            return false;
+        }
+
+        public virtual bool SaveTableCalibr()
+        {
+            return false;
+        }
+
+        public virtual bool RecoveryFactoryTableCalibr()
+        {
+            return false;
+        }
+
+        public virtual bool RecoveryDefaultUst()
+        {
+            return false;
+        }
+
+        public virtual ushort? ReadCountTermoSnapShot()
+        {
+            return null;
+        }
+
+        public virtual List<TermoSnapShotInfomations> GetListTermoSnapShot(ushort count, ushort idxBaseOscil)
+        {
+            return null;
+        }
+
+        public virtual byte[] OpenFile(byte typeOpen, string pathFile)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] CloseFile(byte id)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetBlockFile(byte id, int offset, byte lenghtData)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetFile(FileInfomations inf)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData)
+        {
+            return new byte[1];
+        }
+
+        public virtual bool SetFileConfiguration(FileStream fileFk)
+        {
+            return false;
+        }
+
+        public virtual bool SetFileConfiguration(byte[] fileFk)
+        {
+            return false;
+        }
+
+        public virtual byte[] ApplyFileConfig(byte typeApply = 0)
+        {
+            return new byte[1];
+        }
+
+        public virtual bool SetModeTestCan()
+        {
+            return false;
+        }
+
+        public virtual bool SetSpeedTestCan(ushort numSpeed)
+        {
+            return false;
+        }
+
+        public virtual bool ResetModeTestCan()
+        {
+            return false;
+        }
+
+        public virtual DateTime GetDateTimeProductionDevice()
+        {
+            return new DateTime();
+        }
+
+        public virtual ObservableCollection<uint> SettingsObservable { get; set; }
+
+        public virtual ObservableCollection<uint> FastSettingsObservable { get; set; }
+
+        public virtual string GetBluetothName()
+        {
+            return "";
+        }
+
+        public virtual DevData GetDeviceData()
+        {
+            return null;
+        }
+
+        public virtual bool[] GetPO_BT()
+        {
+            return new bool[1];
+        }
+
+        public virtual void SetDateTimeProductionDevice(DateTime dateTime)
+        {
+        }
+
+        public virtual DateTime GetDateTimeProductionPO()
+        {
+            return new DateTime();
+        }
+
+        public virtual DateTime GetDateTime()
+        {
+            return new DateTime();
+        }
+
+        public virtual uint GetUst(IvaIdUst idUst)
+        {
+            return 0;
+        }
+
+        public virtual uint[] GetSettingsForService()
+        {
+            return new uint[1];
+        }
+
+        public virtual uint[] GetSettingsForService(bool force = false)
+        {
+            return new uint[1];
+        }
+
+        public virtual void ReadSettingsForServiceFromDevice()
+        {
+        }
+
+        public virtual uint[] GetSettings()
+        {
+            return new uint[1];
+        }
+
+        public virtual uint[] GetSettings(bool force = false)
+        {
+            return new uint[1];
+        }
+
+        public virtual void ReadSettingsFromDevice()
+        {
+        }
+
+        public virtual bool SetSettings(uint[] data, bool isAccessSettings = true)
+        {
+            return false;
+        }
+
+        public virtual uint[] GetFastSettings()
+        {
+            return new uint[1];
+        }
+
+        public virtual uint[] GetFastSettings(bool force = false)
+        {
+            return new uint[1];
+        }
+
+        public virtual void ReadFastSettingsFromDevice()
+        {
+        }
+
+        public virtual uint[] GetFastSettings(ref ITransport serialPort, uint addrMb)
+        {
+            return new uint[1];
+        }
+
+        public virtual uint[] GetFastSettings(ref ITransport serialPort, uint addrMb, bool force = false)
+        {
+            return new uint[1];
+        }
+
+        public virtual void ReadFastSettingsFromDevice(ref ITransport serialPort, uint addrMb)
+        {
+        }
+
+        public virtual DevData GetDeviceDataFromBuff(byte[] buff, ITransport transport, uint addrMb)
+        {
+            return null;
+        }
+
+        public virtual bool SetUst(int idUstt, int val)
+        {
+            return false;
+        }
+
+        public virtual bool SetBluetothName(string val)
+        {
+            return false;
+        }
+
+        public virtual bool SetAccess(ushort Pass)
+        {
+            return false;
+        }
+
+        public virtual byte? GetAccess()
+        {
+            return null;
+        }
+
+        public virtual bool SynchTime(DateTime dateTime, TimeZoneInfo timeZone)
+        {
+            return false;
+        }
+
+        public virtual byte[] ReadTime()
+        {
+            return new byte[1];
+        }
+
+        public virtual bool[] GetSignalssSelfDiagnostic()
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetDI()
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetDO()
+        {
+            return new bool[1];
+        }
+
+        public virtual void SetDo(int numDo, bool val)
+        {
+        }
+
+        public virtual bool GetProcessPuskOscill()
+        {
+            return false;
+        }
+
+        public virtual bool[] GetPO()
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetPOOsc()
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetFlagOscPO()
+        {
+            return new bool[1];
+        }
+
+        public virtual byte[] GetMaskFlagOscPO()
+        {
+            return new byte[1];
+        }
+
+        public virtual bool[] GetFlagPO()
+        {
+            return new bool[1];
+        }
+
+        public virtual ushort? ReadCountOscill()
+        {
+            return null;
+        }
+
+        public virtual List<OscillInfomations> GetOscillsList(ushort count, ushort idxBaseOscil)
+        {
+            return null;
+        }
+
+        public virtual byte[] GetSettingsRs485()
+        {
+            return new byte[1];
+        }
+
+        public virtual bool SetChanelsSensorPomesh(int idxAkk, uint val)
+        {
+            return false;
+        }
+
+        public virtual bool SetNameSensor(int idxSens, string val)
+        {
+            return false;
+        }
+
+        public virtual string GetNameSensor(int idxSens)
+        {
+            return "";
+        }
+
+        public virtual uint? GetCountSensors()
+        {
+            return null;
+        }
+
+        public virtual byte[] GetStatistic(int numAkk)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetStatistics(int numAkk, int countAkk)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetViravnivanieStatistic(int numAkk)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetViravnivanieStatistics(int numAkk, int countAkk)
+        {
+            return new byte[1];
+        }
+
+        public virtual bool[] GetDI(int numWord)
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetDOS(int countSign = 704, int offset = 0)
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetBSS()
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetDOS()
+        {
+            return new bool[1];
+        }
+
+        public virtual float[] GetAOSSecondaryAkk()
+        {
+            return new float[1];
+        }
+
+        public virtual float GetAOSSecondaryAkk(int numSign)
+        {
+            return 0;
+        }
+
+        public virtual float[] GetAOSSecondarySensor()
+        {
+            return new float[1];
+        }
+
+        public virtual ChannelsData GetBasaChanelData(int idxChannels)
+        {
+            return null;
+        }
+
+        public virtual ChannelsSetting GetBasaChanelSettings(int idxChannels)
+        {
+            return null;
+        }
+
+        public virtual DateTime GetBasaDateCalibr()
+        {
+            return new DateTime();
+        }
+
+        public virtual byte[] GetInformationSetnsor(int numSensor)
+        {
+            return new byte[1];
+        }
+
+        public virtual DateTime GetSensorDateCalibr(int idxSens)
+        {
+            return new DateTime();
+        }
+
+        public virtual ChannelsData GetChanelData(int idxSensor, int idxChannels)
+        {
+            return null;
+        }
+
+        public virtual string GetVersionBLE()
+        {
+            return "";
+        }
+
+        public virtual ChannelsSetting GetChanelSettings(int idxSensor, int idxChannels)
+        {
+            return null;
+        }
+
+        public virtual bool SetBasaKoefOffset(int idxChannel, int idxInterval, float val)
+        {
+            return false;
+        }
+
+        public virtual bool SetBasaKoefTransform(int idxChannel, int idxInterval, float val)
+        {
+            return false;
+        }
+
+        public virtual bool SetCommandSens(ushort command)
+        {
+            return false;
+        }
+
+        public virtual bool SetIdxCurSens(ushort idxSens)
+        {
+            return false;
+        }
+
+        public virtual ushort? GetSostCommand()
+        {
+            return null;
+        }
+
+        public virtual bool SetSensKoefOffset(int idxSens, int idxChannel, int idxInterval, float val)
+        {
+            return false;
+        }
+
+        public virtual bool SetSensKoefTransform(int idxSens, int idxChannel, int idxInterval, float val)
+        {
+            return false;
+        }
+
+        public virtual bool UpdatePO()
+        {
+            return false;
+        }
+
+        public virtual FileInfomations OpenFileInfPack(byte typeOpen, string pathFile)
+        {
+            return null;
+        }
+
+        public virtual bool SjemAlarm()
+        {
+            return false;
+        }
+
+        public virtual bool ResetStatisctic()
+        {
+            return false;
+        }
+
+        public virtual bool ResetStatiscticAkk(ushort idxAkk)
+        {
+            return false;
+        }
+
+        public virtual bool ResetStatiscticVirav()
+        {
+            return false;
+        }
+
+        public virtual bool ResetStatiscticViravnAkk(ushort idxAkk)
+        {
+            return false;
+        }
+
+        public virtual byte[] OpenFilePack(byte typeOpen, string pathFile, byte typePack = 1)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] CloseFilePack(byte id)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetBlockFilePack(byte id, int offset, byte lenghtData)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetFilePack(FileInfomations inf)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] SetBlockFilePack(byte id, int offset, byte[] data, int lenghtData)
+        {
+            return new byte[1];
+        }
+
+        public virtual JournalListInformation GetJournalAppend(ref JournalListInformation journalList)
+        {
+            return null;
+        }
+
+        public virtual byte[] GetRecordsJournalSignalization(int NumRecord, int countRecord)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetRecordsJournalAnalogMeas(int NumRecord, int countRecord)
+        {
+            return new byte[1];
+        }
+
+        public virtual byte[] GetRecordsJournalSystem(int NumRecord, int countRecord)
+        {
+            return new byte[1];
+        }
+
+        public virtual JournalInformation GetJournalInformation(byte typeJournal)
+        {
+            return null;
+        }
+
+        public virtual ushort GetCountActualEventsJSignalization()
+        {
+            return 0;
+        }
+
+        public virtual bool ViravnPuskAlgoritm()
+        {
+            return false;
+        }
+
+        public virtual object GetUstObj(int idUst)
+        {
+            return null;
+        }
+
+        public virtual int[] GetUstsCons(RepeyIdUst[] idUst)
+        {
+            return new int[1];
+        }
+
+        public virtual int[] GetUstsConsReadEachAddr(RepeyIdUst[] idUst)
+        {
+            return new int[1];
+        }
+
+        public virtual float[] GetUstsConsReadEachAddrFloat(RepeyIdUst[] idUst)
+        {
+            return new float[1];
+        }
+
+        public virtual bool[] GetUstsConsBool(RepeyIdUst[] idUst)
+        {
+            return new bool[1];
+        }
+
+        public virtual byte[] GetSettingsDO()
+        {
+            return new byte[1];
+        }
+
+        public virtual bool SetUst(int idUstt, bool val, int numBit)
+        {
+            return false;
+        }
+
+        public virtual bool SetUst(int idUstt, string val)
+        {
+            return false;
+        }
+
+        public virtual bool ApplyUsts()
+        {
+            return false;
+        }
+
+        public virtual void ApplyUstsWithoutResponse()
+        {
+        }
+
+        public virtual bool SetIdDo1(int NumSign, ushort value)
+        {
+            return false;
+        }
+
+        public virtual bool SetIdDo2(int NumSign, ushort value)
+        {
+            return false;
+        }
+
+        public virtual bool SetNameAkk(int idxAkk, string val)
+        {
+            return false;
+        }
+
+        public virtual string GetNameAkk(int idxAkk)
+        {
+            return "";
+        }
+
+        public virtual DateTime SetDateTimeAkk(int idxAkk, DateTime dateTime)
+        {
+            return new DateTime();
+        }
+
+        public virtual DateTime GetDateTimeAkk(int idxAkk)
+        {
+            return new DateTime();
+        }
+
+        public virtual DateTime[] GetDateTimeAkks(int countAkks, int offset = 0)
+        {
+            return new DateTime[1];
+        }
+
+        public virtual bool[] GetIsUseSensorsIdx()
+        {
+            return new bool[1];
+        }
+
+        public virtual bool[] GetIsFreeCellSesor()
+        {
+            return new bool[1];
+        }
+
+        public virtual bool SetIsUseSensorsIdx(int idxSensors, bool value)
+        {
+            return false;
+        }
+
+        public virtual uint[] GetIdsSensorOnAkk(int countAkks, int offset = 0)
+        {
+            return new uint[1];
+        }
+
+        public virtual uint GetIdSensorOnAkk(int idxAkk)
+        {
+            return 0;
+        }
+
+        public virtual bool SetIdSensorOnAkk(int idxAkk, uint val)
+        {
+            return false;
+        }
+
+        public virtual ushort[] GetChanelsSensorOnAkk(int countAkks, int offset = 0)
+        {
+            return new ushort[1];
+        }
+
+        public virtual uint GetChanelSensorOnAkk(int idxAkk)
+        {
+            return 0;
+        }
+
+        public virtual bool SetChanelsSensorOnAkk(int idxAkk, uint val)
+        {
+            return false;
+        }
+
+        public virtual uint[] GetSerialSensor(int countSensors, int offset = 0)
+        {
+            return new uint[1];
+        }
+
+        public virtual bool SetSerialSensor(int idxSensor, uint val)
+        {
+            return false;
+        }
+
+        public virtual string[] GetNumVersionSensor(int countSensors, int offset = 0)
+        {
+            return new string[1];
+        }
+
+        public virtual bool SetNumVersionSensor(int idxSensor, uint val)
+        {
+            return false;
+        }
+
+        public virtual uint GetIdSensorCabinet()
+        {
+            return 0;
+        }
+
+        public virtual bool SetIdSensorCabinet(int idxAkk, uint val)
+        {
+            return false;
+        }
+
+        public virtual uint GetChanelSensorCabinet()
+        {
+            return 0;
+        }
+
+        public virtual bool SetChanelsSensorCabinet(int idxAkk, uint val)
+        {
+            return false;
+        }
+
+        public virtual uint GetIdSensorPomesh()
+        {
+            return 0;
+        }
+
+        public virtual bool SetIdSensorPomesh(int idxAkk, uint val)
+        {
+            return false;
+        }
+
+        public virtual uint GetChanelSensorPomesh()
+        {
+            return 0;
+        }
+
+        #endregion
+
         #region Константы memory map
         /// <summary>
         /// Register address of the device identifier, shared by both GetId overloads.

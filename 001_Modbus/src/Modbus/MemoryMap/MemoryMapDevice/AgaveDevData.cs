@@ -1,4 +1,3 @@
-using Modbus.MemoryMap.AgaveDevices;
 
 namespace Modbus.MemoryMap.MemoryMapDevice
 {

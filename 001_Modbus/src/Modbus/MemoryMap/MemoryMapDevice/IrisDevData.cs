@@ -1,7 +1,3 @@
-using Modbus.MemoryMap.MemoryMapData;
-using Modbus.MemoryMap.MemoryMapRegister;
-using Modbus.MemoryMap.MemoryMapRegister.RegisterFactory;
-using Modbus.MemoryMap.MemoryMapRegister.RegisterFactory.RegisterFactoryPublic;
 
 namespace Modbus.MemoryMap.MemoryMapDevice
 {

@@ -20,18 +20,18 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 long res = sizeof(uint) + sizeof(uint);
                 if (_journalList == null || _journalList.Keys.Count == 0)
                 {
-                    res = Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE;
+                    res = global::Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE;
                 }
                 else
                 {
-                    res = Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE * _journalList.Keys.Count;
+                    res = global::Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE * _journalList.Keys.Count;
                 }
                 return res;
             }
         }
 
-        private ModbusLib.Utility.Modbus.Utility.ObservableConcurrentDictionary<ulong, Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization> _journalList;
-        public ModbusLib.Utility.Modbus.Utility.ObservableConcurrentDictionary<ulong, Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization> JournalList
+        private global::Modbus.Utility.ObservableConcurrentDictionary<ulong, global::Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization> _journalList;
+        public global::Modbus.Utility.ObservableConcurrentDictionary<ulong, global::Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization> JournalList
         {
             get { return _journalList; }
         }
@@ -50,7 +50,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public JournalListInformation()
         {
-            _journalList = new ModbusLib.Utility.Modbus.Utility.ObservableConcurrentDictionary<ulong, RecordJournalSignalization>();
+            _journalList = new global::Modbus.Utility.ObservableConcurrentDictionary<ulong, RecordJournalSignalization>();
         }
 
         public JournalListInformation(TypeJournal journalType) : this()
@@ -73,9 +73,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return 0;
             }
 
-            if (data.Length < (CountByteJournalHead + Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE))
+            if (data.Length < (CountByteJournalHead + global::Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE))
             {
-                Logger.Error($"Данные для добавления {data.Length} меньше длины {(CountByteJournalHead + Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE)}");
+                Logger.Error($"Данные для добавления {data.Length} меньше длины {(CountByteJournalHead + global::Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization.COUNT_BYTE)}");
                 isNewRecondError = true;
                 return 0;
             }

@@ -1,8 +1,6 @@
 using Modbus.ModbusClient;
-using Modbus.PointMapsFile;
 using NLog;
 using Modbus.MemoryMap;
-using Modbus.ModbusClient.Datatype;
 using Modbus.Utility;
 
 namespace Modbus.MemoryMap.MemoryMapDevice
@@ -428,7 +426,17 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <summary>
         /// Last member, after every other id.
         /// </summary>
-        IVA_ID_SET_dummy
+        IVA_ID_SET_dummy,
+
+        // Другие имена уставок, лежащих в тех же ячейках (значения внутри IVA_ID_COUNT)
+        /// <summary>Число осциллограмм ПО, 0x0380</summary>
+        IVA_ID_SET_OSC_COUNT_1 = IVA_ID_SET_PO_OSCmat_1,
+        /// <summary>Число осциллограмм ПО, 0x0384</summary>
+        IVA_ID_SET_OSC_COUNT_2 = IVA_ID_SET_PO_DOmat_1,
+        /// <summary>Тип USB (Агава, 0x030F: ячейка, которую Агава не занимает)</summary>
+        IVA_ID_SET_SYS_UP_usbType = IVA_ID_SET_U1n,
+        /// <summary>Буфер FIFO (Агава, 0x0300: ячейка, которую Агава не занимает)</summary>
+        AVE_ID_SET_SYS_ContBufFifo = IVA_ID_SET_SYS_COLOR
     };
 
     /// <summary>

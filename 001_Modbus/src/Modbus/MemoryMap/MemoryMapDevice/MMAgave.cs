@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using Modbus.Device;
 using Modbus.Utility;
 using IrisTransport;
 using Modbus.ModbusClient.MemoryMapDevice;
-using ViewModels;
 using Convert = Modbus.Utility.Convert;
 
 namespace Modbus.MemoryMap.MemoryMapDevice
@@ -163,6 +161,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return AddrToUst[ivaId];
             }
 
+            public ushort GetAddrSetting(int ivaId)
+            {
+                return GetAddrSetting((IvaIdUst)ivaId);
+            }
+
             public Settings[] GetSettings()
             {
                 return AddrToUst;
@@ -271,8 +274,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             idx++;
             buf[idx] = (byte)dateTime.Hour;
             ushort[] regs = new ushort[2];
-            regs[0] = (ushort)Modbus.Utility.Convert.GetWord(buf, 0);
-            regs[1] = (ushort)Modbus.Utility.Convert.GetWord(buf, 2);
+            regs[0] = (ushort)global::Modbus.Utility.Convert.GetWord(buf, 0);
+            regs[1] = (ushort)global::Modbus.Utility.Convert.GetWord(buf, 2);
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x0103, 2, regs, 500, 2); //2 слова
         }
 
@@ -2039,7 +2042,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 return null;
             }
-            return (ushort)(Modbus.Utility.Convert.GetWord(resp, 0));
+            return (ushort)(global::Modbus.Utility.Convert.GetWord(resp, 0));
         }
         public override List<TermoSnapShotInfomations> GetListTermoSnapShot(ushort count, ushort idxBaseOscil)
         {
@@ -2055,8 +2058,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 // headers actually returned.
                 ushort temp = (ushort)(idxBaseOscil + count2);
                 ushort temp2 = (ushort)(((count - count2) / 10) < 0 ? count % 10 : 10);
-                byte[] bytes1 = Modbus.Utility.Convert.GetByte(temp);
-                byte[] bytes2 = Modbus.Utility.Convert.GetByte(temp2);
+                byte[] bytes1 = global::Modbus.Utility.Convert.GetByte(temp);
+                byte[] bytes2 = global::Modbus.Utility.Convert.GetByte(temp2);
 
                 byte[] buff1 = new byte[4];
                 buff1[0] = bytes1[0];
@@ -2137,7 +2140,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // block can be at most 255 bytes.
             byte[] buff = new byte[1 + 4 + 1];
             buff[0] = id;
-            byte[] bytes = Modbus.Utility.Convert.GetByte(offset);
+            byte[] bytes = global::Modbus.Utility.Convert.GetByte(offset);
             Array.Copy(bytes, 0, buff, 1, bytes.Length);
             buff[5] = lenghtData;
 
@@ -2176,7 +2179,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // the front of data.
             byte[] buff = new byte[1 + 4 + lenghtData];
             buff[0] = id;
-            Array.Copy(Modbus.Utility.Convert.GetByte(offset), 0, buff, 1, 4);
+            Array.Copy(global::Modbus.Utility.Convert.GetByte(offset), 0, buff, 1, 4);
             Array.Copy(data, 0, buff, 1 + 4, lenghtData);
 
             byte[] resp = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);

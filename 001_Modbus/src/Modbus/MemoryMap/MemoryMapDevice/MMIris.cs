@@ -624,6 +624,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return AddrToUst[ivaId];
             }
 
+            public ushort GetAddrSetting(int ivaId)
+            {
+                return GetAddrSetting((IvaIdUst)ivaId);
+            }
+
             public Settings[] GetSettings()
             {
                 return AddrToUst;

@@ -1,4 +1,3 @@
-using DalverelModbus;
 using Modbus.ModbusClient;
 using Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClient.MemoryMapDevice;
@@ -22,7 +21,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
 
         #region ustForMemoryMap
 
-        public override IUst DalverelUst {
+        public override IUst IvaUst {
             get {
                 return Ust.Instance;
             }
@@ -765,174 +764,174 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
 
             #region id устьавок
 
-            public static DalverelIdUst[] s_pSETTINGS_0x0300_0x030E ={
-            DalverelIdUst.DALVEREL_ID_SET_SYS_RS485	,//		# 0х300
-			DalverelIdUst.DALVEREL_ID_SET_SYS_COLOR,	//# 0х308
-			DalverelIdUst.DALVEREL_ID_SET_SYS_OSC,	//#  период сохранения в перенежартсноую осциллографирования		(0.5 / 1.0 / 2.0 / 5.0 / 10.0 / 20.0 - в примерах / периодах)	# 0х309
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_bt,	//# Время разрешения аварийного отключения кнопкой		(0.5...5 - в секундах)	# 0х30А
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_2,	//# Время набора номера voip вызова		(0.5…5 – в секундах)	# 0х30В
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_lpress,//# Время срабатывания функционального меню энкодера	(0... 165535)	# 0х30С
+            public static IvaIdUst[] s_pSETTINGS_0x0300_0x030E ={
+            IvaIdUst.IVA_ID_SET_SYS_RS485	,//		# 0х300
+			IvaIdUst.IVA_ID_SET_SYS_COLOR,	//# 0х308
+			IvaIdUst.IVA_ID_SET_SYS_OSC,	//#  период сохранения в перенежартсноую осциллографирования		(0.5 / 1.0 / 2.0 / 5.0 / 10.0 / 20.0 - в примерах / периодах)	# 0х309
+			IvaIdUst.IVA_ID_SET_SYS_time_bt,	//# Время разрешения аварийного отключения кнопкой		(0.5...5 - в секундах)	# 0х30А
+			IvaIdUst.IVA_ID_SET_SYS_time_2,	//# Время набора номера voip вызова		(0.5…5 – в секундах)	# 0х30В
+			IvaIdUst.IVA_ID_SET_SYS_time_lpress,//# Время срабатывания функционального меню энкодера	(0... 165535)	# 0х30С
 
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_dbl,	//# задержка выключения подсветки		(0…4800 - в минутах, сек * 60)	# 0х30D
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_dbl2,//# задержка выключения подсветки при USB подключении	(0…4800 - в минутах)	# 0х30Е
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_dvr,	//# задержка включения функции регистратор при авторизации		(0…4800 - в минутах)	# 0х30F
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_r1,	//# таймаут неактивности для страниц вторичных 1		(0…4800 - в минутах) # 0х310
-			DalverelIdUst.DALVEREL_ID_SET_SYS_time_r2,	//# таймаут неактивности для страниц вторичных 2		(0…4800 - в минутах) # 0х311
-			DalverelIdUst.DALVEREL_ID_SET_SYS_DGs,	//# приоритетная настройка со счетчика sd_age		(0.. 65535 - в минутах)	# 0х312
-			DalverelIdUst.DALVEREL_ID_SET_SYS_DGt,	//# приоритетная настройка со счетчика time_age		(0… 165535)	# 0х313
-			DalverelIdUst.DALVEREL_ID_SET_tn,	//# температура нагревателя	(-40…85 - в градусах)	# 0х314
-			DalverelIdUst.DALVEREL_ID_SET_tt	//# температура термопары		(500…15000 - в градусах)	# 0х315
+			IvaIdUst.IVA_ID_SET_SYS_time_dbl,	//# задержка выключения подсветки		(0…4800 - в минутах, сек * 60)	# 0х30D
+			IvaIdUst.IVA_ID_SET_SYS_time_dbl2,//# задержка выключения подсветки при USB подключении	(0…4800 - в минутах)	# 0х30Е
+			IvaIdUst.IVA_ID_SET_SYS_time_dvr,	//# задержка включения функции регистратор при авторизации		(0…4800 - в минутах)	# 0х30F
+			IvaIdUst.IVA_ID_SET_SYS_time_r1,	//# таймаут неактивности для страниц вторичных 1		(0…4800 - в минутах) # 0х310
+			IvaIdUst.IVA_ID_SET_SYS_time_r2,	//# таймаут неактивности для страниц вторичных 2		(0…4800 - в минутах) # 0х311
+			IvaIdUst.IVA_ID_SET_SYS_DGs,	//# приоритетная настройка со счетчика sd_age		(0.. 65535 - в минутах)	# 0х312
+			IvaIdUst.IVA_ID_SET_SYS_DGt,	//# приоритетная настройка со счетчика time_age		(0… 165535)	# 0х313
+			IvaIdUst.IVA_ID_SET_tn,	//# температура нагревателя	(-40…85 - в градусах)	# 0х314
+			IvaIdUst.IVA_ID_SET_tt	//# температура термопары		(500…15000 - в градусах)	# 0х315
 			}; //0x031A 
 
-            public static DalverelIdUst[] s_pSETTINGS_0x0311_0x0328 ={
-			DalverelIdUst.DALVEREL_ID_SET_U2n,	//# Uном1000= 2			(1… 40000)	# 0х316
-			DalverelIdUst.DALVEREL_ID_SET_U2nd,	//# доп. U200				(0…1)	# 0х317
+            public static IvaIdUst[] s_pSETTINGS_0x0311_0x0328 ={
+			IvaIdUst.IVA_ID_SET_U2n,	//# Uном1000= 2			(1… 40000)	# 0х316
+			IvaIdUst.IVA_ID_SET_U2nd,	//# доп. U200				(0…1)	# 0х317
 
-			DalverelIdUst.DALVEREL_ID_SET_I1n,	//# InomI=1, InomU=2			(0… 9999)	# 0х318
-			DalverelIdUst.DALVEREL_ID_SET_I2n,	//# InomI=2, InomU=1			(0… 9999)	# 0х319
+			IvaIdUst.IVA_ID_SET_I1n,	//# InomI=1, InomU=2			(0… 9999)	# 0х318
+			IvaIdUst.IVA_ID_SET_I2n,	//# InomI=2, InomU=1			(0… 9999)	# 0х319
 
-			DalverelIdUst.DALVEREL_ID_SET_pwd,	//# порог замера мощности		(0…3)	# 0х31A
-			DalverelIdUst.DALVEREL_ID_SET_md,	//# входное приращение 3I0		(0…65536)	# 0х31B
-			DalverelIdUst.DALVEREL_ID_SET_dP,	//# входное приращение P		(0…65536)	# 0х31C
-			DalverelIdUst.DALVEREL_ID_SET_f,	//# выбор частоты для щита		(0…1)	# 0х31D
-			DalverelIdUst.DALVEREL_ID_SET_m,	//# переход одна фаза — три фазы		(0…3)	# 0х31E
-			DalverelIdUst.DALVEREL_ID_SET_k,	//# кол-во выводов на одну фазу		(0…2)	# 0х31F
+			IvaIdUst.IVA_ID_SET_pwd,	//# порог замера мощности		(0…3)	# 0х31A
+			IvaIdUst.IVA_ID_SET_md,	//# входное приращение 3I0		(0…65536)	# 0х31B
+			IvaIdUst.IVA_ID_SET_dP,	//# входное приращение P		(0…65536)	# 0х31C
+			IvaIdUst.IVA_ID_SET_f,	//# выбор частоты для щита		(0…1)	# 0х31D
+			IvaIdUst.IVA_ID_SET_m,	//# переход одна фаза — три фазы		(0…3)	# 0х31E
+			IvaIdUst.IVA_ID_SET_k,	//# кол-во выводов на одну фазу		(0…2)	# 0х31F
 
-			DalverelIdUst.DALVEREL_ID_SET_auto,	//# включить тестирование с автоматическим переключением		(0…1)	# 0х320
+			IvaIdUst.IVA_ID_SET_auto,	//# включить тестирование с автоматическим переключением		(0…1)	# 0х320
 			//# ManualConstantTEST=0, AutoConstantTEST=1		
-			DalverelIdUst.DALVEREL_ID_SET_dummy,	//# в тесте только сигналы без токов		(0…2)	# 0х321
+			IvaIdUst.IVA_ID_SET_dummy,	//# в тесте только сигналы без токов		(0…2)	# 0х321
             //# TestToSignal=0, TestToSignalAndI=1, Test2To2=2
-			DalverelIdUst.DALVEREL_ID_SET_OSCt_a,	//# позиция энкодера авария		(0…65535)	# 0х322
-			DalverelIdUst.DALVEREL_ID_SET_OSCt,	//# позиция энкодера предаварийная		(0…65535)	# 0х323
+			IvaIdUst.IVA_ID_SET_OSCt_a,	//# позиция энкодера авария		(0…65535)	# 0х322
+			IvaIdUst.IVA_ID_SET_OSCt,	//# позиция энкодера предаварийная		(0…65535)	# 0х323
 
-			DalverelIdUst.DALVEREL_ID_SET_DSP,	//# mzmin	(0…65535)	# 0х324
-			DalverelIdUst.DALVEREL_ID_SET_zero,	//# нуль сравнения	(0…65535)	# 0х325
-			DalverelIdUst.DALVEREL_ID_SET_update,	//# скорость изменения		(0…65535)	# 0х326
-			DalverelIdUst.DALVEREL_ID_SET_hyst,	//# гистерезис		(0…65535)	# 0х327
-			DalverelIdUst.DALVEREL_ID_SET_bright,	//# яркость подсветки		(0…65535)	# 0х328
-			DalverelIdUst.DALVEREL_ID_SET_tau,	//# постоянная времени		(0…65535)	# 0х329
-			DalverelIdUst.DALVEREL_ID_SET_OSCd,	//# Вид картинки		(0…65535)	# 0х32А
-			DalverelIdUst.DALVEREL_ID_SET_OSCch,	//# Число каналов		(0…65535)	# 0х32В
-			DalverelIdUst.DALVEREL_ID_SET_Iinv,	//# Инвертировать АЦП		(0…65535)	# 0х32C
-			DalverelIdUst.DALVEREL_ID_SET_tn_type	//# тип датчика температуры		(0…65535)	# 0х32D
+			IvaIdUst.IVA_ID_SET_DSP,	//# mzmin	(0…65535)	# 0х324
+			IvaIdUst.IVA_ID_SET_zero,	//# нуль сравнения	(0…65535)	# 0х325
+			IvaIdUst.IVA_ID_SET_update,	//# скорость изменения		(0…65535)	# 0х326
+			IvaIdUst.IVA_ID_SET_hyst,	//# гистерезис		(0…65535)	# 0х327
+			IvaIdUst.IVA_ID_SET_bright,	//# яркость подсветки		(0…65535)	# 0х328
+			IvaIdUst.IVA_ID_SET_tau,	//# постоянная времени		(0…65535)	# 0х329
+			IvaIdUst.IVA_ID_SET_OSCd,	//# Вид картинки		(0…65535)	# 0х32А
+			IvaIdUst.IVA_ID_SET_OSCch,	//# Число каналов		(0…65535)	# 0х32В
+			IvaIdUst.IVA_ID_SET_Iinv,	//# Инвертировать АЦП		(0…65535)	# 0х32C
+			IvaIdUst.IVA_ID_SET_tn_type	//# тип датчика температуры		(0…65535)	# 0х32D
 
 
 				}; //0x0328 
 
-            public static DalverelIdUst[] s_pSETTINGS_0x0330_0x0338 ={
-			DalverelIdUst.DALVEREL_ID_SET_d_m,	// # режим прибора		(0… 65 535)	# 0х330
+            public static IvaIdUst[] s_pSETTINGS_0x0330_0x0338 ={
+			IvaIdUst.IVA_ID_SET_d_m,	// # режим прибора		(0… 65 535)	# 0х330
 
-			DalverelIdUst.DALVEREL_ID_SET_d_c,	// # число измерений 		(0… 65 535)	# 0х331
-			DalverelIdUst.DALVEREL_ID_SET_d_ic1,	// # добавка Iн.уск.		(0… 65 535)	# 0х332
-			DalverelIdUst.DALVEREL_ID_SET_d_ic2,	//# добавка Iн.торм.		(0… 65 535)	# 0х333
-			DalverelIdUst.DALVEREL_ID_SET_d_ic3,	//# добавка Iд.			(0… 65 535)	# 0х334
-			DalverelIdUst.DALVEREL_ID_SET_dummy,	// # добавка Iопр		(0… 65 535)	# 0х335
-			DalverelIdUst.DALVEREL_ID_SET_dummy,	//# --		(0… 65 535)	# 0х336
+			IvaIdUst.IVA_ID_SET_d_c,	// # число измерений 		(0… 65 535)	# 0х331
+			IvaIdUst.IVA_ID_SET_d_ic1,	// # добавка Iн.уск.		(0… 65 535)	# 0х332
+			IvaIdUst.IVA_ID_SET_d_ic2,	//# добавка Iн.торм.		(0… 65 535)	# 0х333
+			IvaIdUst.IVA_ID_SET_d_ic3,	//# добавка Iд.			(0… 65 535)	# 0х334
+			IvaIdUst.IVA_ID_SET_dummy,	// # добавка Iопр		(0… 65 535)	# 0х335
+			IvaIdUst.IVA_ID_SET_dummy,	//# --		(0… 65 535)	# 0х336
 
-			DalverelIdUst.DALVEREL_ID_SET_i_stp1,	//# h1			(0… 65 535)	# 0х337
-			DalverelIdUst.DALVEREL_ID_SET_i_stp2	//# h2		(0… 65 535)	# 0х338
+			IvaIdUst.IVA_ID_SET_i_stp1,	//# h1			(0… 65 535)	# 0х337
+			IvaIdUst.IVA_ID_SET_i_stp2	//# h2		(0… 65 535)	# 0х338
 
 			}; //0x0338 
 
-            public static DalverelIdUst[] s_pSETTINGS_0x033C_0x0344 ={
+            public static IvaIdUst[] s_pSETTINGS_0x033C_0x0344 ={
 
-			DalverelIdUst.DALVEREL_ID_SET_u_stp1,	// # h1			(0… 65 535)	# 0х33C
-			DalverelIdUst.DALVEREL_ID_SET_u_stp2,	// # h1			(0… 65 535)	# 0х33D
-			DalverelIdUst.DALVEREL_ID_SET_u_stp3,	// # h1			(0… 65 535)	# 0х33E
-			DalverelIdUst.DALVEREL_ID_SET_u_stp4,	// # h1			(0… 65 535)	# 0х33F
+			IvaIdUst.IVA_ID_SET_u_stp1,	// # h1			(0… 65 535)	# 0х33C
+			IvaIdUst.IVA_ID_SET_u_stp2,	// # h1			(0… 65 535)	# 0х33D
+			IvaIdUst.IVA_ID_SET_u_stp3,	// # h1			(0… 65 535)	# 0х33E
+			IvaIdUst.IVA_ID_SET_u_stp4,	// # h1			(0… 65 535)	# 0х33F
 
-			DalverelIdUst.DALVEREL_ID_SET_d_uc1,	// # число опыту			(0… 65 535)	# 0х340
-			DalverelIdUst.DALVEREL_ID_SET_d_uc2,	//# таймаут			(0… 65 535)	# 0х341
-			DalverelIdUst.DALVEREL_ID_SET_d_uc3,	//# кол-во сбоев			(0… 65 535)	# 0х342
-			DalverelIdUst.DALVEREL_ID_SET_d_uc4,	//# Скорость Общее			(0… 65 535)	# 0х343
-			DalverelIdUst.DALVEREL_ID_SET_d_uc5	//# Скорость опыт			(0… 65 535)	# 0х344
+			IvaIdUst.IVA_ID_SET_d_uc1,	// # число опыту			(0… 65 535)	# 0х340
+			IvaIdUst.IVA_ID_SET_d_uc2,	//# таймаут			(0… 65 535)	# 0х341
+			IvaIdUst.IVA_ID_SET_d_uc3,	//# кол-во сбоев			(0… 65 535)	# 0х342
+			IvaIdUst.IVA_ID_SET_d_uc4,	//# Скорость Общее			(0… 65 535)	# 0х343
+			IvaIdUst.IVA_ID_SET_d_uc5	//# Скорость опыт			(0… 65 535)	# 0х344
 
 			};
 
-            public static DalverelIdUst[] s_pSETTINGS_0x0345_0x034D ={
-			DalverelIdUst.DALVEREL_ID_SET_prot_60870_5_101,   //# выбор протокола эксперт (0 extended, 1 standart)	(0, - - - 0xffff)	# 0х345
-            DalverelIdUst.DALVEREL_ID_SET_chAd,   //# Адрес линии					(0x1, - - -0xfffe)	# 0х346
-            DalverelIdUst.DALVEREL_ID_SET_asduAd,	//# Адрес ASDU					(0x1, - - -0xfffe)	# 0х347
-            DalverelIdUst.DALVEREL_ID_SET_chL,   //# Размер адреса линии				(2,3)		# 0х348
-            DalverelIdUst.DALVEREL_ID_SET_asduL,	//# Размер адреса ASDU				(1,2)		# 0х349
-            DalverelIdUst.DALVEREL_ID_SET_cotL,	//# Размер причины передачи			(1,2)		# 0х34А
-			DalverelIdUst.DALVEREL_ID_SET_ioaL,	//# Размер адреса объекта			(2,	3)		# 0х34В
-            DalverelIdUst.DALVEREL_ID_SET_acceptTimeout,  //# Тайм-аут подтверждения			(50…2000)	# 0х34C
-            DalverelIdUst.DALVEREL_ID_SET_repeatTimeout //# Тайм-аут повторения				(50..2000)	# 0х34D
+            public static IvaIdUst[] s_pSETTINGS_0x0345_0x034D ={
+			IvaIdUst.IVA_ID_SET_prot_60870_5_101,   //# выбор протокола эксперт (0 extended, 1 standart)	(0, - - - 0xffff)	# 0х345
+            IvaIdUst.IVA_ID_SET_chAd,   //# Адрес линии					(0x1, - - -0xfffe)	# 0х346
+            IvaIdUst.IVA_ID_SET_asduAd,	//# Адрес ASDU					(0x1, - - -0xfffe)	# 0х347
+            IvaIdUst.IVA_ID_SET_chL,   //# Размер адреса линии				(2,3)		# 0х348
+            IvaIdUst.IVA_ID_SET_asduL,	//# Размер адреса ASDU				(1,2)		# 0х349
+            IvaIdUst.IVA_ID_SET_cotL,	//# Размер причины передачи			(1,2)		# 0х34А
+			IvaIdUst.IVA_ID_SET_ioaL,	//# Размер адреса объекта			(2,	3)		# 0х34В
+            IvaIdUst.IVA_ID_SET_acceptTimeout,  //# Тайм-аут подтверждения			(50…2000)	# 0х34C
+            IvaIdUst.IVA_ID_SET_repeatTimeout //# Тайм-аут повторения				(50..2000)	# 0х34D
 				};
 
-            public static DalverelIdUst[] s_pSETTINGS_0x0360_0x0366 ={
-				DalverelIdUst.DALVEREL_ID_SET_DOlogic,	// # Формирование ДО  или	(0…65535)	# 0х360
-				DalverelIdUst.DALVEREL_ID_SET_DOttype,	// # Формирование ДО  сраб	(0…65535)	# 0х361
-				DalverelIdUst.DALVEREL_ID_SET_DOrtype,	// # Формирование ДО  возвр	(0…65535)	# 0х362
-				DalverelIdUst.DALVEREL_ID_SET_DOinv,	//# инверсия ДО			(0…65535)	# 0х363
-				DalverelIdUst.DALVEREL_ID_SET_DOttime,	//# время включения ДО		(0… 65,535)	# 0х364
-				DalverelIdUst.DALVEREL_ID_SET_DOrtime,	//# время выключения ДО		(0… 65,535)	# 0х365
-				DalverelIdUst.DALVEREL_ID_SET_DIl,	//# входная логика DI		(0…65535)	# 0х366
+            public static IvaIdUst[] s_pSETTINGS_0x0360_0x0366 ={
+				IvaIdUst.IVA_ID_SET_DOlogic,	// # Формирование ДО  или	(0…65535)	# 0х360
+				IvaIdUst.IVA_ID_SET_DOttype,	// # Формирование ДО  сраб	(0…65535)	# 0х361
+				IvaIdUst.IVA_ID_SET_DOrtype,	// # Формирование ДО  возвр	(0…65535)	# 0х362
+				IvaIdUst.IVA_ID_SET_DOinv,	//# инверсия ДО			(0…65535)	# 0х363
+				IvaIdUst.IVA_ID_SET_DOttime,	//# время включения ДО		(0… 65,535)	# 0х364
+				IvaIdUst.IVA_ID_SET_DOrtime,	//# время выключения ДО		(0… 65,535)	# 0х365
+				IvaIdUst.IVA_ID_SET_DIl,	//# входная логика DI		(0…65535)	# 0х366
 
 				}; //0x0366 
 
-            public static DalverelIdUst[] s_pSETTINGS_0x0370_0x037F ={
-			DalverelIdUst.DALVEREL_ID_SET_Imax,	//# Max I		(100 … 750 000)	# 0х370
-			DalverelIdUst.DALVEREL_ID_SET_3I0max,	//# Max 3I0		(100 … 750 000)	# 0х371
-			DalverelIdUst.DALVEREL_ID_SET_Imin,	//# Min I		(1 ... 40 000)	# 0х372
-			DalverelIdUst.DALVEREL_ID_SET_Iu,	//# Уставка выдачи I	(100 … 750 000)	# 0х373
-			DalverelIdUst.DALVEREL_ID_SET_Iuh,	//# Гистерезис выдачи I	(NNN | XXXXX )	# 0х374
-			DalverelIdUst.DALVEREL_ID_SET_Umax,	//# Max U		(100 … 750 000)	# 0х375
-			DalverelIdUst.DALVEREL_ID_SET_Umin,	//# Min U		(100 … 750 000)	# 0х376
-			DalverelIdUst.DALVEREL_ID_SET_Uu,	//# Уставка выдачи U	(100 … 750 000)	# 0х377
-			DalverelIdUst.DALVEREL_ID_SET_Uuh,	//# Гистерезис выдачи U	(NNN | XXXXX )	# 0х378
-			DalverelIdUst.DALVEREL_ID_SET_Ulmax,	//# Max Ul		(100 … 750 000)	# 0х379
-			DalverelIdUst.DALVEREL_ID_SET_3U0max,	//# Max 3U0		(100 … 750 000)	# 0х37A
-			DalverelIdUst.DALVEREL_ID_SET_Ulmin,	//# Min Ul		(100 … 750 000)	# 0х37B
-			DalverelIdUst.DALVEREL_ID_SET_Ulu,	//# Уставка выдачи Ul	(100 … 750 000)	# 0х37C
-			DalverelIdUst.DALVEREL_ID_SET_Uluh,	//# Гистерезис выдачи Ul	(NNN | XXXXX )	# 0х37D
-			DalverelIdUst.DALVEREL_ID_SET_SYS_Iconstmax, 	//# Max const I		(NNN | XXXXX )	# 0х37E
-			DalverelIdUst.DALVEREL_ID_SET_SYS_Uconstmax	//# Max const U		(NNN | XXXXX )	# 0х37F
+            public static IvaIdUst[] s_pSETTINGS_0x0370_0x037F ={
+			IvaIdUst.IVA_ID_SET_Imax,	//# Max I		(100 … 750 000)	# 0х370
+			IvaIdUst.IVA_ID_SET_3I0max,	//# Max 3I0		(100 … 750 000)	# 0х371
+			IvaIdUst.IVA_ID_SET_Imin,	//# Min I		(1 ... 40 000)	# 0х372
+			IvaIdUst.IVA_ID_SET_Iu,	//# Уставка выдачи I	(100 … 750 000)	# 0х373
+			IvaIdUst.IVA_ID_SET_Iuh,	//# Гистерезис выдачи I	(NNN | XXXXX )	# 0х374
+			IvaIdUst.IVA_ID_SET_Umax,	//# Max U		(100 … 750 000)	# 0х375
+			IvaIdUst.IVA_ID_SET_Umin,	//# Min U		(100 … 750 000)	# 0х376
+			IvaIdUst.IVA_ID_SET_Uu,	//# Уставка выдачи U	(100 … 750 000)	# 0х377
+			IvaIdUst.IVA_ID_SET_Uuh,	//# Гистерезис выдачи U	(NNN | XXXXX )	# 0х378
+			IvaIdUst.IVA_ID_SET_Ulmax,	//# Max Ul		(100 … 750 000)	# 0х379
+			IvaIdUst.IVA_ID_SET_3U0max,	//# Max 3U0		(100 … 750 000)	# 0х37A
+			IvaIdUst.IVA_ID_SET_Ulmin,	//# Min Ul		(100 … 750 000)	# 0х37B
+			IvaIdUst.IVA_ID_SET_Ulu,	//# Уставка выдачи Ul	(100 … 750 000)	# 0х37C
+			IvaIdUst.IVA_ID_SET_Uluh,	//# Гистерезис выдачи Ul	(NNN | XXXXX )	# 0х37D
+			IvaIdUst.IVA_ID_SET_SYS_Iconstmax, 	//# Max const I		(NNN | XXXXX )	# 0х37E
+			IvaIdUst.IVA_ID_SET_SYS_Uconstmax	//# Max const U		(NNN | XXXXX )	# 0х37F
 			}; //0x37F 
 
-            public static DalverelIdUst[] s_pSETTINGS_0x0390_0x039D ={
-			DalverelIdUst.DALVEREL_ID_SET_osc_Imax,	//# Max I	(100 … 750 000)	# 0х390
-			DalverelIdUst.DALVEREL_ID_SET_osc_3I0max,	//# Max 3I0	(100 … 750 000)	# 0х391
-			DalverelIdUst.DALVEREL_ID_SET_osc_Imin,	//# Min I	(1 ... 40 000)	# 0х392
-			DalverelIdUst.DALVEREL_ID_SET_osc_Iu,	//# Уставка выдачи I (100 … 750 000)	# 0х393
-			DalverelIdUst.DALVEREL_ID_SET_osc_Iuh,	//# Гистерезис выдачи I	(NNN | XXXXX )	# 0х394
-			DalverelIdUst.DALVEREL_ID_SET_osc_Umax,	//# Max U		(100 … 750 000)	# 0х395
-			DalverelIdUst.DALVEREL_ID_SET_osc_Umin,	// # Min U		(100 … 750 000)	# 0х396
-			DalverelIdUst.DALVEREL_ID_SET_osc_Uu,	// # Уставка выдачи U	(100 … 750 000)	# 0х397
-			DalverelIdUst.DALVEREL_ID_SET_osc_Uuh,	// # Гистерезис выдачи U (NNN | XXXXX )	# 0х398
-			DalverelIdUst.DALVEREL_ID_SET_osc_Ulmax,	//# Max Ul	(100 … 750 000)	# 0х399
-			DalverelIdUst.DALVEREL_ID_SET_osc_3U0max,	//# Max 3U0	(100 … 750 000)	# 0х39А
-			DalverelIdUst.DALVEREL_ID_SET_osc_Ulmin,	//# Min Ul	(100 … 750 000)	# 0х39В
-			DalverelIdUst.DALVEREL_ID_SET_osc_Ulu,	//# Уставка выдачи Ul	(100 … 750 000)	# 0х39С
-			DalverelIdUst.DALVEREL_ID_SET_osc_Uluh,	//# Гистерезис выдачи Ul	(NNN | XXXXX )	# 0х39D
+            public static IvaIdUst[] s_pSETTINGS_0x0390_0x039D ={
+			IvaIdUst.IVA_ID_SET_osc_Imax,	//# Max I	(100 … 750 000)	# 0х390
+			IvaIdUst.IVA_ID_SET_osc_3I0max,	//# Max 3I0	(100 … 750 000)	# 0х391
+			IvaIdUst.IVA_ID_SET_osc_Imin,	//# Min I	(1 ... 40 000)	# 0х392
+			IvaIdUst.IVA_ID_SET_osc_Iu,	//# Уставка выдачи I (100 … 750 000)	# 0х393
+			IvaIdUst.IVA_ID_SET_osc_Iuh,	//# Гистерезис выдачи I	(NNN | XXXXX )	# 0х394
+			IvaIdUst.IVA_ID_SET_osc_Umax,	//# Max U		(100 … 750 000)	# 0х395
+			IvaIdUst.IVA_ID_SET_osc_Umin,	// # Min U		(100 … 750 000)	# 0х396
+			IvaIdUst.IVA_ID_SET_osc_Uu,	// # Уставка выдачи U	(100 … 750 000)	# 0х397
+			IvaIdUst.IVA_ID_SET_osc_Uuh,	// # Гистерезис выдачи U (NNN | XXXXX )	# 0х398
+			IvaIdUst.IVA_ID_SET_osc_Ulmax,	//# Max Ul	(100 … 750 000)	# 0х399
+			IvaIdUst.IVA_ID_SET_osc_3U0max,	//# Max 3U0	(100 … 750 000)	# 0х39А
+			IvaIdUst.IVA_ID_SET_osc_Ulmin,	//# Min Ul	(100 … 750 000)	# 0х39В
+			IvaIdUst.IVA_ID_SET_osc_Ulu,	//# Уставка выдачи Ul	(100 … 750 000)	# 0х39С
+			IvaIdUst.IVA_ID_SET_osc_Uluh,	//# Гистерезис выдачи Ul	(NNN | XXXXX )	# 0х39D
 			}; //0x39D
 
 
-            public static DalverelIdUst[] s_pSETTINGS_0x03A0_0x03A3 ={
-			DalverelIdUst.DALVEREL_ID_SET_address,			// # Адрес протокола ИЭК 103		(БТА-ТЭ)	# 0х3A0
-			DalverelIdUst.DALVEREL_ID_SET_speed, 		// # Скорость передачи данных		(БТА-ТЭ)	# 0х3A1
-			DalverelIdUst.DALVEREL_ID_SET_parity,			// # Тип проверки данных		(БТА-ТЭ)	# 0х3A2
-			DalverelIdUst.DALVEREL_ID_SET_stopbits			// # Количество стоп битов		(БТА-ТЭ)	# 0х3A3
+            public static IvaIdUst[] s_pSETTINGS_0x03A0_0x03A3 ={
+			IvaIdUst.IVA_ID_SET_address,			// # Адрес протокола ИЭК 103		(БТА-ТЭ)	# 0х3A0
+			IvaIdUst.IVA_ID_SET_speed, 		// # Скорость передачи данных		(БТА-ТЭ)	# 0х3A1
+			IvaIdUst.IVA_ID_SET_parity,			// # Тип проверки данных		(БТА-ТЭ)	# 0х3A2
+			IvaIdUst.IVA_ID_SET_stopbits			// # Количество стоп битов		(БТА-ТЭ)	# 0х3A3
 			};//0х3A3
-            public static DalverelIdUst[] s_pSETTINGS_0x03B0_0x03BA ={
-			DalverelIdUst.DALVEREL_ID_SET_SYS_size,	// # типоразмер			(0 – малый, 1 – средний, 2 – большой)	# 0х3B0
-			DalverelIdUst.DALVEREL_ID_SET_SYS_power,	//# питание			(0 – переменный 220, 1 – переменный 48, 2 – постоянный 220, 3 – постоянный 48)# 0х3B1
-			DalverelIdUst.DALVEREL_ID_SET_SYS_dinCount,	//# число входов		(0…7)замер входы		# 0х3B2
-			DalverelIdUst.DALVEREL_ID_SET_SYS_doutCount,	//# число выходов		(0…11) 		# 0х3B3
-			DalverelIdUst.DALVEREL_ID_SET_SYS_analogCount,	//# число каналов токов и напряжений	(0…12)		# 0х3B4
-			DalverelIdUst.DALVEREL_ID_SET_SYS_special,	//# модификация с выходом ТУ	(0 – нет ТУ, 1 - есть ТУ)		# 0х3B5
-			DalverelIdUst.DALVEREL_ID_SET_SYS_Tcomp,	//# компенсация температуры	(0 – нет, 1 - есть)		# 0х3B6
-			DalverelIdUst.DALVEREL_ID_SET_SYS_sec_sign,	//# показ до/после обмотки	(0 – до, 1 – после)		# 0х3B7
-			DalverelIdUst.DALVEREL_ID_SET_SYS_ADCcomp,	//# тип фильтра	(0 – слабый, 1 – сильный)		# 0х3B8
-			DalverelIdUst.DALVEREL_ID_SET_SYS_Icount,	//# число аналоговых каналов для вторичных токов и 		# 0х3B9
-			DalverelIdUst.DALVEREL_ID_SET_SYS_Ucount	//# число аналоговых каналов для вторичных напряжений		# 0х3BA
+            public static IvaIdUst[] s_pSETTINGS_0x03B0_0x03BA ={
+			IvaIdUst.IVA_ID_SET_SYS_size,	// # типоразмер			(0 – малый, 1 – средний, 2 – большой)	# 0х3B0
+			IvaIdUst.IVA_ID_SET_SYS_power,	//# питание			(0 – переменный 220, 1 – переменный 48, 2 – постоянный 220, 3 – постоянный 48)# 0х3B1
+			IvaIdUst.IVA_ID_SET_SYS_dinCount,	//# число входов		(0…7)замер входы		# 0х3B2
+			IvaIdUst.IVA_ID_SET_SYS_doutCount,	//# число выходов		(0…11) 		# 0х3B3
+			IvaIdUst.IVA_ID_SET_SYS_analogCount,	//# число каналов токов и напряжений	(0…12)		# 0х3B4
+			IvaIdUst.IVA_ID_SET_SYS_special,	//# модификация с выходом ТУ	(0 – нет ТУ, 1 - есть ТУ)		# 0х3B5
+			IvaIdUst.IVA_ID_SET_SYS_Tcomp,	//# компенсация температуры	(0 – нет, 1 - есть)		# 0х3B6
+			IvaIdUst.IVA_ID_SET_SYS_sec_sign,	//# показ до/после обмотки	(0 – до, 1 – после)		# 0х3B7
+			IvaIdUst.IVA_ID_SET_SYS_ADCcomp,	//# тип фильтра	(0 – слабый, 1 – сильный)		# 0х3B8
+			IvaIdUst.IVA_ID_SET_SYS_Icount,	//# число аналоговых каналов для вторичных токов и 		# 0х3B9
+			IvaIdUst.IVA_ID_SET_SYS_Ucount	//# число аналоговых каналов для вторичных напряжений		# 0х3BA
 			}; //0x3BA
 
-            public static DalverelIdUst[] s_pSETTINGS_0x03D0_0x03D4 ={
-			DalverelIdUst.DALVEREL_ID_SET_btname0,   //# Название устройства *1		(Hых… Hых)	# 0х3D0
-			DalverelIdUst.DALVEREL_ID_SET_btname1,   //# Название устройства *2		(Hых… Hых)	# 0х3D1
-			DalverelIdUst.DALVEREL_ID_SET_btname2    //# Название устройства *3		(Hых… Hых)	# 0х3D2
+            public static IvaIdUst[] s_pSETTINGS_0x03D0_0x03D4 ={
+			IvaIdUst.IVA_ID_SET_btname0,   //# Название устройства *1		(Hых… Hых)	# 0х3D0
+			IvaIdUst.IVA_ID_SET_btname1,   //# Название устройства *2		(Hых… Hых)	# 0х3D1
+			IvaIdUst.IVA_ID_SET_btname2    //# Название устройства *3		(Hых… Hых)	# 0х3D2
             }; //0x3D2
 
 
@@ -943,7 +942,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             private static Settings[] AddrToUst;
 
             static Ust() {
-                // The slots are indexed by DalverelIdUst values, not by address order. Indices
+                // The slots are indexed by IvaIdUst values, not by address order. Indices
                 // that are not assigned, such as 100 and 126..146, stay null.
                 AddrToUst = new Settings[147];
                 // The arguments are the Modbus address, then the minimum and maximum, then two
@@ -1090,7 +1089,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
                     return _model;
                 }
             }
-            public Settings GetSetting(DalverelIdUst dalverelId) {
+            public Settings GetSetting(IvaIdUst dalverelId) {
 
                 // An index that was never assigned returns null. An index of 147 or more throws
                 // IndexOutOfRangeException.
@@ -1102,7 +1101,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
 
             public Settings[] GetSettings() { return AddrToUst; }
 
-            public ushort GetAddrSetting(DalverelIdUst dalverelId) {
+            public ushort GetAddrSetting(IvaIdUst dalverelId) {
                 // Address 0 means "not mapped" to callers, so a real setting at address 0 could
                 // not be told apart from a missing one.
                 if(AddrToUst[(int)dalverelId] != null)

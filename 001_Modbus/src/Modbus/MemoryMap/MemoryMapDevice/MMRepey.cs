@@ -1,5 +1,3 @@
-using Modbus.Device;
-using Modbus.Device.Rtu.DataTypes;
 using ModbusLib.ModbusClient.MemoryMapDevice;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using ModbusLib.ModbusClient.MemoryMapDevice.RepeyData;
@@ -337,7 +335,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override object GetUstObj(int idUst)
         {
             uint dres = 0;
-            ModbusLib.ModbusClient.MemoryMapDevice.Param.Settings setting = RepeyUst.Instance.GetSetting(idUst);
+            Settings setting = RepeyUst.Instance.GetSetting(idUst);
             // An unknown id returns 0, while a failed read returns null.
             if (setting == null) return 0;
 
@@ -2765,7 +2763,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             // Тип журнала
             JournalListInformation dres = journalList;
-            int journalType = dres.JournalType;
+            int journalType = (int)dres.JournalType;
 
             //Последняя запись в журнале
             JournalInformation journalInformation = GetJournalInformation(1);

@@ -1,5 +1,6 @@
 using Modbus.Utility;
 using System;
+using Convert = Modbus.Utility.Convert;
 
 namespace Modbus.MemoryMap.MemoryMapDevice
 {

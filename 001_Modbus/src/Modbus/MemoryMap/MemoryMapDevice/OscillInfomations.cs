@@ -1,5 +1,6 @@
 using Modbus.Utility;
 using System;
+using Convert = Modbus.Utility.Convert;
 using System.Collections.Generic;
 
 namespace Modbus.MemoryMap.MemoryMapDevice

@@ -1,5 +1,3 @@
-using Modbus.ModbusClient.Datatype;
-using Modbus.ModbusClient.MemoryMapDevice.Param;
 using Modbus.MemoryMap;
 using NLog;
 using Modbus.Utility;

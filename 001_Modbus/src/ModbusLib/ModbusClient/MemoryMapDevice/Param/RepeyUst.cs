@@ -428,6 +428,16 @@ namespace ModbusLib.ModbusClient.MemoryMapDevice.Param
             return AddrToUst[ivaId];
         }
 
+        public ushort GetAddrSetting(IvaIdUst ivaId)
+        {
+            return GetAddrSetting((int)ivaId);
+        }
+
+        public Settings GetSetting(IvaIdUst ivaId)
+        {
+            return GetSetting((int)ivaId);
+        }
+
         /// <summary>
         /// Returns the shared table itself, not a copy. Writing into it changes the catalogue for
         /// every user, and callers must expect null slots.

@@ -1,0 +1,69 @@
+using System;
+using Modbus.MemoryMap;
+using Xunit;
+using Client = Modbus.ModbusClient.ModbusClient;
+using DeviceId = Modbus.ModbusClient.DeviceId;
+
+namespace ModbusLib.Tests
+{
+    /// <summary>
+    /// What the main window and the main page ask of the connected device.
+    /// </summary>
+    public class ShellTests : IClassFixture<DeviceLink>
+    {
+        private readonly DeviceLink link;
+        private readonly Client client = new Client();
+
+        public ShellTests(DeviceLink link)
+        {
+            this.link = link;
+            link.Device.Address = DeviceLink.Addr;
+            link.Device.Registers[0x100] = 0xA000;
+        }
+
+        private T WithDevice<T>(Func<MMBaseDevice, T> job)
+        {
+            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
+            try
+            {
+                return job(client.GetMemMap(DeviceId.BROADCAST));
+            }
+            finally
+            {
+                client.GetMemMap().modbusTransport.ResetSerial();
+            }
+        }
+
+        [Fact]
+        public void SynchTime_WritesTheClockRegisters()
+        {
+            var zone = TimeZoneInfo.CreateCustomTimeZone("UTC+3", TimeSpan.FromHours(3), "UTC+3", "UTC+3");
+            Assert.True(WithDevice(map => map.SynchTime(new DateTime(2026, 12, 13, 9, 8, 7, 6), zone)));
+            ushort[] expected = { 6, 7, 8, 9, 1, 13, 12, 2026, 180 }; // 13.12.2026 is a Sunday
+            Assert.Equal(expected, link.Device.Registers[264..273]);
+        }
+
+        [Fact]
+        public void PendingSettings_AreAppliedOnLeavingTheDevicePage()
+        {
+            link.Device.Registers[0x07F4] = 0;
+            link.Device.Registers[1] = 0;
+            Assert.True(WithDevice(map =>
+            {
+                bool applied = map.ApplyUst();
+                map.ApplyUstsWithoutResponse();
+                return applied;
+            }));
+            Assert.Equal(1, link.Device.Registers[0x07F4]);
+            Assert.Equal(0x1111, link.Device.Registers[1]);
+        }
+
+        [Fact]
+        public void AccessCode_IsWritten_AndTheLevelReadBack()
+        {
+            link.Device.Registers[512] = 0x0003;
+            Assert.Equal((byte)3, WithDevice(map => map.SetAccess(0x80F7) ? map.GetAccess() : null));
+            Assert.Equal(0x80F7, link.Device.Registers[513]);
+        }
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Modbus.MemoryMap;
 using Xunit;
 using Client = Modbus.ModbusClient.ModbusClient;
@@ -55,6 +56,9 @@ namespace ModbusLib.Tests
                 return applied;
             }));
             Assert.Equal(1, link.Device.Registers[0x07F4]);
+            // the command goes out without waiting for the reply
+            for (int i = 0; i < 50 && link.Device.Registers[1] != 0x1111; i++)
+                Thread.Sleep(20);
             Assert.Equal(0x1111, link.Device.Registers[1]);
         }
 

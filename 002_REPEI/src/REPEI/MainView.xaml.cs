@@ -125,7 +125,10 @@ namespace REPEI
 
         public void StartMaintPage()
         {
-
+            // Возврат со страницы устройства: снова следим за портами и ищем устройства,
+            // остановленные в ConnectDevice.
+            _watcher.Start();
+            StartFindDevice();
         }
         
         /// <summary>
@@ -297,7 +300,7 @@ namespace REPEI
                                 (System.Windows.Application.Current.MainWindow as MainWindow).SetBackgroundColor((Brush)System.Windows.Application.Current.Resources["BackgroundColor1"]);
 
                                 var nameDevNiz = (string)Application.Current.Resources["m_nameDevNiz"];
-                                mainPageModelView.addDevicesData(nameDevNiz, dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum, dev.StopBit, dev.Parity, false, dev.Status);
+                                mainPageModelView.addDevicesData(nameDevNiz, (int)dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum, dev.StopBit, dev.Parity, false, dev.Status);
                             }));
                         }
                     }
@@ -360,15 +363,13 @@ namespace REPEI
             {
                 RegistryKey registry = Registry.CurrentUser;
 
-                // A missing subkey makes OpenSubKey return null and the chained call throw,
-                // sending control to the catch, which writes the current control values as
-                // defaults.
+                // A missing subkey gives a null key, and the defaults below apply.
                 RegistryKey key = registry.OpenSubKey("Software")
-                                             .OpenSubKey(ManufacturerName)
-                                             .OpenSubKey(ProductName);
+                                             ?.OpenSubKey(ManufacturerName)
+                                             ?.OpenSubKey(ProductName);
                 // This path is read directly under HKCU, not under Software.
                 RegistryKey keyForKiwi = registry.OpenSubKey(ManufacturerNameForKiwi)
-                                             .OpenSubKey(ProductNameForKiwi);
+                                             ?.OpenSubKey(ProductNameForKiwi);
 
 
                 object baudRateIndex = key?.GetValue(BaudRateKeyName);
@@ -580,6 +581,14 @@ namespace REPEI
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Кнопка "Код доступа": запрос кода доступа к устройству
+        /// </summary>
+        private void Authorization_Click(object sender, RoutedEventArgs e)
+        {
+            checkedPass();
         }
 
 

@@ -175,7 +175,6 @@ namespace REPEI
                 Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ApplyUst();
                 Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ApplyUstsWithoutResponse();
             }
-            Close();
         }
 
         private void pFrame_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)

@@ -7,9 +7,7 @@ using System.Timers;
 using System.Windows.Media.Animation;
 
 using REPEI.ModelView;
-using REPEI.ReferenceAdjust;
 using REPEI.Controls;
-using REPEI.View;
 
 namespace REPEI
 {

@@ -12,6 +12,9 @@ namespace REPEI.Controls
         /// </summary>
         static int resultMain; // Переменная, определяющая нажатые клавиши
 
+        /// <summary>Код нажатой кнопки для MessageWindow, который задает его до показа окна как код для ✕, Enter и Escape</summary>
+        internal static int Result { get => resultMain; set => resultMain = value; }
+
         /// <summary>Конструктор класса</summary>
         /// <param name="message">Сообщение, выводимое пользователю</param>
         /// <param name="Header">Заголовок окна</param>

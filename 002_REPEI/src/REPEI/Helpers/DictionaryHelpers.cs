@@ -1,10 +1,8 @@
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
+using ModbusLib.ModbusClient.MemoryMapDevice.Param.Journal;
 using Modbus.MemoryMap.MemoryMapDevice;
 using REPEI.Model;
 using REPEI.ModelView.Calibration;
-using REPEI.ModelView.Configure;
-using REPEI.ModelView.Configure.AutomaticDeviceFunctions;
-using REPEI.ModelView.Configure.Signalization;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -86,7 +84,7 @@ namespace REPEI.Helpers
         /// </summary>
         /// <param name="idx">Номер дискретного сигнала</param>
         /// <returns>Имя сигнала</returns>
-        public static string IdxToNameJS(int idx)
+        public static string IdxToNameJS(this int idx)
         {
             return Application.Current.Resources[IdxToKeyJS(idx)] as string;
         }

@@ -27,6 +27,11 @@ namespace REPEI.ModelView
         /// Вьюшка
         /// </summary>
         public UserControl userControl { set; get; }
+
+        /// <summary>
+        /// Показывать все сигналы (отладочный режим, HKCU\MT\KIWI\debug)
+        /// </summary>
+        public bool IsViewAllSings => Global.IsDebugFlag;
         
 
 
@@ -161,7 +166,7 @@ namespace REPEI.ModelView
                     {
                         SerialPort sp = ((SerialTransport)Global.modbusClient.GetMemMap().modbusTransport.SerialPortActive).serialPort;
                         if (sp != null)
-                            Global.modbusClient.SetHandlePort(sp.PortName, (int)Global.modbusClient.GetMemMap().modbusTransport.AddrMb, sp.BaudRate, 0, (int)(sp.StopBits), (int)(sp.Parity));
+                            Global.modbusClient.SetHandlePort(sp.PortName, (int)Global.modbusClient.GetMemMap().modbusTransport.AddrMb, sp.BaudRate, (int)(sp.StopBits), (int)(sp.Parity));
                     }
                 }
             }

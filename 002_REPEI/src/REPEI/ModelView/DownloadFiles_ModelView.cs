@@ -6,7 +6,6 @@ using ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param.Journal;
 using REPEI.Dictionary;
 using REPEI.Helpers;
-using REPEI.Localization.Localization;
 using REPEI.Model;
 using System;
 using System.Collections.Generic;
@@ -510,7 +509,7 @@ namespace REPEI.ModelView
         private bool DownloadFileConfiguration(ref BackgroundWorker worker, string FileName,
             int offsetPercent = 0, int range = 100)
         {
-            Modbus.MemoryMap.MemoryMapDevice.FileInfomations inf = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).OpenFileInf(2, NameFileConfig);
+            Modbus.MemoryMap.MemoryMapDevice.FileInfomations inf = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).OpenFileInf(2, NameFileConfig);
             // There is no null check on inf, so a failed open throws here.
             int fileSize = (int)inf.sizeFile;
             byte[] dataFile = new byte[fileSize];
@@ -541,7 +540,7 @@ namespace REPEI.ModelView
                 Array.Copy(arrdata, 5, dataFile, index_start, (int)count);
                 index_start += (int)count;
             }
-            Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).CloseFilePack(inf.id);
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).CloseFilePack(inf.id);
 
             try
             {

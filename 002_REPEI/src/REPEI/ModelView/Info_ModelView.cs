@@ -1,14 +1,9 @@
-using Iris.Desktop;
-using Marvin;
 using Modbus.MemoryMap;
 using Modbus.ModbusClient;
 using NLog;
 using REPEI.Dictionary;
-using REPEI.Events;
 using REPEI.Helpers;
-using REPEI.Helpers.Localization;
 using REPEI.Model;
-using RepeyDesktop;
 using System;
 using System.Management;
 using System.Threading;
@@ -73,25 +68,25 @@ namespace REPEI.ModelView
 
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
-            if (Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).modbusTransport.SerialIsOpen())
+            if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).modbusTransport.SerialIsOpen())
             {
                 InfoBasa = new Info_Model
                 {
                     NameDevice = (string)System.Windows.Application.Current.Resources["m_strRepey_B220_12"],
                 };
 
-                DateTime date = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).GetDateTimeProductionDevice();
+                DateTime date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetDateTimeProductionDevice();
                 InfoBasa.DateProduction = date.ToString("dd.MM.yyyy");
-                InfoBasa.VersionPO = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).GetVersionPOShort();
+                InfoBasa.VersionPO = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetVersionPOShort();
                 // Despite its name, this stores true when no update is needed.
                 InfoBasa.IsActualVersion = IsOldVershion();
                 InfoBasa.SerialNum = Global.DeviceData?.SerialNum.ToString();
-                InfoBasa.CountSensors = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).GetCountSensors() ?? 0;
+                InfoBasa.CountSensors = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetCountSensors() ?? 0;
                 // The warranty date is the production date plus 10 years: a device made 15.03.2020
                 // gets 15.03.2030.
                 InfoBasa.Assurance = date.AddYears(10).ToString("dd.MM.yyyy");
 
-                bool[] ls = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).GetDOS();
+                bool[] ls = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetDOS();
                 // IsOk is only ever set to true here, never back to false, so it stays true once
                 // both bits 320 and 321 have been clear. A null or shorter array throws.
                 if (!ls[320] && !ls[321]) IsOk = true;
@@ -121,10 +116,10 @@ namespace REPEI.ModelView
 
         public bool IsOldVershion()
         {
-            string ss = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).GetVersionPO().ToUpper();
+            string ss = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetVersionPO().ToUpper();
             Files[0].CurrentVershion = ss;
             Files[1].CurrentVershion = ss;
-            Files[2].CurrentVershion = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.ANewDevice).GetVersionBLE();
+            Files[2].CurrentVershion = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetVersionBLE();
             // Throws if the Firmware folder next to the working directory is missing. When several
             // files match one prefix, the last one listed wins.
             foreach (var item in System.IO.Directory.GetFiles(Environment.CurrentDirectory + "\\Firmware"))

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using REPEI.Model;
-using REPEI.View;
 using System.Threading;
 
 namespace REPEI.ModelView

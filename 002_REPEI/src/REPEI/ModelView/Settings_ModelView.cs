@@ -1,4 +1,3 @@
-using IRIS.Controls;
 using Modbus.MemoryMap;
 using Modbus.ModbusClient;
 using Modbus.Utility;
@@ -20,10 +19,8 @@ using RepeyIdUst = Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst;
 
 namespace REPEI.ModelView
 {
-    class Settings_ModelView : BaseModelView
+    partial class Settings_ModelView : BaseModelView
     {
-        public static bool IsNeedSaveSettings = false;
-
         public ObservableCollection<Setting_Model> Settings1 { get; set; } = new ObservableCollection<Setting_Model>();
         public ObservableCollection<Setting_Model> Settings2 { get; set; } = new ObservableCollection<Setting_Model>();
         public ObservableCollection<Setting_Model> Settings3 { get; set; } = new ObservableCollection<Setting_Model>();

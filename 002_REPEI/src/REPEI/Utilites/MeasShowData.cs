@@ -53,8 +53,6 @@ namespace REPEI.Utilites
         public float val;
         /// <summary> Десятичные разряды в значении </summary>
         public uint dp;
-        /// <summary> Размерность измерения </summary>
-        public Dimension k;
         /// <summary>Флаг переполнения АЦП</summary>
         public bool isAdcHi;
         /// <summary>Флаг "Не вычисляется" </summary>

@@ -1,7 +1,5 @@
 using Modbus.ModbusClient;
-using Modbus.MemoryMap.MemoryMapDevice.Param;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
-using Model;
 using REPEI.Helpers;
 using System.Collections.Generic;
 using System.Linq;
@@ -143,7 +141,7 @@ namespace REPEI.ModelView.Calibration
 
             try
             {
-                JournalInformation jorInf = Global.modbusClient.GetMemMap().GetJournalInformation((byte)MemoryMapJournalSignalSpace.JournalSystem);
+                JournalInformation jorInf = Global.modbusClient.GetMemMap().GetJournalInformation((byte)TypeJournal.TJ_SystemJournal);
 
                 ulong idLastRec = 0;
                 int created = 0;
@@ -263,7 +261,7 @@ namespace REPEI.ModelView.Calibration
             // Example: 0 held and 35 on the device reads indexes 0–19. 30 held reads 5. If the
             // held count is at least the device count, nothing is read.
             int lastIndex = JournalList.Count();
-            JournalInformation jorInf = Global.modbusClient.GetMemMap().GetJournalInformation((byte)MemoryMapJournalSignalSpace.JournalSystem);
+            JournalInformation jorInf = Global.modbusClient.GetMemMap().GetJournalInformation((byte)TypeJournal.TJ_SystemJournal);
 
             if (jorInf == null)
             {
@@ -336,7 +334,7 @@ namespace REPEI.ModelView.Calibration
                 if (newCount || newArrDiag)
                 {
                     DiagnosticSignals.Clear();
-                    object numBlockObj = Global.modbusClient.GetMemMap().GetUstObj((long)MemoryMapSystemSettingsSpace.NetworkBlockNumber);
+                    object numBlockObj = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
 
                     if (numBlockObj == null)
                     {

@@ -1,6 +1,5 @@
 using Modbus.MemoryMap;
 using REPEI.Model;
-using REPEI.Protocols;
 using ModbusLib;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param.Journal;
 using System;
@@ -10,7 +9,6 @@ using System.Windows;
 using System.Collections.ObjectModel;
 using Modbus.MemoryMap.MemoryMapDevice;
 using System.Threading;
-using static Modbus.MemoryMap.MemoryMapDevice.OscillogramControl;
 using static Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization;
 using REPEI.Helpers;
 using System.ComponentModel;
@@ -153,7 +151,7 @@ namespace REPEI.ModelView.Lists
         internal void LoadData(bool isFirstAdd=false)
         {
             int countLoaded = JournalList.Count();
-            JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetJournalInformation((byte)EnumEventJournalType.EventJournalSignalization);
+            JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetJournalInformation((byte)TypeJournal.TJ_Signalization);
             countLastEvents = journalInformation.RecordCount;
 
             ushort countActualEvents = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetCountActualEventsJSignalization();
@@ -289,7 +287,7 @@ namespace REPEI.ModelView.Lists
 
             try
             {
-                JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetJournalInformation((byte)EnumEventJournalType.EventJournalSignalization);
+                JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetJournalInformation((byte)TypeJournal.TJ_Signalization);
 
                 ushort countActualEvents = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetCountActualEventsJSignalization();
 

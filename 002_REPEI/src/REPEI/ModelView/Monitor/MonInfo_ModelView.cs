@@ -1,5 +1,4 @@
 using REPEI.Model;
-using REPEI.Repository;
 using System;
 using System.Windows;
 using System.Windows.Media;

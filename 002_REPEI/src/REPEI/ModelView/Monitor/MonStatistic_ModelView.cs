@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using REPEI.Model;
-using REPEI.Repository;
 
 namespace REPEI.ModelView.Monitor
 {

@@ -1,9 +1,5 @@
 using Modbus.MemoryMap;
-using ModbusLib.Units;
-using Repey_ViewModel.Settings;
 using REPEI.Model;
-using REPEI_View;
-using REPEI_View.windows;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

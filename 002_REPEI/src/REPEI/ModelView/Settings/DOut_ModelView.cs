@@ -1,12 +1,6 @@
 using Modbus.MemoryMap;
 using ModbusLib;
-using ModbusLib.Units;
-using OxyPlot.Wpf;
-using Repey_ViewModel.Settings;
 using REPEI.Model;
-using REPEI_View;
-using REPEI_View.windows;
-using REPEI.Command_;
 using NLog;
 using System;
 using System.Collections.ObjectModel;

@@ -1,11 +1,6 @@
 using Modbus.MemoryMap;
 using ModbusLib;
-using ModbusLib.Units;
-using OxyPlot.Wpf;
-using Repey_ViewModel.Settings;
 using REPEI.Model;
-using REPEI_View;
-using REPEI_View.windows;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Data;
-using static Modbus.MemoryMap.MemoryMap;
 
 namespace REPEI.ModelView.Settings
 {

@@ -6,7 +6,6 @@ using REPEI.Model;
 using System;
 using System.Text;
 using System.Windows;
-using static IRIS.Log.Records;
 using Convert = Modbus.Utility.Convert;
 
 namespace REPEI.ModelView.Settings

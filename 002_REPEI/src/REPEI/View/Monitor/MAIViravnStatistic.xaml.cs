@@ -1,7 +1,4 @@
-using IRIS.Controls;
-using IvaKiwi.ExceptionExtentions;
 using REPEI.Helpers;
-using REPEI.LoggerIVA;
 using REPEI.ModelView.Monitor;
 using REPEI.View.Settings;
 using System.Threading;
@@ -9,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LogEntryType = REPEI.LoggerIVA.LogEntryType;
 
 namespace REPEI.View.Monitor
 {

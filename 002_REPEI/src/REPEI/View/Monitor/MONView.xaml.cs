@@ -1,5 +1,3 @@
-using IRIS.Controls;
-using IvaKiwi.ExceptionExtentions;
 using REPEI.ModelView.Monitor;
 using REPEI.View.Settings;
 using System.Threading;

@@ -1,13 +1,9 @@
 using IRIS.Controls;
-using IvaKiwi;
-using IvaKiwi.ExceptionExtentions;
-using IvaKiwi.IvaVerifficationRel;
 using Microsoft.Win32;
 using Modbus.ModbusClient;
 using Modbus.Utility;
 using REPEI.Controls;
 using REPEI.Helpers;
-using REPEI.LoggerIVA;
 using REPEI.ModelView.Oscillograph;
 using REPEI.Model;
 using System;
@@ -18,7 +14,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using LogEntryType = REPEI.LoggerIVA.LogEntryType;
 using System.Diagnostics;
 using System.IO;
 using Modbus;
@@ -186,7 +181,6 @@ namespace REPEI.View.Oscillograph
                 }
                 else
                 {
-                    IvaOscill tmp = new IvaOscill();
 
                     int count = (int)file.sizeFile;
                     byte[] dataOsc = new byte[count];

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using REPEI.ViewModel;
-using REPEI.Core;
 
 namespace REPEI.View.Settings
 {

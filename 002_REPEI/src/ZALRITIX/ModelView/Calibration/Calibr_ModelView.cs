@@ -1,6 +1,6 @@
 using Modbus;
 using Modbus.MemoryMap;
-using ZALRITIX.Model;
+using REPEI.Model;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 
-namespace ZALRITIX.ModelView.Calibration
+namespace REPEI.ModelView.Calibration
 {
     internal class Calibr_ModelView : BaseModelView
     {
@@ -114,23 +114,23 @@ namespace ZALRITIX.ModelView.Calibration
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
             IsStartReadDataSens = false;
-            if (Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).modbusTransport.SerialIsOpen() == true)
+            if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).modbusTransport.SerialIsOpen() == true)
             {
-                Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).SetTypeValueFCiC(false);
-                var isFCiC = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetIsFCiC();
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetTypeValueFCiC(false);
+                var isFCiC = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetIsFCiC();
                 if (isFCiC == null)
                 {
                     return false;
                 }
                 IsFKiK = isFCiC.Value;
 
-                var sensIds = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetIsUseSensorsIdx(); ;
+                var sensIds = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetIsUseSensorsIdx(); ;
                 if (sensIds == null)
                 {
                     return false;
                 }
 
-                var cntSensVal = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetSerialSensor(22, 0);
+                var cntSensVal = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSerialSensor(22, 0);
                 if (sensIds == null)
                 {
                     return false;
@@ -144,7 +144,7 @@ namespace ZALRITIX.ModelView.Calibration
                 {
                     if (sensIds[i])
                     {
-                        var numSens = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetNameSensor(i);
+                        var numSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetNameSensor(i);
                         // Strips the listed characters from both ends, then leading zeros. For
                         // example, "MTRB-0012" becomes "0012", then "12". A name of all zeros ends
                         // up as "".
@@ -179,7 +179,7 @@ namespace ZALRITIX.ModelView.Calibration
             {
                 return false;
             }
-            var date = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaDateCalibr();
+            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaDateCalibr();
             // A year below 2000 is treated as no calibration date and shown blank.
             if(date.Year < 2000)
             {
@@ -196,14 +196,14 @@ namespace ZALRITIX.ModelView.Calibration
             bool bIsUpdateSit = IsNeedUpdateSettingsBasa;
             for (int i = 0; i < CalibrBasa_Model.CalibrSensors.Count; i++)
             {
-                var dataSens = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
+                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
                 CalibrBasa_Model.CalibrSensors[i].Amax = dataSens.AdcMaxVal;
                 CalibrBasa_Model.CalibrSensors[i].Amin = dataSens.AdcMinVal;
                 // Shows a dash instead of the value when Helpers.IsNumber rejects it.
                 CalibrBasa_Model.CalibrSensors[i].Measure = Helpers.Helpers.IsNumber(dataSens.constVal) ? dataSens.constVal.ToString() : "——";
                 if(bIsUpdateSit)
                 {
-                    var settings = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
+                    var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
                     for (int j = 0; j < settings.intervalSettings.Length; j++)
                     {
                         CalibrBasa_Model.CalibrSensors[i].Garmonic_Models[j].KoefB = settings.intervalSettings[j].offset;
@@ -219,7 +219,7 @@ namespace ZALRITIX.ModelView.Calibration
             {
                 // Signal level is refreshed for every listed sensor. A null reply leaves the
                 // previous level in place.
-                var infSens = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetInformationSetnsor(CalibrSensors[i].NumSensor-1);
+                var infSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetInformationSetnsor(CalibrSensors[i].NumSensor-1);
                 if (infSens == null)
                 {
                     continue;
@@ -249,7 +249,7 @@ namespace ZALRITIX.ModelView.Calibration
             {
                 return true;
             }
-            var date1 = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(curSens);
+            var date1 = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(curSens);
             if (date1.Year < 2000)
             {
                 CalibrSensors[idxCurSens].DateTimeCalibr = "";
@@ -261,7 +261,7 @@ namespace ZALRITIX.ModelView.Calibration
             
             for (int i = 0; i < CalibrSensors[idxCurSens].CalibrSensors.Count; i++)
             {
-                var dataSens = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelData(curSens, i);
+                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelData(curSens, i);
                 CalibrSensors[idxCurSens].CalibrSensors[i].Amax = dataSens.AdcMaxVal;
                 CalibrSensors[idxCurSens].CalibrSensors[i].Amin = dataSens.AdcMinVal;
                 CalibrSensors[idxCurSens].CalibrSensors[i].Measure = dataSens.constVal.ToString();
@@ -310,12 +310,12 @@ namespace ZALRITIX.ModelView.Calibration
         public override void UpdateCurrentModel(CancellationToken cancellationToken)
         {
             base.UpdateCurrentModel(cancellationToken);
-            Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).ResetModeFCiC();
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).ResetModeFCiC();
         }
 
         public void ReadCalibBasa()
         {
-            var date = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaDateCalibr();
+            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaDateCalibr();
             if (date.Year < 2000)
             {
                 CalibrBasa_Model.DateTimeCalibr = "";
@@ -327,8 +327,8 @@ namespace ZALRITIX.ModelView.Calibration
             
             for (int i = 0; i < CalibrBasa_Model.CalibrSensors.Count; i++)
             {
-                var dataSens = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
-                var settings = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
+                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
+                var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
                 CalibrBasa_Model.CalibrSensors[i].Amax = dataSens.AdcMaxVal;
                 CalibrBasa_Model.CalibrSensors[i].Amin = dataSens.AdcMinVal;
                 CalibrBasa_Model.CalibrSensors[i].Measure = dataSens.constVal.ToString();
@@ -359,7 +359,7 @@ namespace ZALRITIX.ModelView.Calibration
                     return;
                 }
                 var numSens = CalibrSensors[i].NumSensor - 1;
-                Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)numSens);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)numSens);
                 bool? res = SetCommand(0);
                 if (res == false)
                 {
@@ -369,7 +369,7 @@ namespace ZALRITIX.ModelView.Calibration
                 {
                     return;
                 }
-                var date = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(numSens);
+                var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(numSens);
                 if (date.Year < 2000)
                 {
                     CalibrSensors[i].DateTimeCalibr = "";
@@ -385,7 +385,7 @@ namespace ZALRITIX.ModelView.Calibration
                     {
                         return;
                     }
-                    var settings = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(numSens, j);
+                    var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(numSens, j);
                     for (int k = 0; k < settings.intervalSettings.Length; k++)
                     {
                         CalibrSensors[i].CalibrSensors[j].Garmonic_Models[k].KoefB = settings.intervalSettings[k].offset;
@@ -406,13 +406,13 @@ namespace ZALRITIX.ModelView.Calibration
             var idxCurSens = CurrentIdxSensor;
             // The index comes from the list entry. It equals curSens when the CurrentSensor setter
             // found a match.
-            Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)(CalibrSensors[idxCurSens].NumSensor - 1));
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)(CalibrSensors[idxCurSens].NumSensor - 1));
             bool? res = SetCommand(0);
             if (res == false)
             {
                 return;
             }
-            var date = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(curSens);
+            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(curSens);
             if (date.Year < 2000)
             {
                 CalibrSensors[idxCurSens].DateTimeCalibr = "";
@@ -424,7 +424,7 @@ namespace ZALRITIX.ModelView.Calibration
             
             for (int i = 0; i < CalibrSensors[idxCurSens].CalibrSensors.Count; i++)
             {
-                var settings = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(curSens, i);
+                var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(curSens, i);
                 for (int j = 0; j < settings.intervalSettings.Length; j++)
                 {
                     CalibrSensors[idxCurSens].CalibrSensors[i].Garmonic_Models[j].KoefB = settings.intervalSettings[j].offset;
@@ -443,7 +443,7 @@ namespace ZALRITIX.ModelView.Calibration
             bool goodCommand = false;
             while (!goodCommand)
             {
-                var res = Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).GetSostCommand();
+                var res = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSostCommand();
                 if (res == null)
                 {
                     return null;
@@ -461,7 +461,7 @@ namespace ZALRITIX.ModelView.Calibration
             // selection cannot reach the device until this result has been read.
             Mutex_.WaitOne();
             bool? res = true;
-            if(Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).SetCommandSens(command) == false)
+            if(Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetCommandSens(command) == false)
             {
                 res = false;
             }
@@ -502,7 +502,7 @@ namespace ZALRITIX.ModelView.Calibration
             Task t = new Task(() =>
             {
                 Mutex_.WaitOne();
-                Global.modbusClient.GetMemMap(ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)CurrentSensor_);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)CurrentSensor_);
                 CommandData = CommandProtocol.CP_GetParamAndDataCalibr;
                 Mutex_.Set();
             });

@@ -1,9 +1,9 @@
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
-using ZALRITIX.Model;
+using REPEI.Model;
 using System.Collections.Generic;
 using static ModbusLib.ModbusClient.MemoryMapDevice.Param.Diagnostic;
 
-namespace ZALRITIX.ModelView.Calibration
+namespace REPEI.ModelView.Calibration
 {
     /// <summary>
     /// Maps device fault codes to resource string ids for the message and the recommendation.

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
-using ModbusLib.ModbusClient.Param;
-using ZALRITIX.Model;
+using REPEI.Model;
 using NLog;
 using Modbus.MemoryMap.MemoryMapDevice;
 using System.Windows;
@@ -11,7 +10,7 @@ using Modbus.MemoryMap;
 using System.Windows.Data;
 using System.Collections.ObjectModel;
 
-namespace ZALRITIX.ModelView.Lists
+namespace REPEI.ModelView.Lists
 {
     class AkbsList_ModelView : BaseModelView
     {

@@ -1,10 +1,10 @@
 using Modbus.MemoryMap.MemoryMapDevice;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using Modbus.ModbusClient;
-using ZALRITIX.Dictionary;
-using ZALRITIX.Model;
-using ZALRITIX.ModelView.Lists;
-using ZALRITIX.View;
+using REPEI.Dictionary;
+using REPEI.Model;
+using REPEI.ModelView.Lists;
+using REPEI.View;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,7 +12,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Data;
 
-namespace ZALRITIX.ModelView.Monitor
+namespace REPEI.ModelView.Monitor
 {
   /// <summary>
   /// View model for the single-battery monitor screen: Akk is the chosen battery, Akb holds bank

@@ -1,9 +1,9 @@
 using Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClient;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
-using ZALRITIX.Dictionary;
-using ZALRITIX.Helpers;
-using ZALRITIX.Model;
+using REPEI.Dictionary;
+using REPEI.Helpers;
+using REPEI.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,7 +11,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Data;
 
-namespace ZALRITIX.ModelView.Monitor
+namespace REPEI.ModelView.Monitor
 {
     /// <summary>
     /// View model for the screen listing every discrete signal and analog reading of the
@@ -61,7 +61,7 @@ namespace ZALRITIX.ModelView.Monitor
             for (var i = 0; i < 22; i++)
             {
                 var isVisible = i != 19 && i != 20 && i != 21;
-                AOS.Add(new AOS_Model("", VelralioDictionaryDefs.Instance.NameAosAB[(bfsw_AnalogOutputSignalID)i], i, false)
+                AOS.Add(new AOS_Model("", RepeyDictionaryDefs.Instance.NameAosAB[(bfsw_AnalogOutputSignalID)i], i, false)
                 {
                     IsVisible = isVisible
                 });
@@ -69,7 +69,7 @@ namespace ZALRITIX.ModelView.Monitor
 
             for (var i = 0; i < 120; i++)
             {
-                AOS.Add(new AOS_Model("", VelralioDictionaryDefs.Instance.NameAosAkk[(bfsw_AnalogOutputSignalIDAkk)i], i, true)
+                AOS.Add(new AOS_Model("", RepeyDictionaryDefs.Instance.NameAosAkk[(bfsw_AnalogOutputSignalIDAkk)i], i, true)
                 {
                     IsVisible = true
                 });

@@ -2,7 +2,7 @@ using ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using ZALRITIX.Utilites;
+using REPEI.Utilites;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ using System.Threading;
 
 using UST = Modbus.MemoryMap.MemoryMapDevice.VelralioIdUst;
 
-namespace ZALRITIX.ModelView.Monitor
+namespace REPEI.ModelView.Monitor
 {
 
     internal class MonDiagram_ModelView : BaseModelView
@@ -157,12 +157,12 @@ namespace ZALRITIX.ModelView.Monitor
                     double tminU = 300, tmaxU = -300;
                     double tminT = 273, tmaxT = -273;
 
-                    if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[0]))
+                    if (REPEI.Helpers.Helpers.IsNumber(AOS[0]))
                     {
                         tminU = (double)AOS[0];
                         tmaxU = (double)AOS[0];
                     }
-                    if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[1]))
+                    if (REPEI.Helpers.Helpers.IsNumber(AOS[1]))
                     {
                         tminT = (double)AOS[1];
                         tmaxT = (double)AOS[1];
@@ -232,13 +232,13 @@ namespace ZALRITIX.ModelView.Monitor
                             ((CustomColumnSeries)PlotModel1.Series[0]).GetValidItems()[i].Color = OxyColor.Parse(isHighTemp ? "#80FF675C" : isLowTemp ? "#80FFD633" : "#80FFFFFF");
                         }
 
-                        if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot]))
+                        if (REPEI.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot]))
                         {
                             ((CustomColumnSeries)PlotModel.Series[0]).GetValidItems()[i].Value = (double)AOS[i * coefficientPlot];
                             tminU = Math.Min(tminU, (double)AOS[i * coefficientPlot]);
                             tmaxU = Math.Max(tmaxU, (double)AOS[i * coefficientPlot]);
                         }
-                        if (ZALRITIX.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot + 1]))
+                        if (REPEI.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot + 1]))
                         {
                             ((CustomColumnSeries)PlotModel1.Series[0]).GetValidItems()[i].Value = (double)AOS[i * coefficientPlot + 1];
                             tminT = Math.Min(tminT, (double)AOS[i * coefficientPlot + 1]);

@@ -3,14 +3,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using OxyPlot.Wpf;
 using OxyPlot;
-using ZALRITIX.Utilites;
+using REPEI.Utilites;
 using NLog;
 using OxyPlot.Series;
-using ZALRITIX.ModelView.Oscillograph;
+using REPEI.ModelView.Oscillograph;
 
-namespace ZALRITIX.View.Oscillograph
+namespace REPEI.View.Oscillograph
 {
     /// <summary>
     /// Логика взаимодействия для OscGrafik_View

@@ -1,13 +1,12 @@
-using ZenteZo;
-using ZALRITIX.ModelView.Settings;
-using ZALRITIX.Utilites;
+using REPEI.ModelView.Settings;
+using REPEI.Utilites;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace ZALRITIX.View.Settings
+namespace REPEI.View.Settings
 {
     /// <summary>
     /// Interaction logic for InfoAkbs_View.xaml
@@ -54,7 +53,7 @@ namespace ZALRITIX.View.Settings
             Control button = e.OriginalSource as Control;
             // The clicked button's row supplies which battery to copy from, so the button must sit
             // inside a row bound to an InfoAkbs_Model.
-            int numAkb =( button.DataContext as ZALRITIX.Model.InfoAkbs_Model).NumAkb;
+            int numAkb =( button.DataContext as REPEI.Model.InfoAkbs_Model).NumAkb;
             modelView.CopyDataInAllAkb(numAkb);
         }
 

@@ -1,12 +1,10 @@
 using Modbus.MemoryMap.MemoryMapDevice;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using REPEI.Model;
-using REPEI.Model.Function;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Windows;
 using System.Windows.Data;
-using static Modbus.MemoryMap.MemoryMap;
 
 namespace REPEI.ModelView.Settings.Function
 {

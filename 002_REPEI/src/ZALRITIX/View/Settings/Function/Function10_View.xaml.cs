@@ -2,10 +2,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using ZALRITIX.ModelView.Settings.Function;
-using ZenteZo;
+using REPEI.ModelView.Settings.Function;
 
-namespace ZALRITIX.View.Settings.Function
+namespace REPEI.View.Settings.Function
 {
     /// <summary>
     /// Interaction logic for Function10_View.xaml

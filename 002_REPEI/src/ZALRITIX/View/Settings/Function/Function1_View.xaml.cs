@@ -1,11 +1,10 @@
-using ZenteZo;
-using ZALRITIX.ModelView.Settings.Function;
+using REPEI.ModelView.Settings.Function;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace ZALRITIX.View.Settings.Function
+namespace REPEI.View.Settings.Function
 {
     /// <summary>
     /// Interaction logic for Function1_View.xaml

@@ -1,11 +1,10 @@
-using ZenteZo;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using ZALRITIX.ModelView.Settings.Function;
+using REPEI.ModelView.Settings.Function;
 
-namespace ZALRITIX.View.Settings.Function
+namespace REPEI.View.Settings.Function
 {
     /// <summary>
     /// Interaction logic for Function4_View.xaml

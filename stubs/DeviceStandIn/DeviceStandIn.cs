@@ -48,8 +48,10 @@ public class DeviceStandIn : IDisposable
         set => corruptNextCrc = value;
     }
 
+    /// <summary>Data bytes per pack read reply (0x2C); above 245 the reply goes out as a long reply.</summary>
+    public int PackBlock { get; set; } = 241;
+
     private const int ChunkFirst = 244;   // data bytes in the first frame of a long reply
-    private const int PackBlock = 241;    // data bytes per pack read reply
 
     private readonly SerialPort port;
     private readonly Thread worker;

@@ -4,6 +4,9 @@ using System.IO;
 using System.Threading;
 using IrisTransport;
 
+// Each test class has its own pty pair; run them one at a time, so replies keep to the timeouts.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ModbusLib.Tests
 {
     /// <summary>

@@ -70,7 +70,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             //Адреса уставок для чтения отдельными группами
             public static IvaIdUst[] s_pSETTINGS_0x0300_0x030C = { IvaIdUst.IVA_ID_SET_SYS_RS485, IvaIdUst.AVE_ID_SET_SYS_matrixFreq, IvaIdUst.AVE_ID_SET_SYS_matrixType, IvaIdUst.IVA_ID_SET_SYS_dinCount, IvaIdUst.IVA_ID_SET_SYS_doutCount, IvaIdUst.IVA_ID_SET_SYS_analogCount, IvaIdUst.IVA_ID_SET_SYS_time_r1, IvaIdUst.IVA_ID_SET_SYS_time_r2, IvaIdUst.IVA_ID_SET_SYS_power, IvaIdUst.AVE_ID_SET_SYS_microphoneCount, IvaIdUst.AVE_ID_SET_SYS_warringReturnProcent, IvaIdUst.AVE_ID_SET_SYS_alertReturnProcent, IvaIdUst.AVE_ID_SET_SYS_jounalMaxCount };
             public static IvaIdUst[] s_pSETTINGS_0x0330_0x033E = { IvaIdUst.AVE_ID_SET_materlalDistance, IvaIdUst.AVE_ID_SET_materlalType, IvaIdUst.AVE_ID_SET_warrningLevel, IvaIdUst.AVE_ID_SET_alertLevel, IvaIdUst.AVE_ID_SET_relayWorkMode, IvaIdUst.AVE_ID_SET_jounalTempoDelta, IvaIdUst.AVE_ID_SET_jounalTempoTime, IvaIdUst.AVE_ID_SET_reserved03, IvaIdUst.AVE_ID_SET_compensationAlgoritm, IvaIdUst.IVA_ID_SET_address, IvaIdUst.IVA_ID_SET_speed , IvaIdUst.IVA_ID_SET_parity ,IvaIdUst.IVA_ID_SET_stopbits ,IvaIdUst.AVE_ID_SET_pwd1, IvaIdUst.AVE_ID_SET_measureUnit };
-            public static IvaIdUst[] s_pSETTINGS_0x0360_0x036D = { IvaIdUst.AVE_ID_SET_warrningDelay, IvaIdUst.AVE_ID_SET_warrningReturn, IvaIdUst.AVE_ID_SET_alertDelay, IvaIdUst.AVE_ID_SET_alertRetun , IvaIdUst.IVA_ID_SET_btname0 , IvaIdUst.IVA_ID_SET_btname1 , IvaIdUst.IVA_ID_SET_btname2 };
+            public static IvaIdUst[] s_pSETTINGS_0x0360_0x036D = { IvaIdUst.AVE_ID_SET_warrningDelay, IvaIdUst.AVE_ID_SET_alertDelay, IvaIdUst.AVE_ID_SET_warrningReturn, IvaIdUst.AVE_ID_SET_alertRetun , IvaIdUst.IVA_ID_SET_btname0 , IvaIdUst.IVA_ID_SET_btname1 , IvaIdUst.IVA_ID_SET_btname2 };
             static Ust()
             {
                 _model = new Ust();
@@ -602,13 +602,13 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override void ReadFastSettingsFromDevice()
         {
-            // One register is read at 0x0316 and decoded as a 32-bit value into the USB-type slot.
+            // One register is read at 0x0316 and decoded as one word into the USB-type slot.
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, 0x0316, 1, null, 500, 2);
             if (resp == null)
             {
                 throw new System.Exception("recive group 0x030F error");
             }
-            fastsettings[(int)IvaIdUst.IVA_ID_SET_SYS_UP_usbType] = (uint)Convert.GetDWord(resp, 0);
+            fastsettings[(int)IvaIdUst.IVA_ID_SET_SYS_UP_usbType] = Convert.GetWord(resp, 0);
         }
 
         public override uint[] GetFastSettings(ref IrisTransport.ITransport serialPort, uint addrMb)
@@ -632,7 +632,6 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override void ReadFastSettingsFromDevice(ref IrisTransport.ITransport serialPort, uint addrMb)
         {
-            uint[] sttingsService = new uint[Ust.Instance.GetSettings().Length];
             // This overload talks through the given port and bus address rather than the driver's
             // current one, with a 1000 ms timeout and 3 attempts.
             byte[] resp = modbusTransport.SendRequestToPort(ref serialPort, addrMb, MB_Functions.MB_READ_HOLDING_REGISTERS, 0x030F, 2, null, 1000, 3);
@@ -640,7 +639,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 throw new System.Exception("recive group 0x0311 error");
             }
-            sttingsService[(int)IvaIdUst.IVA_ID_SET_SYS_UP_usbType] = (uint)Convert.GetDWord(resp, 0);         
+            fastsettings[(int)IvaIdUst.IVA_ID_SET_SYS_UP_usbType] = (uint)Convert.GetDWord(resp, 0);         
         }
 
         /// <summary>
@@ -1225,7 +1224,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override float[] GetAOSPrimary()
         {
-            int addrSignal = 1792;
+            int addrSignal = 1664; // 0x680, the primary block (GetAOSFreqPrimary, GetAOSPowerPrimary)
             float[] result = new float[3];
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addrSignal, 6, null, 500, 2);
             if (resp == null)

@@ -1373,9 +1373,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             var toSave = Convert.GetDWord(val);
             var addr = IvaUst.GetAddrSetting(idUst);
             int size = 1;
-            // Both operands test the same id, so only U1n is written as two registers.
+            // U1n and the table's two-register entries (0x380-0x386, 0x3D0-0x3D4) are written as
+            // two registers.
             if (idUst == IvaIdUst.IVA_ID_SET_U1n ||
-                idUst == IvaIdUst.IVA_ID_SET_U1n)
+                (addr >= 0x380 && addr <= 0x386) || (addr >= 0x3D0 && addr <= 0x3D4))
             {
                 size = 2;
             }

@@ -430,10 +430,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             int adr = StartAddrAosSettings + numAos * LengthOneSetting;
             // This reads all 128 registers of the block, but only the first 8 bytes are decoded.
             byte[] buf = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)adr, LengthOneSetting);
-            // Unlike the other float reads, the bytes are not swapped here, so the values rely on
-            // BitConverter's native order. The response is not checked for null.
-            adcChanel.OffsetAdc = BitConverter.ToSingle(buf, 0);
-            adcChanel.Ku1 = BitConverter.ToSingle(buf, 4);
+            // Floats in the order SetKoef/SetKoefGarmonic write them. The response is not checked
+            // for null.
+            adcChanel.OffsetAdc = Convert.GetFloat(buf, 0);
+            adcChanel.Ku1 = Convert.GetFloat(buf, 4);
             return adcChanel;
         }
 

@@ -341,10 +341,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, setting.AddrMb, (int)setting.byteSize / 2, null, 500, 2);
             if (buff == null) return null;
-            // Types 0 and 4 read a word or a dword by byteSize. Types 1 and 2 return the masked
+            // Types 0 and 4 read a word or a dword by byteSize; a one-register number of type 0 is
+            // sign-extended, as in GetUstsCons (ranges such as -20..0). Types 1 and 2 return the masked
             // bit value rather than 0/1, so bit 3 set returns 8. Type 3 returns a string with NULs
             // removed.
-            if (setting.TypeUst == 0) return setting.byteSize == 4 ? Convert.GetDWord(buff, 0) : Convert.GetWord(buff[0], buff[1]);
+            if (setting.TypeUst == 0) return setting.byteSize == 4 ? Convert.GetDWord(buff, 0) : (short)Convert.GetWord(buff[0], buff[1]);
             if (setting.TypeUst == 1 || setting.TypeUst == 2) return (1 << setting.NumBit) & Convert.GetWord(buff[0], buff[1]);
             if (setting.TypeUst == 3) return Convert.GetString(buff).Replace("\0", "");
             if (setting.TypeUst == 4) return setting.byteSize == 4 ? Convert.GetDWord(buff, 0) : Convert.GetWord(buff[0], buff[1]);
@@ -377,8 +378,13 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int[] res = new int[idUst.Length];
 
             // One request is made per id, so the ids need not be contiguous.
+            // A failed read gives null, as the other reads do.
             for (int idxUst = 0; idxUst < idUst.Length; idxUst++)
-                res[idxUst] = (int)GetUstObj((int)idUst[idxUst]);
+            {
+                object val = GetUstObj((int)idUst[idxUst]);
+                if (val == null) return null;
+                res[idxUst] = (int)val;
+            }
 
             return res;
         }
@@ -391,8 +397,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 Settings ust = this.IvaUst.GetSetting((int)idUst[idxUst]);
                 // The raw value is scaled by the setting's Divider. For example, a raw value of
-                // 125 with divider 10 gives 12.5.
-                res[idxUst] = ((float)(int)this.GetUstObj((int)idUst[idxUst])) / ust.Divider;
+                // 125 with divider 10 gives 12.5. A failed read gives null, as the other reads do.
+                object val = this.GetUstObj((int)idUst[idxUst]);
+                if (val == null) return null;
+                res[idxUst] = ((float)(int)val) / ust.Divider;
             }
 
             return res;
@@ -483,7 +491,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int countRegisters = 1;
             var resOld = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, countRegisters, null, 500, 2);
             ushort oldVal = 0;
-            if (resOld != null && resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
+            // No answer, like a refusal, gives false.
+            if (resOld == null || resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
                 return false;
             oldVal = (ushort)Convert.GetWord(resOld, 0);
             ushort newVal = 0;
@@ -704,7 +713,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             //Получим старое значение
             var resOld = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             ushort oldVal = 0;
-            if (resOld != null && resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
+            // No answer, like a refusal, gives false.
+            if (resOld == null || resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
                 return false;
             oldVal = (ushort)Convert.GetWord(resOld, 0);
             ushort newVal = 0;
@@ -841,7 +851,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
             for (int i = 0; i < countSensors; i++)
             {
-                res[i] = (ushort)Convert.GetDWord(buff, i * 4);
+                res[i] = (uint)Convert.GetDWord(buff, i * 4);
             }
             return res;
         }
@@ -1256,7 +1266,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool[] GetDO()
         {
             bool[] dres = new bool[COUNT_DO];
-            int addr = ADDR_DO;
+            // DO states are in 0x131, where SetDo writes; ADDR_DO (0x130) holds the DI.
+            int addr = ADDR_DO + 1;
             // COUNT_DO 2 fits in 1 register.
             byte[] res = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, (int)Math.Ceiling(COUNT_DO / 16f), null, 500, 2);
             if (res == null) return null;

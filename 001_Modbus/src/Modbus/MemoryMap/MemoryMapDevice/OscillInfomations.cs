@@ -44,7 +44,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// </summary>
         public string reasonStr;
         /// <summary>
-        /// Maps each trigger reason to display text; nothing in this class fills reasonStr from it.
+        /// Maps each trigger reason (TypeSign) to display text; the constructor from bytes fills
+        /// reasonStr from it.
         /// </summary>
         private Dictionary<ReasonPuskOsc, string> ReasonList = new Dictionary<ReasonPuskOsc, string>() {
             { ReasonPuskOsc.REASON_manual_start, "Ручной пуск " },
@@ -92,6 +93,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 // CountByteOscillograms.
                 IdSign = (ushort)Convert.GetWord(data, offset);
                 offset += sizeof(UInt16);
+
+                // The list shows the reason as text; an unknown type leaves it empty.
+                reasonStr = ReasonList.TryGetValue((ReasonPuskOsc)TypeSign, out string reason) ? reason : "";
 
             }
 

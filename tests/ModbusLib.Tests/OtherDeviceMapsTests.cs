@@ -1,0 +1,235 @@
+using System;
+using Modbus.MemoryMap;
+using Modbus.MemoryMap.MemoryMapDevice;
+using Xunit;
+using Client = Modbus.ModbusClient.ModbusClient;
+
+namespace ModbusLib.Tests
+{
+    /// <summary>
+    /// The maps of the other device kinds (Iris 26, Agave 27, Lutik 0), reached through
+    /// ModbusClient as the device answering at 0x100 makes them current.
+    /// </summary>
+    public class OtherDeviceMapsTests : IClassFixture<DeviceLink>
+    {
+        private readonly DeviceLink link;
+        private ushort[] Regs => link.Device.Registers;
+
+        public OtherDeviceMapsTests(DeviceLink link)
+        {
+            this.link = link;
+            link.Device.Address = DeviceLink.Addr;
+            Array.Clear(link.Device.Registers);
+        }
+
+        /// <summary>Connects as the program does and hands the current map to the job.</summary>
+        private void With<T>(ushort id, Action<T> job) where T : MMBaseDevice
+        {
+            Regs[0x100] = id;
+            var client = new Client();
+            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
+            try
+            {
+                job(Assert.IsType<T>(client.GetMemMap()));
+            }
+            finally
+            {
+                client.GetMemMap().modbusTransport.ResetSerial();
+            }
+        }
+
+        /// <summary>32-bit value in two registers, low word first.</summary>
+        private void Put32(int reg, uint v)
+        {
+            Regs[reg] = (ushort)v;
+            Regs[reg + 1] = (ushort)(v >> 16);
+        }
+
+        private void PutFloat(int reg, float v) => Put32(reg, BitConverter.SingleToUInt32Bits(v));
+
+        [Fact]
+        public void Iris_DeviceData_GivesIdSerialAddressPortAndRatings()
+        {
+            Put32(0x101, 0x12345678);      // serial
+            Put32(0x30F, 110000);          // U1n, two registers
+            Regs[0x311] = 100;             // U2n
+            Regs[0x313] = 5;               // I1n
+            Regs[0x316] = 3;               // md
+            With<MMIris>(26, map =>
+            {
+                var data = Assert.IsType<IrisDevData>(map.GetDeviceData());
+                Assert.Equal(26u, data.Id);
+                Assert.Equal(0x12345678, data.SerialNum);
+                Assert.Equal((uint)DeviceLink.Addr, data.AddrMb);
+                Assert.Equal(link.Port, data.PortName);
+                Assert.Equal(115200, data.Baudrate);
+                Assert.Equal((110000u, 100u, 5u, 3u), (data.U1n, data.U2n, data.I1n, data.ModeView));
+                Assert.Equal(0x12345678, map.GetSerialNum());
+            });
+        }
+
+        [Fact]
+        public void Agave_DeviceData_GivesIdSerialAddressPortAndUsbType()
+        {
+            Put32(0x101, 0x00C0FFEE);      // serial
+            Put32(0x30F, 2);               // USB type as read through a given port
+            Regs[0x316] = 2;               // USB type as the plain fast settings read it
+            With<MMAgave>(27, map =>
+            {
+                var data = Assert.IsType<AgaveDevData>(map.GetDeviceData());
+                Assert.Equal(27u, data.Id);
+                Assert.Equal(0x00C0FFEE, data.SerialNum);
+                Assert.Equal((uint)DeviceLink.Addr, data.AddrMb);
+                Assert.Equal(link.Port, data.PortName);
+                Assert.Equal(2u, data.ModeView);
+                Assert.Equal(2u, map.GetFastSettings(true)[(int)IvaIdUst.IVA_ID_SET_SYS_UP_usbType]);
+            });
+        }
+
+        [Fact]
+        public void Lutik_IsReached_AndGivesItsInfoAndClock()
+        {
+            link.Device.DeviceInfo = new byte[] { 0x02, 0x78, 0x56, 0x34, 0x12 };
+            new ushort[] { 250, 30, 15, 10, 2, 14, 12, 2026 }.CopyTo(Regs, 0x108); // ms, s, min, h, dow, day, month, year
+            With<MMLutik>(0, map =>
+            {
+                Assert.Equal("Лютик", map.NAME_DEVICE);
+                Assert.True(map.checkIsFirmware());
+                Assert.Equal(link.Device.DeviceInfo, map.GetDevInfo(new byte[] { 0x02 }));
+                Assert.Equal(new DateTime(2026, 12, 14, 10, 15, 30, 250), map.GetDateTime());
+            });
+        }
+
+        [Fact]
+        public void Iris_Settings_ReadInBulk_AndOneAndTwoRegisterSettingsChange()
+        {
+            Regs[0x300] = 1;               // SYS_RS485
+            Put32(0x30F, 110000);          // U1n
+            Regs[0x316] = 3;               // md
+            Put32(0x380, 70000);           // oscillogram count 1
+            Regs[0x3A0] = 17;              // address
+            With<MMIris>(26, map =>
+            {
+                uint[] all = map.GetSettings();
+                Assert.Equal(1u, all[(int)IvaIdUst.IVA_ID_SET_SYS_RS485]);
+                Assert.Equal(110000u, all[(int)IvaIdUst.IVA_ID_SET_U1n]);
+                Assert.Equal(3u, all[(int)IvaIdUst.IVA_ID_SET_md]);
+                Assert.Equal(70000u, all[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_1]);
+                Assert.Equal(17u, all[(int)IvaIdUst.IVA_ID_SET_address]);
+
+                Assert.True(map.SetUst((int)IvaIdUst.IVA_ID_SET_md, 4));
+                Assert.Equal(4u, map.GetUst(IvaIdUst.IVA_ID_SET_md));
+                Assert.True(map.SetUst((int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2, 80000));
+                Assert.Equal(80000u, map.GetSettings()[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2]);
+            });
+        }
+
+        [Fact]
+        public void Agave_Settings_ReadInBulk_AndOneAndTwoRegisterSettingsChange()
+        {
+            Regs[0x300] = 1;               // SYS_RS485
+            Regs[0x30C] = 1;               // journal max count
+            Regs[0x339] = 17;              // address
+            Put32(0x360, 5000);            // warning delay
+            Put32(0x364, 6000);            // warning return
+            With<MMAgave>(27, map =>
+            {
+                uint[] all = map.GetSettings(true);
+                Assert.Equal(1u, all[(int)IvaIdUst.IVA_ID_SET_SYS_RS485]);
+                Assert.Equal(1u, all[(int)IvaIdUst.AVE_ID_SET_SYS_jounalMaxCount]);
+                Assert.Equal(17u, all[(int)IvaIdUst.IVA_ID_SET_address]);
+                Assert.Equal(5000u, all[(int)IvaIdUst.AVE_ID_SET_warrningDelay]);
+                Assert.Equal(6000u, all[(int)IvaIdUst.AVE_ID_SET_warrningReturn]);
+
+                Assert.True(map.SetUst((int)IvaIdUst.AVE_ID_SET_materlalDistance, 1200));
+                Assert.Equal(1200u, map.GetUst(IvaIdUst.AVE_ID_SET_materlalDistance));
+                Assert.True(map.SetUst((int)IvaIdUst.AVE_ID_SET_alertDelay, 70000));
+                Assert.Equal(70000u, map.GetSettings(true)[(int)IvaIdUst.AVE_ID_SET_alertDelay]);
+            });
+        }
+
+        [Fact]
+        public void Lutik_LinkSettings_AreReadAndWritten()
+        {
+            link.Device.Rs485Params = new byte[] { 0x01, 0x05, 0x00, 0x01 };
+            With<MMLutik>(0, map =>
+            {
+                Assert.Equal(link.Device.Rs485Params, map.GetSettingsRs485());
+                var changed = new byte[] { 0x07, 0x03, 0x02, 0x01 };
+                Assert.NotNull(map.SetSettingsRs485Usb(changed));
+                Assert.Equal(changed, map.GetSettingsUsb());
+            });
+        }
+
+        [Fact]
+        public void Iris_AnalogValues_AndCoefficientRoundTrip()
+        {
+            PutFloat(0x700, 57.7f);        // secondary 0
+            PutFloat(0x700 + 2 * 54, -1.5f); // secondary 54
+            PutFloat(0x680, 10500f);       // primary 0
+            PutFloat(0x68C, 50.02f);       // primary frequency
+            With<MMIris>(26, map =>
+            {
+                float[] sec = map.GetAOSSecondary();
+                Assert.Equal((57.7f, -1.5f), (sec[0], sec[54]));
+                Assert.Equal(10500f, map.GetAOSPrimary()[0]);
+                Assert.Equal(50.02f, map.GetAOSFreqPrimary());
+
+                Assert.True(map.SetKoef(2, 1.25f));
+                Assert.Equal(1.25f, map.GetKoef(2));
+                Assert.Equal(1.25f, map.GetAdcChanelSetting(2).OffsetAdc);
+            });
+        }
+
+        [Fact]
+        public void Agave_AnalogValues_AndCoefficientRoundTrip()
+        {
+            PutFloat(0x700, 21.5f);        // secondary 0
+            PutFloat(0x704, 23.25f);       // secondary 2
+            PutFloat(0x680, 121.5f);       // primary 0
+            PutFloat(0x684, 123.25f);      // primary 2
+            With<MMAgave>(27, map =>
+            {
+                float[] sec = map.GetAOSSecondary();
+                Assert.Equal((21.5f, 23.25f), (sec[0], sec[2]));
+                float[] prim = map.GetAOSPrimary();
+                Assert.Equal((121.5f, 123.25f), (prim[0], prim[2]));
+
+                Assert.True(map.SetKoef(1, 0.875f));
+                Assert.Equal(0.875f, map.GetKoef(1));
+            });
+        }
+
+        [Fact]
+        public void Lutik_AnalogValues_AndCoefficientRoundTrip()
+        {
+            PutFloat(0x21C + 4 * 3, 4.5f);  // primary 3
+            PutFloat(0x260, 57.7f);        // secondary 0
+            PutFloat(0x260 + 4 * 11, -2.25f); // secondary 11
+            With<MMLutik>(0, map =>
+            {
+                Assert.Equal(4.5f, map.GetAOSAdc()[3]);
+                float[] sec = map.GetAOSSecondary();
+                Assert.Equal((57.7f, -2.25f), (sec[0], sec[11]));
+
+                Assert.True(map.SetKoef(1, 2.5f));
+                Assert.True(map.SetKoefGarmonic(1, 0.75f));
+                var setting = map.GetAdcChanelSetting(1);
+                Assert.Equal((2.5f, 0.75f), (setting.OffsetAdc, setting.Ku1));
+                Assert.Equal(0.75f, map.GetKoefGarmonic(1));
+            });
+        }
+
+        [Fact]
+        public void Iris_NoAnswer_GivesNull_AndThrowsNothing()
+        {
+            With<MMIris>(26, map =>
+            {
+                link.Device.Address = 7;
+                Assert.Null(map.GetSettings());
+                Assert.Null(map.GetAOSSecondary());
+                Assert.Null(map.GetDeviceData());
+            });
+        }
+    }
+}

@@ -302,6 +302,10 @@ namespace Modbus
                 {
                     if (serial.IsConnected())
                     {
+                        // A reply that came after an earlier call gave up would be read as this
+                        // call's reply (only the CRC is checked): drop it before asking.
+                        if (serial is SerialTransport st && st.serialPort.BytesToRead > 0)
+                            st.serialPort.DiscardInBuffer();
                         serial.Write(bufSend, 0, bufSend.Length);
                     }
                     else
@@ -576,6 +580,9 @@ namespace Modbus
                     {
                         if (serial.IsConnected())
                         {
+                            // As in the function-65 path: drop a late reply to an earlier call.
+                            if (serial is SerialTransport st && st.serialPort.BytesToRead > 0)
+                                st.serialPort.DiscardInBuffer();
                             serial.Write(bufSend, 0, bufSend.Length);
                         }
                         else

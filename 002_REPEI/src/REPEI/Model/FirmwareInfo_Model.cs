@@ -34,20 +34,22 @@ namespace REPEI.Model
             set {
                 PathToNewFIle_ = value;
 
-                // The dots in both patterns are unescaped, so they match any character.
-                string pattern1 = "([0-9]." + "[0-9]" + "." + "[0-9])";
+                // pattern1 takes a version with parts of any length (1.10.2). The dots in pattern2
+                // are unescaped, so they match any character.
+                string pattern1 = "([0-9]+\\." + "[0-9]+" + "\\." + "[0-9]+)";
                 string pattern2 = "(.#\\w+.)";
 
                 string FileNameNew = Path.GetFileNameWithoutExtension(PathToNewFIle_);
 
-                // Versions are compared as strings by ordinal-like CompareTo, so only same-length
-                // forms compare as numbers would; an empty match compares lower than any version.
+                // Versions are compared part by part as numbers (1.10.2 is newer than 1.9.0); an
+                // empty or unreadable current version is older than any version found in the name.
                 string matchedVershionNew = Regex.Match(FileNameNew, pattern1).Value;                                       
-                string matchedVershionOld = Regex.Match(CurrentVershion_, pattern1).Value;
+                string matchedVershionOld = Regex.Match(CurrentVershion_ ?? "", pattern1).Value;
 
                 string matchedFormatindNew = Regex.Match(FileNameNew, pattern2).Value;
 
-                if (matchedVershionNew.CompareTo(matchedVershionOld) > 0)
+                Version vNew, vOld;
+                if (Version.TryParse(matchedVershionNew, out vNew) && (!Version.TryParse(matchedVershionOld, out vOld) || vNew > vOld))
                 {
                     IsNeedUpdate = true;                   
                 }

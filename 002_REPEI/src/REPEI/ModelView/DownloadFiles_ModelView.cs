@@ -152,8 +152,8 @@ namespace REPEI.ModelView
             //По факту нечего не скачивается, просто записываются текущие значения.
             res &= DownloadCurrentParams(ref worker, FileName, currentOffsetPercent, currentRangePercent);
 
-            // The completed handler ignores a null Result, so a run that ends by exception shows
-            // no message and leaves the Start and Cancel buttons unchanged.
+            // A run that ends by exception sets no Result; the completed handler reports it as a
+            // failed download and re-enables Start.
             e.Result = res;
         }
 
@@ -165,9 +165,11 @@ namespace REPEI.ModelView
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e == null || e.Result == null)
+            if (e == null || (e.Error == null && e.Result == null))
                 return;
-            if (!(bool)e.Result)
+            // A DoWork that threw leaves e.Error set (reading e.Result would throw): it counts as a
+            // failed download.
+            if (e.Error != null || !(bool)e.Result)
             {
                 MessageWindow.ShowDialogMessage((string)Application.Current.Resources["m_strCouldntSaveFilesJournal"],
                     (string)Application.Current.Resources["m_strWarning"]);
@@ -256,8 +258,8 @@ namespace REPEI.ModelView
                         sb.Append(codeEvent.TimeStamp.ToLongDateString() + ";");
                         sb.Append(codeEvent.TimeStamp.ToLongTimeString() + ";");
                         // The first signal shares the row with the measurements. If no signal is
-                        // known, the group and name columns are left out, and the measurement
-                        // columns shift left under the header.
+                        // known, the group and name columns are left empty, so the measurements
+                        // stay under their headers.
                         if(codeEvent.ListSignalIds.Count() > 0)
                         {
                             var count = 0;
@@ -271,6 +273,8 @@ namespace REPEI.ModelView
                                 sb.Append(sign.GetNameForViewSignalization + ";");
                             }
                         }                       
+                        if (codeEvent.ListSignalIds.Count() == 0 || JournalSignalization.Instance.GetSignList(codeEvent.ListSignalIds[0].SignalId) == null)
+                            sb.Append(";;");
                         sb.Append((!float.IsNaN(codeEvent.Uab) ? codeEvent.Uab.ToString() : "-") + ";");
                         sb.Append((!float.IsNaN(codeEvent.Iab) ? codeEvent.Iab.ToString() : "-") + ";");
                         sb.Append((!float.IsNaN(codeEvent.kpUab) ? codeEvent.kpUab.ToString() : "-") + ";");
@@ -536,7 +540,7 @@ namespace REPEI.ModelView
                 // Each reply starts with one status byte and a 4-byte checksum, so the data begins
                 // at offset 5. Neither the status nor the checksum is checked.
                 byte status_block = arrdata[0];
-                uint check_sum = Modbus.Utility.Convert.GetDWord(arrdata, 1);
+                uint check_sum = (uint)Modbus.Utility.Convert.GetDWord(arrdata, 1);
                 Array.Copy(arrdata, 5, dataFile, index_start, (int)count);
                 index_start += (int)count;
             }

@@ -87,9 +87,9 @@ namespace REPEI.ModelView
                 InfoBasa.Assurance = date.AddYears(10).ToString("dd.MM.yyyy");
 
                 bool[] ls = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetDOS();
-                // IsOk is only ever set to true here, never back to false, so it stays true once
-                // both bits 320 and 321 have been clear. A null or shorter array throws.
-                if (!ls[320] && !ls[321]) IsOk = true;
+                // IsOk follows bits 320 and 321 at each read (true only while both are clear); a
+                // failed read (null or shorter array) leaves it unchanged.
+                if (ls != null && ls.Length > 321) IsOk = !ls[320] && !ls[321];
             }
 
             return true;
@@ -120,9 +120,10 @@ namespace REPEI.ModelView
             Files[0].CurrentVershion = ss;
             Files[1].CurrentVershion = ss;
             Files[2].CurrentVershion = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetVersionBLE();
-            // Throws if the Firmware folder next to the working directory is missing. When several
-            // files match one prefix, the last one listed wins.
-            foreach (var item in System.IO.Directory.GetFiles(Environment.CurrentDirectory + "\\Firmware"))
+            // A missing Firmware folder next to the working directory gives no new files. When
+            // several files match one prefix, the last one listed wins.
+            string dirFirmware = Environment.CurrentDirectory + "\\Firmware";
+            foreach (var item in System.IO.Directory.Exists(dirFirmware) ? System.IO.Directory.GetFiles(dirFirmware) : new string[0])
             {
                 string path = System.IO.Path.GetFileNameWithoutExtension(item);
                 for (int i = 0; i < Files.Count; i++)

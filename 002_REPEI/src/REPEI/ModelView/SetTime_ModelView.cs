@@ -58,6 +58,14 @@ namespace REPEI.ModelView
             get { return CurrentTime.ToString("dd.MM.yyyy"); }
             set { ; }
         }
+
+        /// <summary>
+        /// Время устройства, прочитанное при последнем опросе (Global.SetTimeDevice)
+        /// </summary>
+        public String TimeDevice
+        {
+            get { return Global.TimeDevice; }
+        }
         public SetTime_ModelView()
         {
         }
@@ -73,6 +81,7 @@ namespace REPEI.ModelView
             // This shows the PC clock; the device time is stored by the base class through
             // Global.SetTimeDevice.
             CurrentTime = DateTime.Now;
+            NotifyPropertyChanged("TimeDevice");
             return true;
         }
     }

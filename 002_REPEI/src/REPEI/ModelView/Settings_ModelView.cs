@@ -1,3 +1,4 @@
+using IRIS.Controls;
 using Modbus.MemoryMap;
 using Modbus.ModbusClient;
 using Modbus.Utility;
@@ -13,14 +14,17 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Forms;
 using System.Xml;
-using Settings = Modbus.MemoryMap.MemoryMapDevice.Settings;
+// The alias is not named Settings: inside REPEI.ModelView that name is the namespace REPEI.ModelView.Settings
+using UstSettings = Modbus.MemoryMap.MemoryMapDevice.Settings;
 using FileInfomations = Modbus.MemoryMap.MemoryMapDevice.FileInfomations;
 using RepeyIdUst = Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst;
 
 namespace REPEI.ModelView
 {
-    partial class Settings_ModelView : BaseModelView
+    class Settings_ModelView : BaseModelView
     {
+        public static bool IsNeedSaveSettings = false;
+
         public ObservableCollection<Setting_Model> Settings1 { get; set; } = new ObservableCollection<Setting_Model>();
         public ObservableCollection<Setting_Model> Settings2 { get; set; } = new ObservableCollection<Setting_Model>();
         public ObservableCollection<Setting_Model> Settings3 { get; set; } = new ObservableCollection<Setting_Model>();
@@ -50,21 +54,21 @@ namespace REPEI.ModelView
         private readonly object _collectionOfObjectsSync = new object();
         public static RepeyIdUst[] ListEnumSettingsGroup1 =
         {
-            RepeyIdUst.CONST_StartCurrent,
-            RepeyIdUst.CONST_StartTime,
-            RepeyIdUst.CONST_MidlCurrent,
-            RepeyIdUst.CONST_LastCurrent
+            RepeyIdUst.BFSW_SETID_NAME_ORGANIZATION,
+            RepeyIdUst.BFSW_SETID_NAME_OBJECT,
+            RepeyIdUst.BFSW_SETID_DESIGN_CABINET,
+            RepeyIdUst.BFSW_SETID_MODEL_ZPU
         };
         public static RepeyIdUst[] ListEnumSettingsGroup2 =
         {
-            RepeyIdUst.CONST_END_RESIST,
-            RepeyIdUst.Settings_NominReserv,
-            RepeyIdUst.Settings_RReserv
+            RepeyIdUst.BFSW_SETID_C,
+            RepeyIdUst.BFSW_SETID_NA,
+            RepeyIdUst.BFSW_SETID_NE
         };
         public static RepeyIdUst[] ListEnumSettingsGroup3 =
         {
-            RepeyIdUst.BalanceVoltage,
-            RepeyIdUst.BalanceDelta
+            RepeyIdUst.BFSW_SETID_UNOM,
+            RepeyIdUst.BFSW_SETID_ISHUNT_NOM
         };
 
         private string NameFileConfig = "/PRJ/project.bin";
@@ -79,7 +83,7 @@ namespace REPEI.ModelView
                 Settings3.Clear();
                 for (int iii = 0; iii < ListEnumSettingsGroup1.Length; iii++)
                 {
-                    Settings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup1[iii]);
+                    UstSettings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup1[iii]);
                     Settings1.Add(new Setting_Model((int)ListEnumSettingsGroup1[iii],
                         (int)s0.groupID, "", s0.LongName, 101,
                         s0.Divider, (short)s0.AddrMb, s0.Dimension, (EnumUstType)s0.TypeUst, 0, null)
@@ -88,7 +92,7 @@ namespace REPEI.ModelView
                 }
                 for (int iii = 0; iii < ListEnumSettingsGroup2.Length; iii++)
                 {
-                    Settings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup2[iii]);
+                    UstSettings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup2[iii]);
                     Settings2.Add(new Setting_Model((int)ListEnumSettingsGroup2[iii], (int)s0.groupID, "", s0.LongName, 101,
                        s0.Divider, (short)s0.AddrMb, s0.Dimension, EnumUstType.EUT_Dounble, 0, null) { min_ = s0.Min, max_ = s0.Max });
 
@@ -96,15 +100,15 @@ namespace REPEI.ModelView
                 }
                 for (int iii = 0; iii < ListEnumSettingsGroup3.Length; iii++)
                 {
-                    Settings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup3[iii]);
+                    UstSettings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup3[iii]);
                     Settings3.Add(new Setting_Model((int)ListEnumSettingsGroup3[iii], (int)s0.groupID, "", s0.LongName, 101,
                          s0.Divider, (short)s0.AddrMb, s0.Dimension, EnumUstType.EUT_Dounble, 0, null)
                     { min_ = s0.Min, max_ = s0.Max });
                 }
 
 
-                Settings s = RepeyUst.Instance.GetSetting((int)RepeyIdUst.Comment);
-                SettingComment.Add(new Setting_Model((int)RepeyIdUst.Comment, (int)s.groupID, "", s.LongName, 101,
+                UstSettings s = RepeyUst.Instance.GetSetting((int)RepeyIdUst.BFSW_SETID_COMENTS);
+                SettingComment.Add(new Setting_Model((int)RepeyIdUst.BFSW_SETID_COMENTS, (int)s.groupID, "", s.LongName, 101,
                       s.Divider, (short)s.AddrMb, s.Dimension, (EnumUstType)s.TypeUst, 0, null));
 
             }
@@ -145,7 +149,7 @@ namespace REPEI.ModelView
                                 Settings3[c].Value = (int)list[k];
                     }
 
-                    SettingComment[0].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.Comment);
+                    SettingComment[0].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_COMENTS);
                 }
             }
             return true;
@@ -209,13 +213,15 @@ namespace REPEI.ModelView
                 // Each reply starts with a one-byte length and a four-byte packet number, so the
                 // file data begins at offset 5.
                 byte len_temp = d[0];
-                UInt32 pkt_num = Modbus.Utility.Convert.GetDWord(d, 1);
+                UInt32 pkt_num = (uint)Modbus.Utility.Convert.GetDWord(d, 1);
                 // Copies the requested length, not the length in the reply, so the reply must
                 // carry at least len bytes after the five-byte header.
                 Array.Copy(d, 5, fileContent, cur, len);
                 cur += len;
             }
-            Global.modbusClient.GetMemMap().CloseFilePack(temp.id);
+            // Opened with OpenFileInf (0x1F), so it is closed with CloseFile (0x22); the pack close
+            // (0x2D) used here before belongs to OpenFileInfPack and left the device file open.
+            Global.modbusClient.GetMemMap().CloseFile(temp.id);
 
             FileStream fs = new FileStream(path, FileMode.Create);
             fs.Write(fileContent, 0, fileContent.Length);
@@ -245,7 +251,7 @@ namespace REPEI.ModelView
         }
         public bool SetSettingsToXmlWithoutDialog(string path)
         {
-            Settings[] list = RepeyUst.Instance.GetSettings();
+            UstSettings[] list = RepeyUst.Instance.GetSettings();
             XmlDocument xmlDoc = new XmlDocument();
             XmlElement rootNode = xmlDoc.CreateElement("SettingsRepey");
             xmlDoc.AppendChild(rootNode);
@@ -283,7 +289,8 @@ namespace REPEI.ModelView
                 for (int k = 0; k < count; k++)
                 {
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
-                    userEl.SetAttribute("Name", "Имя аккумулятора 1");
+                    // Each battery is labelled with its own number (the label was "Имя аккумулятора 1" for all).
+                    userEl.SetAttribute("Name", "Имя аккумулятора " + (k + 1));
                     string str = Global.modbusClient.GetMemMap().GetNameAkk(k);
                     userEl.SetAttribute("Value", str);
                     rootNode.AppendChild(userEl);
@@ -298,7 +305,8 @@ namespace REPEI.ModelView
                 for (int k = 0; k < count; k++)
                 {
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
-                    userEl.SetAttribute("Name", "Имя аккумулятора 1");
+                    // Dates are labelled as dates, with the battery number (they were labelled "Имя аккумулятора 1").
+                    userEl.SetAttribute("Name", "Дата установки аккумулятора " + (k + 1));
                     userEl.SetAttribute("Value", listdt[k].ToString());
                     rootNode.AppendChild(userEl);
                 }

@@ -70,8 +70,10 @@ namespace REPEI.ModelView
             Files[2].CurrentVershion = Global.modbusClient.GetMemMap().GetVersionBLE();
 
             // Any file in the Firmware folder whose name starts with a known firmware id becomes
-            // the new file for that slot; if several match, the last one found wins.
-            var list = Directory.GetFiles(Environment.CurrentDirectory + "\\Firmware");
+            // the new file for that slot; if several match, the last one found wins. A missing
+            // folder gives no files (the file can still be chosen by hand).
+            string dirFirmware = Environment.CurrentDirectory + "\\Firmware";
+            var list = Directory.Exists(dirFirmware) ? Directory.GetFiles(dirFirmware) : new string[0];
             foreach (var item in list)
             {
                 string nameitem = System.IO.Path.GetFileNameWithoutExtension(item);
@@ -252,11 +254,12 @@ namespace REPEI.ModelView
                 if ((d == null) || (d.Length == 0))
                     return;
                 byte len_temp = d[0];
-                UInt32 pkt_num = Modbus.Utility.Convert.GetDWord(d, 1);
+                UInt32 pkt_num = (uint)Modbus.Utility.Convert.GetDWord(d, 1);
                 Array.Copy(d, 5, fileContent, cur, len);
                 cur += len;
             }
-            Global.modbusClient.GetMemMap().CloseFilePack(temp.id);
+            // Открыт OpenFileInf (0x1F), поэтому закрывается CloseFile (0x22), а не пакетным CloseFilePack (0x2D)
+            Global.modbusClient.GetMemMap().CloseFile(temp.id);
 
             try
             {
@@ -274,11 +277,12 @@ namespace REPEI.ModelView
         {
             MutexSynch.Set();
             // A null Result means the download stopped before the file write, so no message is
-            // shown.
-            if (e.Result == null)
+            // shown. An exception in DoWork1 (e.g. no answer to the open) is shown as a failure;
+            // e.Result must not be read then, it would throw.
+            if (e.Error == null && e.Result == null)
                 return;
             ResourceDictionary r = System.Windows.Application.Current.Resources;
-            if (!(bool)e.Result)
+            if (e.Error != null || !(bool)e.Result)
                 IRIS.Controls.MessageWindow.ShowDialogMessage((string)r["m_strFailSaveFk"], "Предупреждение");
         }
 

@@ -78,7 +78,8 @@ namespace REPEI.ModelView.Calibration
 
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                BindingOperations.EnableCollectionSynchronization(DiagnosticSignals, _collectionOfObjectsSync1);
+                // The lock UpdateData holds while it changes DiagnosticSignals.
+                BindingOperations.EnableCollectionSynchronization(DiagnosticSignals, _collectionOfObjectsSync);
             }));
         }
 
@@ -404,16 +405,18 @@ namespace REPEI.ModelView.Calibration
                             {
                                 if (DiagnosticInfo.Instance.KeyDiagnosticsSensors.TryGetValue((Diagnostic.DiagnosticSensorsEnum)j, out DiagnosticSign_Model diagSign))
                                 {
-                                    // The same dictionary instance is reused for every sensor with
-                                    // this bit, so each match overwrites its fields.
+                                    // Each sensor gets its own row: a copy of the table entry, so
+                                    // rows of the same fault keep their own serial and batteries.
+                                    diagSign = new DiagnosticSign_Model() { IsBasa = diagSign.IsBasa, IdTextDiagnostic = diagSign.IdTextDiagnostic, IdRecommendations = diagSign.IdRecommendations, IsAvarSign = diagSign.IsAvarSign };
                                     diagSign.SerialNum = sensorInformations[i].SerialNum.ToString();
 
                                     for (int k = 0; k < idsSensorsOnAkk.Length; k++)
                                     {
-                                        // isFreeCellSensor and chanelsSensor must be at least as
-                                        // long as idsSensorsOnAkk. A cell matches when it is
-                                        // flagged and its sensor id equals list position i.
-                                        if (isFreeCellSensor[k] && idsSensorsOnAkk[k] == i)
+                                        // chanelsSensor must be at least as long as
+                                        // idsSensorsOnAkk. Battery k matches when its sensor id,
+                                        // 1-based as above, is sensor i + 1 and that sensor's
+                                        // cell is in use (isFreeCellSensor is per sensor).
+                                        if (isFreeCellSensor[i] && idsSensorsOnAkk[k] == i + 1)
                                         {
                                             if (chanelsSensor[k] == 1)
                                             {

@@ -296,6 +296,8 @@ namespace REPEI.ModelView.Lists
 
                 if (journalInformation == null)
                 {
+                    // The guard is cleared here too, or no later pass would read again.
+                    isStartRead = false;
                     return false;
                 }
                 countLastEvents = journalInformation.RecordCount;
@@ -360,7 +362,9 @@ namespace REPEI.ModelView.Lists
                 {
                     if (isRebuild)
                     {
-                        Signals.Clear();
+                        // The rows themselves (Signals_): with a battery filter Signals is only a
+                        // filtered copy, and clearing it would leave the old rows to be doubled.
+                        Signals_.Clear();
                         // With lastId at 0, the rebuild below inserts every record at the top.
                         lastId = 0;
                     }

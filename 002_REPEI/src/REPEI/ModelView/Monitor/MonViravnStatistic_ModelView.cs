@@ -96,6 +96,11 @@ namespace REPEI.ModelView.Monitor
 
         internal void ResetAllStatistic()
         {
+            // Как у MonStatistic_ModelView: после сброса в приборе строки обнуляются сразу, а не через 10 с опроса
+            foreach (AkbViravnStatistic_Model akb in AkbStatics)
+            {
+                akb.Reset();
+            }
         }
 
         public override void UpdateCurrentModel(System.Threading.CancellationToken cancellationToken)

@@ -15,6 +15,7 @@ using IRIS.Controls;
 using REPEI.Helpers;
 using Modbus;
 using Modbus.MemoryMap;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
 using NLog;
 using OxyPlot;
 using OxyPlot.Axes;
@@ -718,18 +719,21 @@ namespace REPEI.ModelView.Oscillograph
       var mm = Global.modbusClient.GetMemMap();
       if(mm.modbusTransport.SerialIsOpen())
       {
-        log.DeviceInfo = mm.GetJournalInformation((byte)MemoryMapDevice.JournalType.AnalogMeasures);
+        log.DeviceInfo = mm.GetJournalInformation((byte)MemoryMapDevice.TypeJournal.TJ_AnalogMeasure);
         // A maximum of zero means the device gave no usable journal description, and the download
         // is treated as failed.
         isDataLoadedSuccessfully = log.DeviceMaxNumberOfRecords > 0;
         if (isDataLoadedSuccessfully)
         {
-          // Minimums start at double.MaxValue so the first numeric value replaces them; the fields
-          // are set directly to avoid a change notification for the sentinel. Maximums are not
-          // reset and keep the values from earlier loads.
+          // Minimums start at double.MaxValue and maximums at double.MinValue so the first numeric
+          // value replaces them, and a reload does not keep extremes of the earlier load; the
+          // fields are set directly to avoid a change notification for the sentinel.
           minValueI = double.MaxValue;
           minValueT = double.MaxValue;
           minValueU = double.MaxValue;
+          maxValueI = double.MinValue;
+          maxValueT = double.MinValue;
+          maxValueU = double.MinValue;
           // Records are read one at a time; the loop stops at the first failed read or on
           // cancellation, and the journal is then not marked complete.
           for (int ind = 0; ind < log.DeviceNumberOfRecords && isDataLoadedSuccessfully && !cancellationToken.IsCancellationRequested; ind++)
@@ -813,14 +817,16 @@ namespace REPEI.ModelView.Oscillograph
                             var time = DateTimeAxis.ToDouble(record.TimeStamp);
 
 
-                            // Caps the voltage, current and cabinet temperature series at 1000
-                            // points by dropping the point at index 0, which is the one inserted
-                            // last.
+                            // Caps every series (voltage, current and the three temperatures) at
+                            // 1000 points by dropping the point at index 0, which is the one
+                            // inserted last, so all curves cover the same time span.
                             if (seriesU.Points.Count >= 1000)
                             {
                                 seriesU.Points.RemoveAt(0);
                                 seriesI.Points.RemoveAt(0);
                                 seriesT.Points.RemoveAt(0);
+                                seriesT2.Points.RemoveAt(0);
+                                seriesT3.Points.RemoveAt(0);
                             }
 
                             var valueU = record.Uab;

@@ -1,4 +1,5 @@
 using Modbus.MemoryMap;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
 using REPEI.Model;
 using System;
 using System.Collections.Generic;
@@ -271,7 +272,7 @@ namespace REPEI.ModelView.Settings
 
                 //Обновление конфигурации устройств на АКБ, в шкафу и в помещении.
                 //Создание InfoAkbs_ModelForView на каждый АКБ, шкаф и помещение.
-                Object obj1 = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.param_count_akb);
+                Object obj1 = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
                 if (obj1 != null)
                 {
                     int countAkk = (int)obj1;
@@ -309,13 +310,17 @@ namespace REPEI.ModelView.Settings
                         Akbs[i].DateTimeAkb = dateTimeAkbs[i];
                     }
                     //получение номеров датчиков всех объектов
-                    List<uint> idSensors = new List<uint>(Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(countAkk, 0));
-                    if (idSensors == null) return false;
+                    // A failed read gives null: it is checked before the list is built, since
+                    // new List<>(null) threw and ended the polling thread without the link check.
+                    uint[] idsRead = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(countAkk, 0);
+                    if (idsRead == null) return false;
+                    List<uint> idSensors = new List<uint>(idsRead);
                     idSensors.Add(Global.modbusClient.GetMemMap().GetIdSensorCabinet());
                     idSensors.Add(Global.modbusClient.GetMemMap().GetIdSensorPomesh());
                     //получение каналов к которым подключены датчики
-                    List<ushort> chanelSensors = new List<ushort>(Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(countAkk, 0));
-                    if (chanelSensors == null) return false;
+                    ushort[] chanelsRead = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(countAkk, 0);
+                    if (chanelsRead == null) return false;
+                    List<ushort> chanelSensors = new List<ushort>(chanelsRead);
                     chanelSensors.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorCabinet());
                     chanelSensors.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorPomesh());
 

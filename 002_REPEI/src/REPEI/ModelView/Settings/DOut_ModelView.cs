@@ -1,4 +1,5 @@
 using Modbus.MemoryMap;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
 using ModbusLib;
 using REPEI.Model;
 using NLog;
@@ -20,8 +21,8 @@ namespace REPEI.ModelView.Settings
         /// Order matters: UpdateSettings writes to Settings1 and Settings2 by index, so positions
         /// 0..3 must stay the four flags, 4 and 5 the two times and 6 the name.
         /// </summary>
-        public static MemoryMapDevice.RepeyIdUst[] ListEnumSettings1 = { MemoryMapDevice.RepeyIdUst.fd1_polar, MemoryMapDevice.RepeyIdUst.fd1_time_delay, MemoryMapDevice.RepeyIdUst.fd1_time_soor, MemoryMapDevice.RepeyIdUst.fd1_osob, MemoryMapDevice.RepeyIdUst.fd1_always, MemoryMapDevice.RepeyIdUst.fd1_always_inv, MemoryMapDevice.RepeyIdUst.fd1_name };
-        public static MemoryMapDevice.RepeyIdUst[] ListEnumSettings2 = { MemoryMapDevice.RepeyIdUst.fd2_polar, MemoryMapDevice.RepeyIdUst.fd2_time_delay, MemoryMapDevice.RepeyIdUst.fd2_time_soor, MemoryMapDevice.RepeyIdUst.fd2_osob, MemoryMapDevice.RepeyIdUst.fd2_always, MemoryMapDevice.RepeyIdUst.fd2_always_inv, MemoryMapDevice.RepeyIdUst.fd2_name };
+        public static MemoryMapDevice.RepeyIdUst[] ListEnumSettings1 = { MemoryMapDevice.RepeyIdUst.SETID_DO1_LOG, MemoryMapDevice.RepeyIdUst.SETID_DO1_DELAY, MemoryMapDevice.RepeyIdUst.SETID_DO1_VOZVR, MemoryMapDevice.RepeyIdUst.SETID_DO1_INV, MemoryMapDevice.RepeyIdUst.SETID_DO1_T_DELAY, MemoryMapDevice.RepeyIdUst.SETID_DO1_T_VOZVR, MemoryMapDevice.RepeyIdUst.SETID_DO1_NAME };
+        public static MemoryMapDevice.RepeyIdUst[] ListEnumSettings2 = { MemoryMapDevice.RepeyIdUst.SETID_DO2_LOG, MemoryMapDevice.RepeyIdUst.SETID_DO2_DELAY, MemoryMapDevice.RepeyIdUst.SETID_DO2_VOZVR, MemoryMapDevice.RepeyIdUst.SETID_DO2_INV, MemoryMapDevice.RepeyIdUst.SETID_DO2_T_DELAY, MemoryMapDevice.RepeyIdUst.SETID_DO2_T_VOZVR, MemoryMapDevice.RepeyIdUst.SETID_DO2_NAME };
         public ObservableCollection<SignalForDo_Model> ListSignals { get; set; } = new ObservableCollection<SignalForDo_Model>();
         public ObservableCollection<SignalForDo_Model> signalForDo1 { get; set; } = new ObservableCollection<SignalForDo_Model>();
         public ObservableCollection<SignalForDo_Model> signalForDo2 { get; set; } = new ObservableCollection<SignalForDo_Model>();
@@ -121,12 +122,12 @@ namespace REPEI.ModelView.Settings
                     Settings2.Clear();
                     for (int i = 0; i < ListEnumSettings1.Length; i++)
                     {
-                        var item = ModbusClient.MemoryMapDevice.Param.RepeyUst.Instance.GetSetting((int)ListEnumSettings1[i]);
+                        var item = ModbusLib.ModbusClient.MemoryMapDevice.Param.RepeyUst.Instance.GetSetting((int)ListEnumSettings1[i]);
                         Settings1.Add(new Setting_Model((int)ListEnumSettings1[i], (int)item.groupID, "", item.LongName, 101, item.Divider, (short)item.AddrMb, item.Dimension, (EnumUstType)item.TypeUst, item.NumBit) { min_ = item.Min, max_ = item.Max });
                     }
                     for (int i = 0; i < ListEnumSettings2.Length; i++)
                     {
-                        var item = ModbusClient.MemoryMapDevice.Param.RepeyUst.Instance.GetSetting((int)ListEnumSettings2[i]);
+                        var item = ModbusLib.ModbusClient.MemoryMapDevice.Param.RepeyUst.Instance.GetSetting((int)ListEnumSettings2[i]);
                         Settings2.Add(new Setting_Model((int)ListEnumSettings2[i], (int)item.groupID, "", item.LongName, 101, item.Divider, (short)item.AddrMb, item.Dimension, (EnumUstType)item.TypeUst, item.NumBit) { min_ = item.Min, max_ = item.Max });
                     }
                 }

@@ -1,4 +1,5 @@
 using Modbus.MemoryMap;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
 using ModbusLib;
 using REPEI.Model;
 using System;

@@ -1,5 +1,6 @@
 using IRIS.Controls;
 using Modbus.MemoryMap;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClient;
 using ModbusLib.ModbusClient;
 using OxyPlot.Annotations;
@@ -26,10 +27,10 @@ namespace REPEI.ModelView.Settings
         /// </summary>
         public static MemoryMapDevice.RepeyIdUst[] ListEnumSettings = new MemoryMapDevice.RepeyIdUst[]
         {
-            MemoryMapDevice.RepeyIdUst.netAdress,
-            MemoryMapDevice.RepeyIdUst.baudSpeed,
-            MemoryMapDevice.RepeyIdUst.overIsolation,
-            MemoryMapDevice.RepeyIdUst.venvControl
+            MemoryMapDevice.RepeyIdUst.SETID_address,
+            MemoryMapDevice.RepeyIdUst.SETID_speed,
+            MemoryMapDevice.RepeyIdUst.SETID_parity,
+            MemoryMapDevice.RepeyIdUst.SETID_stopbits
         };
         #region Свойства, поля
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();
@@ -175,7 +176,7 @@ namespace REPEI.ModelView.Settings
         }
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
-            var idCell = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.Colrepcell);
+            var idCell = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
             if (idCell == null)
                 return false;
             int collrepcell = (int)idCell;
@@ -269,7 +270,7 @@ namespace REPEI.ModelView.Settings
         /// </summary>
         internal void UpdateViewBySensorIdx(int idx)
         {
-            var idCell = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.Colrepcell);
+            var idCell = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
             if (idCell == null)
                 return;
             int collrepcell = (int)idCell;
@@ -380,7 +381,7 @@ namespace REPEI.ModelView.Settings
             Sensors[idxAkk].SostValue = SostSensor.SS_IsConnect;
             // This only sets the shared save flag. Registers are written to the device when the
             // page loop ends.
-            Settings.Settings_ModelView.IsNeedSaveSettings = true;
+            Settings_ModelView.IsNeedSaveSettings = true;
         }
 
         internal void DeleteSensorInList(Sensor_Model sensor)

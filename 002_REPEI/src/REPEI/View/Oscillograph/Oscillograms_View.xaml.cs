@@ -176,8 +176,12 @@ namespace REPEI.View.Oscillograph
 
                 if ((file == null) || (file.sizeFile == 0))
                 {
-                    MessageWindow.ShowDialogMessage((string)Application.Current.Resources["m_strCouldntSaveFileOsc"] + fname, (string)Application.Current.Resources["m_strWarning"]);
+                    // DoWork runs on a pool thread: the dialog window is made on the UI thread.
+                    Dispatcher.Invoke(() => MessageWindow.ShowDialogMessage((string)Application.Current.Resources["m_strCouldntSaveFileOsc"] + fname, (string)Application.Current.Resources["m_strWarning"]));
                     modelView.Oscillograms.ElementAt<Oscillogramm_Model>((int)work.offset - 1).IsStartDonwloadOsc = false;
+                    // The next iteration goes on with the next oscillogram, not this one again.
+                    work.offset++;
+                    arg.Result = work;
                 }
                 else
                 {
@@ -212,7 +216,7 @@ namespace REPEI.View.Oscillograph
                         }
 
                         byte id = dataRead[0];
-                        uint offsetRec = Modbus.Utility.Convert.GetDWord(dataRead, 1);
+                        uint offsetRec = (uint)Modbus.Utility.Convert.GetDWord(dataRead, 1);
                         // blockSize is the absolute end offset in the file, not a length; this
                         // block covers offsetBuf up to blockSize.
                         int blockSize = Modbus.Utility.Convert.GetDWordInd(dataRead, 5);
@@ -258,7 +262,7 @@ namespace REPEI.View.Oscillograph
                     }
                     catch (Exception ex)
                     {
-                        MessageWindow.ShowDialogMessage((string)Application.Current.Resources["m_strCouldntSaveFileOsc"] + fname, (string)Application.Current.Resources["m_strWarning"]);
+                        Dispatcher.Invoke(() => MessageWindow.ShowDialogMessage((string)Application.Current.Resources["m_strCouldntSaveFileOsc"] + fname, (string)Application.Current.Resources["m_strWarning"]));
                     }
                     if (ms != null)
                     {

@@ -169,6 +169,8 @@ namespace REPEI.ModelView.Calibration
                 // CurrentSensor_ was reset to -1 above, so this returns at once. Sensor
                 // coefficients are loaded after a sensor is selected.
                 ReadCalibSens();
+                // Чтение прошло: true, иначе базовый цикл считал бы связь потерянной (CheckConnectAndMessage)
+                return true;
             }
             return false;
         }
@@ -187,7 +189,7 @@ namespace REPEI.ModelView.Calibration
             }
             else
             {
-                    CalibrBasa_Model.DateTimeCalibr = date.ToLongDateString() + date.ToLongTimeString();
+                    CalibrBasa_Model.DateTimeCalibr = date.ToLongDateString() + " " + date.ToLongTimeString();
             }
 
             
@@ -224,7 +226,7 @@ namespace REPEI.ModelView.Calibration
                 {
                     continue;
                 }
-                var inf = new MemoryMapDevice.SensorInformation(infSens, 0);
+                var inf = new Modbus.MemoryMap.MemoryMapDevice.SensorInformation(infSens, 0);
                 CalibrSensors[i].LevelSignal = inf.SignalLevel;
             }
 
@@ -256,7 +258,7 @@ namespace REPEI.ModelView.Calibration
             }
             else
             {
-                CalibrSensors[idxCurSens].DateTimeCalibr = date1.ToLongDateString() + date1.ToLongTimeString();
+                CalibrSensors[idxCurSens].DateTimeCalibr = date1.ToLongDateString() + " " + date1.ToLongTimeString();
             }
             
             for (int i = 0; i < CalibrSensors[idxCurSens].CalibrSensors.Count; i++)

@@ -18,25 +18,25 @@ namespace REPEI.ModelView.Lists
         public ObservableCollection<Akb_model> Akbs { get; set; } = new ObservableCollection<Akb_model>();
 
         // Mapa pierwszy dla bool
-        private Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst> MapBosToUstBool = new Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst>
+        private Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst> MapBosToUstBool = new Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst>
         {
-            {bfsw_BinaryOutputSignalID.SIGN_ALARM_1, VelralioIdUst.PARAM_UST_ALARM_U_POWER_ON},
-            {bfsw_BinaryOutputSignalID.SIGN_ALARM_2, VelralioIdUst.PARAM_UST_ALARM_U_POWER_ON},
-            {bfsw_BinaryOutputSignalID.SIGN_ALARM_3, VelralioIdUst.PARAM_UST_ALARM_U_POWER_ON},
-            {bfsw_BinaryOutputSignalID.SIGN_ALARM_4, VelralioIdUst.PARAM_UST_ALARM_U_POWER_ON},
-            {bfsw_BinaryOutputSignalID.SIGN_ALARM_5, VelralioIdUst.PARAM_UST_ALARM_U_POWER_ON},
-            {bfsw_BinaryOutputSignalID.SIGN_WARN_2, VelralioIdUst.PARAM_UST_ALARM_U_OVERVOLTAGE},
-            {bfsw_BinaryOutputSignalID.SIGN_WARN_3, VelralioIdUst.PARAM_UST_WARN_U_POWER_OFF_LOW},
-            {bfsw_BinaryOutputSignalID.SIGN_WARN_4, VelralioIdUst.PARAM_UST_ALARM_U_BAC_BALANCE},
+            {bfsw_BinaryOutputSignalID.SIGN_ALARM_1, RepeyIdUst.BFSW_SETID_V813},
+            {bfsw_BinaryOutputSignalID.SIGN_ALARM_2, RepeyIdUst.BFSW_SETID_V813},
+            {bfsw_BinaryOutputSignalID.SIGN_ALARM_3, RepeyIdUst.BFSW_SETID_V813},
+            {bfsw_BinaryOutputSignalID.SIGN_ALARM_4, RepeyIdUst.BFSW_SETID_V813},
+            {bfsw_BinaryOutputSignalID.SIGN_ALARM_5, RepeyIdUst.BFSW_SETID_V813},
+            {bfsw_BinaryOutputSignalID.SIGN_WARN_2, RepeyIdUst.BFSW_SETID_V814},
+            {bfsw_BinaryOutputSignalID.SIGN_WARN_3, RepeyIdUst.BFSW_SETID_V815},
+            {bfsw_BinaryOutputSignalID.SIGN_WARN_4, RepeyIdUst.BFSW_SETID_V816},
         };
 
         // Mapa dla bool drugi
-        private Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst> MapBosSignToUstBool = new Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst>
+        private Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst> MapBosSignToUstBool = new Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst>
         {
-            {bfsw_BinaryOutputSignalID.SIGN_WarnT_1, VelralioIdUst.PARAM_UST_ALARM_U_POWER_ON},
-            {bfsw_BinaryOutputSignalID.SIGN_WarnT_2, VelralioIdUst.PARAM_UST_ALARM_U_OVERVOLTAGE},
-            {bfsw_BinaryOutputSignalID.SIGN_WarnT_3, VelralioIdUst.PARAM_UST_WARN_U_POWER_OFF_LOW},
-            {bfsw_BinaryOutputSignalID.SIGN_WarnT_4, VelralioIdUst.PARAM_UST_ALARM_U_BAC_BALANCE},
+            {bfsw_BinaryOutputSignalID.SIGN_WarnT_1, RepeyIdUst.BFSW_SETID_V813},
+            {bfsw_BinaryOutputSignalID.SIGN_WarnT_2, RepeyIdUst.BFSW_SETID_V814},
+            {bfsw_BinaryOutputSignalID.SIGN_WarnT_3, RepeyIdUst.BFSW_SETID_V815},
+            {bfsw_BinaryOutputSignalID.SIGN_WarnT_4, RepeyIdUst.BFSW_SETID_V816},
         };
 
         // Tablica sygnałów aktywnych matematycznie dla Ust
@@ -86,7 +86,7 @@ namespace REPEI.ModelView.Lists
             if (Global.modbusClient.GetMemMap().modbusTransport.SerialIsOpen())
             {
                 //количество АКБ
-                object value_kol_akb = Global.modbusClient.GetMemMap().GetUstObj((int)ParamPrgAlgUst.PARAM_PRG_N_TIP_AKB);
+                object value_kol_akb = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
                 if (value_kol_akb == null) return false;
 
                 int number = (int)value_kol_akb;
@@ -124,7 +124,7 @@ namespace REPEI.ModelView.Lists
                 bool[]? payload4 = Global.modbusClient.GetMemMap().GetBSS();
                 if (payload4 == null) return false;
 
-                bool[] ustBool = Global.modbusClient.GetMemMap().GetUstsConsBool(VelralioUst.ALG_SETTINGS_BOOL);
+                bool[] ustBool = Global.modbusClient.GetMemMap().GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
                 if (ustBool == null) return false;
 
 
@@ -181,11 +181,11 @@ namespace REPEI.ModelView.Lists
                                     // becomes an error when its bool setting in ALG_SETTINGS_BOOL
                                     // is true, and a warning when it is false. A signal whose
                                     // setting is not found in ALG_SETTINGS_BOOL is ignored.
-                                    if (MapBosToUstBool.TryGetValue(ListBaseSign[k], out VelralioIdUst ustId))
+                                    if (MapBosToUstBool.TryGetValue(ListBaseSign[k], out RepeyIdUst ustId))
                                     {
                                         for (int y = 0; y < ustBool.Length; y++)
                                         {
-                                            if (VelralioUst.ALG_SETTINGS_BOOL[y] == ustId)
+                                            if (RepeyUst.ALG_SETTINGS_BOOL[y] == ustId)
                                             {
                                                 if (ustBool[y] == true)
                                                 {
@@ -226,11 +226,11 @@ namespace REPEI.ModelView.Lists
                             }
                             else
                             {
-                                if (MapBosSignToUstBool.TryGetValue(ListBaseAvarSign[k], out VelralioIdUst ustId))
+                                if (MapBosSignToUstBool.TryGetValue(ListBaseAvarSign[k], out RepeyIdUst ustId))
                                 {
                                     for (int y = 0; y < ustBool.Length; y++)
                                     {
-                                        if (VelralioUst.ALG_SETTINGS_BOOL[y] == ustId)
+                                        if (RepeyUst.ALG_SETTINGS_BOOL[y] == ustId)
                                         {
                                             if (ustBool[y] == true)
                                             {
@@ -330,7 +330,7 @@ namespace REPEI.ModelView.Lists
             if (Global.modbusClient.GetMemMap().modbusTransport.SerialIsOpen())
             {
                 //количество АКБ
-                object value_kol_akb = Global.modbusClient.GetMemMap().GetUstObj((int)ParamPrgAlgUst.PARAM_PRG_N_TIP_AKB);
+                object value_kol_akb = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
                 if (value_kol_akb == null) return false;
                 int number = (int)value_kol_akb;
                 // A negative count is rejected. A count of zero still yields the two extra rows.
@@ -409,7 +409,7 @@ namespace REPEI.ModelView.Lists
                             Sensors[y].IsBinding = true;
                             // The extra cabinet and room rows keep their own "not battery" state
                             // family, while battery rows switch to the plain normal state.
-                            Sensors[y].SostValue = (Sensors[y].SostValue == SostSensor.SS_IsNotAkkDisconnect) ? SostSensor.SS_IsNotAkkNorm : SostSensor.ST_Norm;
+                            Sensors[y].SostValue = (Sensors[y].SostValue == SostSensor.SS_IsNotAkkDisconnect) ? SostSensor.SS_IsNotAkkNormal : SostSensor.SS_Normal;
                             Sensors[y].IdxSensInList = Ids[y] - 1;
                             
                         }

@@ -234,7 +234,7 @@ namespace REPEI.ModelView.Monitor
           return false;
         }
 
-        var ustsConsBool = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetUstsConsBool(VelralioUst.ALG_SETTINGS_BOOL);
+        var ustsConsBool = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
         if (ustsConsBool == null)
         {
           return false;
@@ -301,7 +301,7 @@ namespace REPEI.ModelView.Monitor
             // 2.
             for (var k = 0; k < ustsConsBool.Length; k++)
             {
-              if (VelralioUst.ALG_SETTINGS_BOOL[k] != velralioIdUst)
+              if (RepeyUst.ALG_SETTINGS_BOOL[k] != velralioIdUst)
               {
                 continue;
               }
@@ -342,7 +342,7 @@ namespace REPEI.ModelView.Monitor
             var velralioIdUst = mapBosSignToUstBool[ListBaseAvarSign[l]];
             for (var m = 0; m < ustsConsBool.Length; m++)
             {
-              if (VelralioUst.ALG_SETTINGS_BOOL[m] != velralioIdUst)
+              if (RepeyUst.ALG_SETTINGS_BOOL[m] != velralioIdUst)
               {
                 continue;
               }
@@ -449,26 +449,26 @@ namespace REPEI.ModelView.Monitor
     /// Several signals share one setting ID, so a single setting can decide the level for all of
     /// them.
     /// </summary>
-    private readonly Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst> mapBosToUstBool =
-      new Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst>
+    private readonly Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst> mapBosToUstBool =
+      new Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst>
       {
-        { (bfsw_BinaryOutputSignalID)32, (VelralioIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)64, (VelralioIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)96, (VelralioIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)128, (VelralioIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)160, (VelralioIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)224, (VelralioIdUst)100 },
-        { (bfsw_BinaryOutputSignalID)256, (VelralioIdUst)101 },
-        { (bfsw_BinaryOutputSignalID)288, (VelralioIdUst)102 }
+        { (bfsw_BinaryOutputSignalID)32, (RepeyIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)64, (RepeyIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)96, (RepeyIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)128, (RepeyIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)160, (RepeyIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)224, (RepeyIdUst)100 },
+        { (bfsw_BinaryOutputSignalID)256, (RepeyIdUst)101 },
+        { (bfsw_BinaryOutputSignalID)288, (RepeyIdUst)102 }
       };
 
-    private readonly Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst> mapBosSignToUstBool =
-      new Dictionary<bfsw_BinaryOutputSignalID, VelralioIdUst>
+    private readonly Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst> mapBosSignToUstBool =
+      new Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst>
       {
-        { (bfsw_BinaryOutputSignalID)352, (VelralioIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)384, (VelralioIdUst)100 },
-        { (bfsw_BinaryOutputSignalID)416, (VelralioIdUst)101 },
-        { (bfsw_BinaryOutputSignalID)448, (VelralioIdUst)102 }
+        { (bfsw_BinaryOutputSignalID)352, (RepeyIdUst)99 },
+        { (bfsw_BinaryOutputSignalID)384, (RepeyIdUst)100 },
+        { (bfsw_BinaryOutputSignalID)416, (RepeyIdUst)101 },
+        { (bfsw_BinaryOutputSignalID)448, (RepeyIdUst)102 }
       };
 
     public bool IsVolt_ = true;

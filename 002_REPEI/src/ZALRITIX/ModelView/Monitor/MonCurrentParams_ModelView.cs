@@ -38,7 +38,7 @@ namespace REPEI.ModelView.Monitor
         /// </summary>
         private void InitAosDictionary()
         {
-            var signList = VelralioSignsDO.Instance.GetSignList();
+            var signList = RepeySignsDO.Instance.GetSignList();
             for (var i = 0; i < signList.Length; i++)
             {
                 PO.Add(new SignalDO_Model(i, false, signList[i].GetNameForView, false)
@@ -47,7 +47,7 @@ namespace REPEI.ModelView.Monitor
                 });
             }
 
-            var signList2 = VelralioSignsPO.Instance.GetSignList();
+            var signList2 = RepeySignsPO.Instance.GetSignList();
             for (var i = 0; i < signList2.Length; i++)
             {
                 PO.Add(new SignalDO_Model(i, false, signList2[i].GetNameForView, true)
@@ -93,13 +93,13 @@ namespace REPEI.ModelView.Monitor
             {
                 var bfsw_BinaryOutputSignalID =
                     (bfsw_BinaryOutputSignalID)i;
-                if (!VelralioSignsDO.KiwiBosId.ContainsKey(bfsw_BinaryOutputSignalID))
+                if (!RepeySignsDO.KiwiBosId.ContainsKey(bfsw_BinaryOutputSignalID))
                 {
                     continue;
                 }
 
                 // KiwiBosId maps a raw DOS bit to its row in PO; unmapped bits are skipped.
-                var id = (int)VelralioSignsDO.KiwiBosId[bfsw_BinaryOutputSignalID];
+                var id = (int)RepeySignsDO.KiwiBosId[bfsw_BinaryOutputSignalID];
                 PO[id].Value = dos[i];
             }
 
@@ -109,7 +109,7 @@ namespace REPEI.ModelView.Monitor
                 return false;
             }
 
-            var length = VelralioSignsDO.Instance.GetSignList().Length;
+            var length = RepeySignsDO.Instance.GetSignList().Length;
             // PO rows past the DO block take poList values from index 0 upward.
             for (var j = length; j < PO.Count; j++)
             {
@@ -118,6 +118,11 @@ namespace REPEI.ModelView.Monitor
 
             var aosSecondary = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondary();
             var aosSecondaryAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondaryAkk();
+            // Нет ответа прибора: как при прочих чтениях - false (AddRange(null) бросал исключение и обрывал опрос)
+            if (aosSecondary == null || aosSecondaryAkk == null)
+            {
+                return false;
+            }
             List<float> list = new();
             list.AddRange(aosSecondary);
             list.AddRange(aosSecondaryAkk);

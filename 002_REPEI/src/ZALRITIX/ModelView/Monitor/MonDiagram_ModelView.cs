@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using UST = Modbus.MemoryMap.MemoryMapDevice.VelralioIdUst;
+using UST = Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst;
 
 namespace REPEI.ModelView.Monitor
 {
@@ -60,27 +60,27 @@ namespace REPEI.ModelView.Monitor
         int CurentCountAkb;
         Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolU = new Dictionary<bfsw_BinaryOutputSignalID, UST>
         {
-            { bfsw_BinaryOutputSignalID.AK_AVARIYNYY_OSTATOCHNYY_RESURS, UST.KONTR_STATE_LOW_VOLTAGE1 },
-            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_VNUTRENNEGO_SOPROTIVLENIYA, UST.KONTR_STATE_LOW_VOLTAGE1 },
-            { bfsw_BinaryOutputSignalID.AK_PONIZHENNOE_ZNACHENIE_NAPR, UST.KONTR_STATE_LOW_VOLTAGE2 },
-            { bfsw_BinaryOutputSignalID.AK_AVARIINOE_ZNACHENIE_NAPR, UST.KONTR_STATE_LOW_VOLTAGE3 },
+            { bfsw_BinaryOutputSignalID.AK_AVARIYNYY_OSTATOCHNYY_RESURS, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_VNUTRENNEGO_SOPROTIVLENIYA, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.AK_PONIZHENNOE_ZNACHENIE_NAPR, UST.BFSW_SETID_V814 },
+            { bfsw_BinaryOutputSignalID.AK_AVARIINOE_ZNACHENIE_NAPR, UST.BFSW_SETID_V815 },
         };
 
         Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolT = new Dictionary<bfsw_BinaryOutputSignalID, UST>
         {
-            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_TEMPERATURY, UST.KONTR_STATE_LOW_VOLTAGE1 },
-            { bfsw_BinaryOutputSignalID.AK_NEGATIVNOE_ZNACHENIE_TEMPERATURY, UST.KONTR_STATE_LOW_VOLTAGE1 },
-            { bfsw_BinaryOutputSignalID.CH_PROGREV_AKB_NEVOZMOZEN_IZ_ZA_NEZNACHITELNOY_YOMKOSTI, UST.KONTR_STATE_LOW_T }
+            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_TEMPERATURY, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.AK_NEGATIVNOE_ZNACHENIE_TEMPERATURY, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.CH_PROGREV_AKB_NEVOZMOZEN_IZ_ZA_NEZNACHITELNOY_YOMKOSTI, UST.BFSW_SETID_V816 }
         };
 
         public static UST[] ListEnumSettings =
         {
-            UST.KONTR_stateLowVTUEac1,
-            UST.KONTR_stateLowVTUEac2,
-            UST.KONTR_stateLowVTUEac3,
-            UST.KONTR_stateHighTsr1,
-            UST.KONTR_stateHighTsr2,
-            UST.KONTR_stateHighTsr3
+            UST.BFSW_SETID_UA_MIN,
+            UST.BFSW_SETID_UA_MAKS,
+            UST.BFSW_SETID_UA_MAKS_ZAR,
+            UST.BFSW_SETID_TA_MIN,
+            UST.BFSW_SETID_TA_MAKS,
+            UST.BFSW_SETID_TA_MAKS_ZAR
         };
 
         protected override bool UpdateSettings(CancellationToken cancellationToken)
@@ -118,12 +118,14 @@ namespace REPEI.ModelView.Monitor
             ((LineSeries)PlotModel1.Series[2]).Points.Clear();
 
 
+            // Границы U - на диаграмму напряжений PlotModel, границы T - на диаграмму температур PlotModel1
+            // (UpdateData кладёт столбцы U в PlotModel, T - в PlotModel1).
             for (int i = 0; i < CurentCountAkb; i++)
             {
-                ((LineSeries)PlotModel1.Series[1]).Points.Add(new OxyPlot.DataPoint(i, lowBoundU));
-                ((LineSeries)PlotModel1.Series[2]).Points.Add(new OxyPlot.DataPoint(i, highBoundU));
-                ((LineSeries)PlotModel.Series[1]).Points.Add(new OxyPlot.DataPoint(i, lowBoundT));
-                ((LineSeries)PlotModel.Series[2]).Points.Add(new OxyPlot.DataPoint(i, highBoundT));
+                ((LineSeries)PlotModel.Series[1]).Points.Add(new OxyPlot.DataPoint(i, lowBoundU));
+                ((LineSeries)PlotModel.Series[2]).Points.Add(new OxyPlot.DataPoint(i, highBoundU));
+                ((LineSeries)PlotModel1.Series[1]).Points.Add(new OxyPlot.DataPoint(i, lowBoundT));
+                ((LineSeries)PlotModel1.Series[2]).Points.Add(new OxyPlot.DataPoint(i, highBoundT));
 
             }
             PlotModel.InvalidatePlot(true);
@@ -148,7 +150,7 @@ namespace REPEI.ModelView.Monitor
                     if (ds == null)
                         return false;
 
-                var uustic = memMap.GetUstsConsBool(VelralioUst.ALG_SETTINGS_BOOL);
+                var uustic = memMap.GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
                     if (uustic == null)
                         return false;
 
@@ -181,7 +183,7 @@ namespace REPEI.ModelView.Monitor
                                 var val = MapBosToUstBoolU[MapBosToUstBoolU.Keys.ElementAt(k)];
                                 for (int j = 0; j < uustic.Length; j++)
                                 {
-                                    if (VelralioUst.ALG_SETTINGS_BOOL[j] == val)
+                                    if (RepeyUst.ALG_SETTINGS_BOOL[j] == val)
                                     {
                                         if (uustic[j])
                                         {
@@ -208,7 +210,7 @@ namespace REPEI.ModelView.Monitor
                                 var val = MapBosToUstBoolT[MapBosToUstBoolT.Keys.ElementAt(k)];
                                 for (int j = 0; j < uustic.Length; j++)
                                 {
-                                    if (VelralioUst.ALG_SETTINGS_BOOL[j] == val)
+                                    if (RepeyUst.ALG_SETTINGS_BOOL[j] == val)
                                     {
                                         if (uustic[j])
                                         {

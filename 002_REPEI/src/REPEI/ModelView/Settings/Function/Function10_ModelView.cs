@@ -12,13 +12,13 @@ namespace REPEI.ModelView.Settings.Function
     {
         public static RepeyIdUst[] ListEnumSettings =
         {
-        RepeyIdUst.Time_Function10,
-        RepeyIdUst.Balance_Function10,
-        RepeyIdUst.Clank_Function10,
-        RepeyIdUst.Flap_Function10,
-        RepeyIdUst.FlapIndication_Function10,
-        RepeyIdUst.Hot_Main_Function10,
-        RepeyIdUst.Hot_Reserv_Function10,
+        RepeyIdUst.BFSW_SETID_V1001,
+        RepeyIdUst.BFSW_SETID_DU_VIRAVN,
+        RepeyIdUst.BFSW_SETID_T_VIRAVN,
+        RepeyIdUst.BFSW_SETID_T_VIRAVN_DLIT,
+        RepeyIdUst.BFSW_SETID_T_VIRAVN_PAUSA,
+        RepeyIdUst.BFSW_SETID_N_VIRAVN_MAX,
+        RepeyIdUst.BFSW_SETID_UAB_VIRAVN_BLOK
         };
 
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

@@ -1,4 +1,7 @@
 using Modbus.MemoryMap;
+using Modbus.MemoryMap.MemoryMapDevice;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
+using Param = ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using Modbus.ModbusClient;
 using NLog;
 using REPEI.Model;
@@ -108,27 +111,26 @@ namespace REPEI.ModelView.Settings.Function
         }
 
         public static RepeyIdUst[] ListEnumSettings = new RepeyIdUst[] {
-            RepeyIdUst.avr_enable,
-            RepeyIdUst.setupUmin,
-            RepeyIdUst.setupUmax,
-            RepeyIdUst.avr_timer_ust,
-            RepeyIdUst.setupImin,
-            RepeyIdUst.setupImax,
-            RepeyIdUst.avr_timer_ust2,
-            RepeyIdUst.setupAv_Umin,
-            RepeyIdUst.setupAv_Umax,
-            RepeyIdUst.avr_timer_ust3,
-            RepeyIdUst.setupTmax,
-            RepeyIdUst.setupCosFi_min,
-            RepeyIdUst.avr_timer_ust4,
-            RepeyIdUst.setupAvr_max_t,
-            RepeyIdUst.setupAvr_delay_off,
-            RepeyIdUst.setupAvr_shunt_delay,
-            RepeyIdUst.setupAvr_shunt_delay_reset,
-            RepeyIdUst.KRATNOST_PER_4_MIN,
-            RepeyIdUst.KRATNOST_VHOD_4_MIN,
-
-            RepeyIdUst.event_save_setup
+            RepeyIdUst.BFSW_SETID_UAB_MIN,
+            RepeyIdUst.BFSW_SETID_TAB_GLUB_RAZRIAD,
+            RepeyIdUst.BFSW_SETID_V801,
+            RepeyIdUst.BFSW_SETID_UAB_MAKS,
+            RepeyIdUst.BFSW_SETID_UAB_MAKS_ZAR,
+            RepeyIdUst.BFSW_SETID_TAB_PERENAPR,
+            RepeyIdUst.BFSW_SETID_V802,
+            RepeyIdUst.BFSW_SETID_KP_UAB_MAKS,
+            RepeyIdUst.BFSW_SETID_TKP_UAB,
+            RepeyIdUst.BFSW_SETID_V803,
+            RepeyIdUst.BFSW_SETID_V101,
+            RepeyIdUst.BFSW_SETID_UPODZ,
+            RepeyIdUst.BFSW_SETID_DUAB_MAKS,
+            RepeyIdUst.BFSW_SETID_TTK_SIGN,
+            RepeyIdUst.BFSW_SETID_KTEMP_KOMP,
+            RepeyIdUst.BFSW_SETID_TKOMP_NIZ_STOP,
+            RepeyIdUst.BFSW_SETID_TKOMP_NIZ,
+            RepeyIdUst.BFSW_SETID_TKOMP_VERH,
+            RepeyIdUst.BFSW_SETID_TKOMP_VERH_STOP,
+            RepeyIdUst.BFSW_SETID_V804
         };
 
         public override void UpdateCurrentModel(CancellationToken cancellationToken)

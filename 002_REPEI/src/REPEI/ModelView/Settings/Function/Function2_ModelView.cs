@@ -1,4 +1,7 @@
 using Modbus.MemoryMap;
+using Modbus.MemoryMap.MemoryMapDevice;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
+using Param = ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using Modbus.ModbusClient;
 using NLog;
 using REPEI.Model;
@@ -103,13 +106,17 @@ namespace REPEI.ModelView.Settings.Function
 
 
         public static RepeyIdUst[] ListEnumSettings = new RepeyIdUst[] {
-            RepeyIdUst.TYPE_AVR,
-            RepeyIdUst.TYPE_TRANSFORMER,
-            RepeyIdUst.setupUdempf,
-            RepeyIdUst.Ktpower,
-            RepeyIdUst.Ktnuu,
-            RepeyIdUst.setupPtExist,
-            RepeyIdUst.setupSK_uhod_upr_now,
+            RepeyIdUst.BFSW_SETID_IRAZRIAD,
+            RepeyIdUst.BFSW_SETID_IPODZ,
+            RepeyIdUst.BFSW_SETID_TPODZ,
+            RepeyIdUst.BFSW_SETID_TZAR,
+            RepeyIdUst.BFSW_SETID_IZAR_MAKS,
+            RepeyIdUst.BFSW_SETID_TZAR_MAKS,
+            RepeyIdUst.BFSW_SETID_V805,
+            RepeyIdUst.BFSW_SETID_KP_IAB_MAKS,
+            RepeyIdUst.BFSW_SETID_TKP_IAB,
+            RepeyIdUst.BFSW_SETID_V807,
+            RepeyIdUst.BFSW_SETID_V401
         };
 
         public override void UpdateCurrentModel(CancellationToken cancellationToken)

@@ -1,5 +1,8 @@
 using Modbus;
 using Modbus.MemoryMap;
+using Modbus.MemoryMap.MemoryMapDevice;
+using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
+using Param = ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using Modbus.ModbusClient;
 using NLog;
 using REPEI;
@@ -107,21 +110,21 @@ namespace REPEI.ModelView.Settings.Function
 
 
         public static RepeyIdUst[] ListEnumSettings = new RepeyIdUst[] {
-            RepeyIdUst.setupUmin,
-            RepeyIdUst.setupUmax,
-            RepeyIdUst.avr_timer_ust,
-            RepeyIdUst.setupImin,
-            RepeyIdUst.setupImax,
-            RepeyIdUst.avr_timer_ust2,
-            RepeyIdUst.setupAv_Umin,
-            RepeyIdUst.setupAv_Umax,
-            RepeyIdUst.avr_timer_ust3,
-            RepeyIdUst.setupTmax,
-            RepeyIdUst.setupCosFi_min,
-            RepeyIdUst.avr_timer_ust4,
-            RepeyIdUst.KRATNOST_PER_4_MIN,
-            RepeyIdUst.KRATNOST_VHOD_4_MIN,
-            RepeyIdUst.PERIOD_ZAPISI4
+            RepeyIdUst.BFSW_SETID_V301,
+            RepeyIdUst.BFSW_SETID_TSHKAF_MIN,
+            RepeyIdUst.BFSW_SETID_V808,
+            RepeyIdUst.BFSW_SETID_TSHKAF_MAKS_1,
+            RepeyIdUst.BFSW_SETID_TSHKAF_SIGN,
+            RepeyIdUst.BFSW_SETID_V809,
+            RepeyIdUst.BFSW_SETID_V302,
+            RepeyIdUst.BFSW_SETID_TSHKAF_MAKS_2,
+            RepeyIdUst.BFSW_SETID_V810,
+            RepeyIdUst.BFSW_SETID_V303,
+            RepeyIdUst.BFSW_SETID_TPOMESHCH_MIN,
+            RepeyIdUst.BFSW_SETID_TPOMESHCH_MAKS,
+            RepeyIdUst.BFSW_SETID_TPOMESHCH_SIGN,
+            RepeyIdUst.BFSW_SETID_V811,
+            RepeyIdUst.BFSW_SETID_V812
         };
 
 

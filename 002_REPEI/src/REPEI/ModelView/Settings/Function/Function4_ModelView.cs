@@ -12,18 +12,19 @@ namespace REPEI.ModelView.Settings.Function
     {
         public static RepeyIdUst[] ListEnumSettings =
         {
-        RepeyIdUst.Time_Function4,
-        RepeyIdUst.Gps_Corr_time_Function4,
-        RepeyIdUst.Utc_Sm_Msk_Function4,
-        RepeyIdUst.Sign_GlUtc_Function4,
-        RepeyIdUst.Su_GlUtc_h_Function4,
-        RepeyIdUst.Kappa_Function4,
-        RepeyIdUst.Kall_Function4,
-        RepeyIdUst.Alpha_Function4,
-        RepeyIdUst.Beta_Function4,
-        RepeyIdUst.Form_Function4,
-        RepeyIdUst.Time_Period_Tdm_Function4,
-        RepeyIdUst.NormsNKU_Function4
+        RepeyIdUst.BFSW_SETID_UA_MIN,
+        RepeyIdUst.BFSW_SETID_TA_GLUB_RAZRIAD,
+        RepeyIdUst.BFSW_SETID_UA_MAKS,
+        RepeyIdUst.BFSW_SETID_UA_MAKS_ZAR,
+        RepeyIdUst.BFSW_SETID_TA_PERENAPR,
+        RepeyIdUst.BFSW_SETID_TVOZVR_U,
+        RepeyIdUst.BFSW_SETID_TA_MIN,
+        RepeyIdUst.BFSW_SETID_TA_NIZKAIA_T,
+        RepeyIdUst.BFSW_SETID_TA_MAKS,
+        RepeyIdUst.BFSW_SETID_TA_MAKS_ZAR,
+        RepeyIdUst.BFSW_SETID_TA_VYSOKAIA_T,
+        RepeyIdUst.BFSW_SETID_TVOZVR_T,
+        RepeyIdUst.BFSW_SETID_V813
         };
 
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

@@ -12,15 +12,15 @@ namespace REPEI.ModelView.Settings.Function
     {
         public static RepeyIdUst[] ListEnumSettings =
         {
-        RepeyIdUst.NumPark_Function5,
-        RepeyIdUst.TypeKo_Function5,
-        RepeyIdUst.NumCa_Function5,
-        RepeyIdUst.NumEas_Function5,
-        RepeyIdUst.TypeDevice_F5,
-        RepeyIdUst.TypeInters_F5,
-        RepeyIdUst.TypeDevice3_F5,
-        RepeyIdUst.TypeInters3_F5,
-        RepeyIdUst.Information_Function5
+        RepeyIdUst.BFSW_SETID_V501,
+        RepeyIdUst.BFSW_SETID_I1,
+        RepeyIdUst.BFSW_SETID_DUA_MAKS_1,
+        RepeyIdUst.BFSW_SETID_I2,
+        RepeyIdUst.BFSW_SETID_DUA_MAKS_2,
+        RepeyIdUst.BFSW_SETID_I3,
+        RepeyIdUst.BFSW_SETID_DUA_MAKS_3,
+        RepeyIdUst.BFSW_SETID_TRE,
+        RepeyIdUst.BFSW_SETID_V814
         };
 
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

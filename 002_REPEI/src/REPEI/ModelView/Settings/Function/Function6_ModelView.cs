@@ -12,11 +12,11 @@ namespace REPEI.ModelView.Settings.Function
     {
         public static RepeyIdUst[] ListEnumSettings =
         {
-        RepeyIdUst.Time_Function6,
-        RepeyIdUst.TimeYdpu_Function6,   
-        RepeyIdUst.Form_Function6,
-        RepeyIdUst.NormsNKU_Function6,
-        RepeyIdUst.Info_Add_Function6
+        RepeyIdUst.BFSW_SETID_DUA_NORM,
+        RepeyIdUst.BFSW_SETID_TGOTOVNOST,
+        RepeyIdUst.BFSW_SETID_DUA_KZ,
+        RepeyIdUst.BFSW_SETID_TKZ,
+        RepeyIdUst.BFSW_SETID_V815
         };
 
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

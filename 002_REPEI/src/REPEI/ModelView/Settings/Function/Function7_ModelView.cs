@@ -12,10 +12,10 @@ namespace REPEI.ModelView.Settings.Function
     {
         public static RepeyIdUst[] ListEnumSettings =
         {
-        RepeyIdUst.Time_Function7,
-        RepeyIdUst.NormsNKU_Function7,
-        RepeyIdUst.PU_Function7,
-        RepeyIdUst.Indicators_Form_Function7,
+        RepeyIdUst.BFSW_SETID_V701,
+        RepeyIdUst.BFSW_SETID_DTA_TEPL_RAZGON,
+        RepeyIdUst.BFSW_SETID_TTEPL_RAZGON,
+        RepeyIdUst.BFSW_SETID_V816
         };
 
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

@@ -1,0 +1,73 @@
+using REPEI.ModelView;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using REPEI.Utilites;
+
+namespace REPEI.View
+{
+    /// <summary>
+    /// Сведения об устройстве (вкладка "Устройство"): наименование, номер, даты, версия ПО,
+    /// датчики, состояние; запуск "Скачать всё"
+    /// </summary>
+    public partial class Info_View : UserControl
+    {
+        Info_ModelView modelView = null;
+        Task UpdateDataTask_ = null;
+        CancellationTokenSource UpdateDataTask_CancelSource = null;
+
+        public Info_View()
+        {
+            InitializeComponent();
+            modelView = (Info_ModelView)this.DataContext;
+            modelView.userControl = this;
+
+            // Опрос идет, пока страница видна
+            this.IsVisibleChanged += (s, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    UpdateDataTask_CancelSource = new CancellationTokenSource();
+                    UpdateDataTask_ = new Task(() =>
+                    {
+                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
+                    });
+                    UpdateDataTask_.Start();
+                }
+                else
+                {
+                    if (UpdateDataTask_ != null)
+                    {
+                        UpdateDataTask_CancelSource.Cancel();
+                    }
+                }
+            };
+        }
+
+        /// <summary>
+        /// Выбор папки и запуск скачивания всего (имена файлов дописываются к пути папки)
+        /// </summary>
+        private void DownloadAll_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new System.Windows.Forms.FolderBrowserDialog();
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                modelView.DownloadFiles.StartProcess(dialog.SelectedPath.TrimEnd('\\') + "\\");
+            }
+        }
+
+        private void CancelDownload_Click(object sender, RoutedEventArgs e)
+        {
+            modelView.DownloadFiles.CancelProcess();
+        }
+
+        /// <summary>
+        /// Переход на вкладку обновления ПО
+        /// </summary>
+        private void GoToUpdate_Click(object sender, RoutedEventArgs e)
+        {
+            this.FindVisualParent<RepeiView>()?.GotoUpdate();
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using REPEI.Model;
+using REPEI.ModelView;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace REPEI.View
+{
+    /// <summary>
+    /// Обновление ПО устройства (Update_ModelView): текущая и новая версии, выбор файла,
+    /// сохранение конфигурации перед обновлением, ход записи
+    /// </summary>
+    public partial class Update_View : UserControl
+    {
+        Update_ModelView modelView = null;
+        Task UpdateDataTask_ = null;
+        CancellationTokenSource UpdateDataTask_CancelSource = null;
+
+        public Update_View()
+        {
+            InitializeComponent();
+            modelView = (Update_ModelView)this.DataContext;
+            modelView.userControl = this;
+
+            // Опрос идет, пока страница видна
+            this.IsVisibleChanged += (s, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    UpdateDataTask_CancelSource = new CancellationTokenSource();
+                    UpdateDataTask_ = new Task(() =>
+                    {
+                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
+                    });
+                    UpdateDataTask_.Start();
+                }
+                else
+                {
+                    if (UpdateDataTask_ != null)
+                    {
+                        UpdateDataTask_CancelSource.Cancel();
+                    }
+                }
+            };
+        }
+
+        /// <summary>
+        /// Ход записи ПО в процентах
+        /// </summary>
+        public void UpdatePercent(int percent)
+        {
+            pb_Update.Visibility = Visibility.Visible;
+            pb_Update.Value = percent;
+        }
+
+        /// <summary>
+        /// Скрыть индикатор по окончании записи
+        /// </summary>
+        public void PbCollapsed()
+        {
+            pb_Update.Visibility = Visibility.Collapsed;
+        }
+
+        private void SelectFile_Click(object sender, RoutedEventArgs e)
+        {
+            FirmwareInfo_Model file = (sender as FrameworkElement)?.DataContext as FirmwareInfo_Model;
+            int idx = modelView.Files.IndexOf(file);
+            if (idx >= 0)
+                modelView.SelectFileForUpdate(idx);
+        }
+
+        private void Update_Click(object sender, RoutedEventArgs e)
+        {
+            UpdatePercent(0);
+            modelView.UpdateFiles();
+        }
+    }
+}

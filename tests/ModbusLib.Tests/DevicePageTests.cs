@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using Modbus.MemoryMap;
 using Modbus.MemoryMap.MemoryMapDevice;
 using ModbusLib.ModbusClient.MemoryMapDevice.RepeyData;
 using Xunit;
-using Client = Modbus.ModbusClient.ModbusClient;
 
 namespace ModbusLib.Tests
 {
@@ -36,21 +34,15 @@ namespace ModbusLib.Tests
             regs[299] = 5;
             regs[1479] = 0b1011;                    // sensors 0, 1, 3 and 17 in use
             regs[1480] = 0b10;
-            var client = Connect();
-            try
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
                 Assert.Equal(0x12345678, map.GetSerialNum());
                 Assert.Equal(new DateTime(2021, 3, 1), map.GetDateTimeProductionDevice());
                 Assert.Equal("1.12.3", map.GetVersionPOShort());
                 Assert.Equal("1.12.3(#1a)", map.GetVersionPO());
                 Assert.Equal("2.5.0", map.GetVersionBLE());
                 Assert.Equal(4u, map.GetCountSensors());
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
@@ -60,10 +52,8 @@ namespace ModbusLib.Tests
             byte[] firmware = Enumerable.Range(0, 600).Select(i => (byte)(i * 13 + 1)).ToArray();
             const string path = "/FIRMWARE/imt_fw_arctium_base-cm7_1.13.0.enc";
             link.Device.Files["/PRJ/project.bin"] = config;
-            var client = Connect();
-            try
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
                 // Update_ModelView.DoWork1: the configuration read in 241-byte blocks first.
                 FileInfomations inf = map.OpenFileInf(2, "/PRJ/project.bin");
                 var backup = new byte[inf.sizeFile];
@@ -91,11 +81,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(3, blocks);
                 Assert.Equal(firmware, link.Device.Files[path]);
                 Assert.True(map.UpdatePO());
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
@@ -103,15 +89,13 @@ namespace ModbusLib.Tests
         {
             ushort[] regs = link.Device.Registers;
             regs[311] = 1;                          // FCiC mode on
-            PutFloats(8448 + 6, 12.5f, 100f, 4000f);          // base channel 1: value, ADC min, max
-            PutSeconds(8208, 1767225600);                     // base calibration date
-            PutFloats(8960 + 6, 3.25f, 50f, 3000f);           // sensor channel 1
-            PutSeconds(8720, 1767312000);                     // sensor calibration date
+            link.PutFloats(8448 + 6, 12.5f, 100f, 4000f);     // base channel 1: value, ADC min, max
+            link.PutSeconds(8208, 1767225600);                // base calibration date
+            link.PutFloats(8960 + 6, 3.25f, 50f, 3000f);      // sensor channel 1
+            link.PutSeconds(8720, 1767312000);                // sensor calibration date
             regs[8707] = 0;                         // sensor command state: done
-            var client = Connect();
-            try
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
                 // Calibr_ModelView.UpdateSettings / UpdateData, base unit.
                 Assert.True(map.SetTypeValueFCiC(false));
                 Assert.Equal(0, regs[8192]);
@@ -147,11 +131,7 @@ namespace ModbusLib.Tests
 
                 Assert.True(map.ResetModeFCiC());                   // leaving the page
                 Assert.Equal(0xA0A0, regs[1]);
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
@@ -159,66 +139,35 @@ namespace ModbusLib.Tests
         {
             var when = new DateTime(2026, 3, 8, 14, 5, 9, 120);    // a Sunday
             var zone = TimeZoneInfo.CreateCustomTimeZone("UTC+3", TimeSpan.FromHours(3), "UTC+3", "UTC+3");
-            var client = Connect();
-            try
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
                 Assert.True(map.SynchTime(when, zone));
                 Assert.Equal(new ushort[] { 120, 9, 5, 14, 1, 8, 3, 2026, 180 }, link.Device.Registers.Skip(264).Take(9));
                 Assert.Equal(when, map.GetDateTime());
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
         public void NoAnswer_GivesEmptyValues_WithoutThrowing()
         {
-            var client = Connect();
-            link.Device.Address = 9;
-            try
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
-                Assert.True(map.GetDateTime().Year < 2000);         // the pages treat it as no answer
-                Assert.Equal("", map.GetVersionPO());
-                Assert.Null(map.GetCountSensors());
-                Assert.Null(map.GetIsFCiC());
-                Assert.Null(map.OpenFile(0, "/FIRMWARE/imt_fw_arctium_esp32_1.0.0.img"));
-            }
-            finally
-            {
-                link.Device.Address = DeviceLink.Addr;
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
-        }
-
-        private Client Connect()
-        {
-            var client = new Client();
-            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
-            return client;
+                link.Device.Address = 9;
+                try
+                {
+                    Assert.True(map.GetDateTime().Year < 2000);         // the pages treat it as no answer
+                    Assert.Equal("", map.GetVersionPO());
+                    Assert.Null(map.GetCountSensors());
+                    Assert.Null(map.GetIsFCiC());
+                    Assert.Null(map.OpenFile(0, "/FIRMWARE/imt_fw_arctium_esp32_1.0.0.img"));
+                }
+                finally
+                {
+                    link.Device.Address = DeviceLink.Addr;
+                }
+            });
         }
 
         private static DateTime Local(long s) => DateTimeOffset.FromUnixTimeSeconds(s).LocalDateTime;
-
-        // Floats in 2 registers each, low word first.
-        private void PutFloats(int reg, params float[] values)
-        {
-            foreach (float v in values)
-            {
-                int bits = BitConverter.SingleToInt32Bits(v);
-                link.Device.Registers[reg++] = (ushort)bits;
-                link.Device.Registers[reg++] = (ushort)(bits >> 16);
-            }
-        }
-
-        // 64-bit seconds in 4 registers, high word first.
-        private void PutSeconds(int reg, ulong s)
-        {
-            for (int i = 0; i < 4; i++)
-                link.Device.Registers[reg + i] = (ushort)(s >> (48 - 16 * i));
-        }
     }
 }

@@ -8,7 +8,6 @@ using System.Text;
 using Modbus.MemoryMap;
 using Modbus.MemoryMap.MemoryMapDevice;
 using Xunit;
-using Client = Modbus.ModbusClient.ModbusClient;
 
 namespace ModbusLib.Tests
 {
@@ -33,11 +32,9 @@ namespace ModbusLib.Tests
             link.Device.JournalInfo[1] = Info(234, 1000, 2);
             link.Device.JournalRecords[1] = new List<byte[]> { SignalRecord(41, T0, 220f, 3, 17), SignalRecord(42, T0 + 60000, 230f, 239) };
             link.Device.Registers[0x119] = 1;
-            var client = Connect();
-            try
+            link.Job(map =>
             {
                 // As SignalsList_ModelView.UpdateData: info, new-event count, then record i alone.
-                MMBaseDevice map = client.GetMemMap();
                 uint count = map.GetJournalInformation(1).RecordCount;
                 ushort fresh = map.GetCountActualEventsJSignalization();
                 var recs = Enumerable.Range(0, (int)count)
@@ -51,11 +48,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(new[] { 239 }, recs[1].ListSignalIds.Select(s => s.SignalId));
                 Assert.Equal(new[] { 220f, 221f, 226f }, new[] { recs[0].Uab, recs[0].Iab, recs[0].TPomesh });
                 Assert.Equal(new[] { 240f, 259f, 289f }, new[] { recs[1].UaAkk[0], recs[1].UaAkk[19], recs[1].TaAkk[19] });
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
@@ -69,11 +62,9 @@ namespace ModbusLib.Tests
             var sensor = new byte[24];              // sensor 2: serial and diagnostic word
             BinaryPrimitives.WriteUInt32LittleEndian(sensor, 123456);
             BinaryPrimitives.WriteUInt16LittleEndian(sensor.AsSpan(18), 0x0005);
-            PutBytes(5376 + 2 * 12, sensor);
-            var client = Connect();
-            try
+            link.PutBytes(5376 + 2 * 12, sensor);
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
                 uint count = map.GetJournalInformation(2).RecordCount;
                 var recs = Enumerable.Range(0, (int)count).Select(i => new RecordJournalSystem(map.GetRecordsJournalSystem(i, 1))).ToList();
                 Assert.Equal(new[] { "Вход в систему", "Смена уставок" }, recs.Select(r => r.TextMessage));
@@ -82,15 +73,11 @@ namespace ModbusLib.Tests
                 Assert.Equal(new byte[] { 1, 2, 3 }, new[] { recs[0].SCADAAccessLevelID, recs[0].KIWIAccessLevelID, recs[0].CPAccessLevelID });
 
                 bool[] diag = map.GetSignalssSelfDiagnostic();
-                Assert.Equal(new[] { 0, 18, 52 }, Enumerable.Range(0, diag.Length).Where(i => diag[i]));
+                Assert.Equal(new[] { 0, 18, 52 }, DeviceLink.On(diag));
                 var info = new SensorInformation(map.GetInformationSetnsor(2));
                 Assert.Equal(123456u, info.SerialNum);
                 Assert.Equal(5, info.Diagnostic);
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
@@ -98,11 +85,9 @@ namespace ModbusLib.Tests
         {
             link.Device.JournalInfo[6] = Info(196, 100, 2);
             link.Device.JournalRecords[6] = new List<byte[]> { AnalogRecord(5, T0, 250f), AnalogRecord(6, T0 + 600000, 260f) };
-            var client = Connect();
-            try
+            link.Job(map =>
             {
                 // As OscGrafik_ModelView.UpdateSettings: info, then record ind alone.
-                MMBaseDevice map = client.GetMemMap();
                 JournalInformation info = map.GetJournalInformation(6);
                 Assert.Equal(100u, info.RecordMaxCount);
                 var recs = Enumerable.Range(0, (int)info.RecordCount).Select(i => new RecordJournalAnalogMeasure(map.GetRecordsJournalAnalogMeas(i, 1))).ToList();
@@ -111,11 +96,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(Local(T0 + 600000), recs[1].TimeStamp);
                 Assert.Equal(new[] { 260f, 261f, 262f, 263f, 264f }, new[] { recs[1].Uab, recs[1].Iab, recs[1].TShkaf, recs[1].TPomesh, recs[1].Tasr });
                 Assert.Equal(new[] { 255f, 274f, 275f, 294f }, new[] { recs[0].UaAkk[0], recs[0].UaAkk[19], recs[0].TaAkk[0], recs[0].TaAkk[19] });
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
@@ -129,30 +110,30 @@ namespace ModbusLib.Tests
             link.Device.Files["/OSC/0007.cff"] = packed;
             link.Device.ReportedFileSizes["/OSC/0007.cff"] = (uint)content.Length;
             link.Device.PackBlock = 600;            // each pack read comes as a long reply, read on with 0xF1
-            var client = Connect();
-            try
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
-                ushort? count = map.ReadCountOscill();
-                Assert.Equal((ushort)14, count);
-                List<OscillInfomations> list = map.GetOscillsList(count.Value, 0);
-                Assert.Equal(14, list.Count);
-                Assert.Equal((Local(T0), 2000u, 4000u, (byte)0, (ushort)300), (list[0].dateTimeFile, list[0].durationOsc, list[0].sizeFile, list[0].TypeSign, list[0].IdSign));
-                Assert.Equal((Local(T0 + 13000), 2013u, 4013u, (byte)1, (ushort)313), (list[13].dateTimeFile, list[13].durationOsc, list[13].sizeFile, list[13].TypeSign, list[13].IdSign));
+                try
+                {
+                    ushort? count = map.ReadCountOscill();
+                    Assert.Equal((ushort)14, count);
+                    List<OscillInfomations> list = map.GetOscillsList(count.Value, 0);
+                    Assert.Equal(14, list.Count);
+                    Assert.Equal((Local(T0), 2000u, 4000u, (byte)0, (ushort)300), (list[0].dateTimeFile, list[0].durationOsc, list[0].sizeFile, list[0].TypeSign, list[0].IdSign));
+                    Assert.Equal((Local(T0 + 13000), 2013u, 4013u, (byte)1, (ushort)313), (list[13].dateTimeFile, list[13].durationOsc, list[13].sizeFile, list[13].TypeSign, list[13].IdSign));
 
-                Assert.True(map.PuskOscill());
-                Assert.Equal(1, link.Device.Registers[2]);
+                    Assert.True(map.PuskOscill());
+                    Assert.Equal(1, link.Device.Registers[2]);
 
-                byte[] got = DownloadAsTheView(map, 7, out int size);
-                Assert.True(packed.Length > 3 * 600);
-                Assert.Equal(packed, got.Take(size));
-                Assert.Equal(content, Inflate(got, size));
-            }
-            finally
-            {
-                link.Device.PackBlock = 241;
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+                    byte[] got = DownloadAsTheView(map, 7, out int size);
+                    Assert.True(packed.Length > 3 * 600);
+                    Assert.Equal(packed, got.Take(size));
+                    Assert.Equal(content, Inflate(got, size));
+                }
+                finally
+                {
+                    link.Device.PackBlock = 241;
+                }
+            });
         }
 
         [Fact]
@@ -169,12 +150,10 @@ namespace ModbusLib.Tests
                 link.Device.Registers[7168 + 24 + r] = (ushort)(0x200 + r);
             byte[] config = Enumerable.Range(0, 500).Select(i => (byte)(i * 31)).ToArray();
             link.Device.Files["/PRJ/project.bin"] = config;
-            var client = Connect();
-            try
+            link.Job(map =>
             {
                 // As DownloadFiles_ModelView: signal journal in blocks of 3, system journal in
                 // blocks of 20, records at RecordSize·j of each block.
-                MMBaseDevice map = client.GetMemMap();
                 JournalInformation sig = map.GetJournalInformation(1);
                 var signals = new List<RecordJournalSignalization>();
                 for (int first = 0; first < sig.RecordCount; first += 3)
@@ -205,11 +184,7 @@ namespace ModbusLib.Tests
                 }
                 Assert.NotNull(map.CloseFilePack(inf.id));
                 Assert.Equal(config, file);
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         [Fact]
@@ -221,10 +196,8 @@ namespace ModbusLib.Tests
             link.Device.Oscillograms.Clear();
             link.Device.Files["/OSC/0003.cff"] = Array.Empty<byte>();
             link.Device.Files.Remove("/OSC/0004.cff");
-            var client = Connect();
-            try
+            link.Job(map =>
             {
-                MMBaseDevice map = client.GetMemMap();
                 Assert.Equal(0u, map.GetJournalInformation(1).RecordCount);
                 Assert.Empty(map.GetRecordsJournalSignalization(0, 1));   // the view models stop on an empty read
                 Assert.Null(map.GetJournalInformation(6));                 // no journal information: no graph
@@ -232,11 +205,7 @@ namespace ModbusLib.Tests
                 Assert.Empty(map.GetOscillsList(0, 0));
                 Assert.Equal(0u, map.OpenFileInfPack(2, "/OSC/0003.cff").sizeFile);  // the view reports it and reads nothing
                 Assert.Null(map.OpenFileInfPack(2, "/OSC/0004.cff"));
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            });
         }
 
         // The download loop of Oscillograms_View.DoWork for one oscillogram: returns the buffer
@@ -270,21 +239,7 @@ namespace ModbusLib.Tests
             return dataOsc;
         }
 
-        private Client Connect()
-        {
-            var client = new Client();
-            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
-            return client;
-        }
-
         private static DateTime Local(long ms) => DateTimeOffset.FromUnixTimeMilliseconds(ms).LocalDateTime;
-
-        // Raw bytes laid into registers, each register high byte first.
-        private void PutBytes(int reg, byte[] bytes)
-        {
-            for (int i = 0; i < bytes.Length; i += 2)
-                link.Device.Registers[reg + i / 2] = (ushort)(bytes[i] << 8 | (i + 1 < bytes.Length ? bytes[i + 1] : 0));
-        }
 
         private byte[] RegisterBytes(int reg, int count) =>
             Enumerable.Range(reg, count).SelectMany(r => new[] { (byte)(link.Device.Registers[r] >> 8), (byte)link.Device.Registers[r] }).ToArray();

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using Modbus.MemoryMap;
 using Modbus.MemoryMap.MemoryMapDevice;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using Xunit;
-using Client = Modbus.ModbusClient.ModbusClient;
 using Convert = Modbus.Utility.Convert;
 
 namespace ModbusLib.Tests
@@ -26,40 +24,7 @@ namespace ModbusLib.Tests
             reg[0x100] = 0xA000;
         }
 
-        private void Job(Action<MMBaseDevice> job)
-        {
-            var client = new Client();
-            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
-            try
-            {
-                job(client.GetMemMap());
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
-        }
-
-        // 32-bit values: low word first
-        private void PutDword(int at, uint v)
-        {
-            reg[at] = (ushort)v;
-            reg[at + 1] = (ushort)(v >> 16);
-        }
-
-        private void PutFloat(int at, float v) => PutDword(at, (uint)BitConverter.SingleToInt32Bits(v));
-
-        // text: UTF-8, 2 bytes a register, first byte high, NUL-padded to n registers
-        private void PutText(int at, int n, string text)
-        {
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
-            for (int i = 0; i < n; i++)
-                reg[at + i] = (ushort)((2 * i < bytes.Length ? bytes[2 * i] << 8 : 0) | (2 * i + 1 < bytes.Length ? bytes[2 * i + 1] : 0));
-        }
-
         private void SetBit(int at, int bit) => reg[at + bit / 16] |= (ushort)(1 << (bit % 16));
-
-        private static int[] On(bool[] bits) => Enumerable.Range(0, bits.Length).Where(i => bits[i]).ToArray();
 
         [Fact]
         public void CurrentValues_OfTheBankAndOfEveryBattery_AsTheDeviceHoldsThem()
@@ -68,11 +33,11 @@ namespace ModbusLib.Tests
             bank[1] = -12.25f;                                   // discharge current
             float[] akk = Enumerable.Range(0, 120).Select(i => i % 6 == 1 ? 20f + i / 6 : 12.5f + i / 100f).ToArray();
             for (int i = 0; i < bank.Length; i++)
-                PutFloat(0x980 + 2 * i, bank[i]);
+                link.PutFloats(0x980 + 2 * i, bank[i]);
             for (int i = 0; i < akk.Length; i++)
-                PutFloat(0x9C0 + 2 * i, akk[i]);
+                link.PutFloats(0x9C0 + 2 * i, akk[i]);
 
-            Job(map =>
+            link.Job(map =>
             {
                 float[] b = map.GetAOSSecondary();
                 // header: Uab, Iab, U ripple, I ripple, T of the bank, cabinet, room
@@ -104,27 +69,27 @@ namespace ModbusLib.Tests
             SetBit(1792, 5);            // V801: low bank voltage is an alarm
             SetBit(1792, 16 + 1);       // V813: SIGN_ALARM_* are alarms
 
-            Job(map =>
+            link.Job(map =>
             {
                 bool[] head = map.GetDOS(16, 0);
                 bool[] flags = map.GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
-                Assert.Equal(new[] { 0, 9 }, On(head));
-                Assert.Equal(new[] { 5, 17 }, On(flags));
+                Assert.Equal(new[] { 0, 9 }, DeviceLink.On(head));
+                Assert.Equal(new[] { 5, 17 }, DeviceLink.On(flags));
                 // header colours (MonInfo): U of the bank red (V801 at [5]), I ripple yellow (V807 at [11])
                 Assert.True(head[0] && flags[5]);
                 Assert.True(head[9] && !flags[11]);
 
                 bool[] dos = map.GetDOS();
-                Assert.Equal(new[] { 0, 9, 65, 259, 627 }, On(dos));
+                Assert.Equal(new[] { 0, 9, 65, 259, 627 }, DeviceLink.On(dos));
                 // tiles (List, MonAkbInfo): battery 2 red through V813, battery 4 yellow (V815 off) and short circuit
                 Assert.True(dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_2 + 1] && flags[Array.IndexOf(RepeyUst.ALG_SETTINGS_BOOL, RepeyIdUst.BFSW_SETID_V813)]);
                 Assert.True(dos[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_3 + 3] && !flags[Array.IndexOf(RepeyUst.ALG_SETTINGS_BOOL, RepeyIdUst.BFSW_SETID_V815)]);
-                Assert.Equal(new[] { 19 }, On(map.GetDOS(20, 608)));
+                Assert.Equal(new[] { 19 }, DeviceLink.On(map.GetDOS(20, 608)));
 
                 bool[] po = map.GetPO();
                 Assert.Equal(15 + 16 * 20, po.Length);
-                Assert.Equal(new[] { 3, 15 + 20 + 4 }, On(po));
-                Assert.Equal(new[] { 6 + 2 }, On(map.GetBSS()));
+                Assert.Equal(new[] { 3, 15 + 20 + 4 }, DeviceLink.On(po));
+                Assert.Equal(new[] { 6 + 2 }, DeviceLink.On(map.GetBSS()));
             });
         }
 
@@ -135,12 +100,12 @@ namespace ModbusLib.Tests
             foreach (int b in new[] { 0, 2 })
             {
                 for (int k = 0; k < 31; k++)
-                    PutDword(3072 + 62 * b + 2 * k, (uint)(70000 * b + 3 * k));
+                    link.PutDword(3072 + 62 * b + 2 * k, (uint)(70000 * b + 3 * k));
                 for (int m = 0; m < 12; m++)
-                    PutDword(7168 + 24 * b + 2 * m, (uint)(100 * b + m));
+                    link.PutDword(7168 + 24 * b + 2 * m, (uint)(100 * b + m));
             }
 
-            Job(map =>
+            link.Job(map =>
             {
                 foreach (int b in new[] { 0, 2 })
                 {
@@ -172,7 +137,7 @@ namespace ModbusLib.Tests
             Array.Clear(reg, 320, 2);
             SetBit(320, 5);                            // charging
 
-            Job(map =>
+            link.Job(map =>
             {
                 Assert.Equal(3, (int)map.GetUstObj(7));
                 float[] limits = map.GetUstsConsReadEachAddrFloat(new[]
@@ -199,17 +164,16 @@ namespace ModbusLib.Tests
             };
             foreach (var b in batteries)
             {
-                PutFloat(0x9C0 + 2 * (b.num * 6), b.u);
-                PutFloat(0x9C0 + 2 * (b.num * 6 + 1), b.t);
+                link.PutFloats(0x9C0 + 2 * (b.num * 6), b.u);
+                link.PutFloats(0x9C0 + 2 * (b.num * 6 + 1), b.t);
                 reg[1455 + b.num] = b.channel;
-                PutText(715 + 32 * b.num, 32, b.name);
-                ulong s = (ulong)new DateTimeOffset(b.date).ToUnixTimeSeconds();
-                new[] { (ushort)(s >> 48), (ushort)(s >> 32), (ushort)(s >> 16), (ushort)s }.CopyTo(reg, 1355 + 4 * b.num);
+                link.PutText(715 + 32 * b.num, 32, b.name);
+                link.PutSeconds(1355 + 4 * b.num, b.date);
             }
             SetBit(320, 480 + 4);       // battery 5: check box 5 of its page
             SetBit(0x1D0, 28 + 1);      // battery 2: check box 6
 
-            Job(map =>
+            link.Job(map =>
             {
                 bool[] dos = map.GetDOS();
                 bool[] bss = map.GetBSS();
@@ -232,7 +196,7 @@ namespace ModbusLib.Tests
         [Fact]
         public void NoAnswer_ReadsGiveNull_AndNothingThrows()
         {
-            Job(map =>
+            link.Job(map =>
             {
                 link.Device.Address = 9;
                 try

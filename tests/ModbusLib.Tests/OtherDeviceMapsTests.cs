@@ -2,7 +2,6 @@ using System;
 using Modbus.MemoryMap;
 using Modbus.MemoryMap.MemoryMapDevice;
 using Xunit;
-using Client = Modbus.ModbusClient.ModbusClient;
 
 namespace ModbusLib.Tests
 {
@@ -22,36 +21,18 @@ namespace ModbusLib.Tests
             Array.Clear(link.Device.Registers);
         }
 
-        /// <summary>Connects as the program does and hands the current map to the job.</summary>
+        /// <summary>The device answers with this id at 0x100; the job gets the map that makes current.</summary>
         private void With<T>(ushort id, Action<T> job) where T : MMBaseDevice
         {
             Regs[0x100] = id;
-            var client = new Client();
-            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
-            try
-            {
-                job(Assert.IsType<T>(client.GetMemMap()));
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
+            link.Job(map => job(Assert.IsType<T>(map)));
         }
-
-        /// <summary>32-bit value in two registers, low word first.</summary>
-        private void Put32(int reg, uint v)
-        {
-            Regs[reg] = (ushort)v;
-            Regs[reg + 1] = (ushort)(v >> 16);
-        }
-
-        private void PutFloat(int reg, float v) => Put32(reg, BitConverter.SingleToUInt32Bits(v));
 
         [Fact]
         public void Iris_DeviceData_GivesIdSerialAddressPortAndRatings()
         {
-            Put32(0x101, 0x12345678);      // serial
-            Put32(0x30F, 110000);          // U1n, two registers
+            link.PutDword(0x101, 0x12345678); // serial
+            link.PutDword(0x30F, 110000);  // U1n, two registers
             Regs[0x311] = 100;             // U2n
             Regs[0x313] = 5;               // I1n
             Regs[0x316] = 3;               // md
@@ -71,8 +52,8 @@ namespace ModbusLib.Tests
         [Fact]
         public void Agave_DeviceData_GivesIdSerialAddressPortAndUsbType()
         {
-            Put32(0x101, 0x00C0FFEE);      // serial
-            Put32(0x30F, 2);               // USB type as read through a given port
+            link.PutDword(0x101, 0x00C0FFEE); // serial
+            link.PutDword(0x30F, 2);       // USB type as read through a given port
             Regs[0x316] = 2;               // USB type as the plain fast settings read it
             With<MMAgave>(27, map =>
             {
@@ -104,9 +85,9 @@ namespace ModbusLib.Tests
         public void Iris_Settings_ReadInBulk_AndOneAndTwoRegisterSettingsChange()
         {
             Regs[0x300] = 1;               // SYS_RS485
-            Put32(0x30F, 110000);          // U1n
+            link.PutDword(0x30F, 110000);  // U1n
             Regs[0x316] = 3;               // md
-            Put32(0x380, 70000);           // oscillogram count 1
+            link.PutDword(0x380, 70000);   // oscillogram count 1
             Regs[0x3A0] = 17;              // address
             With<MMIris>(26, map =>
             {
@@ -130,8 +111,8 @@ namespace ModbusLib.Tests
             Regs[0x300] = 1;               // SYS_RS485
             Regs[0x30C] = 1;               // journal max count
             Regs[0x339] = 17;              // address
-            Put32(0x360, 5000);            // warning delay
-            Put32(0x364, 6000);            // warning return
+            link.PutDword(0x360, 5000);    // warning delay
+            link.PutDword(0x364, 6000);    // warning return
             With<MMAgave>(27, map =>
             {
                 uint[] all = map.GetSettings(true);
@@ -164,10 +145,10 @@ namespace ModbusLib.Tests
         [Fact]
         public void Iris_AnalogValues_AndCoefficientRoundTrip()
         {
-            PutFloat(0x700, 57.7f);        // secondary 0
-            PutFloat(0x700 + 2 * 54, -1.5f); // secondary 54
-            PutFloat(0x680, 10500f);       // primary 0
-            PutFloat(0x68C, 50.02f);       // primary frequency
+            link.PutFloats(0x700, 57.7f);  // secondary 0
+            link.PutFloats(0x700 + 2 * 54, -1.5f); // secondary 54
+            link.PutFloats(0x680, 10500f); // primary 0
+            link.PutFloats(0x68C, 50.02f); // primary frequency
             With<MMIris>(26, map =>
             {
                 float[] sec = map.GetAOSSecondary();
@@ -184,10 +165,10 @@ namespace ModbusLib.Tests
         [Fact]
         public void Agave_AnalogValues_AndCoefficientRoundTrip()
         {
-            PutFloat(0x700, 21.5f);        // secondary 0
-            PutFloat(0x704, 23.25f);       // secondary 2
-            PutFloat(0x680, 121.5f);       // primary 0
-            PutFloat(0x684, 123.25f);      // primary 2
+            link.PutFloats(0x700, 21.5f);  // secondary 0
+            link.PutFloats(0x704, 23.25f); // secondary 2
+            link.PutFloats(0x680, 121.5f); // primary 0
+            link.PutFloats(0x684, 123.25f); // primary 2
             With<MMAgave>(27, map =>
             {
                 float[] sec = map.GetAOSSecondary();
@@ -203,9 +184,9 @@ namespace ModbusLib.Tests
         [Fact]
         public void Lutik_AnalogValues_AndCoefficientRoundTrip()
         {
-            PutFloat(0x21C + 4 * 3, 4.5f);  // primary 3
-            PutFloat(0x260, 57.7f);        // secondary 0
-            PutFloat(0x260 + 4 * 11, -2.25f); // secondary 11
+            link.PutFloats(0x21C + 4 * 3, 4.5f); // primary 3
+            link.PutFloats(0x260, 57.7f);  // secondary 0
+            link.PutFloats(0x260 + 4 * 11, -2.25f); // secondary 11
             With<MMLutik>(0, map =>
             {
                 Assert.Equal(4.5f, map.GetAOSAdc()[3]);

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using Modbus.MemoryMap;
 using Modbus.MemoryMap.MemoryMapDevice;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param;
 using Xunit;
-using Client = Modbus.ModbusClient.ModbusClient;
 using Convert = Modbus.Utility.Convert;
 
 namespace ModbusLib.Tests
@@ -27,37 +25,6 @@ namespace ModbusLib.Tests
             reg[0x100] = 0xA000;
         }
 
-        private void Job(Action<MMBaseDevice> job)
-        {
-            var client = new Client();
-            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
-            try
-            {
-                job(client.GetMemMap());
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
-        }
-
-        // text: UTF-8, 2 bytes a register, first byte high, NUL-padded to n registers
-        private void PutText(int at, int n, string text)
-        {
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
-            for (int i = 0; i < n; i++)
-                reg[at + i] = (ushort)((2 * i < bytes.Length ? bytes[2 * i] << 8 : 0) | (2 * i + 1 < bytes.Length ? bytes[2 * i + 1] : 0));
-        }
-
-        // battery install date: seconds in 4 registers, high word first
-        private void PutDate(int at, DateTime date)
-        {
-            ulong s = (ulong)new DateTimeOffset(date).ToUnixTimeSeconds();
-            new[] { (ushort)(s >> 48), (ushort)(s >> 32), (ushort)(s >> 16), (ushort)s }.CopyTo(reg, at);
-        }
-
-        private static int[] On(bool[] bits) => Enumerable.Range(0, bits.Length).Where(i => bits[i]).ToArray();
-
         private static int Id(RepeyIdUst id) => (int)id;
 
         [Fact]
@@ -67,7 +34,7 @@ namespace ModbusLib.Tests
             reg[1792] = 0x0102;         // V301 and V804 on
             reg[1] = 0;
 
-            Job(map =>
+            link.Job(map =>
             {
                 // Setting_Model writes value x Divider: 21.5 V -> 215, 0.29 A -> 29, 2.5 % -> 25
                 Assert.True(map.SetUst(Id(RepeyIdUst.BFSW_SETID_UAB_MIN), 215));           // function 1
@@ -86,7 +53,7 @@ namespace ModbusLib.Tests
                 Assert.Equal((215, -20), (f1[0], f1[Array.IndexOf(RepeyUst.ALG_SETTINGS_1, RepeyIdUst.BFSW_SETID_TKOMP_NIZ_STOP)]));
                 Assert.Equal(new[] { -5, 29 }, map.GetUstsConsReadEachAddr(RepeyUst.ALG_SETTINGS_2).Take(2));
                 Assert.Equal(25, map.GetUstsConsReadEachAddr(RepeyUst.ALG_SETTINGS_10)[0]);
-                Assert.Equal(new[] { 0, 1, 17 }, On(map.GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL)));  // V101, V301, V813
+                Assert.Equal(new[] { 0, 1, 17 }, DeviceLink.On(map.GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL)));  // V101, V301, V813
             });
         }
 
@@ -97,7 +64,7 @@ namespace ModbusLib.Tests
             reg[304] = 1;               // DI on
             reg[305] = 2;               // DO2 on, DO1 off
 
-            Job(map =>
+            link.Job(map =>
             {
                 Assert.Equal(new[] { false, true }, map.GetDO());
 
@@ -138,7 +105,7 @@ namespace ModbusLib.Tests
         {
             Array.Clear(reg, 2032, 4);
 
-            Job(map =>
+            link.Job(map =>
             {
                 Assert.True(map.SetUst(Id(RepeyIdUst.SETID_address), 17));
                 Assert.True(map.SetUst(Id(RepeyIdUst.SETID_speed), 5));      // list choice 5: 115200
@@ -157,11 +124,11 @@ namespace ModbusLib.Tests
             DateTime[] dates = { new DateTime(2023, 5, 1), new DateTime(2024, 6, 2), new DateTime(2025, 7, 3) };
             for (int i = 0; i < 3; i++)
             {
-                PutText(715 + 32 * i, 32, names[i]);
-                PutDate(1355 + 4 * i, dates[i]);
+                link.PutText(715 + 32 * i, 32, names[i]);
+                link.PutSeconds(1355 + 4 * i, dates[i]);
             }
 
-            Job(map =>
+            link.Job(map =>
             {
                 int count = (int)map.GetUstObj(Id(RepeyIdUst.BFSW_SETID_NA));
                 Assert.Equal(names, Enumerable.Range(0, count).Select(map.GetNameAkk));
@@ -187,7 +154,7 @@ namespace ModbusLib.Tests
             for (int k = 2; k < 18; k++)
                 reg[1481 + 2 * k] = (ushort)(1000 + k);     // cells 2..17 hold registered sensors
 
-            Job(map =>
+            link.Job(map =>
             {
                 // AddSerialToList: first free cell, name "MTBR-" + 9 digits, serial
                 var cells = new int[3];
@@ -201,7 +168,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(new[] { 0, 1, 18 }, cells);
                 uint[] sn = map.GetSerialSensor(22);
                 Assert.Equal(new uint[] { 131072, 123456, 7 }, new[] { sn[0], sn[1], sn[18] });
-                Assert.Equal(Enumerable.Range(0, 19), On(map.GetIsFreeCellSesor()));
+                Assert.Equal(Enumerable.Range(0, 19), DeviceLink.On(map.GetIsFreeCellSesor()));
                 Assert.Equal("MTBR-000131072", map.GetNameSensor(0));
 
                 // BindSensorsToAkk: id = cell + 1 on channel 1; to battery 3, the cabinet, the room
@@ -211,7 +178,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(new uint[] { 0, 0, 1, 0 }, map.GetIdsSensorOnAkk(4));
                 Assert.Equal(new ushort[] { 0, 0, 1, 0 }, map.GetChanelsSensorOnAkk(4));
                 Assert.Equal((2u, 1u, 19u, 1u), (map.GetIdSensorCabinet(), map.GetChanelSensorCabinet(), map.GetIdSensorPomesh(), map.GetChanelSensorPomesh()));
-                Assert.Equal(new[] { 0, 1, 18 }, On(map.GetIsUseSensorsIdx()));
+                Assert.Equal(new[] { 0, 1, 18 }, DeviceLink.On(map.GetIsUseSensorsIdx()));
 
                 // UnBindSensorsOfAkk: unbound and removed; UnBindSensorsOfCab(false): disabled, stays registered
                 map.SetChanelsSensorOnAkk(2, 0);
@@ -223,8 +190,8 @@ namespace ModbusLib.Tests
                 map.SetIsUseSensorsIdx(1, false);
                 Assert.Equal((0xFFFFu, (ushort)0), (map.GetIdsSensorOnAkk(4)[2], map.GetChanelsSensorOnAkk(4)[2]));
                 Assert.Equal((0xFFFFu, 0u), (map.GetIdSensorCabinet(), map.GetChanelSensorCabinet()));
-                Assert.Equal(new[] { 18 }, On(map.GetIsUseSensorsIdx()));
-                Assert.Equal(Enumerable.Range(1, 18), On(map.GetIsFreeCellSesor()));
+                Assert.Equal(new[] { 18 }, DeviceLink.On(map.GetIsUseSensorsIdx()));
+                Assert.Equal(Enumerable.Range(1, 18), DeviceLink.On(map.GetIsFreeCellSesor()));
             });
         }
 
@@ -235,7 +202,7 @@ namespace ModbusLib.Tests
             new Random(5).NextBytes(file);
             link.Device.Files["/PRJ/project.bin"] = file;
 
-            Job(map =>
+            link.Job(map =>
             {
                 // as Settings_ModelView.GetConfigWithoutDialog: blocks of 241 bytes, data from byte 5
                 FileInfomations inf = map.OpenFileInf(0x02, "/PRJ/project.bin");
@@ -255,7 +222,7 @@ namespace ModbusLib.Tests
         [Fact]
         public void NoAnswer_ReadsGiveNull_WritesGiveFalse_NothingThrows()
         {
-            Job(map =>
+            link.Job(map =>
             {
                 link.Device.Address = 9;
                 try

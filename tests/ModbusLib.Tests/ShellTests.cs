@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Modbus.MemoryMap;
 using Xunit;
-using Client = Modbus.ModbusClient.ModbusClient;
 using DeviceId = Modbus.ModbusClient.DeviceId;
 
 namespace ModbusLib.Tests
@@ -13,7 +12,6 @@ namespace ModbusLib.Tests
     public class ShellTests : IClassFixture<DeviceLink>
     {
         private readonly DeviceLink link;
-        private readonly Client client = new Client();
 
         public ShellTests(DeviceLink link)
         {
@@ -22,18 +20,8 @@ namespace ModbusLib.Tests
             link.Device.Registers[0x100] = 0xA000;
         }
 
-        private T WithDevice<T>(Func<MMBaseDevice, T> job)
-        {
-            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
-            try
-            {
-                return job(client.GetMemMap(DeviceId.BROADCAST));
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
-        }
+        // The main window asks for the map of whatever device is current.
+        private T WithDevice<T>(Func<MMBaseDevice, T> job) => link.WithClient(client => job(client.GetMemMap(DeviceId.BROADCAST)));
 
         [Fact]
         public void SynchTime_WritesTheClockRegisters()

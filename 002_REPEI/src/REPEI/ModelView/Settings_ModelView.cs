@@ -219,9 +219,7 @@ namespace REPEI.ModelView
                 Array.Copy(d, 5, fileContent, cur, len);
                 cur += len;
             }
-            // Opened with OpenFileInf (0x1F), so it is closed with CloseFile (0x22); the pack close
-            // (0x2D) used here before belongs to OpenFileInfPack and left the device file open.
-            Global.modbusClient.GetMemMap().CloseFile(temp.id);
+            Global.modbusClient.GetMemMap().CloseFilePack(temp.id);
 
             FileStream fs = new FileStream(path, FileMode.Create);
             fs.Write(fileContent, 0, fileContent.Length);

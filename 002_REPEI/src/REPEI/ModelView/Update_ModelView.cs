@@ -258,8 +258,7 @@ namespace REPEI.ModelView
                 Array.Copy(d, 5, fileContent, cur, len);
                 cur += len;
             }
-            // Открыт OpenFileInf (0x1F), поэтому закрывается CloseFile (0x22), а не пакетным CloseFilePack (0x2D)
-            Global.modbusClient.GetMemMap().CloseFile(temp.id);
+            Global.modbusClient.GetMemMap().CloseFilePack(temp.id);
 
             try
             {

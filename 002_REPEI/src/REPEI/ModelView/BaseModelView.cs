@@ -5,6 +5,7 @@ using REPEI.Model;
 using REPEI.ModelView;
 using IRIS.Controls;
 using System.Threading;
+using System.Threading.Tasks;
 using Modbus.ModbusClient;
 using System.IO.Ports;
 using IrisTransport;
@@ -89,6 +90,24 @@ namespace REPEI.ModelView
                 if (cancellationToken.IsCancellationRequested)
                     return;
             }
+        }
+        /// <summary>
+        /// Опрос устройства, пока представление видно
+        /// </summary>
+        public void UpdateWhileVisible(UIElement view)
+        {
+            CancellationTokenSource cancelSource = null;
+            view.IsVisibleChanged += (s, e) =>
+            {
+                if ((bool)e.NewValue)
+                {
+                    cancelSource = new CancellationTokenSource();
+                    CancellationToken token = cancelSource.Token;
+                    Task.Run(() => UpdateCurrentModel(token));
+                }
+                else
+                    cancelSource?.Cancel();
+            };
         }
         /// <summary>
         /// Обновление данных со вьюшки

@@ -1,5 +1,3 @@
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using REPEI.Model;
@@ -15,8 +13,6 @@ namespace REPEI.View
     public partial class AkbsList_View : UserControl
     {
         private AkbsList_ModelView modelView;
-        private Task UpdateDataTask_;
-        private CancellationTokenSource UpdateDataTask_CancelSource;
 
         public AkbsList_View()
         {
@@ -27,25 +23,7 @@ namespace REPEI.View
             modelView.Preload();
 
             // Опрос идет, пока плитки видны
-            IsVisibleChanged += (s, e) =>
-            {
-                if ((bool)e.NewValue)
-                {
-                    UpdateDataTask_CancelSource = new CancellationTokenSource();
-                    UpdateDataTask_ = new Task(() =>
-                    {
-                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
-                    });
-                    UpdateDataTask_.Start();
-                }
-                else
-                {
-                    if (UpdateDataTask_ != null)
-                    {
-                        UpdateDataTask_CancelSource.Cancel();
-                    }
-                }
-            };
+            modelView.UpdateWhileVisible(this);
         }
 
         private void Akb_Click(object sender, RoutedEventArgs e)

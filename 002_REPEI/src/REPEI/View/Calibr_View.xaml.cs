@@ -1,6 +1,5 @@
 using REPEI.Model;
 using REPEI.ModelView.Calibration;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,8 +12,6 @@ namespace REPEI.View
     public partial class Calibr_View : UserControl
     {
         Calibr_ModelView modelView = null;
-        Task UpdateDataTask_ = null;
-        CancellationTokenSource UpdateDataTask_CancelSource = null;
 
         public Calibr_View()
         {
@@ -23,25 +20,7 @@ namespace REPEI.View
             modelView.userControl = this;
 
             // Опрос идет, пока страница видна; при уходе модель сама снимает режим калибровки (ResetModeFCiC)
-            this.IsVisibleChanged += (s, e) =>
-            {
-                if ((bool)e.NewValue)
-                {
-                    UpdateDataTask_CancelSource = new CancellationTokenSource();
-                    UpdateDataTask_ = new Task(() =>
-                    {
-                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
-                    });
-                    UpdateDataTask_.Start();
-                }
-                else
-                {
-                    if (UpdateDataTask_ != null)
-                    {
-                        UpdateDataTask_CancelSource.Cancel();
-                    }
-                }
-            };
+            modelView.UpdateWhileVisible(this);
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using REPEI.Model;
 using REPEI.ModelView;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -14,8 +12,6 @@ namespace REPEI.View
     public partial class Update_View : UserControl
     {
         Update_ModelView modelView = null;
-        Task UpdateDataTask_ = null;
-        CancellationTokenSource UpdateDataTask_CancelSource = null;
 
         public Update_View()
         {
@@ -24,25 +20,7 @@ namespace REPEI.View
             modelView.userControl = this;
 
             // Опрос идет, пока страница видна
-            this.IsVisibleChanged += (s, e) =>
-            {
-                if ((bool)e.NewValue)
-                {
-                    UpdateDataTask_CancelSource = new CancellationTokenSource();
-                    UpdateDataTask_ = new Task(() =>
-                    {
-                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
-                    });
-                    UpdateDataTask_.Start();
-                }
-                else
-                {
-                    if (UpdateDataTask_ != null)
-                    {
-                        UpdateDataTask_CancelSource.Cancel();
-                    }
-                }
-            };
+            modelView.UpdateWhileVisible(this);
         }
 
         /// <summary>

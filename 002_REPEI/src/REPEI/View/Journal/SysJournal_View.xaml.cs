@@ -1,6 +1,4 @@
 using REPEI.ModelView.Calibration;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Controls;
 
 namespace REPEI.View.Journal
@@ -12,7 +10,6 @@ namespace REPEI.View.Journal
     public partial class SysJournal_View : UserControl
     {
         private readonly SysJournal_ModelView modelView;
-        private CancellationTokenSource updateDataTask_CancelSource;
 
         public SysJournal_View()
         {
@@ -21,19 +18,7 @@ namespace REPEI.View.Journal
             modelView = (SysJournal_ModelView)DataContext;
             modelView.userControl = this;
 
-            IsVisibleChanged += (s, e) =>
-            {
-                if ((bool)e.NewValue)
-                {
-                    updateDataTask_CancelSource = new CancellationTokenSource();
-                    CancellationToken token = updateDataTask_CancelSource.Token;
-                    Task.Run(() => modelView.UpdateCurrentModel(token));
-                }
-                else
-                {
-                    updateDataTask_CancelSource?.Cancel();
-                }
-            };
+            modelView.UpdateWhileVisible(this);
         }
     }
 }

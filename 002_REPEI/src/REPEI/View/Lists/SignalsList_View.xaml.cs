@@ -1,5 +1,3 @@
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Controls;
 using Modbus.MemoryMap.MemoryMapDevice;
 using REPEI.Model;
@@ -14,8 +12,6 @@ namespace REPEI.View.Lists
     public partial class SignalsList_View : UserControl
     {
         private SignalsList_ModelView modelView;
-        private Task UpdateDataTask_;
-        private CancellationTokenSource UpdateDataTask_CancelSource;
 
         public SignalsList_View()
         {
@@ -24,25 +20,7 @@ namespace REPEI.View.Lists
             modelView.userControl = this;
 
             // Опрос идет, пока список виден
-            IsVisibleChanged += (s, e) =>
-            {
-                if ((bool)e.NewValue)
-                {
-                    UpdateDataTask_CancelSource = new CancellationTokenSource();
-                    UpdateDataTask_ = new Task(() =>
-                    {
-                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
-                    });
-                    UpdateDataTask_.Start();
-                }
-                else
-                {
-                    if (UpdateDataTask_ != null)
-                    {
-                        UpdateDataTask_CancelSource.Cancel();
-                    }
-                }
-            };
+            modelView.UpdateWhileVisible(this);
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using REPEI.Model;
@@ -15,8 +13,6 @@ namespace REPEI.View.Monitor
     public partial class MonInfo_View : UserControl
     {
         private MonInfo_ModelView modelView;
-        private Task UpdateDataTask_;
-        private CancellationTokenSource UpdateDataTask_CancelSource;
 
         public MonInfo_View()
         {
@@ -25,25 +21,7 @@ namespace REPEI.View.Monitor
             modelView.userControl = this;
 
             // Опрос идет, пока страница видна
-            IsVisibleChanged += (s, e) =>
-            {
-                if ((bool)e.NewValue)
-                {
-                    UpdateDataTask_CancelSource = new CancellationTokenSource();
-                    UpdateDataTask_ = new Task(() =>
-                    {
-                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
-                    });
-                    UpdateDataTask_.Start();
-                }
-                else
-                {
-                    if (UpdateDataTask_ != null)
-                    {
-                        UpdateDataTask_CancelSource.Cancel();
-                    }
-                }
-            };
+            modelView.UpdateWhileVisible(this);
         }
 
         /// <summary>

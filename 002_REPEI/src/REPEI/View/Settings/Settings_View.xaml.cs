@@ -1,6 +1,4 @@
 using REPEI.ModelView;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -13,8 +11,6 @@ namespace REPEI.View.Settings
     public partial class Settings_View : UserControl
     {
         Settings_ModelView modelView = null;
-        Task UpdateDataTask_ = null;
-        CancellationTokenSource UpdateDataTask_CancelSource = null;
 
         public Settings_View()
         {
@@ -24,25 +20,7 @@ namespace REPEI.View.Settings
 
             // Общие настройки опрашиваются, пока видна их вкладка; при уходе модель применяет
             // измененные уставки (Settings_ModelView.UpdateCurrentModel)
-            gr_General.IsVisibleChanged += (s, e) =>
-            {
-                if ((bool)e.NewValue)
-                {
-                    UpdateDataTask_CancelSource = new CancellationTokenSource();
-                    UpdateDataTask_ = new Task(() =>
-                    {
-                        modelView.UpdateCurrentModel(UpdateDataTask_CancelSource.Token);
-                    });
-                    UpdateDataTask_.Start();
-                }
-                else
-                {
-                    if (UpdateDataTask_ != null)
-                    {
-                        UpdateDataTask_CancelSource.Cancel();
-                    }
-                }
-            };
+            modelView.UpdateWhileVisible(gr_General);
         }
 
         /// <summary>

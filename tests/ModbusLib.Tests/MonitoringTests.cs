@@ -125,6 +125,8 @@ namespace ModbusLib.Tests
                 Assert.Equal(0x20FF, reg[1]);
                 Assert.True(map.ResetStatiscticViravnAkk(2));
                 Assert.Equal(0x2102, reg[1]);
+                Assert.True(map.ViravnPuskAlgoritm());      // the "Выравнивание" button
+                Assert.Equal(0x2200, reg[1]);
             });
         }
 

@@ -23,8 +23,7 @@ namespace REPEI.ModelView.Settings.Function
         RepeyIdUst.BFSW_SETID_TA_MAKS,
         RepeyIdUst.BFSW_SETID_TA_MAKS_ZAR,
         RepeyIdUst.BFSW_SETID_TA_VYSOKAIA_T,
-        RepeyIdUst.BFSW_SETID_TVOZVR_T,
-        RepeyIdUst.BFSW_SETID_V813
+        RepeyIdUst.BFSW_SETID_TVOZVR_T
         };
 
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

@@ -44,6 +44,8 @@ namespace ModbusLib.Tests
             ITransport transport = Client.GetTrasport(link.Port, 115200, 1, 0);
             try
             {
+                Assert.False(client.CheckDevice(5, ref transport));
+                Assert.False(transport.IsConnected());
                 Assert.True(client.CheckDevice(DeviceLink.Addr, ref transport));
                 client.SetHandlePort(DeviceLink.Addr, ref transport);
                 MMBaseDevice map = client.GetMemMap();

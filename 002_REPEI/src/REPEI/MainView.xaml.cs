@@ -583,14 +583,6 @@ namespace REPEI
             return true;
         }
 
-        /// <summary>
-        /// Кнопка "Код доступа": запрос кода доступа к устройству
-        /// </summary>
-        private void Authorization_Click(object sender, RoutedEventArgs e)
-        {
-            checkedPass();
-        }
-
 
         #region ComPort_Events
         private void CB_ComPort_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -190,6 +190,7 @@ namespace REPEI
             {
                 return;
             }
+            mainPage.checkedPass();
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)

@@ -32,11 +32,15 @@ namespace Modbus.ModbusClient
         }
 
         /// <summary>
-        /// Открывает транспорт (если закрыт) и запрашивает идентификатор устройства
+        /// Открывает транспорт (если закрыт) и запрашивает идентификатор устройства;
+        /// если никто не ответил, закрывает транспорт
         /// </summary>
         public bool CheckDevice(int addrMb, ref ITransport transport)
         {
-            return ReadId(addrMb, transport) != null;
+            if (ReadId(addrMb, transport) != null)
+                return true;
+            transport.Disconnect();
+            return false;
         }
 
         public bool CheckDevice(string portName, int addrMb, int baudrate, int stopBit, int parity)

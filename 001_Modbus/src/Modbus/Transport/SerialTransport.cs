@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using System.IO.Ports;
 
 namespace IrisTransport
@@ -21,11 +22,28 @@ namespace IrisTransport
         public TransportType Type => TransportType.Serial;
 
         /// <summary>
-        /// Вид порта. Bluetooth-порт ("BTHENUM") переносимо не определить,
-        /// поэтому всегда обычный последовательный порт.
+        /// Вид порта: "BTHENUM", если реестр Windows (HARDWARE\DEVICEMAP\SERIALCOMM) числит порт
+        /// за Bluetooth-модемом (\Device\BthModem...), иначе (и без реестра) "Serial".
         /// </summary>
         public string getPortType()
         {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM"))
+                {
+                    foreach (string name in key?.GetValueNames() ?? new string[0])
+                    {
+                        if (name.StartsWith(@"\Device\BthModem") && key.GetValue(name) as string == serialPort.PortName)
+                        {
+                            return "BTHENUM";
+                        }
+                    }
+                }
+            }
+            catch (System.Exception)
+            {
+                // реестра нет (не Windows)
+            }
             return "Serial";
         }
 

@@ -24,12 +24,13 @@ namespace Modbus.Utility
     /// (Unspecified считается местным), так что ToEpochTime и FromUnixTimeSec обратимы.
     /// </para>
     /// <para>
-    /// Строки - UTF-8, 2 байта на регистр, первый байт - старший.
+    /// Строки - в Encoding.Default, как у карт устройств (кодовая страница ANSI в .NET Framework,
+    /// UTF-8 в .NET Core), 2 байта на регистр, первый байт - старший.
     /// </para>
     /// </summary>
     public static class Convert
     {
-        private static readonly Encoding TextEncoding = Encoding.UTF8;
+        private static readonly Encoding TextEncoding = Encoding.Default;
 
         /// <summary>
         /// Слово из старшего и младшего байта.

@@ -46,25 +46,13 @@ namespace ModbusLib.Tests
         }
 
         [Fact]
-        public void FirmwareUpdate_BacksUpTheConfiguration_WritesTheFileInBlocks_ThenUpdates()
+        public void FirmwareUpdate_WritesTheFileInBlocks_ThenUpdates()
         {
-            byte[] config = Enumerable.Range(0, 300).Select(i => (byte)(i * 7)).ToArray();
             byte[] firmware = Enumerable.Range(0, 600).Select(i => (byte)(i * 13 + 1)).ToArray();
             const string path = "/FIRMWARE/imt_fw_arctium_base-cm7_1.13.0.enc";
-            link.Device.Files["/PRJ/project.bin"] = config;
             link.Job(map =>
             {
-                // Update_ModelView.DoWork1: the configuration read in 241-byte blocks first.
-                FileInfomations inf = map.OpenFileInf(2, "/PRJ/project.bin");
-                var backup = new byte[inf.sizeFile];
-                for (int at = 0; at < backup.Length; at += 241)
-                {
-                    byte len = (byte)Math.Min(241, backup.Length - at);
-                    Array.Copy(map.GetBlockFile(inf.id, at, len), 5, backup, at, len);
-                }
-                map.CloseFilePack(inf.id);
-                Assert.Equal(config, backup);
-
+                // Update_ModelView.DoWork1 first reads the configuration as SettingsTests.ConfigurationFile_ does;
                 // Update_ModelView.DoWork: open, 235-byte blocks, close, then the update command.
                 byte[] id = map.OpenFile(0, path);
                 var stream = new MemoryStream(firmware);

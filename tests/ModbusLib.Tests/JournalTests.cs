@@ -137,7 +137,7 @@ namespace ModbusLib.Tests
         }
 
         [Fact]
-        public void DownloadEverything_JournalsStatisticsAndConfiguration()
+        public void DownloadEverything_JournalsAndStatistics()
         {
             link.Device.JournalInfo[1] = Info(234, 1000, 4);
             link.Device.JournalRecords[1] = Enumerable.Range(0, 4).Select(i => SignalRecord((ulong)(10 + i), T0 + i * 1000, 100f * i, i)).ToList();
@@ -148,8 +148,6 @@ namespace ModbusLib.Tests
                 link.Device.Registers[3072 + 62 + r] = (ushort)(0x100 + r);
             for (int r = 0; r < 24; r++)
                 link.Device.Registers[7168 + 24 + r] = (ushort)(0x200 + r);
-            byte[] config = Enumerable.Range(0, 500).Select(i => (byte)(i * 31)).ToArray();
-            link.Device.Files["/PRJ/project.bin"] = config;
             link.Job(map =>
             {
                 // As DownloadFiles_ModelView: signal journal in blocks of 3, system journal in
@@ -173,17 +171,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(2, map.GetUstObj(7));
                 Assert.Equal(RegisterBytes(3072 + 62, 62), map.GetStatistic(1));
                 Assert.Equal(RegisterBytes(7168 + 24, 24), map.GetViravnivanieStatistic(1));
-
-                // As DownloadFileConfiguration: 241-byte blocks, data after the 5-byte head.
-                FileInfomations inf = map.OpenFileInf(2, "/PRJ/project.bin");
-                var file = new byte[inf.sizeFile];
-                for (int at = 0; at < file.Length; at += 241)
-                {
-                    byte len = (byte)Math.Min(241, file.Length - at);
-                    Array.Copy(map.GetBlockFile(inf.id, at, len), 5, file, at, len);
-                }
-                Assert.NotNull(map.CloseFilePack(inf.id));
-                Assert.Equal(config, file);
+                // DownloadFileConfiguration reads the configuration as SettingsTests.ConfigurationFile_ does.
             });
         }
 

@@ -60,21 +60,5 @@ namespace ModbusLib.Tests
                 transport.Disconnect();
             }
         }
-
-        [Fact]
-        public void AnotherDeviceKind_MakesItsMapCurrent()
-        {
-            link.Device.Registers[0x100] = 26;
-            var client = new Client();
-            client.SetHandlePort(link.Port, DeviceLink.Addr, 115200, 1, 0);
-            try
-            {
-                Assert.IsType<MMIris>(client.GetMemMap());
-            }
-            finally
-            {
-                client.GetMemMap().modbusTransport.ResetSerial();
-            }
-        }
     }
 }

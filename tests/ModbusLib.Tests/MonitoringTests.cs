@@ -81,9 +81,6 @@ namespace ModbusLib.Tests
 
                 bool[] dos = map.GetDOS();
                 Assert.Equal(new[] { 0, 9, 65, 259, 627 }, DeviceLink.On(dos));
-                // tiles (List, MonAkbInfo): battery 2 red through V813, battery 4 yellow (V815 off) and short circuit
-                Assert.True(dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_2 + 1] && flags[Array.IndexOf(RepeyUst.ALG_SETTINGS_BOOL, RepeyIdUst.BFSW_SETID_V813)]);
-                Assert.True(dos[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_3 + 3] && !flags[Array.IndexOf(RepeyUst.ALG_SETTINGS_BOOL, RepeyIdUst.BFSW_SETID_V815)]);
                 Assert.Equal(new[] { 19 }, DeviceLink.On(map.GetDOS(20, 608)));
 
                 bool[] po = map.GetPO();

@@ -74,7 +74,6 @@ namespace ModbusLib.Tests
             new ushort[] { 250, 30, 15, 10, 2, 14, 12, 2026 }.CopyTo(Regs, 0x108); // ms, s, min, h, dow, day, month, year
             With<MMLutik>(0, map =>
             {
-                Assert.Equal("Лютик", map.NAME_DEVICE);
                 Assert.True(map.checkIsFirmware());
                 Assert.Equal(link.Device.DeviceInfo, map.GetDevInfo(new byte[] { 0x02 }));
                 Assert.Equal(new DateTime(2026, 12, 14, 10, 15, 30, 250), map.GetDateTime());

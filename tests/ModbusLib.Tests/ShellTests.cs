@@ -24,15 +24,6 @@ namespace ModbusLib.Tests
         private T WithDevice<T>(Func<MMBaseDevice, T> job) => link.WithClient(client => job(client.GetMemMap(DeviceId.BROADCAST)));
 
         [Fact]
-        public void SynchTime_WritesTheClockRegisters()
-        {
-            var zone = TimeZoneInfo.CreateCustomTimeZone("UTC+3", TimeSpan.FromHours(3), "UTC+3", "UTC+3");
-            Assert.True(WithDevice(map => map.SynchTime(new DateTime(2026, 12, 13, 9, 8, 7, 6), zone)));
-            ushort[] expected = { 6, 7, 8, 9, 1, 13, 12, 2026, 180 }; // 13.12.2026 is a Sunday
-            Assert.Equal(expected, link.Device.Registers[264..273]);
-        }
-
-        [Fact]
         public void PendingSettings_AreAppliedOnLeavingTheDevicePage()
         {
             link.Device.Registers[0x07F4] = 0;

@@ -86,7 +86,8 @@ namespace REPEI.Helpers
         /// <returns>Имя сигнала</returns>
         public static string IdxToNameJS(this int idx)
         {
-            return Application.Current.Resources[IdxToKeyJS(idx)] as string;
+            // An id the enum does not name has no key and gives null (Resources[null] would throw).
+            return IdxToKeyJS(idx) is string key ? Application.Current.Resources[key] as string : null;
         }
 
         /// <summary>

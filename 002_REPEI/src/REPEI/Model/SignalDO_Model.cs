@@ -12,7 +12,7 @@ namespace REPEI.Model
 {
     /// <summary>
     /// One binary-output signal row; its display name comes from the resources using a key derived
-    /// from the signal id.
+    /// from the signal id, or, where they hold none, is the name handed to the constructor.
     /// </summary>
     class SignalDO_Model : Notifier
     {
@@ -63,7 +63,7 @@ namespace REPEI.Model
             if (isPo)
                 keyName = (kiwi_FaultDetectorBinaryOutputSignalID)idx + "";
             // The key is set only when the enum name is longer than the cut prefix; otherwise
-            // KeyName stays empty and Name looks up an empty key.
+            // KeyName stays empty, the empty key finds nothing and Name gives the name handed in.
             if (keyName.Length> "KIWI_BOSID_".Length - 1)
                 this.KeyName = "m_strBos" + keyName.Remove(0, "KIWI_BOSID_".Length - 1).ToLowerInvariant();
         }
@@ -75,9 +75,8 @@ namespace REPEI.Model
         {
             get
             {
-                // As with Setting_Model, the name passed in is stored in Name_ but the getter
-                // always reads from the resources.
-                return (string)Application.Current.Resources[KeyName];
+                // The resources' string for KeyName; where they hold none, the name passed in (Name_).
+                return Application.Current.Resources[KeyName] as string ?? Name_;
             }
             set
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using REPEI.Helpers;
 using REPEI.Model;
@@ -28,10 +29,13 @@ namespace REPEI.Model
                 idSign_ = value;
 
                 // Uses the same prefix cut as SignalDO_Model, so both classes produce identical
-                // keys for the same id.
+                // keys for the same id. An id the enum does not name clears the key, so the
+                // previous signal's name is not kept.
                 var keyName = (kiwi_BinaryOutputSignalID)(idSign_) + "";
                 if (keyName.Length > "KIWI_BOSID_".Length - 1)
                     this.KeyName = "m_strBos" + keyName.Remove(0, "KIWI_BOSID_".Length - 1).ToLowerInvariant();
+                else
+                    this.KeyName = "";
 
                 this.NotifyPropertyChangedNew("IdSign");
                 this.NotifyPropertyChanged("Name");
@@ -132,7 +136,9 @@ namespace REPEI.Model
                 {
                     return (string)Application.Current.Resources["m_strSignNotSelect"];
                 }
-                return (string)Application.Current.Resources[KeyName];
+                // Without a resource for the key, the name the menu shows for the id (RepeySignsDO's
+                // table is indexed by the kiwi id; an id past its end gives null).
+                return (string)Application.Current.Resources[KeyName] ?? RepeySignsDO.Instance.GetSignList().ElementAtOrDefault(IdSign)?.Name;
             }
             set
             {

@@ -180,11 +180,11 @@ namespace REPEI.ModelView.Lists
                         var dataSign = ModbusLib.ModbusClient.MemoryMapDevice.Param.Journal.JournalSignalization.Instance.GetSignList(addingRec.ListSignalIds[i].SignalId);
                         if (dataSign != null)
                         {
-                            // A missing name is shown as an empty string rather than null.
+                            // Where the resources give no name, the row shows the name of the signal's table entry.
                             string sigName = addingRec.ListSignalIds[i].SignalId.IdxToNameJS();
                             if (sigName == null || sigName.Length == 0)
                             {
-                                sigName = "";
+                                sigName = dataSign.GetNameForViewSignalization;
                             }
                             if (addingRec.RecordNumber > lastId)
                             {
@@ -386,7 +386,7 @@ namespace REPEI.ModelView.Lists
                             var dataSign = ModbusLib.ModbusClient.MemoryMapDevice.Param.Journal.JournalSignalization.Instance.GetSignList(rec.ListSignalIds[j].SignalId);
                             if (dataSign != null)
                             {
-                                string sigName = rec.ListSignalIds[j].SignalId.IdxToNameJS();
+                                string sigName = rec.ListSignalIds[j].SignalId.IdxToNameJS() ?? dataSign.GetNameForViewSignalization;
                                 if (rec.RecordNumber > lastId)
                                 {
                                     Signals_.Insert(0, new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, rec.TimeStamp, sigName)

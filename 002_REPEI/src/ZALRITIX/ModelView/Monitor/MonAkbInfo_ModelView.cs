@@ -422,7 +422,8 @@ namespace REPEI.ModelView.Monitor
       NotifyPropertyChanged("IsVolt");
       NotifyPropertyChanged("IsViewAllSings");
       base.UpdateCurrentModel(cancellationToken);
-      // Reset to -1 each time this screen becomes current.
+      // Reset to -1 when polling ends (this screen is hidden), so the signal journal elsewhere is
+      // unfiltered.
       SignalsList_ModelView.NumAkk = -1;
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Windows;
 using REPEI.Helpers;
 using REPEI.Model;
@@ -136,9 +135,9 @@ namespace REPEI.Model
                 {
                     return (string)Application.Current.Resources["m_strSignNotSelect"];
                 }
-                // Without a resource for the key, the name the menu shows for the id (RepeySignsDO's
-                // table is indexed by the kiwi id; an id past its end gives null).
-                return (string)Application.Current.Resources[KeyName] ?? RepeySignsDO.Instance.GetSignList().ElementAtOrDefault(IdSign)?.Name;
+                // Without a resource for the key, the name the menu shows for the id (the menu hands
+                // on the kiwi id of RepeySignsDO's table).
+                return (string)Application.Current.Resources[KeyName] ?? RepeySignsDO.Instance.GetSignListByKiwi(IdSign)?.Name;
             }
             set
             {

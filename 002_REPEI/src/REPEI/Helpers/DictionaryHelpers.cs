@@ -75,8 +75,8 @@ namespace REPEI.Helpers
         /// <returns>Имя сигнала</returns>
         public static string IdxToNameBos(int idx)
         {
-            // A missing key or a non-string resource yields null.
-            return Application.Current.Resources[IdxToKeyBos(idx)] as string;
+            // A missing key or a non-string resource yields null (Resources[null] would throw).
+            return IdxToKeyBos(idx) is string key ? Application.Current.Resources[key] as string : null;
         }
 
         /// <summary>

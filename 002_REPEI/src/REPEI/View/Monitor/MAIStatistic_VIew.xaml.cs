@@ -17,17 +17,18 @@ namespace REPEI.View.Monitor
             new FrameworkPropertyMetadata(false, OnAccessEditChanged));
 
         /// <summary>
-        /// The new value goes to a separate new instance, not to sender.
+        /// The new value goes to sender and its model view, so a binding's SetValue reaches them too.
         /// </summary>
         private static void OnAccessEditChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            MAIStatistic_VIew maig = new MAIStatistic_VIew();
+            MAIStatistic_VIew maig = (MAIStatistic_VIew)sender;
             maig.accessEdit = (bool)args.NewValue;
+            maig.modelView.AkbStatistic.IsUStat = maig.accessEdit;
         }
 
         /// <summary>
-        /// Only this setter forwards the value to AkbStatistic.IsUStat; bindings call SetValue
-        /// directly and skip it.
+        /// The setter forwards the value to AkbStatistic.IsUStat even when it is unchanged;
+        /// OnAccessEditChanged forwards a changed value set by a binding.
         /// </summary>
         public bool AccessEdit
         {
@@ -47,13 +48,14 @@ namespace REPEI.View.Monitor
 
         private static void OnNumAkkChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            MAIStatistic_VIew maig = new MAIStatistic_VIew();
+            MAIStatistic_VIew maig = (MAIStatistic_VIew)sender;
             maig.numAkk_ = (int)args.NewValue;
+            maig.modelView.NumAkk = maig.numAkk_;
         }
 
         /// <summary>
-        /// Only this setter forwards the value to the model view; bindings call SetValue directly
-        /// and skip it.
+        /// The setter forwards the value to the model view even when it is unchanged;
+        /// OnNumAkkChanged forwards a changed value set by a binding.
         /// </summary>
         public int NumAkk
         {

@@ -19,17 +19,18 @@ namespace REPEI.View.Monitor
             new FrameworkPropertyMetadata((int)0, OnNumAkkChanged));
 
         /// <summary>
-        /// The new value goes to a separate new instance, not to sender.
+        /// The new value goes to sender and its model view, so a binding's SetValue reaches them too.
         /// </summary>
         private static void OnNumAkkChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            MAIViravnStatistic maig = new MAIViravnStatistic();
+            MAIViravnStatistic maig = (MAIViravnStatistic)sender;
             maig.numAkk_ = (int)args.NewValue;
+            maig.modelView.NumAkk = maig.numAkk_;
         }
 
         /// <summary>
-        /// The model view gets the value only through this setter; bindings call SetValue directly
-        /// and skip it.
+        /// The setter forwards the value to the model view even when it is unchanged;
+        /// OnNumAkkChanged forwards a changed value set by a binding.
         /// </summary>
         public int NAkk
         {

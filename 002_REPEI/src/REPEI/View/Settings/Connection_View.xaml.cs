@@ -126,8 +126,9 @@ namespace REPEI.View.Settings
 		private void btAkb_Drop(object sender, DragEventArgs e)
 		{
 			// Expects the dragged data under the full Sensor_Model type name; other data makes
-			// droppedData null.
+			// droppedData null, and the drop is ignored.
 			Sensor_Model droppedData = (Sensor_Model)e.Data.GetData("REPEI.Model.Sensor_Model");
+			if(droppedData == null) return;
 
 			Sensor_Model vm = (Sensor_Model)((Button)sender).DataContext;
 			// The target copies the dropped sensor before the binding is recorded by index.

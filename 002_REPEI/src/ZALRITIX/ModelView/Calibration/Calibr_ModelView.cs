@@ -108,7 +108,7 @@ namespace REPEI.ModelView.Calibration
         public void SetCurrentSetnsor(int numSens)
         {
             Mutex_.WaitOne();
-
+            Mutex_.Set();
         }
 
         protected override bool UpdateSettings(CancellationToken cancellationToken)

@@ -77,6 +77,8 @@ namespace ModbusLib.Tests
                 Assert.True(map.checkIsFirmware());
                 Assert.Equal(link.Device.DeviceInfo, map.GetDevInfo(new byte[] { 0x02 }));
                 Assert.Equal(new DateTime(2026, 12, 14, 10, 15, 30, 250), map.GetDateTime());
+                Array.Clear(Regs, 0x108, 8); // clock unset
+                Assert.Equal(new DateTime(), map.GetDateTime());
             });
         }
 
@@ -197,6 +199,37 @@ namespace ModbusLib.Tests
                 var setting = map.GetAdcChanelSetting(1);
                 Assert.Equal((2.5f, 0.75f), (setting.OffsetAdc, setting.Ku1));
                 Assert.Equal(0.75f, map.GetKoefGarmonic(1));
+            });
+        }
+
+        [Fact]
+        public void Lutik_Outputs_SetOneKeepsTheOthers_AndReadBack()
+        {
+            Regs[0x134] = 0x0004;          // output 2 on
+            With<MMLutik>(0, map =>
+            {
+                map.SetDo(0, true);
+                Assert.Equal((ushort)0x0005, Regs[0x134]);
+                Assert.Equal(new[] { 0, 2 }, DeviceLink.On(map.GetDO()));
+                map.SetDo(2, false);
+                Assert.Equal(new[] { 0 }, DeviceLink.On(map.GetDO()));
+                Assert.Equal(new[] { 0 }, DeviceLink.On(map.GetBOS()));
+            });
+        }
+
+        [Fact]
+        public void Lutik_NoAnswer_GivesNull_AndThrowsNothing()
+        {
+            With<MMLutik>(0, map =>
+            {
+                link.Device.Address = 7;
+                Assert.Null(map.GetDO());
+                Assert.Null(map.GetBOS());
+                Assert.Null(map.GetDiods());
+                Assert.Null(map.GetBIS());
+                Assert.Null(map.GetAdcChanelData(0));
+                Assert.Null(map.GetAdcChanelSetting(0));
+                Assert.False(map.SetFileConfiguration(new byte[] { 1, 2, 3 }));
             });
         }
 

@@ -131,10 +131,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             offset -= 2;
             int sec = res[offset - 1] << 8 | res[offset];
             offset -= 2;
-            // With offset at 1 here, res[offset - 1] reads index 0. A year, month or day of zero
-            // from the unit makes the DateTime constructor throw, because there is no range check
-            // first.
+            // With offset at 1 here, res[offset - 1] reads index 0. An unset clock reports a year,
+            // month or day of zero, which the DateTime constructor refuses, so it reads as no time.
             int ms = res[offset - 1] << 8 | res[offset];
+            if(year == 0 || mounth == 0 || day == 0)
+                return new DateTime();
             return new DateTime(year, mounth, day, hour, minute, sec, ms);
         }
         #endregion информация о устройстве
@@ -194,6 +195,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             int addr = 0x0134;
             byte[] response = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS,
                  (ushort)addr, (int)(Math.Ceiling((double)COUNT_DO / 16)));
+            if(response == null)
+                return null;
+            // Bit x of the register, as SetDo writes it: the low byte comes second on the wire.
+            response = Convert.GetByteModbus(response);
             for(int x = 0; x < COUNT_DO; x++) {
                 int numByte = x / 8;
                 res[x] = (response[numByte] & (1 << (x % 8))) > 0;
@@ -211,11 +216,16 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             // / 16 = 1.
             double numWords = Math.Floor((double)(numDo / 16));
             ushort[] data = new ushort[(int)(numWords == 0 ? 1 : numWords)];
-            // When val is false the whole register is written as zero, not just this bit. Any
-            // other output set in the same word is cleared too.
+            // The register written is 0x0134, the same word that GetDO and GetBOS read. It is read
+            // first and only this bit is changed, so the other outputs keep their state.
+            byte[] cur = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, 0x0134, 1);
+            if(cur == null)
+                return;
+            data[numDo / 16] = (ushort)(cur[0] << 8 | cur[1]);
             if(val)
-                data[numDo / 16] = (ushort)(1 << (numDo % 16));
-            // The register written is 0x0134, the same word that GetDO and GetBOS read.
+                data[numDo / 16] |= (ushort)(1 << (numDo % 16));
+            else
+                data[numDo / 16] &= (ushort)~(1 << (numDo % 16));
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER,
                    0x0134, data.Length, data);
         }
@@ -303,6 +313,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             int addr = 0x0134;
             byte[] response = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS,
                  (ushort)addr, (int)(Math.Ceiling((double)COUNT_BOS / 16)));
+            if(response == null)
+                return null;
+            // The output word that SetDo writes: bit x of the register.
+            response = Convert.GetByteModbus(response);
             for(int x = 0; x < COUNT_BOS; x++) {
                 int numByte = x / 8;
                 res[x] = (response[numByte] & (1 << (x % 8))) > 0;
@@ -321,6 +335,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             int addr = 0x0135;
             byte[] response = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS,
                  (ushort)addr, (int)(Math.Ceiling((double)COUNT_DIODS / 16)));
+            if(response == null)
+                return null;
             for(int x = 0; x < COUNT_DIODS; x++) {
                 int numByte = x / 8;
                 res[x] = (response[numByte] & (1 << (x % 8))) > 0;
@@ -337,6 +353,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             int addr = 0x0137;
             byte[] response = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS,
                  (ushort)addr, (int)(Math.Ceiling((double)COUNT_BIS / 16)));
+            if(response == null)
+                return null;
             for(int x = 0; x < COUNT_BIS; x++) {
                 int numByte = x / 8;
                 res[x] = (response[numByte] & (1 << (x % 8))) > 0;
@@ -368,8 +386,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             // Each channel's data block is 96 registers long. Channel 2 starts at 0x1100 + 192 =
             // 0x11C0.
             int adr = StartAddrAosData + numAos * LengthOneData;
-            // The response is not checked for null. A failed read throws inside Convert.GetFloat.
             byte[] buf = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)adr, LengthOneData);
+            if(buf == null)
+                return null;
             adcChanel.constVal = Convert.GetFloat(buf, 0);
             Garmonica garm=new Garmonica();
             garm.curVal = Convert.GetFloat(buf, 4);
@@ -430,8 +449,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             int adr = StartAddrAosSettings + numAos * LengthOneSetting;
             // This reads all 128 registers of the block, but only the first 8 bytes are decoded.
             byte[] buf = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)adr, LengthOneSetting);
-            // Floats in the order SetKoef/SetKoefGarmonic write them. The response is not checked
-            // for null.
+            if(buf == null)
+                return null;
+            // Floats in the order SetKoef/SetKoefGarmonic write them.
             adcChanel.OffsetAdc = Convert.GetFloat(buf, 0);
             adcChanel.Ku1 = Convert.GetFloat(buf, 4);
             return adcChanel;
@@ -675,9 +695,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         }
 
         public override bool SetFileConfiguration(FileStream fileFk) {
-            // The first byte of the reply is used as the file id. If the open fails, the result is
-            // null and fileId[0] throws.
+            // The first byte of the reply is used as the file id. If the open fails, nothing is sent.
             var fileId = OpenFile(0/*write*/, "/PRJ/project.bin");
+            if(fileId == null)
+                return false;
             var data = new byte[235];
             int offset = 0;
             while(offset < fileFk.Length) {
@@ -705,6 +726,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             // and the loop ends on the array length.
             Stream stream = new MemoryStream(fileFk);
             var fileId = OpenFile(0/*write*/, "/PRJ/project.bin");
+            if(fileId == null)
+                return false;
             var data = new byte[235];
             int offset = 0;
             while(offset < fileFk.Length) {

@@ -241,12 +241,13 @@ namespace REPEI.Model
                 {
                     case (int)EnumUstType.EUT_Dounble:
                     case (int)EnumUstType.EUT_IntChange:
-                        // The inverse of the getter: 12.5 with Divider 10 is stored as 125. The
+                        // The inverse of the getter: 12.5 with Divider 10 is stored as 125, and a
+                        // list index (EUT_IntChange, shown raw) is stored as it is. The
                         // product is rounded to the nearest step: a plain cast truncated it, so
                         // 0.29 with Divider 100 (28.999...) was stored as 28. value.ToString() is
                         // parsed with the current culture, and text that does not parse throws
                         // before anything is sent.
-                        this.Value_ = (int)Math.Round(double.Parse(value.ToString()) * Divider);
+                        this.Value_ = (int)Math.Round(double.Parse(value.ToString()) * (UstType == (int)EnumUstType.EUT_IntChange ? 1 : Divider));
                         Global.modbusClient.GetMemMap().SetUst(this.IdUst, this.Value_);
                         break;
                     case (int)EnumUstType.EUT_Bit:

@@ -253,7 +253,9 @@ namespace REPEI.ModelView
             XmlDocument xmlDoc = new XmlDocument();
             XmlElement rootNode = xmlDoc.CreateElement("SettingsRepey");
             xmlDoc.AppendChild(rootNode);
-            using (FileStream fs = new FileStream(path, FileMode.Create))
+            // The file is opened without truncation and emptied only just before the save, so a
+            // failed read below leaves an existing file as it was.
+            using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate))
             {
                 // Settings
                 for (int k = 0; k < list.Length; k++)
@@ -309,6 +311,7 @@ namespace REPEI.ModelView
                     rootNode.AppendChild(userEl);
                 }
 
+                fs.SetLength(0);
                 xmlDoc.Save(fs);
             }
             return true;

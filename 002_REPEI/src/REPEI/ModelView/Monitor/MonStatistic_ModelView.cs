@@ -172,6 +172,8 @@ namespace REPEI.ModelView.Monitor
                         }
                     }
                 }
+                else
+                    return false;
             }
             return true;
         }
@@ -203,7 +205,8 @@ namespace REPEI.ModelView.Monitor
         public override void UpdateCurrentModel(System.Threading.CancellationToken cancellationToken)
         {
             NotifyPropertyChanged(nameof(Dimenshion));
-            // Settings are read on the first pass and again only when IsNeedUpdate is set. The
+            // Settings are read on the first pass and again only when IsNeedUpdate is set; the
+            // flag is cleared only after a successful read, so a failed read is repeated. The
             // loop polls until the run is cancelled, or until CheckConnectAndMessage reports
             // false.
             while (!cancellationToken.IsCancellationRequested)
@@ -217,7 +220,8 @@ namespace REPEI.ModelView.Monitor
                         if (!CheckConnectAndMessage(cancellationToken))
                             return;
                     }
-                    IsNeedUpdate = false;
+                    else
+                        IsNeedUpdate = false;
                 }
                 if (!UpdateData(cancellationToken))
                 {

@@ -84,6 +84,8 @@ namespace REPEI.ModelView.Monitor
                         }
                     }
                 }
+                else
+                    return false;
             }
             return true;
         }
@@ -107,8 +109,9 @@ namespace REPEI.ModelView.Monitor
         {
             NotifyPropertyChanged("Dimenshion");
             // Settings are read once per run, on the first pass, and on later passes only after an
-            // update is requested. After a failure the loop waits on CheckConnectAndMessage and
-            // continues, or returns when it reports false or when the run is cancelled.
+            // update is requested or a failed read. After a failure the loop waits on
+            // CheckConnectAndMessage and continues, or returns when it reports false or when the
+            // run is cancelled.
             while (!cancellationToken.IsCancellationRequested)
             {
                 if (IsNeedUpdate)
@@ -120,7 +123,8 @@ namespace REPEI.ModelView.Monitor
                         if (!CheckConnectAndMessage(cancellationToken))
                             return;
                     }
-                    IsNeedUpdate = false;
+                    else
+                        IsNeedUpdate = false;
                 }
                 if (!UpdateData(cancellationToken))
                 {

@@ -267,8 +267,10 @@ namespace REPEI.ModelView.Settings
             {
                 char[] charsToTrim = { 'M', 'T', 'R', 'B', '-', ' ' };
                 // Trims the listed letters, hyphens and spaces from both ends, then leading zeros,
-                // leaving the bare serial number.
-                SerialSensor = Global.modbusClient.GetMemMap().GetNameSensor(IdxSensors).Trim(charsToTrim).TrimStart('0');
+                // leaving the bare serial number. A failed read gives null and returns false.
+                string nameSensor = Global.modbusClient.GetMemMap().GetNameSensor(IdxSensors);
+                if (nameSensor == null) return false;
+                SerialSensor = nameSensor.Trim(charsToTrim).TrimStart('0');
 
                 //Обновление конфигурации устройств на АКБ, в шкафу и в помещении.
                 //Создание InfoAkbs_ModelForView на каждый АКБ, шкаф и помещение.
@@ -358,6 +360,8 @@ namespace REPEI.ModelView.Settings
                             }
 
                         }
+                        else
+                            Akbs[i].IsNotBusy = true;
                     }
                     NotifyPropertyChanged("AkbsView");
                     NotifyPropertyChanged("ShkafView");

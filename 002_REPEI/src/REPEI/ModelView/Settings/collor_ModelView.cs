@@ -183,17 +183,21 @@ namespace REPEI.ModelView.Settings
 
 
             // The list is rebuilt only when the cell count from the device changes. Rebuilding on
-            // every poll would reset the bindings the user sees between reads.
-            if (Sensors.Count != collrepcell + 2)
+            // every poll would reset the bindings the user sees between reads. The lists are
+            // changed under the locks registered with the binding system.
+            lock (_collectionOfObjectsSync)
             {
-                Sensors.Clear();
-                for (int a = 1; a <= collrepcell; a++)
+                if (Sensors.Count != collrepcell + 2)
                 {
-                    Sensors.Add(new SensorByAkk_Model(a, "", "——", SostSensor.SS_Disconnect));
-                }
-                Sensors.Add(new BindSensoCabinet_Model(Sensors.Count + 1, "", "", SostSensor.SS_IsConnect) { IsBinding = true });
-                Sensors.Add(new BindSensorPomesh_Model(Sensors.Count + 1, "", "", SostSensor.SS_Disconnect) { IsBinding = true });
+                    Sensors.Clear();
+                    for (int a = 1; a <= collrepcell; a++)
+                    {
+                        Sensors.Add(new SensorByAkk_Model(a, "", "——", SostSensor.SS_Disconnect));
+                    }
+                    Sensors.Add(new BindSensoCabinet_Model(Sensors.Count + 1, "", "", SostSensor.SS_IsConnect) { IsBinding = true });
+                    Sensors.Add(new BindSensorPomesh_Model(Sensors.Count + 1, "", "", SostSensor.SS_Disconnect) { IsBinding = true });
 
+                }
             }
 
             bool[] freeSensorArray = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
@@ -213,7 +217,8 @@ namespace REPEI.ModelView.Settings
 
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorPomesh());
             idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorPomesh());
-            SensorsToNetwork.Clear();
+            lock (_collectionOfObjectsSync1)
+                SensorsToNetwork.Clear();
             // freeSensorArray[a] is true when sensor slot a is in use. A slot stores id a+1, so id
             // 0 never refers to a sensor.
             for (int a = 0; a < freeSensorArray.Length; a++)
@@ -235,7 +240,9 @@ namespace REPEI.ModelView.Settings
                             {
                                 // The name prefix and padding are trimmed to get the bare serial.
                                 // For example, "MTBR-000012345" becomes "12345".
-                                string numName = Global.modbusClient.GetMemMap().GetNameSensor((int)idsArrayList[b] - 1).Trim(new char[] { 'M', 'T', 'R', 'B', '-', ' ' });
+                                string numName = Global.modbusClient.GetMemMap().GetNameSensor((int)idsArrayList[b] - 1);
+                                if (numName == null) return false;
+                                numName = numName.Trim(new char[] { 'M', 'T', 'R', 'B', '-', ' ' });
                                 numName = numName.TrimStart('0');
                                 Sensors[b].SerialNum = numName;
                                 Sensors[b].IsBinding = true;
@@ -254,9 +261,12 @@ namespace REPEI.ModelView.Settings
                     }
                     if (!IsFindBindSensor)
                     {
-                        string numName = Global.modbusClient.GetMemMap().GetNameSensor(a).Trim(new char[] { 'M', 'T', 'R', 'B', '-', ' ' });
+                        string numName = Global.modbusClient.GetMemMap().GetNameSensor(a);
+                        if (numName == null) return false;
+                        numName = numName.Trim(new char[] { 'M', 'T', 'R', 'B', '-', ' ' });
                         numName = numName.TrimStart('0');
-                        SensorsToNetwork.Add(new Sensor_Model(a + 1, numName, "——", SostSensor.SS_IsConnect) { IsBinding = false });
+                        lock (_collectionOfObjectsSync1)
+                            SensorsToNetwork.Add(new Sensor_Model(a + 1, numName, "——", SostSensor.SS_IsConnect) { IsBinding = false });
                     }
                 }
             }
@@ -318,7 +328,8 @@ namespace REPEI.ModelView.Settings
                         if (cancellationToken.IsCancellationRequested || !CheckConnectAndMessage(cancellationToken))
                             return;
                     }
-                    isNeedUpdateSettings = false;
+                    else
+                        isNeedUpdateSettings = false;
                 }
 
                 var result1 = UpdateData(cancellationToken);
@@ -368,14 +379,15 @@ namespace REPEI.ModelView.Settings
             Global.modbusClient.GetMemMap().SetIsUseSensorsIdx(idxSensors, true);
             Sensors[idxAkk].IsBinding = true;
             // The sensor is removed from the free list by serial. Only the first match is removed.
-            for (int a = 0; a < SensorsToNetwork.Count; a++)
-            {
-                if (SensorsToNetwork[a].SerialNumForConnect == Sensors[idxAkk].SerialNumForConnect)
+            lock (_collectionOfObjectsSync1)
+                for (int a = 0; a < SensorsToNetwork.Count; a++)
                 {
-                    SensorsToNetwork.RemoveAt(a);
-                    break;
+                    if (SensorsToNetwork[a].SerialNumForConnect == Sensors[idxAkk].SerialNumForConnect)
+                    {
+                        SensorsToNetwork.RemoveAt(a);
+                        break;
+                    }
                 }
-            }
             Sensors[idxAkk].IdxSensInList = (uint)(idxSensors);
             Sensors[idxAkk].NumChannel = 1;
             Sensors[idxAkk].SostValue = SostSensor.SS_IsConnect;
@@ -386,22 +398,25 @@ namespace REPEI.ModelView.Settings
 
         internal void DeleteSensorInList(Sensor_Model sensor)
         {
-            SensorsToNetwork.Remove(sensor);
+            lock (_collectionOfObjectsSync1)
+                SensorsToNetwork.Remove(sensor);
             // A serial of 0 releases the device slot. The sensor is taken only from the free list,
             // not from any bound slot.
             Global.modbusClient.GetMemMap().SetSerialSensor(sensor.Idx, 0);
         }
 
         /// <summary>
-        /// Returns the device slot used, or -1 when the serial is already present or no slot is
-        /// free. The serial is padded to 9 digits for the stored name; for example, "12345" becomes
-        /// "MTBR-000012345".
+        /// Returns the device slot used, or -1 when the in-use read fails, the serial is already
+        /// present or no slot is free. The serial is padded to 9 digits for the stored name; for
+        /// example, "12345" becomes "MTBR-000012345".
         /// </summary>
         internal int AddSerialToList(string text)
         {
             string serial = text;
             string serialFileName = text.PadLeft(9, '0');
             var freeSensorArray = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
+            if (freeSensorArray == null)
+                return -1;
             for (int a = 0; a < SensorsToNetwork.Count(); a++)
             {
                 if (serial == SensorsToNetwork[a].SerialNumForConnect && freeSensorArray[SensorsToNetwork[a].Idx])
@@ -435,7 +450,8 @@ namespace REPEI.ModelView.Settings
                 return idxSens;
             Global.modbusClient.GetMemMap().SetNameSensor(idxSens, "MTBR-" + serialFileName);
             Global.modbusClient.GetMemMap().SetSerialSensor(idxSens, uint.Parse(serial));
-            SensorsToNetwork.Add(new Sensor_Model(idxSens + 1, serial, "", SostSensor.SS_IsConnect));
+            lock (_collectionOfObjectsSync1)
+                SensorsToNetwork.Add(new Sensor_Model(idxSens + 1, serial, "", SostSensor.SS_IsConnect));
             return idxSens;
         }
 
@@ -466,11 +482,13 @@ namespace REPEI.ModelView.Settings
             // Sensors.Count-2 is the cell count, so the lists below get the same cell, cabinet,
             // room layout as Sensors.
             var idsArray = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(Sensors.Count - 2);
+            if (idsArray == null) return;
             var idsArrayList = new List<uint>(idsArray);
             idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorCabinet());
             idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorPomesh());
 
             var chanelArray = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(Sensors.Count - 2);
+            if (chanelArray == null) return;
             var chanelArrayList = new List<ushort>(chanelArray);
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorCabinet());
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorPomesh());
@@ -503,7 +521,8 @@ namespace REPEI.ModelView.Settings
                     Sensor_Model sensorForList = new Sensor_Model((Sensor_Model)Sensors[idxAkk]);
                     sensorForList.NumSensor = (int)Sensors[idxAkk].IdxSensInList + 1;
                     sensorForList.SerialNum = serialNum;
-                    SensorsToNetwork.Add(sensorForList);
+                    lock (_collectionOfObjectsSync1)
+                        SensorsToNetwork.Add(sensorForList);
                 }
             }
 

@@ -92,13 +92,17 @@ namespace REPEI.ModelView.Lists
                 int number = (int)value_kol_akb;
 
                 // The list is rebuilt only when the battery count changes. Rebuilding replaces
-                // every model with placeholders until the next data update.
-                if (Akbs.Count != number)
+                // every model with placeholders until the next data update. The list is changed
+                // under the lock registered with the binding system.
+                lock (_collectionOfObjectsSync)
                 {
-                    Akbs.Clear();
-                    for (int i = 0; i < number; i++)
+                    if (Akbs.Count != number)
                     {
-                        Akbs.Add(new Akb_model(i + 1, "——","——", SostAkb.SA_Normal));
+                        Akbs.Clear();
+                        for (int i = 0; i < number; i++)
+                        {
+                            Akbs.Add(new Akb_model(i + 1, "——","——", SostAkb.SA_Normal));
+                        }
                     }
                 }
             }
@@ -337,16 +341,20 @@ namespace REPEI.ModelView.Lists
                 if (number < 0) return false;
 
                 // The sensor list is rebuilt on every settings pass. It holds one row per battery,
-                // followed by two extra rows for the cabinet and room sensors.
-                Sensors.Clear();
-                int i = 0;
-                for (; i < number; i++)
+                // followed by two extra rows for the cabinet and room sensors. It is changed under
+                // the lock registered with the binding system.
+                lock (_collectionOfObjectsSync)
                 {
-                    Sensors.Add(new Sensor_Model(i+1, "  ——","——", SostSensor.SS_Disconnect));
-                }
-                for (; i < number + 2; i++)
-                {
-                    Sensors.Add(new Sensor_Model(i + 1, "  ——", "——", SostSensor.SS_IsNotAkkDisconnect));
+                    Sensors.Clear();
+                    int i = 0;
+                    for (; i < number; i++)
+                    {
+                        Sensors.Add(new Sensor_Model(i+1, "  ——","——", SostSensor.SS_Disconnect));
+                    }
+                    for (; i < number + 2; i++)
+                    {
+                        Sensors.Add(new Sensor_Model(i + 1, "  ——", "——", SostSensor.SS_IsNotAkkDisconnect));
+                    }
                 }
 
                 //Датчик
@@ -401,7 +409,9 @@ namespace REPEI.ModelView.Lists
 
                             // Strips the listed prefix letters, dashes and spaces from both ends,
                             // then leading zeros, leaving only the bare serial number.
-                            string numSerial = Global.modbusClient.GetMemMap().GetNameSensor((int)Ids[y] - 1).Trim(new char[] { 'M', 'T', 'R', 'B', '-', ' ' });
+                            string numSerial = Global.modbusClient.GetMemMap().GetNameSensor((int)Ids[y] - 1);
+                            if (numSerial == null) return false;
+                            numSerial = numSerial.Trim(new char[] { 'M', 'T', 'R', 'B', '-', ' ' });
                             numSerial = numSerial.TrimStart(new char[] { '0' });
 
                             Sensors[y].SerialNum = numSerial;

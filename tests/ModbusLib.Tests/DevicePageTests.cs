@@ -28,7 +28,8 @@ namespace ModbusLib.Tests
             ushort[] regs = link.Device.Registers;
             regs[284] = 0x5678;                     // serial, low word first
             regs[285] = 0x1234;
-            regs[258] = 3 << 12 | 2021;             // production: month 3, year 2021
+            regs[259] = 15 << 11 | 3 << 7 | 21;     // production: day 15, month 3, year 2021 (as the setter packs it)
+            regs[260] = 30 << 8 | 14;               // 14:30
             new ushort[] { 1, 0, 12, 0, 3, 0, 0x1a, 0 }.CopyTo(regs, 290);  // 1.12.3, revision 0x1a
             regs[298] = 2;                          // BLE 2.5
             regs[299] = 5;
@@ -37,7 +38,11 @@ namespace ModbusLib.Tests
             link.Job(map =>
             {
                 Assert.Equal(0x12345678, map.GetSerialNum());
-                Assert.Equal(new DateTime(2021, 3, 1), map.GetDateTimeProductionDevice());
+                Assert.Equal(new DateTime(2021, 3, 15, 14, 30, 0), map.GetDateTimeProductionDevice());
+                map.SetDateTimeProductionDevice(new DateTime(2024, 2, 29, 9, 5, 0));
+                Assert.Equal(new DateTime(2024, 2, 29, 9, 5, 0), map.GetDateTimeProductionDevice());
+                regs[259] = 21;                     // no day or month set: no date, no exception
+                Assert.Equal(new DateTime(), map.GetDateTimeProductionDevice());
                 Assert.Equal("1.12.3", map.GetVersionPOShort());
                 Assert.Equal("1.12.3(#1a)", map.GetVersionPO());
                 Assert.Equal("2.5.0", map.GetVersionBLE());
@@ -147,6 +152,8 @@ namespace ModbusLib.Tests
                     Assert.Equal("", map.GetVersionPO());
                     Assert.Null(map.GetCountSensors());
                     Assert.Null(map.GetIsFCiC());
+                    Assert.Null(map.GetBasaChanelData(1));
+                    Assert.Null(map.GetChanelData(3, 1));
                     Assert.Null(map.OpenFile(0, "/FIRMWARE/imt_fw_arctium_esp32_1.0.0.img"));
                 }
                 finally

@@ -128,6 +128,11 @@ namespace ModbusLib.Tests
                     Assert.True(packed.Length > 3 * 600);
                     Assert.Equal(packed, got.Take(size));
                     Assert.Equal(content, Inflate(got, size));
+
+                    // The library's whole-file read: data after each 9-byte header, up to the end reply.
+                    FileInfomations file = map.OpenFileInfPack(2, "/OSC/0007.cff");
+                    Assert.Equal(packed, map.GetFilePack(file).Take(packed.Length));
+                    Assert.NotNull(map.CloseFilePack(file.id));
                 }
                 finally
                 {

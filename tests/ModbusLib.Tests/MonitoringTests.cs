@@ -82,6 +82,7 @@ namespace ModbusLib.Tests
                 bool[] dos = map.GetDOS();
                 Assert.Equal(new[] { 0, 9, 65, 259, 627 }, DeviceLink.On(dos));
                 Assert.Equal(new[] { 19 }, DeviceLink.On(map.GetDOS(20, 608)));
+                Assert.Equal(new[] { 7 }, DeviceLink.On(map.GetDOS(8, 620)));    // 627 from an unaligned offset
 
                 bool[] po = map.GetPO();
                 Assert.Equal(15 + 16 * 20, po.Length);

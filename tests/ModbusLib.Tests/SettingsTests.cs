@@ -220,6 +220,20 @@ namespace ModbusLib.Tests
         }
 
         [Fact]
+        public void PoFlags_OnlyTheEditedBitsOfTheOneRegister()
+        {
+            reg[0x380] = 0b000110; reg[0x381] = 0x1234;
+            reg[0x384] = 0b100001; reg[0x385] = 0x5678;
+            bool[] edit = { true, true, false, false, false, true }, val = { true, false, false, false, false, false };
+            link.Job(map =>
+            {
+                map.SetOscPoFlags(edit, val);
+                map.SetPoFlags(edit, val);
+            });
+            Assert.Equal(new ushort[] { 0b000101, 0x1234, 0b000001, 0x5678 }, new[] { reg[0x380], reg[0x381], reg[0x384], reg[0x385] });
+        }
+
+        [Fact]
         public void NoAnswer_ReadsGiveNull_WritesGiveFalse_NothingThrows()
         {
             link.Job(map =>
@@ -231,6 +245,7 @@ namespace ModbusLib.Tests
                     Assert.Null(map.GetUstsConsReadEachAddr(RepeyUst.ALG_SETTINGS_2));
                     Assert.False(map.SetUst(Id(RepeyIdUst.BFSW_SETID_V101), true, 0));
                     Assert.False(map.SetIsUseSensorsIdx(3, true));
+                    Assert.Null(map.GetIsFreeCellSesor());
                 }
                 finally
                 {

@@ -231,17 +231,19 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override DateTime GetDateTimeProductionDevice()
         {
-            var dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, 258, 1, null, 500, 2);
+            // Read as SetDateTimeProductionDevice writes it: two registers at 259, day, month and
+            // year as the setter packs them, then the minute and the hour.
+            var dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, 259, 2, null, 500, 2);
             if (dres == null) return new DateTime();
             int posShift = 0;
-            int day = dres[posShift] >> 4;
-            int year = (((dres[posShift] & 0x0F) << 8) | dres[posShift + 1]) & 0x0FFF;
-            int month = 0;
-            int minute = 0;
-            int second = 0;
-            if (year < 1970 || day > 12)
+            int day = dres[posShift] >> 3;
+            int month = ((dres[posShift] << 1) | (dres[posShift + 1] >> 7)) & 0x0F;
+            int year = 2000 + (dres[posShift + 1] & 0x7F);
+            int minute = dres[posShift + 2];
+            int hour = dres[posShift + 3];
+            if (month < 1 || month > 12 || day < 1 || day > DateTime.DaysInMonth(year, month) || hour > 23 || minute > 59)
                 return new DateTime();
-            return new DateTime(year, day, month + 1, second, minute, 0);
+            return new DateTime(year, month, day, hour, minute, 0);
         }
 
         public override void SetDateTimeProductionDevice(DateTime dateTime)
@@ -847,7 +849,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             if (buff == null)
             {
                 Logger.Error("Не получено значение 'сброса теревоги' дата/время");
-                return res;
+                return null;
             }
             for (int i = 0; i < countSensors; i++)
             {
@@ -1326,7 +1328,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int addr = ADDR_LOG_SIGN + offset / 16;
 
             //Отправка функции запроса матрицы активной неиспр робы и состояния сигналов неиспр
-            byte[] res = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, (int)Math.Ceiling(countSign / 16f) + (offset % 16 > 0 ? 0 : 1), null, 500, 2);
+            byte[] res = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, (int)Math.Ceiling(countSign / 16f) + (offset % 16 > 0 ? 1 : 0), null, 500, 2);
 
             if (res == null) return null;
 
@@ -1335,8 +1337,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             //Расчет 
             for (int i = 0; i < countSign; i++)
             {
-                int xi = i / 8;
-                dres[i] = (res[xi] & (1 << (i % 8))) > 0;
+                int bit = i + offset % 16;
+                int xi = bit / 8;
+                dres[i] = (res[xi] & (1 << (bit % 8))) > 0;
             }
 
 
@@ -1571,7 +1574,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             // Read-modify-write of the 6 flag bits. Bits not marked in maskEdit keep their current
             // values.
-            int mask = Convert.GetDWord(old, 0);
+            int mask = Convert.GetWord(old, 0);
 
             ushort[] data;
             for (int i = 0; i < 6; i++)
@@ -1584,7 +1587,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                         mask |= (1 << i);
                 }
             }
-            data = Convert.GetWords((uint)mask);
+            data = new ushort[] { (ushort)mask };
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)addr, data.Length, data, 500, 2);
         }
 
@@ -1613,7 +1616,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             if (old == null)
                 return;
 
-            int mask = Convert.GetDWord(old, 0);
+            int mask = Convert.GetWord(old, 0);
 
             ushort[] data;
             for (int i = 0; i < 6; i++)
@@ -1626,7 +1629,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                         mask |= (1 << i);
                 }
             }
-            data = Convert.GetWords((uint)mask);
+            data = new ushort[] { (ushort)mask };
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)addr, data.Length, data, 500, 2);
         }
 
@@ -1828,6 +1831,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             ChannelsData dres = new ChannelsData();
             int addrData = BASA_DATA_CALIBR + idxChannels * LengthOneData;
             byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addrData, LengthOneData, null, 500, 2);
+            if (buff == null) return null;
 
             // A flag at 8192 selects the stored format. 1 means raw integer ADC values, otherwise
             // the values are floats.
@@ -1909,6 +1913,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             ChannelsData dres = new ChannelsData();
             int addr = SENSOR_DATA_CALIBR + idxChannels * 6;
             byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 6, null, 500, 2);
+            if (buff == null) return null;
             dres.constVal = Convert.GetFloat(buff, 0);
             dres.AdcMinVal = Convert.GetFloat(buff, 4);
             dres.AdcMaxVal = Convert.GetFloat(buff, 8);
@@ -2639,14 +2644,16 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 uint filePosition = (uint)Convert.GetDWord(buff, 1);
                 uint fileParkedPosition = (uint)Convert.GetDWord(buff, 5);
                 // A reply of exactly 9 bytes (id plus two 4-byte positions) carries no data and
-                // marks the end of the file, so the loop stops after this pass.
+                // marks the end of the file, so the loop stops after this pass. The data follows
+                // the 9-byte header; no more than the reply holds is copied.
                 if (buff.Length == 4 + 1 + 4 )
                 {
                     isEnd = true;
                 }
-                Array.Copy(buff, 5, res, addrOffset, lenghtData);
+                int countData = Math.Min(lenghtData, buff.Length - 9);
+                Array.Copy(buff, 9, res, addrOffset, countData);
 
-                addrOffset += lenghtData;
+                addrOffset += countData;
             }
 
             return res;

@@ -36,7 +36,7 @@ namespace REPEI
         private const string SETUP_FILE_NAME = "REPEYSetup.exe";
         private const string VERSION_FILE_NAME = "RepeyVerSetup.txt";
         
-        private const string PATH_TO_SETUP_URI = "http://updates.example/resourses/soft/repey/";
+        private const string PATH_TO_SETUP_URI = "https://updates.example/resourses/soft/repey/";
         private const string VERSION_FILE_URI = PATH_TO_SETUP_URI + VERSION_FILE_NAME;
         private const string SETUP_FILE_URI = PATH_TO_SETUP_URI + SETUP_FILE_NAME;
 
@@ -48,6 +48,8 @@ namespace REPEI
 
             modelView = new MainWindowsModelView();
             webClient = new WebClientWithTimeout();
+            webClient.DownloadProgressChanged += DownloadProgressChanged;
+            webClient.DownloadFileCompleted += DownloadFileCompleted;
             temporaryDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + "Temp" + Path.DirectorySeparatorChar + "Repey";
 
             InitializeComponent();
@@ -216,8 +218,6 @@ namespace REPEI
                 modelView.IsStartDownUpdate = true;
                 try
                 {
-                    webClient.DownloadProgressChanged += DownloadProgressChanged;
-                    webClient.DownloadFileCompleted += DownloadFileCompleted;
                     webClient.DownloadFileAsync(new Uri(SETUP_FILE_URI), temporaryDirectory + Path.DirectorySeparatorChar + SETUP_FILE_NAME);
                 }
                 catch (Exception)
@@ -232,6 +232,11 @@ namespace REPEI
             modelView.IsStartDownUpdate = false;
             modelView.ProgressUpdate = 0;
             string tempPath = temporaryDirectory + Path.DirectorySeparatorChar + SETUP_FILE_NAME;
+            if (e.Error != null || e.Cancelled)
+            {
+                MessageWindow.ShowDialogMessage("Не удалось загрузить файл для обновления.", "Предупреждение");
+                return;
+            }
             MessageWindow.ShowDialogMessage("Загрузка завершена. Сейчас программа будет обновлена.", "Информация");
             if (File.Exists(tempPath))
             {

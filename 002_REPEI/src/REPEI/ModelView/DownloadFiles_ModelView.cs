@@ -130,30 +130,36 @@ namespace REPEI.ModelView
             // the two statistics files 2% each (60–62, 62–64), and the configuration file 64–100%.
             // The ranges must keep summing to 100 or the bar overshoots or stops short.
             res &= DownloadJournalSignalization(ref worker, FileName, currentOffsetPercent, currentRangePercent);
+            if (worker.CancellationPending) { e.Cancel = true; return; }
             FileName = CurrentPath + "Системный_журнал.csv";
             currentOffsetPercent += currentRangePercent;
             currentRangePercent = 30;
             // Results are combined with &=, not &&, so a failed export does not skip the later
-            // ones; the whole run is reported as failed if any one returns false.
+            // ones; the whole run is reported as failed if any one returns false. A Cancel stops
+            // the run after the export under way.
             res &= DownloadJournalSystem(ref worker, FileName, currentOffsetPercent, currentRangePercent);
+            if (worker.CancellationPending) { e.Cancel = true; return; }
             FileName = CurrentPath + "Статистика_эксплуатации_аккумуляторов.csv";
             currentOffsetPercent += currentRangePercent;
             currentRangePercent = 2;
             res &= DownloadStatistic2(ref worker, FileName, currentOffsetPercent, currentRangePercent);
+            if (worker.CancellationPending) { e.Cancel = true; return; }
             FileName = CurrentPath + "Статистика_балансировки_аккумуляторов.csv";
             currentOffsetPercent += currentRangePercent;
             currentRangePercent = 2;
             res &= DownloadStatisticViravn(ref worker, FileName, currentOffsetPercent, currentRangePercent);
+            if (worker.CancellationPending) { e.Cancel = true; return; }
             FileName = CurrentPath + "Файл_Конфигурации.bin";
             currentOffsetPercent += currentRangePercent;
             currentRangePercent = 38;
             res &= DownloadFileConfiguration(ref worker, FileName, currentOffsetPercent, currentRangePercent);
+            if (worker.CancellationPending) { e.Cancel = true; return; }
             FileName = CurrentPath + "Текущие_значения_сигналов.csv";
             //По факту нечего не скачивается, просто записываются текущие значения.
             res &= DownloadCurrentParams(ref worker, FileName, currentOffsetPercent, currentRangePercent);
 
-            // A run that ends by exception sets no Result; the completed handler reports it as a
-            // failed download and re-enables Start.
+            // A run that ends by exception or by Cancel sets no Result; the completed handler
+            // reports it as a failed download and re-enables Start.
             e.Result = res;
         }
 
@@ -165,11 +171,11 @@ namespace REPEI.ModelView
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e == null || (e.Error == null && e.Result == null))
+            if (e == null || (e.Error == null && !e.Cancelled && e.Result == null))
                 return;
-            // A DoWork that threw leaves e.Error set (reading e.Result would throw): it counts as a
-            // failed download.
-            if (e.Error != null || !(bool)e.Result)
+            // A DoWork that threw or was cancelled leaves e.Error or e.Cancelled set (reading
+            // e.Result would throw): it counts as a failed download.
+            if (e.Error != null || e.Cancelled || !(bool)e.Result)
             {
                 MessageWindow.ShowDialogMessage((string)Application.Current.Resources["m_strCouldntSaveFilesJournal"],
                     (string)Application.Current.Resources["m_strWarning"]);
@@ -337,9 +343,8 @@ namespace REPEI.ModelView
             }
             catch (Exception)
             {
+                return false;
             }
-            // Returns true even when the file write above failed, because that exception is
-            // swallowed.
             return true;
         }
         private bool DownloadJournalSystem(ref BackgroundWorker worker, string FileName,
@@ -393,6 +398,7 @@ namespace REPEI.ModelView
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }
@@ -419,9 +425,9 @@ namespace REPEI.ModelView
                 sb.Append("Акм №" + (i + 1).ToString() + ", %" + ";");
             }
             sb.AppendLine();
-            // Row count comes from the first battery. With a battery count of zero, Statistics[0]
-            // throws, and the exception ends the whole DoWork.
-            for (int i = 0; i < Statistics[0].Statistics.Count(); i++)
+            // Row count comes from the first battery. With a battery count of zero there are no
+            // rows, only the header.
+            for (int i = 0; Statistics.Count > 0 && i < Statistics[0].Statistics.Count(); i++)
             {
                 // Row labels come from the first battery, and every battery is assumed to have at
                 // least as many temperature and voltage rows.
@@ -442,7 +448,7 @@ namespace REPEI.ModelView
             sb.AppendLine();
             // Uses the Statistics count as the bound for StatisticsU as well, so both lists are
             // assumed to have the same length.
-            for (int i = 0; i < Statistics[0].Statistics.Count(); i++)
+            for (int i = 0; Statistics.Count > 0 && i < Statistics[0].Statistics.Count(); i++)
             {
                 sb.Append(Statistics[0].StatisticsU[i].RangeString + ";");
                 for (int j = 0; j < Statistics.Count; j++)
@@ -462,7 +468,7 @@ namespace REPEI.ModelView
             }
             catch (Exception)
             {
-
+                return false;
             }
             return true;
         }
@@ -482,7 +488,7 @@ namespace REPEI.ModelView
             sb.Append("АКК №" + ";");
             // Month headers come from battery 1. Other batteries may have a different number of
             // entries, which would make their rows longer or shorter than the header.
-            for (int i = 0; i < Statistics[0].Statistics.Count; i++)
+            for (int i = 0; Statistics.Count > 0 && i < Statistics[0].Statistics.Count; i++)
             {
                 sb.Append(Statistics[0].Statistics[i].MonthString + ";");
             }
@@ -506,7 +512,7 @@ namespace REPEI.ModelView
             }
             catch (Exception)
             {
-
+                return false;
             }
             return true;
         }
@@ -514,7 +520,7 @@ namespace REPEI.ModelView
             int offsetPercent = 0, int range = 100)
         {
             Modbus.MemoryMap.MemoryMapDevice.FileInfomations inf = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).OpenFileInf(2, NameFileConfig);
-            // There is no null check on inf, so a failed open throws here.
+            if (inf == null) return false;
             int fileSize = (int)inf.sizeFile;
             byte[] dataFile = new byte[fileSize];
             bool Result = true;
@@ -556,7 +562,7 @@ namespace REPEI.ModelView
             }
             catch (Exception)
             {
-              
+                return false;
             }
             return true;
         }
@@ -655,7 +661,6 @@ namespace REPEI.ModelView
             }
             catch (Exception)
             {
-                // This is the only export that reports a failed file write as failure.
                 return false;
             }
             return true;

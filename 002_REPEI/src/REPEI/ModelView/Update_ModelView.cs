@@ -226,6 +226,10 @@ namespace REPEI.ModelView
             MutexSynch.Set();
             isStartUpdate = false;
             ((Update_View)userControl).PbCollapsed();
+            // A DoWork that threw (e.Result must not be read then) or gave up after the retries
+            // (Result null) is shown as a failure.
+            if (e.Error != null || e.Result == null)
+                IRIS.Controls.MessageWindow.ShowDialogMessage("Не удалось обновить программное обеспечение.", "Предупреждение");
         }
 
         #region For_Journal

@@ -200,7 +200,7 @@ namespace REPEI.ModelView.Calibration
                         keys_list.Add(JournalList.ElementAt(i).Key);
                     }
 
-                    for (int i = 0; i < JournalList.Count() - countLastEvents; i++)
+                    for (int i = 0; i < keys_list.Count; i++)
                     {
                         JournalList.Remove(keys_list[i]);
                     }
@@ -216,7 +216,8 @@ namespace REPEI.ModelView.Calibration
                     {
                         // After trimming, the displayed list is rebuilt from scratch. With lastId
                         // at zero, LastElement stays 0.
-                        Signals.Clear();
+                        lock (_collectionOfObjectsSync)
+                            Signals.Clear();
                         lastId = 0;
                     }
 
@@ -232,17 +233,23 @@ namespace REPEI.ModelView.Calibration
                     {
                         RecordJournalSystem rec = JournalList.ElementAt(i).Value;
                         // Inserting at 0 in ascending key order leaves the highest record number
-                        // at the top.
-                        Signals.Insert(0, new SystemEvent_Model(rec.RecorderNumber, rec.TextMessage, rec.TimeStamp));
+                        // at the top. Signals is changed under the lock registered for it, as the
+                        // bound view reads it.
+                        lock (_collectionOfObjectsSync)
+                            Signals.Insert(0, new SystemEvent_Model(rec.RecorderNumber, rec.TextMessage, rec.TimeStamp));
                     }
                 }
             }
             catch (Exception e)
             {
-
+                // The pass is reported failed and lastId stays at the last record shown, so
+                // records this pass added are shown by the next pass that finds new ones.
+                isStartRead = false;
+                return false;
             }
 
-            // lastId moves to the highest key even when the pass failed or threw.
+            // lastId moves to the highest key even when the pass failed on an empty read; the
+            // records read before it are shown above.
             if (JournalList.Count != 0)
             {
                 lastId = JournalList.ElementAt(JournalList.Count - 1).Value.RecorderNumber;
@@ -289,7 +296,8 @@ namespace REPEI.ModelView.Calibration
                     // A duplicate number throws before Signals.Add, so neither collection changes
                     // for that record.
                     JournalList.Add(rec.RecorderNumber, rec);
-                    Signals.Add( new SystemEvent_Model(rec.RecorderNumber, rec.TextMessage, rec.TimeStamp));
+                    lock (_collectionOfObjectsSync)
+                        Signals.Add( new SystemEvent_Model(rec.RecorderNumber, rec.TextMessage, rec.TimeStamp));
                 }
                 catch (Exception)
                 {
@@ -328,9 +336,6 @@ namespace REPEI.ModelView.Calibration
 
                 bool newArrDiag = crcSum != countSign;
                 bool newCount = countSignBasa != signalsSelfDiagnostic.Length;
-                // Both values are stored before the rebuild below runs.
-                crcSum = countSign;
-                countSignBasa = signalsSelfDiagnostic.Length;
 
                 if (newCount || newArrDiag)
                 {
@@ -436,6 +441,10 @@ namespace REPEI.ModelView.Calibration
                             }
                         }
                     }
+                    // Both values are stored once the rebuild has finished, so a rebuild cut short
+                    // by a failed read runs again on the next poll.
+                    crcSum = countSign;
+                    countSignBasa = signalsSelfDiagnostic.Length;
                 }
             }
             return true;

@@ -135,7 +135,8 @@ namespace REPEI.ModelView.Lists
         /// nothing has been shown yet.
         /// </summary>
         static ulong lastId = 0;
-        readonly object _collectionOfObjectsSync = new object();
+        // Static like Signals_: every instance locks the one object registered for it.
+        static readonly object _collectionOfObjectsSync = new object();
         public SignalsList_ModelView()
         {
             TimeDelaRequesDelay = 5000;
@@ -152,6 +153,9 @@ namespace REPEI.ModelView.Lists
         {
             int countLoaded = JournalList.Count();
             JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetJournalInformation((byte)TypeJournal.TJ_Signalization);
+            // Without journal information nothing is loaded; the pass in UpdateData then reports the failure.
+            if (journalInformation == null)
+                return;
             countLastEvents = journalInformation.RecordCount;
 
             ushort countActualEvents = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetCountActualEventsJSignalization();
@@ -186,21 +190,25 @@ namespace REPEI.ModelView.Lists
                             {
                                 sigName = dataSign.GetNameForViewSignalization;
                             }
-                            if (addingRec.RecordNumber > lastId)
+                            // Signals_ is changed under the lock registered for it, as the bound view reads it.
+                            lock (_collectionOfObjectsSync)
                             {
-                                Signals_.Insert(0, new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, addingRec.TimeStamp, sigName)
+                                if (addingRec.RecordNumber > lastId)
                                 {
-                                    IsNewEvent = addingRec.IsNewEvent,
-                                    NumRecorder = addingRec.RecordNumber
-                                });
-                            }
-                            else
-                            {
-                                Signals_.Add(new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, addingRec.TimeStamp, sigName)
+                                    Signals_.Insert(0, new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, addingRec.TimeStamp, sigName)
+                                    {
+                                        IsNewEvent = addingRec.IsNewEvent,
+                                        NumRecorder = addingRec.RecordNumber
+                                    });
+                                }
+                                else
                                 {
-                                    IsNewEvent = addingRec.IsNewEvent,
-                                    NumRecorder = addingRec.RecordNumber
-                                });
+                                    Signals_.Add(new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, addingRec.TimeStamp, sigName)
+                                    {
+                                        IsNewEvent = addingRec.IsNewEvent,
+                                        NumRecorder = addingRec.RecordNumber
+                                    });
+                                }
                             }
 
                             NotifyStaticPropertyChanged("Signals");
@@ -364,7 +372,8 @@ namespace REPEI.ModelView.Lists
                     {
                         // The rows themselves (Signals_): with a battery filter Signals is only a
                         // filtered copy, and clearing it would leave the old rows to be doubled.
-                        Signals_.Clear();
+                        lock (_collectionOfObjectsSync)
+                            Signals_.Clear();
                         // With lastId at 0, the rebuild below inserts every record at the top.
                         lastId = 0;
                     }
@@ -387,21 +396,25 @@ namespace REPEI.ModelView.Lists
                             if (dataSign != null)
                             {
                                 string sigName = rec.ListSignalIds[j].SignalId.IdxToNameJS() ?? dataSign.GetNameForViewSignalization;
-                                if (rec.RecordNumber > lastId)
+                                // Signals_ is changed under the lock registered for it, as the bound view reads it.
+                                lock (_collectionOfObjectsSync)
                                 {
-                                    Signals_.Insert(0, new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, rec.TimeStamp, sigName)
+                                    if (rec.RecordNumber > lastId)
                                     {
-                                        IsNewEvent = rec.IsNewEvent,
-                                        NumRecorder= rec.RecordNumber
-                                    });
-                                }
-                                else
-                                {
-                                    Signals_.Add(new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, rec.TimeStamp, sigName)
+                                        Signals_.Insert(0, new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, rec.TimeStamp, sigName)
+                                        {
+                                            IsNewEvent = rec.IsNewEvent,
+                                            NumRecorder= rec.RecordNumber
+                                        });
+                                    }
+                                    else
                                     {
-                                        IsNewEvent = rec.IsNewEvent,
-                                        NumRecorder = rec.RecordNumber
-                                    });
+                                        Signals_.Add(new Signal_Model(0, dataSign.NumGroup, dataSign.NumAkk, rec.TimeStamp, sigName)
+                                        {
+                                            IsNewEvent = rec.IsNewEvent,
+                                            NumRecorder = rec.RecordNumber
+                                        });
+                                    }
                                 }
                                 NotifyStaticPropertyChanged("Signals");
                             }

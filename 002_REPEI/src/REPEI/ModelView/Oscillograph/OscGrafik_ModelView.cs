@@ -277,7 +277,7 @@ namespace REPEI.ModelView.Oscillograph
           lock (this)
           {
             // RecordCount is narrowed to int; 0 is returned while no journal information is held,
-            // which the exporter divides by.
+            // which the exporter does not divide by.
             return (int)(deviceInfo == null ? 0 : deviceInfo.RecordCount);
           }
         }
@@ -603,8 +603,8 @@ namespace REPEI.ModelView.Oscillograph
           log.GetNumberOfRecords(out int tt, out int td);
           // Percentage of downloaded over device total, e.g. 250 of 1000 records reports 25. The
           // total comes from the device count read before download, so it is the denominator for
-          // the whole run.
-          worker.ReportProgress(td * 100 / tt);
+          // the whole run; while it is 0 (journal cleared) the progress reads 0.
+          worker.ReportProgress(tt > 0 ? td * 100 / tt : 0);
           Logger.Debug($"LogExporter_DoWork(): CancellationPending={worker.CancellationPending}, " +
             $"records downloaded / total = {td} / {tt}.");
         }
@@ -682,11 +682,11 @@ namespace REPEI.ModelView.Oscillograph
     private void LogExporter_CompleteWork(object sender, RunWorkerCompletedEventArgs e)
     {
       VisibilityOfProgressBar = Visibility.Collapsed;
-      // Result is null when DoWork threw before setting it; then neither message is shown, but
+      // Result cannot be read when DoWork threw; the error is then shown as a failed save, and
       // saving is still re-enabled below.
-      if (!e.Cancelled && e.Result != null)
+      if (!e.Cancelled)
       {
-        if ((bool)e.Result)
+        if (e.Error == null && (bool)e.Result)
         {
           // The dialog returning false opens the folder that holds the saved file.
           if (!MessageWindow.ShowDialogMessageDown((string)Application.Current.Resources["m_strDownloadArhInformationSuccesful"],

@@ -245,14 +245,19 @@ namespace REPEI.View.Oscillograph
                         offsetBuf = blockSize;
                     }
 
+                    // Without a header-only reply (the whole file read, or a bad reply) the bytes
+                    // received so far become the length passed to decompression.
+                    if (!bufferFull)
+                        sizeSignalMass = offsetBuf;
+
                     MemoryStream ms = null;
 
                     try
                     {
                         if (compress)
                         {
-                            // Only the first sizeSignalMass bytes are decompressed; if no
-                            // header-only reply arrived, it is still 0.
+                            // Only the first sizeSignalMass bytes, the bytes received, are
+                            // decompressed.
                             ms = new MemoryStream(StreamHelpers.DecompressData(dataOsc, sizeSignalMass));
                         }
                         else
@@ -304,6 +309,18 @@ namespace REPEI.View.Oscillograph
         {
             try
             {
+                // Result cannot be read when DoWork threw: the buttons and the model update are
+                // released and the failure is shown.
+                if (e.Error != null)
+                {
+                    modelView.ResetOscillInfoPercentDown();
+                    isLockmutexOscil = false;
+                    modelView.IsPauseUpdate = false;
+                    TBut_DownloadAllOsc.IsChecked = false;
+                    MessageWindow.ShowDialogMessage((string)Application.Current.Resources["m_strCouldntSaveFile"], (string)Application.Current.Resources["m_strWarning"]);
+                    return;
+                }
+
                 structWorkParam workParam = (structWorkParam)e.Result;
 
                 modelView.ResetOscillInfoPercentDown();

@@ -131,7 +131,7 @@ namespace REPEI.ModelView.Calibration
                 }
 
                 var cntSensVal = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSerialSensor(22, 0);
-                if (sensIds == null)
+                if (cntSensVal == null)
                 {
                     return false;
                 }
@@ -199,6 +199,8 @@ namespace REPEI.ModelView.Calibration
             for (int i = 0; i < CalibrBasa_Model.CalibrSensors.Count; i++)
             {
                 var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
+                if (dataSens == null)
+                    return false;
                 CalibrBasa_Model.CalibrSensors[i].Amax = dataSens.AdcMaxVal;
                 CalibrBasa_Model.CalibrSensors[i].Amin = dataSens.AdcMinVal;
                 // Shows a dash instead of the value when Helpers.IsNumber rejects it.
@@ -206,6 +208,8 @@ namespace REPEI.ModelView.Calibration
                 if(bIsUpdateSit)
                 {
                     var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
+                    if (settings == null)
+                        return false;
                     for (int j = 0; j < settings.intervalSettings.Length; j++)
                     {
                         CalibrBasa_Model.CalibrSensors[i].Garmonic_Models[j].KoefB = settings.intervalSettings[j].offset;
@@ -264,6 +268,8 @@ namespace REPEI.ModelView.Calibration
             for (int i = 0; i < CalibrSensors[idxCurSens].CalibrSensors.Count; i++)
             {
                 var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelData(curSens, i);
+                if (dataSens == null)
+                    return false;
                 CalibrSensors[idxCurSens].CalibrSensors[i].Amax = dataSens.AdcMaxVal;
                 CalibrSensors[idxCurSens].CalibrSensors[i].Amin = dataSens.AdcMinVal;
                 CalibrSensors[idxCurSens].CalibrSensors[i].Measure = dataSens.constVal.ToString();
@@ -331,6 +337,8 @@ namespace REPEI.ModelView.Calibration
             {
                 var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
                 var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
+                if (dataSens == null || settings == null)
+                    return;
                 CalibrBasa_Model.CalibrSensors[i].Amax = dataSens.AdcMaxVal;
                 CalibrBasa_Model.CalibrSensors[i].Amin = dataSens.AdcMinVal;
                 CalibrBasa_Model.CalibrSensors[i].Measure = dataSens.constVal.ToString();
@@ -388,6 +396,8 @@ namespace REPEI.ModelView.Calibration
                         return;
                     }
                     var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(numSens, j);
+                    if (settings == null)
+                        return;
                     for (int k = 0; k < settings.intervalSettings.Length; k++)
                     {
                         CalibrSensors[i].CalibrSensors[j].Garmonic_Models[k].KoefB = settings.intervalSettings[k].offset;
@@ -427,6 +437,8 @@ namespace REPEI.ModelView.Calibration
             for (int i = 0; i < CalibrSensors[idxCurSens].CalibrSensors.Count; i++)
             {
                 var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(curSens, i);
+                if (settings == null)
+                    return;
                 for (int j = 0; j < settings.intervalSettings.Length; j++)
                 {
                     CalibrSensors[idxCurSens].CalibrSensors[i].Garmonic_Models[j].KoefB = settings.intervalSettings[j].offset;

@@ -36,6 +36,7 @@ namespace ModbusLib.Tests
             Regs[0x311] = 100;             // U2n
             Regs[0x313] = 5;               // I1n
             Regs[0x316] = 3;               // md
+            link.PutBytes(0x105, new byte[] { 0x19, 0x4A, 0x00, 0x07 }); // version 3.2.10, number 7
             With<MMIris>(26, map =>
             {
                 var data = Assert.IsType<IrisDevData>(map.GetDeviceData());
@@ -46,6 +47,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(115200, data.Baudrate);
                 Assert.Equal((110000u, 100u, 5u, 3u), (data.U1n, data.U2n, data.I1n, data.ModeView));
                 Assert.Equal(0x12345678, map.GetSerialNum());
+                Assert.Equal("3.2.10.7", map.GetVersionPO());
             });
         }
 
@@ -55,6 +57,7 @@ namespace ModbusLib.Tests
             link.PutDword(0x101, 0x00C0FFEE); // serial
             link.PutDword(0x30F, 2);       // USB type as read through a given port
             Regs[0x316] = 2;               // USB type as the plain fast settings read it
+            link.PutBytes(0x105, new byte[] { 0x2A, 0xC5, 0x00, 0x07 }); // version 5.5.5, number 7
             With<MMAgave>(27, map =>
             {
                 var data = Assert.IsType<AgaveDevData>(map.GetDeviceData());
@@ -64,6 +67,7 @@ namespace ModbusLib.Tests
                 Assert.Equal(link.Port, data.PortName);
                 Assert.Equal(2u, data.ModeView);
                 Assert.Equal(2u, map.GetFastSettings(true)[(int)IvaIdUst.IVA_ID_SET_SYS_UP_usbType]);
+                Assert.Equal("5.5.5.7", map.GetVersionPO());
             });
         }
 
@@ -101,6 +105,9 @@ namespace ModbusLib.Tests
                 Assert.Equal(4u, map.GetUst(IvaIdUst.IVA_ID_SET_md));
                 Assert.True(map.SetUst((int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2, 80000));
                 Assert.Equal(80000u, map.GetSettings()[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2]);
+
+                Assert.True(map.SetBluetothName("Iris-1"));
+                Assert.Equal("Iris-1", map.GetBluetothName());
             });
         }
 
@@ -125,6 +132,10 @@ namespace ModbusLib.Tests
                 Assert.Equal(1200u, map.GetUst(IvaIdUst.AVE_ID_SET_materlalDistance));
                 Assert.True(map.SetUst((int)IvaIdUst.AVE_ID_SET_alertDelay, 70000));
                 Assert.Equal(70000u, map.GetSettings(true)[(int)IvaIdUst.AVE_ID_SET_alertDelay]);
+
+                Assert.True(map.SetBluetothName("Agave-1"));
+                map.GetSettings(true);
+                Assert.Equal("Agave-1", map.GetBluetothName());
             });
         }
 
@@ -181,6 +192,46 @@ namespace ModbusLib.Tests
         }
 
         [Fact]
+        public void Agave_FlagsSnapshotCommandsAndCalibrationFile()
+        {
+            Regs[901] = 0x1234;            // the registers after the flag registers 900 and 896
+            Regs[897] = 0x5678;
+            link.Device.Files["/s/calib"] = new byte[] { 1, 2, 3 };
+            string path = System.IO.Path.GetTempFileName();
+            With<MMAgave>(27, map =>
+            {
+                map.SetPoFlags(new[] { true }, new[] { true });
+                map.SetOscPoFlags(new[] { true }, new[] { true });
+                Assert.Equal(new ushort[] { 1, 0x1234 }, Regs[900..902]);
+                Assert.Equal(new ushort[] { 1, 0x5678 }, Regs[896..898]);
+
+                Assert.True(map.SaveCurrTermoSnapshot());
+                Assert.Equal(1, Regs[1]);
+                Assert.True(map.EraseAllTermoSnapshot());
+                Assert.Equal(6, Regs[1]);
+
+                var file = new System.IO.FileStream(path, System.IO.FileMode.Create);
+                Assert.True(map.GetFileCalib(ref file));
+                file.Dispose();
+                Assert.Equal(link.Device.Files["/s/calib"], System.IO.File.ReadAllBytes(path));
+                var next = map.OpenFileInf(0x02, "/s/calib");
+                Assert.Null(map.CloseFile((byte)(next.id - 1))); // the download's descriptor is closed already
+                Assert.NotNull(map.CloseFile(next.id));
+            });
+            System.IO.File.Delete(path);
+        }
+
+        [Fact]
+        public void Agave_NoAnswer_GivesZeroSerial_AndThrowsNothing()
+        {
+            With<MMAgave>(27, map =>
+            {
+                link.Device.Address = 7;
+                Assert.Equal(0, map.GetSerialNum());
+            });
+        }
+
+        [Fact]
         public void Lutik_AnalogValues_AndCoefficientRoundTrip()
         {
             link.PutFloats(0x21C + 4 * 3, 4.5f); // primary 3
@@ -209,6 +260,28 @@ namespace ModbusLib.Tests
                 Assert.Null(map.GetSettings());
                 Assert.Null(map.GetAOSSecondary());
                 Assert.Null(map.GetDeviceData());
+                Assert.Null(map.GetBOS());
+                Assert.Null(map.GetDiods());
+                Assert.Null(map.GetBIS());
+                Assert.Null(map.GetAdcChanelData(0));
+                Assert.Equal(0, map.GetSerialNum());
+            });
+        }
+
+        [Fact]
+        public void Iris_PoFlags_ChangeOnlyTheirRegister()
+        {
+            Regs[0x384] = 0x20;            // flag 5 set
+            Regs[0x385] = 0x1234;
+            Regs[0x381] = 0x5678;
+            With<MMIris>(26, map =>
+            {
+                var edit = new[] { true, false, false, false, false, true };
+                var val = new[] { true, false, false, false, false, false };
+                map.SetPoFlags(edit, val);
+                map.SetOscPoFlags(edit, val);
+                Assert.Equal(new ushort[] { 1, 0x1234 }, Regs[0x384..0x386]);
+                Assert.Equal(new ushort[] { 1, 0x5678 }, Regs[0x380..0x382]);
             });
         }
     }

@@ -184,6 +184,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // The serial number is two registers directly after ADDR_ID_DEVICE, decoded as a
             // 32-bit value. This matches offset 2 in GetDeviceDataFromBuff.
             byte[] buf = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)(ADDR_ID_DEVICE + 1), 2, null, 500, 2);
+            if (buf == null)
+            {
+                return 0;
+            }
             return Convert.GetDWord(buf, 0);
         }
 
@@ -211,11 +215,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             if (buff != null && buff.Length >= 6)
             {
                 // The first word holds the year in 5 bits, the month in 4 bits and the day in 6
-                // bits, and the month takes its lowest bit from bit 6 of byte 1. Bytes 0x2A, 0x45
-                // give year 5, month ((84|1)&15) = 5 and day 69&63 = 5. The second word is the
+                // bits, and the month takes its lowest bit from bit 7 of byte 1. Bytes 0x2A, 0xC5
+                // give year 5, month ((84|1)&15) = 5 and day 197&63 = 5. The second word is the
                 // revision, giving "5.5.5.rev".
                 int year = (buff[idx] >> 3);
-                int month = ((buff[idx] << 1) | (buff[idx + 1] >> 6)) & 0x0F;
+                int month = ((buff[idx] << 1) | (buff[idx + 1] >> 7)) & 0x0F;
                 int day = (buff[idx + 1] & 0x3F);
                 int revision = Convert.GetWord(buff[2], buff[3]);
                 res = year.ToString() + "." + month.ToString() + "." + day.ToString() + "." + revision.ToString();
@@ -674,7 +678,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             System.Text.Encoding.Default.GetBytes(val, 0, val.Length, buf, 0);
             ushort[] name = new ushort[6];
             // The bytes are swapped within each register, so character 0 is the low byte of
-            // register 0x03D0.
+            // register 0x0368, the first register of btname0.
             name[0] = Convert.GetWord(buf[1], buf[0]);
             name[1] = Convert.GetWord(buf[3], buf[2]);
             name[2] = Convert.GetWord(buf[5], buf[4]);
@@ -682,7 +686,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             name[4] = Convert.GetWord(buf[9], buf[8]);
             name[5] = Convert.GetWord(buf[11], buf[10]);
 
-            ushort offsetSetting = 0x03D0;
+            ushort offsetSetting = 0x0368;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, offsetSetting, name.Length, name, 500, 2);
             if (resp != null && resp.Length >= 3 && resp[0] == 0xFF && resp[1] == 0xFF && resp[2] == 0x80)
             {
@@ -1039,7 +1043,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
             // This is a read-modify-write: the current mask is read and only entries with maskEdit
             // set are changed. Both arrays need at least one element, and only bit 0 is handled.
-            int val = Convert.GetDWord(resp, 0);
+            int val = Convert.GetWord(resp, 0);
             for (int i = 0; i < 1; i++)
             {
                 if (maskEdit[i])
@@ -1054,8 +1058,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     }
                 }
             }
-            // The 32-bit mask is written back as two registers starting at the same address.
-            ushort[] buff = Convert.GetWords((uint)val);
+            // The mask is written back to the one register it was read from.
+            ushort[] buff = { (ushort)val };
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)AddressSignal, buff.Length, buff, 500, 2);
         }
         /// <summary>
@@ -1085,7 +1089,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return;
             }
             // This is the same read-modify-write as SetPoFlags, applied to register 896.
-            int val = Convert.GetDWord(resp, 0);
+            int val = Convert.GetWord(resp, 0);
             for (int i = 0; i < 1; i++)
             {
                 if (maskEdit[i])
@@ -1100,7 +1104,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     }
                 }
             }
-            ushort[] buff = Convert.GetWords((uint)val);
+            ushort[] buff = { (ushort)val };
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)AddressSignal, buff.Length, buff, 500, 2);
         }
 
@@ -1741,8 +1745,6 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool SaveCurrTermoSnapshot()
         {
             ushort buff = 1;
-            // This uses the same command code 1 as EraseAllTermoSnapshot, so the device receives
-            // identical requests from both.
             return CommandExec(buff);
         }
 
@@ -1751,7 +1753,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// </summary>
         public override bool EraseAllTermoSnapshot()
         {
-            ushort buff = 1;
+            ushort buff = 6;
             return CommandExec(buff);
         }
 
@@ -1984,6 +1986,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return false;
             }
             byte[] bytes = GetFile(inf);
+            CloseFile(inf.id);
             if (bytes == null)
             {
                 return false;
@@ -2328,8 +2331,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             Logger.Debug($"Отправка комманды {command}");
             ushort addr = (ushort)0x0001;
             // Every command is one value written to register 0x0001. The codes used here are 1
-            // (snapshot save and erase), 5 (reboot), 9 (default settings), 11 (restore) and 12
-            // (apply).
+            // (snapshot save), 5 (reboot), 6 (snapshot erase), 9 (default settings), 11 (restore)
+            // and 12 (apply).
             ushort[] buff = Convert.GetDWord(command);
 
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, buff, 500, 2);

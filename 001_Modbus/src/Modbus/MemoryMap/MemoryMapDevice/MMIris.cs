@@ -109,7 +109,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // Reads the two registers after ADDR_ID_DEVICE as one 32-bit value;
             // GetDeviceDataFromBuff reads the same value at byte offset 2 of a block that starts
             // at ADDR_ID_DEVICE.
-            return Convert.GetDWord(modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)(ADDR_ID_DEVICE + 1), 2, null), 0);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)(ADDR_ID_DEVICE + 1), 2, null);
+            if (buff == null)
+                return 0;
+            return Convert.GetDWord(buff, 0);
         }
 
         /// <summary>
@@ -152,9 +155,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     // bits (the low 3 of byte 0 and the top bit of byte 1) give d, and the low 6
                     // bits of byte 1 give t. For example, bytes 0x19 0x4A give y=3, d=2 and t=10.
                     int y = (arData[i] >> 3);
-                    // The 4-bit mask also drops the second bit of byte 1, which the 6-bit field t
-                    // never uses.
-                    int d = ((arData[i] << 1 | arData[i + 1] >> 6) & 0xf);
+                    // Bit 6 of byte 1 belongs to neither d nor the 6-bit field t.
+                    int d = ((arData[i] << 1 | arData[i + 1] >> 7) & 0xf);
                     int t = arData[i + 1] & 0x3f;
                     int r = Convert.GetWord(arData[2], arData[3]);
                     // If the reply is missing or shorter than six bytes, the result is an empty
@@ -1402,7 +1404,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             System.Text.Encoding.Default.GetBytes(val, 0, val.Length, nameBt, 0);
             ushort[] toSave = new ushort[6];
             // Bytes are swapped within each register, so the first character goes into the low
-            // byte. GetBluetothName reads the raw bytes back without this swap.
+            // byte. GetBluetothName swaps them back.
             toSave[0] = Convert.GetWord(nameBt[1], nameBt[0]);
             toSave[1] = Convert.GetWord(nameBt[3], nameBt[2]);
             toSave[2] = Convert.GetWord(nameBt[5], nameBt[4]);
@@ -1767,8 +1769,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return;
             }
 
-            // Only one register (two bytes) was read, but GetDWord reads four bytes from offset 0.
-            var Old = Convert.GetDWord(vall3, 0);
+            // One register (two bytes) is read and written back.
+            int Old = Convert.GetWord(vall3, 0);
             for (var k = 0; k < 6; k++)
             {
                 if (maskEdit[k])
@@ -1783,9 +1785,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     }
                 }
             }
-            var buff = Convert.GetWords((uint)Old);
+            var buff = new ushort[] { (ushort)Old };
 
-            // Writes two registers from 0x384, which covers 0x385 as well as the flag register.
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)addr, buff.Length, buff);
             return;
         }
@@ -1814,7 +1815,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return;
             }
 
-            var Old = Convert.GetDWord(vall3, 0);
+            int Old = Convert.GetWord(vall3, 0);
             for (var k = 0; k < 6; k++)
             {
                 if (maskEdit[k])
@@ -1829,7 +1830,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     }
                 }
             }
-            var buff = Convert.GetWords((uint)Old);
+            var buff = new ushort[] { (ushort)Old };
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)addr, buff.Length, buff);
             return;
         }
@@ -2038,8 +2039,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             var signalsArray = new Boolean[COUNT_BOS];
             int addr = 0x134; //с 308 адреса
 
-            // There is no null check here, so a failed read throws on the first bit test.
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, (int)Math.Ceiling((double)COUNT_BOS / 16), null);
+            if (buff == null)
+                return null;
             for (var j = 0; j < COUNT_BOS; j++)
             {
                 int i = j / 8;
@@ -2060,6 +2062,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int addr = 0x135; //с 309 адреса
 
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, (int)Math.Ceiling((double)COUNT_DIODS / 16), null);
+            if (buff == null)
+                return null;
             for (var j = 0; j < COUNT_DIODS; j++)
             {
                 int i = j / 8;
@@ -2080,6 +2084,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // 24 signals need two registers, since ceiling(24/16) = 2. The four reply bytes are
             // read with bits 0..7 from byte 0.
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, (int)Math.Ceiling((double)COUNT_BIS / 16), null);
+            if (buff == null)
+                return null;
             for (var j = 0; j < COUNT_BIS; j++)
             {
                 int i = j / 8;
@@ -2120,8 +2126,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // Each channel's data block is 0x60 registers long and starts at 0x1100.
             int addr = StartAddrAosData + (numAos * LengthOneData);
 
-            // The reply is not null-checked, so a failed read fails inside GetFloat.
             var buf = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, LengthOneData, null);
+            if (buf == null)
+                return null;
 
             // постоянная составляющая
             res.constVal = Convert.GetFloat(buf, 0);
@@ -2854,10 +2861,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 6, null);
             if (buff != null)
             {
-                // Decodes the raw 12 bytes with no swap and no trimming, so the byte-swapped
-                // layout written by SetBluetothName comes back with pairs reversed and includes
-                // any padding zeros.
-                res = System.Text.Encoding.Default.GetString(buff, 0, buff.Length);
+                // Swaps the bytes of each register back, as SetBluetothName laid them out, and
+                // drops the padding zeros.
+                buff = Convert.GetByteModbus(buff);
+                res = System.Text.Encoding.Default.GetString(buff, 0, buff.Length).Replace("\0", "");
             }
             return res;
         }

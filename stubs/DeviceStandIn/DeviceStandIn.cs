@@ -1,7 +1,8 @@
 // Stands in for the relay-protection device (REPEI) for tests and for trying the library by hand.
-// It is a plain Modbus RTU slave on a serial port, not a rebuild of the device: FC 03/06/16 on a
-// bank of 65536 holding registers, and function 65 (0x41) serving files, journals, the
-// oscillogram list, RS-485 parameters and device info from state that a test preloads.
+// It is a plain Modbus RTU slave on a serial port, not a rebuild of the device: FC 03/04/06/16 on
+// a bank of 65536 holding registers (FC 04 reads the same bank), and function 65 (0x41) serving
+// files, journals, the oscillogram list, RS-485 parameters and device info from state that a
+// test preloads.
 // Nothing is computed from what is written. Frame layouts: shared/gaps/modbus.md §3.
 // Multi-byte fields of function 65 are little-endian (offsets, sizes, counts), except the
 // oscillogram count (0x15), which the client reads big-endian.
@@ -14,7 +15,7 @@ namespace DeviceStandIn;
 
 public class DeviceStandIn : IDisposable
 {
-    /// <summary>Holding registers 0..65535: FC 03 reads, FC 06/16 store.</summary>
+    /// <summary>Holding registers 0..65535: FC 03 and FC 04 read, FC 06/16 store.</summary>
     public ushort[] Registers { get; } = new ushort[65536];
 
     /// <summary>Modbus address the device answers on; frames for other addresses get no reply.</summary>
@@ -25,6 +26,9 @@ public class DeviceStandIn : IDisposable
 
     /// <summary>Size OPEN reports for a path instead of its length (e.g. a pack file's unpacked size).</summary>
     public Dictionary<string, uint> ReportedFileSizes { get; } = new();
+
+    /// <summary>Creation time OPEN reports for a path (u64 LE Unix ms); 0 when not set.</summary>
+    public Dictionary<string, ulong> FileTimes { get; } = new();
 
     /// <summary>Journal information (0x17) by journal type: raw 32-byte struct.</summary>
     public Dictionary<byte, byte[]> JournalInfo { get; } = new();
@@ -154,7 +158,7 @@ public class DeviceStandIn : IDisposable
     // Whole request length from the function code: 0 = not known yet, -1 = unknown function.
     private static int RequestLength(List<byte> b) => b[1] switch
     {
-        0x03 or 0x06 => 8,
+        0x03 or 0x04 or 0x06 => 8,
         0x10 => b.Count < 7 ? 0 : 9 + b[6],
         0x41 => b.Count < 5 ? 0 : 7 + b[4],
         _ => -1,
@@ -167,6 +171,7 @@ public class DeviceStandIn : IDisposable
         switch (f[1])
         {
             case 0x03:
+            case 0x04:
                 if (count < 1 || count > 125 || reg + count > Registers.Length)
                     return Error(f, 0x02);
                 var reply = new byte[3 + 2 * count];
@@ -313,9 +318,10 @@ public class DeviceStandIn : IDisposable
         openFiles[id] = path;
         uint size = ReportedFileSizes.TryGetValue(path, out uint s) ? s : (uint)Files[path].Length;
 
-        var reply = new byte[13];             // [id][u32 size][8 bytes, left zero]
+        var reply = new byte[13];             // [id][u32 size][u64 time]
         reply[0] = id;
         BinaryPrimitives.WriteUInt32LittleEndian(reply.AsSpan(1), size);
+        BinaryPrimitives.WriteUInt64LittleEndian(reply.AsSpan(5), FileTimes.GetValueOrDefault(path));
         return reply;
     }
 

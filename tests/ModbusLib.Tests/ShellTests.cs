@@ -48,5 +48,15 @@ namespace ModbusLib.Tests
             Assert.Equal((byte)3, WithDevice(map => map.SetAccess(0x80F7) ? map.GetAccess() : null));
             Assert.Equal(0x80F7, link.Device.Registers[513]);
         }
+
+        [Fact]
+        public void Id_OfADeviceThatStopsAnswering_IsZero()
+        {
+            Assert.Equal(0, WithDevice(map =>
+            {
+                link.Device.Address = 99;
+                return map.GetId();
+            }));
+        }
     }
 }

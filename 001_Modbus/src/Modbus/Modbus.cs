@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 using NLog;
 
@@ -191,7 +192,8 @@ namespace Modbus
                 }
                 if (mB_Functions == MB_Functions.MB_WRITE_SINGLE_REGISTER)
                 {
-                    MbCount = 7;
+                    // The reply echoes address, function, register and value: 8 bytes with the CRC.
+                    MbCount = 8;
                 }
 
                 MbFuncReq = mB_Functions;
@@ -202,8 +204,8 @@ namespace Modbus
 
                 buf[Counter++] = (byte)(addrMb);
                 buf[Counter++] = (byte)mB_Functions;
-                // Coil, discrete-input and input-register functions only write address and
-                // function; their frame carries just the CRC after that and unused zero bytes.
+                // Coil and discrete-input functions only write address and function; their frame
+                // carries just the CRC after that and unused zero bytes.
                 switch (mB_Functions)
                 {
                     case MB_Functions.MB_READ_COILS:
@@ -241,14 +243,12 @@ namespace Modbus
                         }
                         break;
                     case MB_Functions.MB_READ_HOLDING_REGISTERS:
+                    case MB_Functions.MB_READ_INPUT_REGISTERS:
                         buf[Counter++] = (byte)((addrMM & 0xff00) >> 8);
                         buf[Counter++] = (byte)(addrMM & 0x00ff);
                         buf[Counter++] = (byte)((count & 0xff00) >> 8);
                         buf[Counter++] = (byte)(count & 0x00ff);
 
-                        break;
-
-                    case MB_Functions.MB_READ_INPUT_REGISTERS:
                         break;
                 }
 
@@ -364,8 +364,9 @@ namespace Modbus
                     System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                     int headindex = 0;
                     // Waits until the bytes buffered plus those already read into head reach
-                    // MbCount; the stopwatch bounds the wait only while bytes stay short.
-                    while (serial.IsConnected() && (((SerialTransport)serial).serialPort.BytesToRead + headindex) < (MbCount))
+                    // MbCount; the stopwatch bounds the wait only while bytes stay short. Only a
+                    // serial transport is waited on; others go straight to the fixed read below.
+                    while (serial.Type == TransportType.Serial && serial.IsConnected() && (((SerialTransport)serial).serialPort.BytesToRead + headindex) < (MbCount))
                     {
                         sw.Start();
                         // Reads the 5-byte header once; bytes 3..4 give the payload length, so
@@ -453,11 +454,10 @@ namespace Modbus
                                                 byte[] bufIn = global::Modbus.Utility.Convert.GetByte(addrindex);
                                                 System.Buffer.BlockCopy(bufIn, 0, buf65, 0, bufIn.Length);
                                                 buf65[4] = (byte)(adr - addrindex < 210 ? adr - addrindex : 210);
-                                                // This recursive call goes through SerialPortActive_
-                                                // and AddrMb rather than the serial and addrMb
-                                                // passed in, and skips the lock, which the caller
+                                                // This recursive call goes to the same serial and
+                                                // addrMb and skips the lock, which the caller
                                                 // already holds.
-                                                byte[] responceBuf = SendRequestToPort_fun65WithOutMutex(ref SerialPortActive_, AddrMb, MB_Functions.MB_USER_FUNCTION_65, 241, 5, buf65);
+                                                byte[] responceBuf = SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, MB_Functions.MB_USER_FUNCTION_65, 241, 5, buf65);
                                                 if (responceBuf == null)
                                                 {
                                                     return null;
@@ -470,7 +470,7 @@ namespace Modbus
                                             }
                                             // An empty function-65 request is sent after the last
                                             // chunk; its reply is ignored.
-                                            SendRequestToPort_fun65WithOutMutex(ref SerialPortActive_, AddrMb, MB_Functions.MB_USER_FUNCTION_65, 241, 0, null);
+                                            SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, MB_Functions.MB_USER_FUNCTION_65, 241, 0, null);
                                             return bufAll.ToArray();
                                         }
                                     }
@@ -511,14 +511,17 @@ namespace Modbus
         public byte[] SendRequestToPort_fun65(ref ITransport serial, uint addrMb, MB_Functions mB_Functions, ushort addrMM, int count, byte[] val = null, int timeWaitResponse_ms = 1000, int CountTry = 3)
         {
 
-            // Set is not in a finally, so an exception inside the call leaves the lock held until
-            // ResetSerial.
+            // Set is in a finally, so an exception inside the call still releases the lock.
             MutexIOMb_.WaitOne();
-            var bufRead = SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, mB_Functions, addrMM, count, val, timeWaitResponse_ms, CountTry);
-
-
-
-            MutexIOMb_.Set();
+            byte[] bufRead;
+            try
+            {
+                bufRead = SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, mB_Functions, addrMM, count, val, timeWaitResponse_ms, CountTry);
+            }
+            finally
+            {
+                MutexIOMb_.Set();
+            }
             return bufRead;
 
         }
@@ -568,9 +571,8 @@ namespace Modbus
                     count_bytes = 0;
                 }
 
-                // The same val goes with every block, so a multi-block write would send the start
-                // of val each time.
-                byte[] bufSend = GenerateRequest(addrMb, mB_Functions, (ushort)(addrMM + Offset), count_byte_send, val);
+                // Each block of a write takes the values from Offset on.
+                byte[] bufSend = GenerateRequest(addrMb, mB_Functions, (ushort)(addrMM + Offset), count_byte_send, val?.Skip(Offset).ToArray());
                 var isSucc = false;
                 var mControlReceive = false;//пришел все заимствуем из запроса
                 Logger.Debug($"Модбас адрес {addrMb} функция {Enum.GetName(typeof(MB_Functions), mB_Functions)} регистр адрес{string.Format("0x{0:X}", addrMM)} кол-во {count_byte_send} ");
@@ -719,10 +721,11 @@ namespace Modbus
                                     bufRead = new byte[bytesToRead];
                                     int cnt_bytes_read = (serial.IsConnected()) ? serial.Read(bufRead, 0, (int)bytesToRead) : 0;
                                     // Any reply with the top bit of the function byte set returns
-                                    // the 3-byte marker FF FF 80 instead of data.
+                                    // the 3-byte marker FF FF 80 instead of data, unless earlier
+                                    // blocks already hold data.
                                     if (bufRead.Length > 2 && (bufRead[1] & 0b1000_0000) > 0)
                                     {
-                                        backBuf = new byte[3] { 0xFF, 0xFF, 0x80 };
+                                        backBuf = backBuf ?? new byte[3] { 0xFF, 0xFF, 0x80 };
                                         Logger.Error($"Получен ответ с кодом ошибки:{BitConverter.ToString(bufRead)}");
                                     }
                                     else if (mB_Functions == MB_Functions.MB_USER_FUNCTION_65 || MbCount <= cnt_bytes_read)
@@ -735,10 +738,12 @@ namespace Modbus
                                             counterSucc++;
                                             if (ReadResponse(AddrMMReq, MbFuncReq, bufRead, (uint)cnt_bytes_read))
                                             {
-                                                if (backBuf == null)
+                                                if (backBuf == null || backBuf.Length != count * 2)
                                                 {
-                                                    // Allocated once for the full read; each block
-                                                    // copies its registers to offset Offset * 2.
+                                                    // Allocated once for the full read (or in place
+                                                    // of the marker of an earlier attempt's exception
+                                                    // reply); each block copies its registers to
+                                                    // offset Offset * 2.
                                                     backBuf = new byte[count * 2];
                                                 }
                                                 // Register data starts at byte 3, after address,
@@ -781,6 +786,13 @@ namespace Modbus
                 if (!isSucc)
                 {
                     Logger.Debug($"прерван по ошибке ответа");
+                    // A block without a good reply fails the whole request: the other blocks' data
+                    // is not handed back with zeros in its place.
+                    if (backBuf?.Length == count * 2)
+                    {
+                        backBuf = null;
+                    }
+                    break;
                 }
             }
             MutexIOMb_.Set();

@@ -134,14 +134,14 @@ namespace Modbus.MemoryMap
         /// <returns></returns>
         public virtual ushort GetId()
         {
-            // Stays 0 when the active serial port is not connected, so a 0 result cannot be told
-            // apart from a device whose identifier is 0.
+            // Stays 0 when the active serial port is not connected or the device does not answer,
+            // so a 0 result cannot be told apart from a device whose identifier is 0.
             int val = 0;
             if (modbusTransport.SerialPortActive.IsConnected())
             {
-                // The buffer is indexed without a null check, unlike the static overload.
                 byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)ADDR_ID_DEVICE, 1);
-                val = Utility.Convert.GetWord(buff[0], buff[1]);
+                if (buff != null)
+                    val = Utility.Convert.GetWord(buff[0], buff[1]);
             }
             return (ushort)val;
         }

@@ -33,9 +33,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             if((data != null) && (data.Length >= 13))
             {
                 id = data[0];
-                // Size is read from bytes 1..4 right after the id; dateTimeFile is never filled by
-                // this constructor and stays at DateTime default.
+                // Size is read from bytes 1..4 right after the id, the creation time from the
+                // 8-byte Unix time in ms in bytes 5..12, as in the other function-65 records.
                 sizeFile = (uint)Convert.GetDWordInd(data, 1);
+                dateTimeFile = Convert.FromUnixTime(Convert.GetDDWordInd(data, 5));
             }
             
         }

@@ -150,6 +150,7 @@ namespace ModbusLib.Tests
                 {
                     Assert.True(map.GetDateTime().Year < 2000);         // the pages treat it as no answer
                     Assert.Equal("", map.GetVersionPO());
+                    Assert.Equal(0, map.GetSerialNum());
                     Assert.Null(map.GetCountSensors());
                     Assert.Null(map.GetIsFCiC());
                     Assert.Null(map.GetBasaChanelData(1));

@@ -138,7 +138,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override int GetSerialNum()
         {
-            return (Convert.GetDWord(modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, ADDR_SERIAL_NUM, 2, null, 500, 2), 0));
+            byte[] buf = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, ADDR_SERIAL_NUM, 2, null, 500, 2);
+            if (buf == null) return 0;
+            return Convert.GetDWord(buf, 0);
         }
 
         public override void SetSerialNum(uint SerialNum)

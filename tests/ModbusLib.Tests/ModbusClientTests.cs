@@ -50,7 +50,7 @@ namespace ModbusLib.Tests
                 client.SetHandlePort(DeviceLink.Addr, ref transport);
                 MMBaseDevice map = client.GetMemMap();
                 Assert.IsType<MMRepey>(map);
-                Assert.Same(map, client.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST));
+                Assert.Same(map, client.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN));
                 Assert.Equal(new DateTime(2026, 12, 14, 10, 15, 30, 250), map.GetDateTime());
                 Assert.Contains(link.Port, client.current_ConnectionString);
                 Assert.Contains("Адрес" + DeviceLink.Addr, client.current_ConnectionString);

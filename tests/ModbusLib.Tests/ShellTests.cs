@@ -21,7 +21,7 @@ namespace ModbusLib.Tests
         }
 
         // The main window asks for the map of whatever device is current.
-        private T WithDevice<T>(Func<MMBaseDevice, T> job) => link.WithClient(client => job(client.GetMemMap(DeviceId.BROADCAST)));
+        private T WithDevice<T>(Func<MMBaseDevice, T> job) => link.WithClient(client => job(client.GetMemMap(DeviceId.UNKNOWN)));
 
         [Fact]
         public void PendingSettings_AreAppliedOnLeavingTheDevicePage()

@@ -139,15 +139,15 @@ namespace REPEI
             if (REPEI.ModelView.Settings_ModelView.IsNeedSaveSettings == true)
             {
                 REPEI.ModelView.Settings_ModelView.IsNeedSaveSettings = false;
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ApplyUst();
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ApplyUstsWithoutResponse();
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ApplyUst();
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ApplyUstsWithoutResponse();
             }
             if (IsClearListDevices==true)
                 mainPage.ClearListDevices();
             pFrame.Navigate(mainPage);
             System.Threading.Thread.Sleep(200);
             mainPage.StartMaintPage();
-            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).modbusTransport.ResetSerial();
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).modbusTransport.ResetSerial();
             Global.DeviceData = null;
             Global.IsInitDevice = false;
             repeiPage = new RepeiView();
@@ -174,8 +174,8 @@ namespace REPEI
             if (REPEI.ModelView.Settings_ModelView.IsNeedSaveSettings == true)
             {
                 REPEI.ModelView.Settings_ModelView.IsNeedSaveSettings = false;
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ApplyUst();
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ApplyUstsWithoutResponse();
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ApplyUst();
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ApplyUstsWithoutResponse();
             }
         }
 
@@ -256,7 +256,7 @@ namespace REPEI
         {
             DateTime timeInstrum = DateTime.Now;
             TimeZoneInfo timeZone = TimeZoneInfo.Local;
-            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).SynchTime(timeInstrum, timeZone);
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SynchTime(timeInstrum, timeZone);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -18,14 +18,5 @@ namespace Modbus.ModbusClient
         /// 4294967295 is uint.MaxValue, all bits set, used as the unknown marker.
         /// </summary>
         UNKNOWN = 4294967295,
-
-        // Другие имена, под которыми программа просит карту текущего устройства
-        BROADCAST = UNKNOWN,
-        Broadcast = UNKNOWN,
-        DeviceIdBroadcast = UNKNOWN,
-        DeviceIdAll = UNKNOWN,
-        Unknown = UNKNOWN,
-        ANewDevice = UNKNOWN,
-        DEVICE_ID_OGO = UNKNOWN,
     }
 }

@@ -209,7 +209,7 @@ namespace REPEI.ModelView
             int offsetPercent = 0, int range = 100)
         {
             Modbus.MemoryMap.MemoryMapDevice.JournalInformation journalInf =
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetJournalInformation(1);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation(1);
             if (journalInf == null) return false;
             int recCount = (int)journalInf.RecordCount;
             int countRec = 3;
@@ -246,7 +246,7 @@ namespace REPEI.ModelView
                 worker.ReportProgress((percent * range / 100 + offsetPercent));
                 // The last block asks only for what remains: 7 − 6 = 1 record.
                 int currReadCount = Math.Min(countRec, recCount - uk);
-                byte[] arrData = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice)
+                byte[] arrData = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN)
                     .GetRecordsJournalSignalization(i * countRec, currReadCount);
                 // A failed or empty read ends the loop, and the file is still written with the
                 // records collected so far.
@@ -351,7 +351,7 @@ namespace REPEI.ModelView
             int offsetPercent = 0, int range = 100)
         {
             Modbus.MemoryMap.MemoryMapDevice.JournalInformation journalInf =
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetJournalInformation(2);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation(2);
             if (journalInf == null) return false;
             int recCount = (int)journalInf.RecordCount;
             int countRec = 20;
@@ -370,7 +370,7 @@ namespace REPEI.ModelView
                 int percent = uk * 100 / recCount;
                 worker.ReportProgress((percent * range / 100 + offsetPercent));
                 int currReadCount = Math.Min(countRec, recCount - uk);
-                byte[] arrData = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice)
+                byte[] arrData = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN)
                     .GetRecordsJournalSystem(i * countRec, currReadCount);
                 if (arrData == null || arrData.Length == 0) break;
 
@@ -405,7 +405,7 @@ namespace REPEI.ModelView
         private bool DownloadStatistic2(ref BackgroundWorker worker, string FileName,
             int offsetPercent = 0, int range = 100)
         {
-            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetUstObj(7);
+            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetUstObj(7);
             if (objAkbCount == null) return false;
             // Setting 7 is used as the battery count. This unboxing throws if the returned object
             // is not a boxed int.
@@ -413,7 +413,7 @@ namespace REPEI.ModelView
             List<AkbStatistic_Model> Statistics = new List<AkbStatistic_Model>();
             for (int i = 0; i < akbCount; i++)
             {
-                byte[] bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetStatistic(i);
+                byte[] bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetStatistic(i);
                 Statistics.Add(new AkbStatistic_Model(i + 1, bytes));
             }
             StringBuilder sb = new StringBuilder();
@@ -475,13 +475,13 @@ namespace REPEI.ModelView
         private bool DownloadStatisticViravn(ref BackgroundWorker worker, string FileName,
             int offsetPercent = 0, int range = 100)
         {
-            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetUstObj(7);
+            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetUstObj(7);
             if (objAkbCount == null) return false;
             int akbCount = (int)objAkbCount;
             List<AkbViravnStatistic_Model> Statistics = new List<AkbViravnStatistic_Model>();
             for (int i = 0; i < akbCount; i++)
             {
-                byte[] bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetViravnivanieStatistic(i);
+                byte[] bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetViravnivanieStatistic(i);
                 Statistics.Add(new AkbViravnStatistic_Model(i + 1, bytes));
             }
             StringBuilder sb = new StringBuilder();
@@ -519,7 +519,7 @@ namespace REPEI.ModelView
         private bool DownloadFileConfiguration(ref BackgroundWorker worker, string FileName,
             int offsetPercent = 0, int range = 100)
         {
-            Modbus.MemoryMap.MemoryMapDevice.FileInfomations inf = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).OpenFileInf(2, NameFileConfig);
+            Modbus.MemoryMap.MemoryMapDevice.FileInfomations inf = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).OpenFileInf(2, NameFileConfig);
             if (inf == null) return false;
             int fileSize = (int)inf.sizeFile;
             byte[] dataFile = new byte[fileSize];
@@ -537,7 +537,7 @@ namespace REPEI.ModelView
                 // Takes full 241-byte chunks and then the remainder: 500 bytes reads as 241, 241,
                 // 18.
                 byte count = ((fileSize - index_start) / 241 > 0) ? ((byte)241) : ((byte)((fileSize - index_start) % 241));
-                byte[] arrdata = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetBlockFile(
+                byte[] arrdata = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetBlockFile(
                     inf.id,
                     index_start,
                     count);
@@ -550,7 +550,7 @@ namespace REPEI.ModelView
                 Array.Copy(arrdata, 5, dataFile, index_start, (int)count);
                 index_start += (int)count;
             }
-            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).CloseFilePack(inf.id);
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).CloseFilePack(inf.id);
 
             try
             {
@@ -591,7 +591,7 @@ namespace REPEI.ModelView
                 IsVisible = true
             });
             //Выходные дискртеные сигналы.
-            bool[] DOS = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetDOS();
+            bool[] DOS = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetDOS();
             if (DOS == null)
                 return false;
             for (int i = 0; i < DOS.Length; i++)
@@ -605,7 +605,7 @@ namespace REPEI.ModelView
                 }
             }
             //Дискремтеные выходные сигналы предупредительной сигнализации.
-            bool[] PO = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetPO();
+            bool[] PO = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetPO();
             if (PO == null)
                 return false;
             //Начальный индекс для выхоодных сигналов предупредительной сигнализации.
@@ -617,8 +617,8 @@ namespace REPEI.ModelView
                 List_DO_PO[i].Value = PO[i - startIndexPO];
             }
             //Чтение Аналоговых входных сигналов.
-            float[] valuesAOS = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetAOSSecondary();
-            float[] valuesAOSAkk = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetAOSSecondaryAkk();
+            float[] valuesAOS = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetAOSSecondary();
+            float[] valuesAOSAkk = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetAOSSecondaryAkk();
             var concatAOS = new List<float>(valuesAOS);
             concatAOS.AddRange(valuesAOSAkk);
             // Assumes the two arrays together have at most 142 values, the 22 + 120 entries

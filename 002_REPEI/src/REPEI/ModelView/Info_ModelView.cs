@@ -68,25 +68,25 @@ namespace REPEI.ModelView
 
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
-            if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).modbusTransport.SerialIsOpen())
+            if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).modbusTransport.SerialIsOpen())
             {
                 InfoBasa = new Info_Model
                 {
                     NameDevice = (string)System.Windows.Application.Current.Resources["m_strRepey_B220_12"],
                 };
 
-                DateTime date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetDateTimeProductionDevice();
+                DateTime date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetDateTimeProductionDevice();
                 InfoBasa.DateProduction = date.ToString("dd.MM.yyyy");
-                InfoBasa.VersionPO = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetVersionPOShort();
+                InfoBasa.VersionPO = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetVersionPOShort();
                 // Despite its name, this stores true when no update is needed.
                 InfoBasa.IsActualVersion = IsOldVershion();
                 InfoBasa.SerialNum = Global.DeviceData?.SerialNum.ToString();
-                InfoBasa.CountSensors = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetCountSensors() ?? 0;
+                InfoBasa.CountSensors = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetCountSensors() ?? 0;
                 // The warranty date is the production date plus 10 years: a device made 15.03.2020
                 // gets 15.03.2030.
                 InfoBasa.Assurance = date.AddYears(10).ToString("dd.MM.yyyy");
 
-                bool[] ls = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetDOS();
+                bool[] ls = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetDOS();
                 // IsOk follows bits 320 and 321 at each read (true only while both are clear); a
                 // failed read (null or shorter array) leaves it unchanged.
                 if (ls != null && ls.Length > 321) IsOk = !ls[320] && !ls[321];
@@ -116,10 +116,10 @@ namespace REPEI.ModelView
 
         public bool IsOldVershion()
         {
-            string ss = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetVersionPO().ToUpper();
+            string ss = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetVersionPO().ToUpper();
             Files[0].CurrentVershion = ss;
             Files[1].CurrentVershion = ss;
-            Files[2].CurrentVershion = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.ANewDevice).GetVersionBLE();
+            Files[2].CurrentVershion = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetVersionBLE();
             // A missing Firmware folder next to the working directory gives no new files. When
             // several files match one prefix, the last one listed wins.
             string dirFirmware = Environment.CurrentDirectory + "\\Firmware";

@@ -113,7 +113,7 @@ namespace REPEI.View
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             if (isResetStatisticOk()) {
-                if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ResetStatiscticVirav())
+                if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ResetStatiscticVirav())
                 {
                     modelView.ResetAllStatistic();
                 }
@@ -132,7 +132,7 @@ namespace REPEI.View
             if (isResetStatisticOk()) {
                 ushort indexAkb = (ushort)((sender as Button).DataContext as AkbViravnStatistic_Model).NumAkb;
                 indexAkb--;
-                if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.BROADCAST).ResetStatiscticViravnAkk(indexAkb)) {
+                if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ResetStatiscticViravnAkk(indexAkb)) {
                     modelView.RestStatistic(indexAkb);
                 }
                 modelView.IsNeedUpdate = true;

@@ -114,23 +114,23 @@ namespace REPEI.ModelView.Calibration
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
             IsStartReadDataSens = false;
-            if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).modbusTransport.SerialIsOpen() == true)
+            if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).modbusTransport.SerialIsOpen() == true)
             {
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetTypeValueFCiC(false);
-                var isFCiC = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetIsFCiC();
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetTypeValueFCiC(false);
+                var isFCiC = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetIsFCiC();
                 if (isFCiC == null)
                 {
                     return false;
                 }
                 IsFKiK = isFCiC.Value;
 
-                var sensIds = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetIsUseSensorsIdx(); ;
+                var sensIds = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetIsUseSensorsIdx(); ;
                 if (sensIds == null)
                 {
                     return false;
                 }
 
-                var cntSensVal = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSerialSensor(22, 0);
+                var cntSensVal = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetSerialSensor(22, 0);
                 if (cntSensVal == null)
                 {
                     return false;
@@ -144,7 +144,7 @@ namespace REPEI.ModelView.Calibration
                 {
                     if (sensIds[i])
                     {
-                        var numSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetNameSensor(i);
+                        var numSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetNameSensor(i);
                         // Strips the listed characters from both ends, then leading zeros. For
                         // example, "MTRB-0012" becomes "0012", then "12". A name of all zeros ends
                         // up as "".
@@ -181,7 +181,7 @@ namespace REPEI.ModelView.Calibration
             {
                 return false;
             }
-            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaDateCalibr();
+            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetBasaDateCalibr();
             // A year below 2000 is treated as no calibration date and shown blank.
             if(date.Year < 2000)
             {
@@ -198,7 +198,7 @@ namespace REPEI.ModelView.Calibration
             bool bIsUpdateSit = IsNeedUpdateSettingsBasa;
             for (int i = 0; i < CalibrBasa_Model.CalibrSensors.Count; i++)
             {
-                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
+                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetBasaChanelData(i);
                 if (dataSens == null)
                     return false;
                 CalibrBasa_Model.CalibrSensors[i].Amax = dataSens.AdcMaxVal;
@@ -207,7 +207,7 @@ namespace REPEI.ModelView.Calibration
                 CalibrBasa_Model.CalibrSensors[i].Measure = Helpers.Helpers.IsNumber(dataSens.constVal) ? dataSens.constVal.ToString() : "——";
                 if(bIsUpdateSit)
                 {
-                    var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
+                    var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetBasaChanelSettings(i);
                     if (settings == null)
                         return false;
                     for (int j = 0; j < settings.intervalSettings.Length; j++)
@@ -225,7 +225,7 @@ namespace REPEI.ModelView.Calibration
             {
                 // Signal level is refreshed for every listed sensor. A null reply leaves the
                 // previous level in place.
-                var infSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetInformationSetnsor(CalibrSensors[i].NumSensor-1);
+                var infSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetInformationSetnsor(CalibrSensors[i].NumSensor-1);
                 if (infSens == null)
                 {
                     continue;
@@ -255,7 +255,7 @@ namespace REPEI.ModelView.Calibration
             {
                 return true;
             }
-            var date1 = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(curSens);
+            var date1 = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetSensorDateCalibr(curSens);
             if (date1.Year < 2000)
             {
                 CalibrSensors[idxCurSens].DateTimeCalibr = "";
@@ -267,7 +267,7 @@ namespace REPEI.ModelView.Calibration
             
             for (int i = 0; i < CalibrSensors[idxCurSens].CalibrSensors.Count; i++)
             {
-                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelData(curSens, i);
+                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetChanelData(curSens, i);
                 if (dataSens == null)
                     return false;
                 CalibrSensors[idxCurSens].CalibrSensors[i].Amax = dataSens.AdcMaxVal;
@@ -318,12 +318,12 @@ namespace REPEI.ModelView.Calibration
         public override void UpdateCurrentModel(CancellationToken cancellationToken)
         {
             base.UpdateCurrentModel(cancellationToken);
-            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).ResetModeFCiC();
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ResetModeFCiC();
         }
 
         public void ReadCalibBasa()
         {
-            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaDateCalibr();
+            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetBasaDateCalibr();
             if (date.Year < 2000)
             {
                 CalibrBasa_Model.DateTimeCalibr = "";
@@ -335,8 +335,8 @@ namespace REPEI.ModelView.Calibration
             
             for (int i = 0; i < CalibrBasa_Model.CalibrSensors.Count; i++)
             {
-                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelData(i);
-                var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetBasaChanelSettings(i);
+                var dataSens = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetBasaChanelData(i);
+                var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetBasaChanelSettings(i);
                 if (dataSens == null || settings == null)
                     return;
                 CalibrBasa_Model.CalibrSensors[i].Amax = dataSens.AdcMaxVal;
@@ -369,7 +369,7 @@ namespace REPEI.ModelView.Calibration
                     return;
                 }
                 var numSens = CalibrSensors[i].NumSensor - 1;
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)numSens);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetIdxCurSens((ushort)numSens);
                 bool? res = SetCommand(0);
                 if (res == false)
                 {
@@ -379,7 +379,7 @@ namespace REPEI.ModelView.Calibration
                 {
                     return;
                 }
-                var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(numSens);
+                var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetSensorDateCalibr(numSens);
                 if (date.Year < 2000)
                 {
                     CalibrSensors[i].DateTimeCalibr = "";
@@ -395,7 +395,7 @@ namespace REPEI.ModelView.Calibration
                     {
                         return;
                     }
-                    var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(numSens, j);
+                    var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetChanelSettings(numSens, j);
                     if (settings == null)
                         return;
                     for (int k = 0; k < settings.intervalSettings.Length; k++)
@@ -418,13 +418,13 @@ namespace REPEI.ModelView.Calibration
             var idxCurSens = CurrentIdxSensor;
             // The index comes from the list entry. It equals curSens when the CurrentSensor setter
             // found a match.
-            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)(CalibrSensors[idxCurSens].NumSensor - 1));
+            Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetIdxCurSens((ushort)(CalibrSensors[idxCurSens].NumSensor - 1));
             bool? res = SetCommand(0);
             if (res == false)
             {
                 return;
             }
-            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSensorDateCalibr(curSens);
+            var date = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetSensorDateCalibr(curSens);
             if (date.Year < 2000)
             {
                 CalibrSensors[idxCurSens].DateTimeCalibr = "";
@@ -436,7 +436,7 @@ namespace REPEI.ModelView.Calibration
             
             for (int i = 0; i < CalibrSensors[idxCurSens].CalibrSensors.Count; i++)
             {
-                var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetChanelSettings(curSens, i);
+                var settings = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetChanelSettings(curSens, i);
                 if (settings == null)
                     return;
                 for (int j = 0; j < settings.intervalSettings.Length; j++)
@@ -457,7 +457,7 @@ namespace REPEI.ModelView.Calibration
             bool goodCommand = false;
             while (!goodCommand)
             {
-                var res = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).GetSostCommand();
+                var res = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetSostCommand();
                 if (res == null)
                 {
                     return null;
@@ -475,7 +475,7 @@ namespace REPEI.ModelView.Calibration
             // selection cannot reach the device until this result has been read.
             Mutex_.WaitOne();
             bool? res = true;
-            if(Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetCommandSens(command) == false)
+            if(Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetCommandSens(command) == false)
             {
                 res = false;
             }
@@ -516,7 +516,7 @@ namespace REPEI.ModelView.Calibration
             Task t = new Task(() =>
             {
                 Mutex_.WaitOne();
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DEVICE_ID_OGO).SetIdxCurSens((ushort)CurrentSensor_);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetIdxCurSens((ushort)CurrentSensor_);
                 CommandData = CommandProtocol.CP_GetParamAndDataCalibr;
                 Mutex_.Set();
             });

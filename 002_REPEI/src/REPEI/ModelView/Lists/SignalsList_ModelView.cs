@@ -152,19 +152,19 @@ namespace REPEI.ModelView.Lists
         internal void LoadData(bool isFirstAdd=false)
         {
             int countLoaded = JournalList.Count();
-            JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetJournalInformation((byte)TypeJournal.TJ_Signalization);
+            JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation((byte)TypeJournal.TJ_Signalization);
             // Without journal information nothing is loaded; the pass in UpdateData then reports the failure.
             if (journalInformation == null)
                 return;
             countLastEvents = journalInformation.RecordCount;
 
-            ushort countActualEvents = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetCountActualEventsJSignalization();
+            ushort countActualEvents = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetCountActualEventsJSignalization();
 
             // Reads at most 10 records per call, continuing from the device index equal to the
             // local count. With 3 already loaded and 25 on the device, indexes 3 to 12 are read.
             for (int j = 0; j < Math.Min(10, countLastEvents- countLoaded); j++)
             {
-                var bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetRecordsJournalSignalization(countLoaded + j, 1);
+                var bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetRecordsJournalSignalization(countLoaded + j, 1);
                 if (bytes == null|| bytes.Length==0)
                 {
                     break;
@@ -295,9 +295,9 @@ namespace REPEI.ModelView.Lists
 
             try
             {
-                JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetJournalInformation((byte)TypeJournal.TJ_Signalization);
+                JournalInformation journalInformation = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation((byte)TypeJournal.TJ_Signalization);
 
-                ushort countActualEvents = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetCountActualEventsJSignalization();
+                ushort countActualEvents = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetCountActualEventsJSignalization();
 
                 ulong maxId = 0;
                 int count = 0;
@@ -325,7 +325,7 @@ namespace REPEI.ModelView.Lists
                     }
                     // A null or empty reply ends the pass and reports failure, but records added
                     // so far are kept.
-                    var bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.DeviceIdAll).GetRecordsJournalSignalization(i, 1);
+                    var bytes = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetRecordsJournalSignalization(i, 1);
                     if (bytes == null || bytes.Length == 0)
                     {
                         isReadOk = false;

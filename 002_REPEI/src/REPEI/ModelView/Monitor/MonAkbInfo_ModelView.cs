@@ -213,34 +213,34 @@ namespace REPEI.ModelView.Monitor
     protected override bool UpdateData(CancellationToken cancellationToken)
     {
       // Nothing is refreshed while the port is closed, yet the method still returns true.
-      if (Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).modbusTransport.SerialIsOpen())
+      if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.SerialIsOpen())
       {
         // Batteries are numbered from 1; num is the zero-based offset. Each battery has 6 analog
         // slots, voltage at num*6 and temperature at num*6+1, e.g. battery 3 reads slots 12 and
         // 13.
         var num = Akk.NumAkb - 1;
         var count = 6;
-        var aosSecondaryAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondaryAkk(num * count);
-        var aosSecondaryAkk2 = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondaryAkk(num * count + 1);
-        var dos = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetDOS();
+        var aosSecondaryAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondaryAkk(num * count);
+        var aosSecondaryAkk2 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondaryAkk(num * count + 1);
+        var dos = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDOS();
         if (dos == null || dos.Length == 0)
         {
           return false;
         }
 
-        var bss = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetBSS();
+        var bss = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBSS();
         if (bss == null)
         {
           return false;
         }
 
-        var ustsConsBool = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
+        var ustsConsBool = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
         if (ustsConsBool == null)
         {
           return false;
         }
 
-        var chanelSensorOnAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetChanelSensorOnAkk(num);
+        var chanelSensorOnAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetChanelSensorOnAkk(num);
         // Only sensor channel 1 or 2 counts as an assigned battery; any other value resets the
         // shown battery state.
         if (chanelSensorOnAkk != 1 && chanelSensorOnAkk != 2)
@@ -400,7 +400,7 @@ namespace REPEI.ModelView.Monitor
         }
 
         // Totals: slot 0 voltage, 1 current, 17 temperature.
-        var aosSecondary = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondary();
+        var aosSecondary = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
         if (aosSecondary == null)
         {
           return false;
@@ -409,8 +409,8 @@ namespace REPEI.ModelView.Monitor
         Akb.VoltValue = aosSecondary[0];
         Akb.TokValue = aosSecondary[1];
         Akb.TempValue = aosSecondary[17];
-        AkkInfo.NameAkb = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetNameAkk(num);
-        var dateTimeAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetDateTimeAkk(num);
+        AkkInfo.NameAkb = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetNameAkk(num);
+        var dateTimeAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTimeAkk(num);
         AkkInfo.DateTimeAkb = dateTimeAkk;
       }
 

@@ -83,7 +83,7 @@ namespace REPEI.ModelView.Monitor
 
         protected override bool UpdateData(CancellationToken cancellationToken)
         {
-            var dos = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetDOS();
+            var dos = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDOS();
             if (dos == null)
             {
                 return false;
@@ -103,7 +103,7 @@ namespace REPEI.ModelView.Monitor
                 PO[id].Value = dos[i];
             }
 
-            var poList = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetPO();
+            var poList = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetPO();
             if (poList == null)
             {
                 return false;
@@ -116,8 +116,8 @@ namespace REPEI.ModelView.Monitor
                 PO[j].Value = poList[j - length];
             }
 
-            var aosSecondary = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondary();
-            var aosSecondaryAkk = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetAOSSecondaryAkk();
+            var aosSecondary = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
+            var aosSecondaryAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondaryAkk();
             // Нет ответа прибора: как при прочих чтениях - false (AddRange(null) бросал исключение и обрывал опрос)
             if (aosSecondary == null || aosSecondaryAkk == null)
             {

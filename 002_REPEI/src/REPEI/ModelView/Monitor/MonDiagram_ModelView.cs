@@ -85,7 +85,7 @@ namespace REPEI.ModelView.Monitor
 
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
-            var mapVelralio = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.Broadcast);
+            var mapVelralio = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN);
             object valueCount = mapVelralio.GetUstObj(7);
 
             if (valueCount == null)
@@ -138,7 +138,7 @@ namespace REPEI.ModelView.Monitor
             if (((CustomColumnSeries)PlotModel.Series[0]).GetValidItems() == null)
                 return true;
                 int coefficientPlot = 6;
-               var memMap = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.Broadcast);
+               var memMap = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN);
 
                 if (memMap.modbusTransport.SerialIsOpen())
                 {

@@ -69,7 +69,7 @@ namespace REPEI.View.Oscillograph
 
         private void PuskOscillograph_Click(object sender, RoutedEventArgs e)
         {
-            Global.modbusClient.GetMemMap(DeviceId.DeviceIdBroadcast).PuskOscill();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).PuskOscill();
         }
 
         private struct structWorkParam
@@ -172,7 +172,7 @@ namespace REPEI.View.Oscillograph
                 // "/OSC/0007.cff".
                 string fname = "/OSC/" + idOsc.ToString("0000") + ".cff";
 
-                var file = Global.modbusClient.GetMemMap(DeviceId.DeviceIdBroadcast).OpenFileInfPack(2, fname);
+                var file = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFileInfPack(2, fname);
 
                 if ((file == null) || (file.sizeFile == 0))
                 {
@@ -198,7 +198,7 @@ namespace REPEI.View.Oscillograph
                         {
                             // On cancellation the device file is closed before leaving, so the
                             // next open is not refused.
-                            Global.modbusClient.GetMemMap(DeviceId.DeviceIdBroadcast).CloseFilePack(file.id);
+                            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFilePack(file.id);
                             return;
                         }
 
@@ -206,7 +206,7 @@ namespace REPEI.View.Oscillograph
                         // remainder; e.g. count 500 and offsetBuf 482 gives 18.
                         byte len = ((count - offsetBuf) / 241) > 0 ? (byte)241 : (byte)((count - offsetBuf) % 241);
 
-                        byte[] dataRead = Global.modbusClient.GetMemMap(DeviceId.DeviceIdBroadcast).GetBlockFilePack(file.id, offsetBuf, len);
+                        byte[] dataRead = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBlockFilePack(file.id, offsetBuf, len);
 
                         // Every reply starts with a 9-byte header: id byte, dword offset, dword
                         // block end; anything shorter stops the transfer.
@@ -282,7 +282,7 @@ namespace REPEI.View.Oscillograph
 
                     // The device file is closed after every item, whether or not the local file
                     // was written.
-                    Global.modbusClient.GetMemMap(DeviceId.DeviceIdBroadcast).CloseFilePack(file.id);
+                    Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFilePack(file.id);
 
                     modelView.Oscillograms.ElementAt<Oscillogramm_Model>((int)work.offset - 1).IsStartDonwloadOsc = false;
                     

@@ -73,11 +73,11 @@ namespace REPEI.ModelView.Settings.Function
                 }
                 // With the serial port closed, nothing is read and the method still returns true,
                 // leaving rows as they were.
-                if (Global.modbusClient.GetMemMap(DeviceId.Unknown).modbusTransport.SerialIsOpen())
+                if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.SerialIsOpen())
                 {
                     // Entry i belongs to ALG_SETTINGS_1[i]. The loop assumes the result is no
                     // longer than that list.
-                    int[] usts = Global.modbusClient.GetMemMap(DeviceId.Unknown).GetUstsCons(Param.RepeyUst.ALG_SETTINGS_1);
+                    int[] usts = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(Param.RepeyUst.ALG_SETTINGS_1);
                     // A null read gives false with no rows changed.
                     if (usts == null) return false;
                     for (int i = 0; i < usts.Length; i++)
@@ -93,7 +93,7 @@ namespace REPEI.ModelView.Settings.Function
 
                     // This runs after the numeric values, so a flag for the same id replaces the
                     // number with 1 or 0.
-                    bool[] boolUsts = Global.modbusClient.GetMemMap(DeviceId.Unknown).GetUstsConsBool(Param.RepeyUst.ALG_SETTINGS_BOOL);
+                    bool[] boolUsts = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsConsBool(Param.RepeyUst.ALG_SETTINGS_BOOL);
                     if (boolUsts == null) return false;
                     for (int i = 0; i < boolUsts.Length; i++)
                     {
@@ -143,7 +143,7 @@ namespace REPEI.ModelView.Settings.Function
             {
                 Settings_ModelView.IsNeedSaveSettings = false;
                 Global.IsWaitSetUst = true;
-                Global.modbusClient.GetMemMap(DeviceId.Unknown).ApplyUsts();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ApplyUsts();
                 System.Threading.Thread.Sleep(2500);
                 Global.IsWaitSetUst = false;
             }

@@ -73,7 +73,7 @@ namespace REPEI.ModelView.Settings.Function
                 }
                 // The values are read one address at a time. Entry i pairs with ALG_SETTINGS_2[i],
                 // so the result cannot be longer than that list.
-                int[] usts = Global.modbusClient.GetMemMap(DeviceId.Unknown).GetUstsConsReadEachAddr(Param.RepeyUst.ALG_SETTINGS_2);
+                int[] usts = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsConsReadEachAddr(Param.RepeyUst.ALG_SETTINGS_2);
                 // A null read stops the refresh with false. Rows keep their earlier values.
                 if (usts == null) return false;
                 for (int i = 0; i < usts.Length; i++)
@@ -88,7 +88,7 @@ namespace REPEI.ModelView.Settings.Function
                 }
 
                 // Flags are applied last as 1 or 0. They override a numeric value for the same id.
-                bool[] boolUsts = Global.modbusClient.GetMemMap(DeviceId.Unknown).GetUstsConsBool(Param.RepeyUst.ALG_SETTINGS_BOOL);
+                bool[] boolUsts = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsConsBool(Param.RepeyUst.ALG_SETTINGS_BOOL);
                 if (boolUsts == null) return false;
                 for (int i = 0; i < boolUsts.Length; i++)
                 {
@@ -129,7 +129,7 @@ namespace REPEI.ModelView.Settings.Function
             {
                 Settings_ModelView.IsNeedSaveSettings = false;
                 Global.IsWaitSetUst = true;
-                Global.modbusClient.GetMemMap(DeviceId.Unknown).ApplyUsts();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ApplyUsts();
                 System.Threading.Thread.Sleep(2500);
                 Global.IsWaitSetUst = false;
 

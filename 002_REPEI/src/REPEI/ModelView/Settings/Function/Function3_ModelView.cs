@@ -76,7 +76,7 @@ namespace REPEI.ModelView.Settings.Function
                 }
                 // Entry i of the returned array is paired with ALG_SETTINGS_3[i], so the array
                 // must be no longer than that id list.
-                int[] usts = Global.modbusClient.GetMemMap(DeviceId.Unknown).GetUstsCons(Param.RepeyUst.ALG_SETTINGS_3);
+                int[] usts = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(Param.RepeyUst.ALG_SETTINGS_3);
                 // On a failed read this returns false, and rows keep the values they already had.
                 if (usts == null) return false;
                 for (int i = 0; i < usts.Length; i++)
@@ -92,7 +92,7 @@ namespace REPEI.ModelView.Settings.Function
 
                 // The flag pass runs after the numeric pass. An id found in both lists ends up
                 // with the flag value, 1 for true and 0 for false.
-                bool[] boolUsts = Global.modbusClient.GetMemMap(DeviceId.Unknown).GetUstsConsBool(Param.RepeyUst.ALG_SETTINGS_BOOL);
+                bool[] boolUsts = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsConsBool(Param.RepeyUst.ALG_SETTINGS_BOOL);
                 if (boolUsts == null) return false;
                 for (int i = 0; i < boolUsts.Length; i++)
                 {
@@ -138,7 +138,7 @@ namespace REPEI.ModelView.Settings.Function
             {
                 Settings_ModelView.IsNeedSaveSettings = false;
                 Global.IsWaitSetUst = true;
-                Global.modbusClient.GetMemMap(DeviceId.Unknown).ApplyUsts();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ApplyUsts();
                 System.Threading.Thread.Sleep(2500);
                 Global.IsWaitSetUst = false;
 

@@ -274,10 +274,10 @@ namespace REPEI.ModelView.Settings
 
                 //Обновление конфигурации устройств на АКБ, в шкафу и в помещении.
                 //Создание InfoAkbs_ModelForView на каждый АКБ, шкаф и помещение.
-                Object obj1 = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
-                if (obj1 != null)
+                object countAkkObj = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
+                if (countAkkObj != null)
                 {
-                    int countAkk = (int)obj1;
+                    int countAkk = (int)countAkkObj;
                     // The list is rebuilt only when the battery count changes; entry i is battery
                     // i + 1, followed by the cabinet and the room.
                     if (Akbs.Count != countAkk + 2)
@@ -289,8 +289,8 @@ namespace REPEI.ModelView.Settings
                             Akbs.Clear();
                             for (int i = 0; i < countAkk + 2; i++)
                             {
-                                int TypeDev = (i == countAkk + 1) ? 2 : ((i == countAkk) ? 1 : 0);
-                                Akbs.Add(new InfoAkbs_ModelForView(i + 1) { TypeDev = TypeDev });
+                                int typeDev = (i == countAkk + 1) ? 2 : ((i == countAkk) ? 1 : 0);
+                                Akbs.Add(new InfoAkbs_ModelForView(i + 1) { TypeDev = typeDev });
                             }
                         }));
 

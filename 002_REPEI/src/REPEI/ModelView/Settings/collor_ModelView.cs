@@ -88,20 +88,20 @@ namespace REPEI.ModelView.Settings
                 {
                     // Returns null when the read fails; false lets the caller run its connection
                     // check.
-                    var probufferStrNet = memMap.GetUstsCons(ModbusLib.ModbusClient.MemoryMapDevice.Param.RepeyUst.COMMUN_SETTINGS_7);
-                    if (probufferStrNet == null)
+                    var commValues = memMap.GetUstsCons(ModbusLib.ModbusClient.MemoryMapDevice.Param.RepeyUst.COMMUN_SETTINGS_7);
+                    if (commValues == null)
                         return false;
 
                     // The device buffer follows the order of COMMUN_SETTINGS_7, so each entry is
                     // matched by id to the Settings slot of the same id. Ids that are not in
                     // ListEnumSettings are ignored.
-                    for (int b = 0; b < probufferStrNet.Length; b++)
+                    for (int b = 0; b < commValues.Length; b++)
                     {
                         for (int c = 0; c < ListEnumSettings.Length; c++)
                         {
                             if (ModbusLib.ModbusClient.MemoryMapDevice.Param.RepeyUst.COMMUN_SETTINGS_7[b] == ListEnumSettings[c])
                             {
-                                Settings[c].Value = probufferStrNet[b];
+                                Settings[c].Value = commValues[b];
                             }
                         }
                     }
@@ -176,10 +176,10 @@ namespace REPEI.ModelView.Settings
         }
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
-            var idCell = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
-            if (idCell == null)
+            var countAkkObj = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
+            if (countAkkObj == null)
                 return false;
-            int collrepcell = (int)idCell;
+            int countAkk = (int)countAkkObj;
 
 
             // The list is rebuilt only when the cell count from the device changes. Rebuilding on
@@ -187,10 +187,10 @@ namespace REPEI.ModelView.Settings
             // changed under the locks registered with the binding system.
             lock (_collectionOfObjectsSync)
             {
-                if (Sensors.Count != collrepcell + 2)
+                if (Sensors.Count != countAkk + 2)
                 {
                     Sensors.Clear();
-                    for (int a = 1; a <= collrepcell; a++)
+                    for (int a = 1; a <= countAkk; a++)
                     {
                         Sensors.Add(new SensorByAkk_Model(a, "", "——", SostSensor.SS_Disconnect));
                     }
@@ -200,32 +200,32 @@ namespace REPEI.ModelView.Settings
                 }
             }
 
-            bool[] freeSensorArray = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
-            if (freeSensorArray == null) return false;
-            var chanelArray = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk((int)collrepcell);
+            bool[] slotInUse = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
+            if (slotInUse == null) return false;
+            var chanelArray = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(countAkk);
             if (chanelArray == null) return false;
             // The id and channel lists are extended with the cabinet entry and then the room
             // entry, so index b in them matches Sensors[b], cabinet and room included.
             var chanelArrayList = new List<ushort>(chanelArray);
 
-            var idsArray = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk((int)collrepcell);
+            var idsArray = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(countAkk);
             if (idsArray == null) return false;
             var idsArrayList = new List<uint>(idsArray);
 
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorCabinet());
-            idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorCabinet());
+            idsArrayList.Add(Global.modbusClient.GetMemMap().GetIdSensorCabinet());
 
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorPomesh());
-            idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorPomesh());
+            idsArrayList.Add(Global.modbusClient.GetMemMap().GetIdSensorPomesh());
             lock (_collectionOfObjectsSync1)
                 SensorsToNetwork.Clear();
-            // freeSensorArray[a] is true when sensor slot a is in use. A slot stores id a+1, so id
+            // slotInUse[a] is true when sensor slot a is in use. A slot stores id a+1, so id
             // 0 never refers to a sensor.
-            for (int a = 0; a < freeSensorArray.Length; a++)
+            for (int a = 0; a < slotInUse.Length; a++)
             {
 
                 bool IsFindBindSensor = false;
-                if (freeSensorArray[a])
+                if (slotInUse[a])
                 {
                     for (int b = 0; b < idsArrayList.Count; b++)
                     {
@@ -248,7 +248,7 @@ namespace REPEI.ModelView.Settings
                                 Sensors[b].IsBinding = true;
                                 Sensors[b].SostValue = SostSensor.SS_IsConnect;
                                 Sensors[b].IdxSensInList = (uint)(idsArrayList[b] - 1);
-                                Sensors[b].NumChannel = (int)chanelArrayList[b];
+                                Sensors[b].NumChannel = chanelArrayList[b];
                                 IsFindBindSensor = true;
                             }
                             else
@@ -280,26 +280,26 @@ namespace REPEI.ModelView.Settings
         /// </summary>
         internal void UpdateViewBySensorIdx(int idx)
         {
-            var idCell = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
-            if (idCell == null)
+            var countAkkObj = Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
+            if (countAkkObj == null)
                 return;
-            int collrepcell = (int)idCell;
+            int countAkk = (int)countAkkObj;
 
-            bool[] freeSensorArray = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
-            if (freeSensorArray == null) return;
-            var chanelArray = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk((int)collrepcell);
+            bool[] slotInUse = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
+            if (slotInUse == null) return;
+            var chanelArray = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(countAkk);
             if (chanelArray == null) return;
             var chanelArrayList = new List<ushort>(chanelArray);
 
-            var idsArray = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk((int)collrepcell);
+            var idsArray = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(countAkk);
             if (idsArray == null) return;
             var idsArrayList = new List<uint>(idsArray);
 
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorCabinet());
-            idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorCabinet());
+            idsArrayList.Add(Global.modbusClient.GetMemMap().GetIdSensorCabinet());
 
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorPomesh());
-            idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorPomesh());
+            idsArrayList.Add(Global.modbusClient.GetMemMap().GetIdSensorPomesh());
             for (int a = 0; a < Sensors.Count; a++)
             {
                 if (Sensors[a].IdxSensInList == idx)
@@ -414,12 +414,12 @@ namespace REPEI.ModelView.Settings
         {
             string serial = text;
             string serialFileName = text.PadLeft(9, '0');
-            var freeSensorArray = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
-            if (freeSensorArray == null)
+            var slotInUse = Global.modbusClient.GetMemMap().GetIsFreeCellSesor();
+            if (slotInUse == null)
                 return -1;
             for (int a = 0; a < SensorsToNetwork.Count(); a++)
             {
-                if (serial == SensorsToNetwork[a].SerialNumForConnect && freeSensorArray[SensorsToNetwork[a].Idx])
+                if (serial == SensorsToNetwork[a].SerialNumForConnect && slotInUse[SensorsToNetwork[a].Idx])
                 {
                     MessageWindow.ShowDialogMessage((string)System.Windows.Application.Current.Resources["m_strSensorHasBeenAdded"],
                         (string)System.Windows.Application.Current.Resources["m_strWarning"]);
@@ -428,7 +428,7 @@ namespace REPEI.ModelView.Settings
             }
             for (int a = 0; a < Sensors.Count(); a++)
             {
-                if (serial == Sensors[a].SerialNumForConnect && freeSensorArray[(int)Sensors[a].IdxSensInList])
+                if (serial == Sensors[a].SerialNumForConnect && slotInUse[(int)Sensors[a].IdxSensInList])
                 {
                     MessageWindow.ShowDialogMessage((string)System.Windows.Application.Current.Resources["m_strSensorHasBeenAdded"],
                         (string)System.Windows.Application.Current.Resources["m_strWarning"]);
@@ -438,9 +438,9 @@ namespace REPEI.ModelView.Settings
 
             // The first slot whose in-use flag is false receives the new sensor.
             int idxSens = -1;
-            for (int a = 0; a < freeSensorArray.Length; a++)
+            for (int a = 0; a < slotInUse.Length; a++)
             {
-                if (!freeSensorArray[a])
+                if (!slotInUse[a])
                 {
                     idxSens = a;
                     break;
@@ -484,8 +484,8 @@ namespace REPEI.ModelView.Settings
             var idsArray = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(Sensors.Count - 2);
             if (idsArray == null) return;
             var idsArrayList = new List<uint>(idsArray);
-            idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorCabinet());
-            idsArrayList.Add((uint)Global.modbusClient.GetMemMap().GetIdSensorPomesh());
+            idsArrayList.Add(Global.modbusClient.GetMemMap().GetIdSensorCabinet());
+            idsArrayList.Add(Global.modbusClient.GetMemMap().GetIdSensorPomesh());
 
             var chanelArray = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(Sensors.Count - 2);
             if (chanelArray == null) return;
@@ -518,7 +518,7 @@ namespace REPEI.ModelView.Settings
                 else
                 {
                     Global.modbusClient.GetMemMap().SetIsUseSensorsIdx((int)Sensors[idxAkk].IdxSensInList, false);
-                    Sensor_Model sensorForList = new Sensor_Model((Sensor_Model)Sensors[idxAkk]);
+                    Sensor_Model sensorForList = new Sensor_Model(Sensors[idxAkk]);
                     sensorForList.NumSensor = (int)Sensors[idxAkk].IdxSensInList + 1;
                     sensorForList.SerialNum = serialNum;
                     lock (_collectionOfObjectsSync1)

@@ -281,7 +281,7 @@ namespace REPEI.ModelView
 
 
                 // Имена АКБ
-                object objTemp = Global.modbusClient.GetMemMap().GetUstObj(7);
+                object objTemp = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
                 if (objTemp == null)
                     return false;
                 int count = (int)objTemp;

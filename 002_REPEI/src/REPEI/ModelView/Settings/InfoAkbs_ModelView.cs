@@ -55,7 +55,7 @@ namespace REPEI.ModelView.Settings
             {
                 if (Global.modbusClient.GetMemMap().modbusTransport.SerialIsOpen())
                 {
-                    object? countAkbs = Global.modbusClient.GetMemMap().GetUstObj(7);
+                    object? countAkbs = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
                     if (countAkbs == null) return false;
                     int count = (int)countAkbs;
 
@@ -111,7 +111,7 @@ namespace REPEI.ModelView.Settings
             if (!base.UpdateData(cancellationToken))
                 return false;
 
-            object? countAkbs = Global.modbusClient.GetMemMap().GetUstObj(7);
+            object? countAkbs = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
             if (countAkbs == null)
                 return false;
             int count = (int)countAkbs;

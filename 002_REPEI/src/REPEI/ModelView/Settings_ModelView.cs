@@ -81,29 +81,29 @@ namespace REPEI.ModelView
                 Settings1.Clear();
                 Settings2.Clear();
                 Settings3.Clear();
-                for (int iii = 0; iii < ListEnumSettingsGroup1.Length; iii++)
+                for (int i = 0; i < ListEnumSettingsGroup1.Length; i++)
                 {
-                    UstSettings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup1[iii]);
-                    Settings1.Add(new Setting_Model((int)ListEnumSettingsGroup1[iii],
-                        (int)s0.groupID, "", s0.LongName, 101,
-                        s0.Divider, (short)s0.AddrMb, s0.Dimension, (EnumUstType)s0.TypeUst, 0, null)
-                    { min_ = s0.Min, max_ = s0.Max });
+                    UstSettings setting = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup1[i]);
+                    Settings1.Add(new Setting_Model((int)ListEnumSettingsGroup1[i],
+                        (int)setting.groupID, "", setting.LongName, 101,
+                        setting.Divider, (short)setting.AddrMb, setting.Dimension, (EnumUstType)setting.TypeUst, 0, null)
+                    { min_ = setting.Min, max_ = setting.Max });
 
                 }
-                for (int iii = 0; iii < ListEnumSettingsGroup2.Length; iii++)
+                for (int i = 0; i < ListEnumSettingsGroup2.Length; i++)
                 {
-                    UstSettings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup2[iii]);
-                    Settings2.Add(new Setting_Model((int)ListEnumSettingsGroup2[iii], (int)s0.groupID, "", s0.LongName, 101,
-                       s0.Divider, (short)s0.AddrMb, s0.Dimension, EnumUstType.EUT_Dounble, 0, null) { min_ = s0.Min, max_ = s0.Max });
+                    UstSettings setting = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup2[i]);
+                    Settings2.Add(new Setting_Model((int)ListEnumSettingsGroup2[i], (int)setting.groupID, "", setting.LongName, 101,
+                       setting.Divider, (short)setting.AddrMb, setting.Dimension, EnumUstType.EUT_Dounble, 0, null) { min_ = setting.Min, max_ = setting.Max });
 
 
                 }
-                for (int iii = 0; iii < ListEnumSettingsGroup3.Length; iii++)
+                for (int i = 0; i < ListEnumSettingsGroup3.Length; i++)
                 {
-                    UstSettings s0 = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup3[iii]);
-                    Settings3.Add(new Setting_Model((int)ListEnumSettingsGroup3[iii], (int)s0.groupID, "", s0.LongName, 101,
-                         s0.Divider, (short)s0.AddrMb, s0.Dimension, EnumUstType.EUT_Dounble, 0, null)
-                    { min_ = s0.Min, max_ = s0.Max });
+                    UstSettings setting = RepeyUst.Instance.GetSetting((int)ListEnumSettingsGroup3[i]);
+                    Settings3.Add(new Setting_Model((int)ListEnumSettingsGroup3[i], (int)setting.groupID, "", setting.LongName, 101,
+                         setting.Divider, (short)setting.AddrMb, setting.Dimension, EnumUstType.EUT_Dounble, 0, null)
+                    { min_ = setting.Min, max_ = setting.Max });
                 }
 
 
@@ -126,9 +126,9 @@ namespace REPEI.ModelView
                 // their previous contents.
                 if (Global.modbusClient.GetMemMap().modbusTransport.SerialIsOpen())
                 {
-                    for (int zzz = 0; zzz < ListEnumSettingsGroup1.Length; zzz++)
+                    for (int i = 0; i < ListEnumSettingsGroup1.Length; i++)
                     {
-                        Settings1[zzz].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)ListEnumSettingsGroup1[zzz]);
+                        Settings1[i].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)ListEnumSettingsGroup1[i]);
                     }
                     // Group 2 and 3 values come from one bulk read of COMMON_SETTINGS_1 and are
                     // matched to their slots by id.
@@ -140,13 +140,13 @@ namespace REPEI.ModelView
                     {
                         for (int c = 0; c < ListEnumSettingsGroup2.Length; c++)
                             if (RepeyUst.COMMON_SETTINGS_1[k] == ListEnumSettingsGroup2[c])
-                                Settings2[c].Value = (int)list[k];
+                                Settings2[c].Value = list[k];
                     }
                     for (int k = 0; k < list.Length; k++)
                     {
                         for (int c = 0; c < ListEnumSettingsGroup3.Length; c++)
                             if (RepeyUst.COMMON_SETTINGS_1[k] == ListEnumSettingsGroup3[c])
-                                Settings3[c].Value = (int)list[k];
+                                Settings3[c].Value = list[k];
                     }
 
                     SettingComment[0].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_COMENTS);
@@ -172,7 +172,7 @@ namespace REPEI.ModelView
 
         public bool SetConfigToPk(string initialDirectory = null)
         {
-            SaveFileDialog openFileDialog1 = new SaveFileDialog
+            SaveFileDialog saveFileDialog = new SaveFileDialog
             {
                 InitialDirectory = initialDirectory == null ? "c:\\" : initialDirectory,
                 Filter = "All files (*.*)|*.*|Repey Settings (*.bin)|*.bin",
@@ -180,11 +180,11 @@ namespace REPEI.ModelView
                 RestoreDirectory = true
             };
 
-            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
                 // The copy runs on a background task so the dialog returns at once; its bool
                 // result is not observed.
-                Task t = new Task(delegate { GetConfigWithoutDialog(openFileDialog1.FileName); });
+                Task t = new Task(delegate { GetConfigWithoutDialog(saveFileDialog.FileName); });
                 t.Start();
             }
             else return true;
@@ -195,8 +195,8 @@ namespace REPEI.ModelView
         {
             // Opens the device configuration file with mode 0x02; its reported size sets the
             // buffer length.
-            FileInfomations temp = Global.modbusClient.GetMemMap().OpenFileInf(0x02, NameFileConfig);
-            int size = (int)temp.sizeFile;
+            FileInfomations fileInfo = Global.modbusClient.GetMemMap().OpenFileInf(0x02, NameFileConfig);
+            int size = (int)fileInfo.sizeFile;
             byte[] fileContent = new byte[size];
             int cur = 0;
             while (cur < size)
@@ -205,21 +205,21 @@ namespace REPEI.ModelView
                 // e.g. size 500 gives blocks of 241, 241 and 18.
                 byte len = ((size - cur) / 241) > 0 ? (byte)241 : (byte)((size - cur) % 241);
 
-                byte[] d = Global.modbusClient.GetMemMap().GetBlockFile(temp.id, cur, len);
+                byte[] block = Global.modbusClient.GetMemMap().GetBlockFile(fileInfo.id, cur, len);
                 // An empty or missing block stops the copy and returns false without closing the
                 // file or writing anything to disk.
-                if ((d == null) || (d.Length == 0))
+                if ((block == null) || (block.Length == 0))
                     return false;
                 // Each reply starts with a one-byte length and a four-byte packet number, so the
                 // file data begins at offset 5.
-                byte len_temp = d[0];
-                UInt32 pkt_num = (uint)Modbus.Utility.Convert.GetDWord(d, 1);
+                byte len_temp = block[0];
+                UInt32 pkt_num = (uint)Modbus.Utility.Convert.GetDWord(block, 1);
                 // Copies the requested length, not the length in the reply, so the reply must
                 // carry at least len bytes after the five-byte header.
-                Array.Copy(d, 5, fileContent, cur, len);
+                Array.Copy(block, 5, fileContent, cur, len);
                 cur += len;
             }
-            Global.modbusClient.GetMemMap().CloseFilePack(temp.id);
+            Global.modbusClient.GetMemMap().CloseFilePack(fileInfo.id);
 
             FileStream fs = new FileStream(path, FileMode.Create);
             fs.Write(fileContent, 0, fileContent.Length);
@@ -230,7 +230,7 @@ namespace REPEI.ModelView
 
         public bool SetSettingsToXml(string initialDirectory = null)
         {
-            SaveFileDialog openFileDialog1 = new SaveFileDialog
+            SaveFileDialog saveFileDialog = new SaveFileDialog
             {
 
                 InitialDirectory = initialDirectory==null? "c:\\": initialDirectory ,
@@ -239,9 +239,9 @@ namespace REPEI.ModelView
                 RestoreDirectory = true
             };
 
-            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
-                Task t = new Task(delegate { SetSettingsToXmlWithoutDialog(openFileDialog1.FileName); });
+                Task t = new Task(delegate { SetSettingsToXmlWithoutDialog(saveFileDialog.FileName); });
                 t.Start();
             }
             else return true;
@@ -281,10 +281,10 @@ namespace REPEI.ModelView
 
 
                 // Имена АКБ
-                object objTemp = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
-                if (objTemp == null)
+                object countAkkObj = Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_NA);
+                if (countAkkObj == null)
                     return false;
-                int count = (int)objTemp;
+                int count = (int)countAkkObj;
 
                 for (int k = 0; k < count; k++)
                 {

@@ -289,7 +289,7 @@ namespace REPEI.ModelView
                 for (int k = 0; k < count; k++)
                 {
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
-                    // Each battery is labelled with its own number (the label was "Имя аккумулятора 1" for all).
+                    // Each battery is labelled with its own number.
                     userEl.SetAttribute("Name", "Имя аккумулятора " + (k + 1));
                     string str = Global.modbusClient.GetMemMap().GetNameAkk(k);
                     userEl.SetAttribute("Value", str);
@@ -305,7 +305,7 @@ namespace REPEI.ModelView
                 for (int k = 0; k < count; k++)
                 {
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
-                    // Dates are labelled as dates, with the battery number (they were labelled "Имя аккумулятора 1").
+                    // Dates are labelled as dates, with the battery number.
                     userEl.SetAttribute("Name", "Дата установки аккумулятора " + (k + 1));
                     userEl.SetAttribute("Value", listdt[k].ToString());
                     rootNode.AppendChild(userEl);

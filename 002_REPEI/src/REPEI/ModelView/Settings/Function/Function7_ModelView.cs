@@ -61,36 +61,36 @@ namespace REPEI.ModelView.Settings.Function
                     }
                 }
 
-                int[]? ALG_SETTINGS_6 = Global.modbusClient.GetMemMap().GetUstsCons(RepeyUst.ALG_SETTINGS_7);
-                if (ALG_SETTINGS_6 == null)
+                int[]? usts = Global.modbusClient.GetMemMap().GetUstsCons(RepeyUst.ALG_SETTINGS_7);
+                if (usts == null)
                 {
                     return false;
                 }
 
-                for (int i = 0; i < ALG_SETTINGS_6.Length; i++)
+                for (int i = 0; i < usts.Length; i++)
                 {
                     for (int s = 0; s < ListEnumSettings.Length; s++)
                     {
                         if (RepeyUst.ALG_SETTINGS_7[i] == ListEnumSettings[s])
                         {
-                            Settings[s].Value = ALG_SETTINGS_6[i];
+                            Settings[s].Value = usts[i];
                         }
                     }
                 }
 
-                bool[]? ALG_SETTINGS_BOOL = Global.modbusClient.GetMemMap().GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
-                if (ALG_SETTINGS_BOOL == null)
+                bool[]? boolUsts = Global.modbusClient.GetMemMap().GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
+                if (boolUsts == null)
                 {
                     return false;
                 }
 
-                for (int i = 0; i < ALG_SETTINGS_BOOL.Length; i++)
+                for (int i = 0; i < boolUsts.Length; i++)
                 {
                     for (int s = 0; s < ListEnumSettings.Length; s++)
                     {
                         if (RepeyUst.ALG_SETTINGS_BOOL[i] == ListEnumSettings[s])
                         {
-                            Settings[s].Value = ((bool)ALG_SETTINGS_BOOL[i]) ? 1 : 0;
+                            Settings[s].Value = boolUsts[i] ? 1 : 0;
                         }
                     }
                 }

@@ -209,11 +209,11 @@ namespace REPEI.Model
                     {
                         // Base station coefficients are addressed by channel and interval only;
                         // sensor ones also by sensor index.
-                        Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClient.DeviceId)(-1))).SetBasaKoefTransform(idxChannel, idxInterval, KoefK_);
+                        Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetBasaKoefTransform(idxChannel, idxInterval, KoefK_);
                     }
                     else
                     {
-                        Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClient.DeviceId)(-1))).SetSensKoefTransform(idxSensor, idxChannel, idxInterval, KoefK_);
+                        Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetSensKoefTransform(idxSensor, idxChannel, idxInterval, KoefK_);
                     }
                 }
                 NotifyPropertyChangedNew("KoefKView");
@@ -254,11 +254,11 @@ namespace REPEI.Model
 
                     if (idxSensor == -1)
                     {
-                        Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClient.DeviceId)(-1))).SetBasaKoefOffset(idxChannel, idxInterval, KoefB_);
+                        Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetBasaKoefOffset(idxChannel, idxInterval, KoefB_);
                     }
                     else
                     {
-                        Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClient.DeviceId)(-1))).SetSensKoefOffset(idxSensor, idxChannel, idxInterval, KoefB_);
+                        Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetSensKoefOffset(idxSensor, idxChannel, idxInterval, KoefB_);
                     }
                 }
                 NotifyPropertyChangedNew("KoefBView");

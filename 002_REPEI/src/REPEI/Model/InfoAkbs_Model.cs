@@ -63,7 +63,7 @@ namespace REPEI.Model
                 NameAkb_ = value;
                 // NumAkb is 1-based while the device map is indexed from 0, so battery 1 goes to
                 // slot 0. The edit also marks settings as needing save.
-                Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClient.DeviceId)(-1))).SetNameAkk(NumAkb_ - 1, NameAkb_);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetNameAkk(NumAkb_ - 1, NameAkb_);
                 Settings_ModelView.IsNeedSaveSettings = true;
                 NotifyPropertyChangedNew("NameAkbView");
             }
@@ -119,7 +119,7 @@ namespace REPEI.Model
                // The entered text is parsed with invariant culture, matching the yyyy/MM/dd format
                // shown; a bad string throws here before anything is written.
                DateTimeAkb_ = Convert.ToDateTime(value, DateTimeFormatInfo.InvariantInfo);                             
-                Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClient.DeviceId)(-1))).SetDateTimeAkk(NumAkb_ - 1, DateTimeAkb_);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetDateTimeAkk(NumAkb_ - 1, DateTimeAkb_);
                 Settings_ModelView.IsNeedSaveSettings = true;
                 NotifyPropertyChangedNew("DateTimeAkbView");
             }

@@ -220,7 +220,7 @@ namespace REPEI.Model
                 {
                     var group = RepeySignsDO.ListAlgs[i - 1];
                     
-                    List<Menu_Model> zz = new List<Menu_Model>();
+                    List<Menu_Model> items = new List<Menu_Model>();
                     for (int j = 0; j < group.Length; j++)
                     {
                  
@@ -230,9 +230,9 @@ namespace REPEI.Model
                         
                             // A signal with a GroupSubName starts a submenu that takes up to 20
                             // signals in a row and stops early at a hidden or missing one.
-                            if ((string)sign.GroupSubName != "")
+                            if (sign.GroupSubName != "")
                             {
-                                List<Menu_Model> zz2 = new List<Menu_Model>();
+                                List<Menu_Model> subItems = new List<Menu_Model>();
                                 for (int j2 = 0; j2 < 20 && j < group.Length; j2++, j++)
                                 {
                                     RepeySignDO sign2 = RepeySignsDO.Instance.GetSignList((int)group[j]);
@@ -244,10 +244,10 @@ namespace REPEI.Model
                                     if ((int)sign2.idSign == 163)
                                          sign2.idSign = kiwi_BinaryOutputSignalID.KIWI_BOSID_MNEMO_ALARM;
 
-                                    var idx = DictionaryHelpers.IdxToNameBos((int)sign2.idSign) ;
-                                    zz2.Add(new Menu_Model() { MenuText = idx, ParamSign = sign2 });
+                                    var name = DictionaryHelpers.IdxToNameBos((int)sign2.idSign) ;
+                                    subItems.Add(new Menu_Model() { MenuText = name, ParamSign = sign2 });
                                 }
-                                zz.Add(new Menu_Model() { MenuText = (String)sign.GroupSubName, Items = new ObservableCollection<Menu_Model>(zz2) });
+                                items.Add(new Menu_Model() { MenuText = sign.GroupSubName, Items = new ObservableCollection<Menu_Model>(subItems) });
                                 // The inner loop leaves j one past the last item it consumed, or
                                 // on the item that stopped it; this step back offsets the outer
                                 // j++ so that item is examined again.
@@ -255,11 +255,11 @@ namespace REPEI.Model
                             }
                             else
                             {
-                                zz.Add(new Menu_Model() { MenuText = sign.Name, ParamSign = sign });
+                                items.Add(new Menu_Model() { MenuText = sign.Name, ParamSign = sign });
                             }
                         }
                     }
-                    _topMenuItems.Add(new Menu_Model() { MenuText = RepeySignsDO.GetNameGroup((UInt16)i), Items = new ObservableCollection<Menu_Model>(zz) });
+                    _topMenuItems.Add(new Menu_Model() { MenuText = RepeySignsDO.GetNameGroup((UInt16)i), Items = new ObservableCollection<Menu_Model>(items) });
                 }
             }
         }

@@ -47,9 +47,8 @@ namespace REPEI.Model
                 // zero give no battery text.
                 string str = (NumChannels1 == 0 ? "" : NumChannels1.ToString()) + (NumChannels2 == 0 ? "" : (", " + NumChannels2.ToString()));
                 string numAkbStr = str.Length == 0 ? "" : ((string)Application.Current.Resources["m_strAkkNum"]) + str;
-                string emptyStr = "";
                 // The base station never shows a battery number.
-                return IsBasa ? emptyStr : numAkbStr;
+                return IsBasa ? "" : numAkbStr;
             }
 
             set

@@ -267,10 +267,7 @@ namespace REPEI.ModelView
                         return false;
 
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
-                    ushort addr = 0;
-                    // A missing setting entry is written with the name EMPTY and address 0.
-                    if (list[k] != null)
-                        addr = (ushort)list[k].AddrMb;
+                    // A missing setting entry is written with the name EMPTY.
                     if (list[k] != null)
                         userEl.SetAttribute("Name", list[k].LongName.ToString());
                     else

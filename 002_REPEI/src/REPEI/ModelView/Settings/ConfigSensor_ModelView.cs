@@ -253,9 +253,9 @@ namespace REPEI.ModelView.Settings
         {
             // Dispatches through the most recently opened window, which must exist when this view
             // model is built.
-            int count = System.Windows.Application.Current.Windows.Count - 1;
+            int lastWindowIdx = System.Windows.Application.Current.Windows.Count - 1;
 
-            System.Windows.Application.Current.Windows[count].Dispatcher.BeginInvoke(new Action(() =>
+            System.Windows.Application.Current.Windows[lastWindowIdx].Dispatcher.BeginInvoke(new Action(() =>
             {
                 System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Akbs, _collectionOfObjectsSync);
             }));

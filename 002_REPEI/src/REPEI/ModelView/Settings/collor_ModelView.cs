@@ -144,7 +144,7 @@ namespace REPEI.ModelView.Settings
 
         public bool isNeedUpdateSettings = true;
         private readonly object _collectionOfObjectsSync = new object();
-        private readonly object _collectionOfObjectsSync1 = new object();
+        private readonly object _sensorsToNetworkSync = new object();
         public static MemoryMapDevice.RepeyIdUst[] ListEnumSettings = new MemoryMapDevice.RepeyIdUst[]
         {
         };
@@ -158,7 +158,7 @@ namespace REPEI.ModelView.Settings
             Application.Current.Dispatcher.BeginInvoke(
               new Action(() =>
               {
-                  BindingOperations.EnableCollectionSynchronization(SensorsToNetwork, _collectionOfObjectsSync1);
+                  BindingOperations.EnableCollectionSynchronization(SensorsToNetwork, _sensorsToNetworkSync);
               }));
         }
 
@@ -217,7 +217,7 @@ namespace REPEI.ModelView.Settings
 
             chanelArrayList.Add((ushort)Global.modbusClient.GetMemMap().GetChanelSensorPomesh());
             idsArrayList.Add(Global.modbusClient.GetMemMap().GetIdSensorPomesh());
-            lock (_collectionOfObjectsSync1)
+            lock (_sensorsToNetworkSync)
                 SensorsToNetwork.Clear();
             // slotInUse[a] is true when sensor slot a is in use. A slot stores id a+1, so id
             // 0 never refers to a sensor.
@@ -265,7 +265,7 @@ namespace REPEI.ModelView.Settings
                         if (numName == null) return false;
                         numName = numName.Trim(new char[] { 'M', 'T', 'R', 'B', '-', ' ' });
                         numName = numName.TrimStart('0');
-                        lock (_collectionOfObjectsSync1)
+                        lock (_sensorsToNetworkSync)
                             SensorsToNetwork.Add(new Sensor_Model(a + 1, numName, "——", SostSensor.SS_IsConnect) { IsBinding = false });
                     }
                 }
@@ -332,9 +332,9 @@ namespace REPEI.ModelView.Settings
                         isNeedUpdateSettings = false;
                 }
 
-                var result1 = UpdateData(cancellationToken);
+                var dataRead = UpdateData(cancellationToken);
 
-                if (!result1)
+                if (!dataRead)
                 {
                     if (cancellationToken.IsCancellationRequested || !CheckConnectAndMessage(cancellationToken))
                         return;
@@ -379,7 +379,7 @@ namespace REPEI.ModelView.Settings
             Global.modbusClient.GetMemMap().SetIsUseSensorsIdx(idxSensors, true);
             Sensors[idxAkk].IsBinding = true;
             // The sensor is removed from the free list by serial. Only the first match is removed.
-            lock (_collectionOfObjectsSync1)
+            lock (_sensorsToNetworkSync)
                 for (int a = 0; a < SensorsToNetwork.Count; a++)
                 {
                     if (SensorsToNetwork[a].SerialNumForConnect == Sensors[idxAkk].SerialNumForConnect)
@@ -398,7 +398,7 @@ namespace REPEI.ModelView.Settings
 
         internal void DeleteSensorInList(Sensor_Model sensor)
         {
-            lock (_collectionOfObjectsSync1)
+            lock (_sensorsToNetworkSync)
                 SensorsToNetwork.Remove(sensor);
             // A serial of 0 releases the device slot. The sensor is taken only from the free list,
             // not from any bound slot.
@@ -450,7 +450,7 @@ namespace REPEI.ModelView.Settings
                 return idxSens;
             Global.modbusClient.GetMemMap().SetNameSensor(idxSens, "MTBR-" + serialFileName);
             Global.modbusClient.GetMemMap().SetSerialSensor(idxSens, uint.Parse(serial));
-            lock (_collectionOfObjectsSync1)
+            lock (_sensorsToNetworkSync)
                 SensorsToNetwork.Add(new Sensor_Model(idxSens + 1, serial, "", SostSensor.SS_IsConnect));
             return idxSens;
         }
@@ -521,7 +521,7 @@ namespace REPEI.ModelView.Settings
                     Sensor_Model sensorForList = new Sensor_Model(Sensors[idxAkk]);
                     sensorForList.NumSensor = (int)Sensors[idxAkk].IdxSensInList + 1;
                     sensorForList.SerialNum = serialNum;
-                    lock (_collectionOfObjectsSync1)
+                    lock (_sensorsToNetworkSync)
                         SensorsToNetwork.Add(sensorForList);
                 }
             }

@@ -228,7 +228,7 @@ namespace REPEI.Model
                     case (int)EnumUstType.EUT_StatusBool:
                         // Any raw value of 1 or more counts as set; 0 and negatives count as
                         // cleared.
-                        return (Value >= 1 ? true : false);
+                        return (Value >= 1);
                     case (int)EnumUstType.EUT_String:
                         return StringValue;
                     default:
@@ -374,7 +374,7 @@ namespace REPEI.Model
             {
                 // Max and Min ignore their setters; set max_ and min_ to change the range shown in
                 // the tooltip.
-                return 1.0 * max_;
+                return max_;
             }
             set { }
         }
@@ -386,7 +386,7 @@ namespace REPEI.Model
         {
             get
             {
-                return 1.0 * min_;
+                return min_;
             }
             set { }
         }

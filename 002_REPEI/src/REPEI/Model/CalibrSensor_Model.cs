@@ -200,10 +200,10 @@ namespace REPEI.Model
             // so the view reverts to the stored value on bad input.
             set
             {
-                float tmp;
-                if (float.TryParse(REPEI.Utilites.Utils.ReplaceSeparator(value), out tmp))
+                float parsed;
+                if (float.TryParse(REPEI.Utilites.Utils.ReplaceSeparator(value), out parsed))
                 {
-                    KoefK_ = tmp;
+                    KoefK_ = parsed;
 
                     if (idxSensor == -1)
                     {
@@ -247,10 +247,10 @@ namespace REPEI.Model
             // Same rules as KoefKView, but writes the offset coefficient.
             set
             {
-                float tmp;
-                if (float.TryParse(REPEI.Utilites.Utils.ReplaceSeparator(value), out tmp))
+                float parsed;
+                if (float.TryParse(REPEI.Utilites.Utils.ReplaceSeparator(value), out parsed))
                 {
-                    KoefB_ = tmp;
+                    KoefB_ = parsed;
 
                     if (idxSensor == -1)
                     {

@@ -45,8 +45,8 @@ namespace REPEI.Model
             {
                 // Zero channel numbers are omitted: 3 and 0 give "3", 0 and 5 give ", 5", both
                 // zero give no battery text.
-                string str = (NumChannels1 == 0 ? "" : NumChannels1.ToString()) + (NumChannels2 == 0 ? "" : (", " + NumChannels2.ToString()));
-                string numAkbStr = str.Length == 0 ? "" : ((string)Application.Current.Resources["m_strAkkNum"]) + str;
+                string channelsStr = (NumChannels1 == 0 ? "" : NumChannels1.ToString()) + (NumChannels2 == 0 ? "" : (", " + NumChannels2.ToString()));
+                string numAkbStr = channelsStr.Length == 0 ? "" : ((string)Application.Current.Resources["m_strAkkNum"]) + channelsStr;
                 // The base station never shows a battery number.
                 return IsBasa ? "" : numAkbStr;
             }

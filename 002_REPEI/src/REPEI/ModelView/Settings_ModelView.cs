@@ -132,21 +132,21 @@ namespace REPEI.ModelView
                     }
                     // Group 2 and 3 values come from one bulk read of COMMON_SETTINGS_1 and are
                     // matched to their slots by id.
-                    int[] list = Global.modbusClient.GetMemMap().GetUstsCons(RepeyUst.COMMON_SETTINGS_1);
+                    int[] usts = Global.modbusClient.GetMemMap().GetUstsCons(RepeyUst.COMMON_SETTINGS_1);
                     // A failed bulk read returns false after group 1 has already been updated.
-                    if (list == null)
+                    if (usts == null)
                         return false;
-                    for (int k = 0; k < list.Length; k++)
+                    for (int k = 0; k < usts.Length; k++)
                     {
                         for (int c = 0; c < ListEnumSettingsGroup2.Length; c++)
                             if (RepeyUst.COMMON_SETTINGS_1[k] == ListEnumSettingsGroup2[c])
-                                Settings2[c].Value = list[k];
+                                Settings2[c].Value = usts[k];
                     }
-                    for (int k = 0; k < list.Length; k++)
+                    for (int k = 0; k < usts.Length; k++)
                     {
                         for (int c = 0; c < ListEnumSettingsGroup3.Length; c++)
                             if (RepeyUst.COMMON_SETTINGS_1[k] == ListEnumSettingsGroup3[c])
-                                Settings3[c].Value = list[k];
+                                Settings3[c].Value = usts[k];
                     }
 
                     SettingComment[0].StringValue = (string)Global.modbusClient.GetMemMap().GetUstObj((int)RepeyIdUst.BFSW_SETID_COMENTS);
@@ -249,7 +249,7 @@ namespace REPEI.ModelView
         }
         public bool SetSettingsToXmlWithoutDialog(string path)
         {
-            UstSettings[] list = RepeyUst.Instance.GetSettings();
+            UstSettings[] settings = RepeyUst.Instance.GetSettings();
             XmlDocument xmlDoc = new XmlDocument();
             XmlElement rootNode = xmlDoc.CreateElement("SettingsRepey");
             xmlDoc.AppendChild(rootNode);
@@ -258,21 +258,21 @@ namespace REPEI.ModelView
             using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate))
             {
                 // Settings
-                for (int k = 0; k < list.Length; k++)
+                for (int k = 0; k < settings.Length; k++)
                 {
                     // The loop index is used as the setting id, so the device list must be indexed
                     // by id.
-                    object obj = Global.modbusClient.GetMemMap().GetUstObj(k);
-                    if (obj == null)
+                    object value = Global.modbusClient.GetMemMap().GetUstObj(k);
+                    if (value == null)
                         return false;
 
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
                     // A missing setting entry is written with the name EMPTY.
-                    if (list[k] != null)
-                        userEl.SetAttribute("Name", list[k].LongName.ToString());
+                    if (settings[k] != null)
+                        userEl.SetAttribute("Name", settings[k].LongName.ToString());
                     else
                         userEl.SetAttribute("Name", "EMPTY");
-                    userEl.SetAttribute("Value", obj.ToString());
+                    userEl.SetAttribute("Value", value.ToString());
                     rootNode.AppendChild(userEl);
                 }
 
@@ -288,15 +288,15 @@ namespace REPEI.ModelView
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
                     // Each battery is labelled with its own number.
                     userEl.SetAttribute("Name", "Имя аккумулятора " + (k + 1));
-                    string str = Global.modbusClient.GetMemMap().GetNameAkk(k);
-                    userEl.SetAttribute("Value", str);
+                    string nameAkk = Global.modbusClient.GetMemMap().GetNameAkk(k);
+                    userEl.SetAttribute("Value", nameAkk);
                     rootNode.AppendChild(userEl);
                 }
 
 
                 // Даты АКБ
-                DateTime[] listdt = Global.modbusClient.GetMemMap().GetDateTimeAkks(count, 0);
-                if (listdt == null)
+                DateTime[] dateTimeAkks = Global.modbusClient.GetMemMap().GetDateTimeAkks(count, 0);
+                if (dateTimeAkks == null)
                     return false;
 
                 for (int k = 0; k < count; k++)
@@ -304,7 +304,7 @@ namespace REPEI.ModelView
                     XmlElement userEl = xmlDoc.CreateElement("Setting");
                     // Dates are labelled as dates, with the battery number.
                     userEl.SetAttribute("Name", "Дата установки аккумулятора " + (k + 1));
-                    userEl.SetAttribute("Value", listdt[k].ToString());
+                    userEl.SetAttribute("Value", dateTimeAkks[k].ToString());
                     rootNode.AppendChild(userEl);
                 }
 

@@ -290,7 +290,7 @@ namespace REPEI
                         DevData dev = Global.modbusClient.CheckDeviceAndGetData(comPort, j, baudrate, stopBit, parity); //проверяем устройство
 
                         // Если устройство  найдено и ID его равно REPEY
-                        if (dev != null && dev.Id == 0xA000)
+                        if (dev != null && dev.Id == (uint)DeviceId.REPEY)
                         {
                             Dispatcher.Invoke(new ThreadStart(() =>
                             {

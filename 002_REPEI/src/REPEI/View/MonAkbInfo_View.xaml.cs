@@ -240,7 +240,7 @@ namespace REPEI.View
         private void DoWork(object sender, DoWorkEventArgs arg)
         {
             arg.Result = null;
-            JournalInformation journalInformation = Global.modbusClient.GetMemMap().GetJournalInformation(1);
+            JournalInformation journalInformation = Global.modbusClient.GetMemMap().GetJournalInformation((byte)TypeJournal.TJ_Signalization);
 
             if (journalInformation == null)
             {

@@ -44,7 +44,7 @@ namespace REPEI.View.Monitor
 
         public static readonly DependencyProperty NumAkkProperty = DependencyProperty.Register(
             "NumAkk", typeof(int), typeof(MAIStatistic_VIew),
-            new FrameworkPropertyMetadata((int)0, OnNumAkkChanged));
+            new FrameworkPropertyMetadata(0, OnNumAkkChanged));
 
         private static void OnNumAkkChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {

@@ -16,7 +16,7 @@ namespace REPEI.View.Monitor
     {
         public static readonly DependencyProperty NumAkkProperty = DependencyProperty.Register(
             "NAkk", typeof(int), typeof(MAIViravnStatistic),
-            new FrameworkPropertyMetadata((int)0, OnNumAkkChanged));
+            new FrameworkPropertyMetadata(0, OnNumAkkChanged));
 
         /// <summary>
         /// The new value goes to sender and its model view, so a binding's SetValue reaches them too.

@@ -192,7 +192,7 @@ namespace REPEI.View.Oscillograph
                     bool bufferFull = false;
                     int sizeSignalMass = 0;
 
-                    while ((offsetBuf < (int)count) && (bufferFull == false))
+                    while ((offsetBuf < count) && (bufferFull == false))
                     {
                         if (workerDownloadOscills.CancellationPending)
                         {
@@ -230,7 +230,7 @@ namespace REPEI.View.Oscillograph
 
                         // ProgressChanged runs on the UI thread; work carries the current offset
                         // so the right row is updated.
-                        workerDownloadOscills?.ReportProgress((int)((double)offsetBuf * 6 / (double)count * 100), work);
+                        workerDownloadOscills?.ReportProgress((int)((double)offsetBuf * 6 / count * 100), work);
    
                         // A header-only reply marks the end of data; the bytes received so far
                         // become the length passed to decompression.
@@ -290,7 +290,7 @@ namespace REPEI.View.Oscillograph
                     work.countDownOscill++;
                     arg.Result = work;
                     // Short pause between files before the next open request.
-                    Thread.Sleep((100));
+                    Thread.Sleep(100);
                 }
             }
         }
@@ -332,9 +332,9 @@ namespace REPEI.View.Oscillograph
 
                 // For a single file, dialog result 1 opens the folder and 2 starts the viewer with
                 // the saved file.
-                if (((structWorkParam)e.Result).countDownOscill == 1)
+                if (workParam.countDownOscill == 1)
                 {
-                    int resultat = MessageWindow1.ShowDialogMessage((string)Application.Current.Resources["m_strDownloadOscilEnd"] + ((structWorkParam)e.Result).countDownOscill, (string)Application.Current.Resources["m_strInformation"]);
+                    int resultat = MessageWindow1.ShowDialogMessage((string)Application.Current.Resources["m_strDownloadOscilEnd"] + workParam.countDownOscill, (string)Application.Current.Resources["m_strInformation"]);
 
                     if (resultat == 1)
                     {
@@ -356,7 +356,7 @@ namespace REPEI.View.Oscillograph
                 else
                 {
                     // For several files a false result opens the target folder.
-                    bool resultat = MessageWindow.ShowDialogMessageDown((string)Application.Current.Resources["m_strDownloadOscilEnd"] + ((structWorkParam)e.Result).countDownOscill, (string)Application.Current.Resources["m_strInformation"]);
+                    bool resultat = MessageWindow.ShowDialogMessageDown((string)Application.Current.Resources["m_strDownloadOscilEnd"] + workParam.countDownOscill, (string)Application.Current.Resources["m_strInformation"]);
 
                     if (resultat == false)
                     {

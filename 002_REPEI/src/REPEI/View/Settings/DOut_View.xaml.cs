@@ -56,7 +56,7 @@ namespace REPEI.View.Settings
 				modelView.signalForDo1[0].IdSignView = (Int32)menu.ParamSign.idSign;
 				// idSign is narrowed to UInt16 for the register. Values above 65535 wrap, and
 				// negative values wrap to large numbers; for example, -1 becomes 65535.
-				Global.modbusClient.GetMemMap().SetIdDo1(0, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo1(0, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo1[1].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo1(1, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo1(1, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo1[2].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo1(2, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo1(2, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo1[3].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo1(3, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo1(3, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo1[4].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo1(4, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo1(4, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo1[5].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo1(5, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo1(5, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -130,7 +130,7 @@ namespace REPEI.View.Settings
 				// Same as the first set, but for the second output set through signalForDo2 and
 				// SetIdDo2, indices 0 to 5.
 				modelView.signalForDo2[0].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo2(0, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo2(0, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo2[1].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo2(1, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo2(1, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -150,7 +150,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo2[2].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo2(2, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo2(2, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo2[3].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo2(3, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo2(3, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo2[4].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo2(4, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo2(4, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace REPEI.View.Settings
 			if(menu.ParamSign != null)
 			{
 				modelView.signalForDo2[5].IdSignView = (Int32)menu.ParamSign.idSign;
-				Global.modbusClient.GetMemMap().SetIdDo2(5, (UInt16)(Int32)menu.ParamSign.idSign);
+				Global.modbusClient.GetMemMap().SetIdDo2(5, (UInt16)menu.ParamSign.idSign);
 			}
 		}
 

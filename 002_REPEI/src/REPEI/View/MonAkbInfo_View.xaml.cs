@@ -16,7 +16,6 @@ namespace REPEI.View
     using ModelView.Lists;
     using ModelView.Monitor;
     using REPEI.Utilites;
-    using RecordJournalSignalizationGsuT = Modbus.MemoryMap.MemoryMapDevice.RecordJournalSignalization;
 
     [SuppressMessage("ReSharper", "RedundantDefaultMemberInitializer")]
     public partial class MonAkbInfo_View
@@ -190,7 +189,7 @@ namespace REPEI.View
         /// <summary>
         /// Fills the event detail panel from one journal record; a NaN measurement is shown as "-".
         /// </summary>
-        public void ViewInfoJournal(RecordJournalSignalizationGsuT record)
+        public void ViewInfoJournal(RecordJournalSignalization record)
         {
             this.modelView.IsViewInfJournalEvent = true;
 
@@ -293,7 +292,7 @@ namespace REPEI.View
                         stringB.Append((allcount + j + 1).ToString() + ";");
 
                         // Метка времени
-                        RecordJournalSignalizationGsuT record = new RecordJournalSignalizationGsuT(
+                        RecordJournalSignalization record = new RecordJournalSignalization(
                             byts,
                             (int)journalInformation.RecordSize * j);
                         stringB.Append(record.TimeStamp.ToString() + ";");

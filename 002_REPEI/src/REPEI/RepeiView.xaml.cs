@@ -100,7 +100,7 @@ namespace REPEI
 
         }
 
-        private void qwe(bool qwe)
+        private void ExitToMainPage(bool flag)
         {
             
             System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -113,8 +113,8 @@ namespace REPEI
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            threadGoToMain = new mainEvent(qwe);
-            // Invoked asynchronously on a pool thread; qwe switches back to the UI thread through
+            threadGoToMain = new mainEvent(ExitToMainPage);
+            // Invoked asynchronously on a pool thread; ExitToMainPage switches back to the UI thread through
             // the dispatcher.
             threadGoToMain.BeginInvoke(false,null,null);
         }

@@ -195,36 +195,36 @@ namespace REPEI.View
 
             this.tb_DateTime.Text = record.TimeStamp.ToString();
 
-            string str = "";
+            string sostSignList = "";
             for (int i = 0; i < record.ListSignalIds.Count(); i++)
             {
-                EventJournalSignalization z = JournalSignalization.Instance.GetSignList(record.ListSignalIds[i].SignalId);
-                if (z != null)
+                EventJournalSignalization signal = JournalSignalization.Instance.GetSignList(record.ListSignalIds[i].SignalId);
+                if (signal != null)
                 {
-                    str += " • " + z.GetNameForViewSignalization + "\n";
+                    sostSignList += " • " + signal.GetNameForViewSignalization + "\n";
                 }
             }
-            this.tb_sostSignList.Text = str;
+            this.tb_sostSignList.Text = sostSignList;
 
-            string strr = "";
-            strr += " • " + (string)Application.Current.Resources["m_strUab1"] + " = " + (!float.IsNaN(record.Uab) ? record.Uab.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strVolt"] + "\n";
-            strr += " • " + (string)Application.Current.Resources["m_strIab1"] + " = " + (!float.IsNaN(record.Iab) ? record.Iab.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strAmpere"] + "\n";
+            string aosList = "";
+            aosList += " • " + (string)Application.Current.Resources["m_strUab1"] + " = " + (!float.IsNaN(record.Uab) ? record.Uab.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strVolt"] + "\n";
+            aosList += " • " + (string)Application.Current.Resources["m_strIab1"] + " = " + (!float.IsNaN(record.Iab) ? record.Iab.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strAmpere"] + "\n";
             // kpUab and kpIab are scaled by 1/100 before the "%" format, which multiplies by 100
             // again, so a raw value of 50 is displayed as "50 %".
-            strr += " • " + (string)Application.Current.Resources["m_strKpUab"] + " = " + (!float.IsNaN(record.kpUab) ? (record.kpUab / 100f).ToString("0.### %") : "-%") + "\n";
-            strr += " • " + (string)Application.Current.Resources["m_strKpIab"] + " = " + (!float.IsNaN(record.kpIab) ? (record.kpIab / 100f).ToString("0.### %") : "-%") + "\n";
-            strr += " • " + (string)Application.Current.Resources["m_strUpod"] + " = " + (!float.IsNaN(record.Upod) ? record.Upod.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strVolt"] + "\n";
-            strr += " • " + (string)Application.Current.Resources["m_strTCabinet"] + " = " + (!float.IsNaN(record.TShkaf) ? record.TShkaf.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strCelsii"] + "\n";
-            strr += " • " + (string)Application.Current.Resources["m_strTPomesh"] + " = " + (!float.IsNaN(record.TPomesh) ? record.TPomesh.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strCelsii"] + "\n";
+            aosList += " • " + (string)Application.Current.Resources["m_strKpUab"] + " = " + (!float.IsNaN(record.kpUab) ? (record.kpUab / 100f).ToString("0.### %") : "-%") + "\n";
+            aosList += " • " + (string)Application.Current.Resources["m_strKpIab"] + " = " + (!float.IsNaN(record.kpIab) ? (record.kpIab / 100f).ToString("0.### %") : "-%") + "\n";
+            aosList += " • " + (string)Application.Current.Resources["m_strUpod"] + " = " + (!float.IsNaN(record.Upod) ? record.Upod.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strVolt"] + "\n";
+            aosList += " • " + (string)Application.Current.Resources["m_strTCabinet"] + " = " + (!float.IsNaN(record.TShkaf) ? record.TShkaf.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strCelsii"] + "\n";
+            aosList += " • " + (string)Application.Current.Resources["m_strTPomesh"] + " = " + (!float.IsNaN(record.TPomesh) ? record.TPomesh.ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strCelsii"] + "\n";
 
             // Reads TaAkk with the same index, so TaAkk must be at least as long as UaAkk.
             for (int i = 0; i < record.UaAkk.Length; i++)
             {
-                strr += " • " + (string)Application.Current.Resources["m_strUa"] + (i + 1).ToString() + " = " + (!float.IsNaN(record.UaAkk[i]) ? record.UaAkk[i].ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strVolt"]
+                aosList += " • " + (string)Application.Current.Resources["m_strUa"] + (i + 1).ToString() + " = " + (!float.IsNaN(record.UaAkk[i]) ? record.UaAkk[i].ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strVolt"]
                     + "       Ta" + (i + 1).ToString() + " = " + (!float.IsNaN(record.TaAkk[i]) ? record.TaAkk[i].ToString("0.### ") : "-") + (string)Application.Current.Resources["m_strCelsii"] + "\n";
             }
 
-            this.tb_aosList.Text = strr;
+            this.tb_aosList.Text = aosList;
         }
 
         public void COllapsedInfoJournal()

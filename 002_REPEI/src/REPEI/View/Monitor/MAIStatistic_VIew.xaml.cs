@@ -21,9 +21,9 @@ namespace REPEI.View.Monitor
         /// </summary>
         private static void OnAccessEditChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            MAIStatistic_VIew maig = (MAIStatistic_VIew)sender;
-            maig.accessEdit = (bool)args.NewValue;
-            maig.modelView.AkbStatistic.IsUStat = maig.accessEdit;
+            MAIStatistic_VIew view = (MAIStatistic_VIew)sender;
+            view.accessEdit = (bool)args.NewValue;
+            view.modelView.AkbStatistic.IsUStat = view.accessEdit;
         }
 
         /// <summary>
@@ -48,9 +48,9 @@ namespace REPEI.View.Monitor
 
         private static void OnNumAkkChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            MAIStatistic_VIew maig = (MAIStatistic_VIew)sender;
-            maig.numAkk_ = (int)args.NewValue;
-            maig.modelView.NumAkk = maig.numAkk_;
+            MAIStatistic_VIew view = (MAIStatistic_VIew)sender;
+            view.numAkk_ = (int)args.NewValue;
+            view.modelView.NumAkk = view.numAkk_;
         }
 
         /// <summary>

@@ -23,9 +23,9 @@ namespace REPEI.View.Monitor
         /// </summary>
         private static void OnNumAkkChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            MAIViravnStatistic maig = (MAIViravnStatistic)sender;
-            maig.numAkk_ = (int)args.NewValue;
-            maig.modelView.NumAkk = maig.numAkk_;
+            MAIViravnStatistic view = (MAIViravnStatistic)sender;
+            view.numAkk_ = (int)args.NewValue;
+            view.modelView.NumAkk = view.numAkk_;
         }
 
         /// <summary>

@@ -273,10 +273,10 @@ namespace REPEI.View.Oscillograph
                     {
                         // A name chosen in the save dialog wins; for bulk downloads each item's
                         // NameOscForPk is used.
-                        using (FileStream file2 = new FileStream(work.pathFolder + "\\" + (work.nameOscill?.Length > 0 ? work.nameOscill : modelView.Oscillograms.ElementAt<Oscillogramm_Model>((int)work.offset - 1).NameOscForPk), FileMode.Create))
+                        using (FileStream outFile = new FileStream(work.pathFolder + "\\" + (work.nameOscill?.Length > 0 ? work.nameOscill : modelView.Oscillograms.ElementAt<Oscillogramm_Model>((int)work.offset - 1).NameOscForPk), FileMode.Create))
                         {
-                            ms.CopyTo(file2);
-                            file2.Close();
+                            ms.CopyTo(outFile);
+                            outFile.Close();
                         }
                     }
 

@@ -106,10 +106,10 @@ namespace REPEI.View.Settings
 			}
 			else
 			{
-				Int32 i2 = ((Sensor_Model)((MenuItem)sender).DataContext).Idx;
+				Int32 idxAkk = ((Sensor_Model)((MenuItem)sender).DataContext).Idx;
 				// The true argument separates disconnecting from OffSensor_Click, which passes
 				// false.
-				modelView.UnBindSensorsOfAkk(i2, true);
+				modelView.UnBindSensorsOfAkk(idxAkk, true);
 			}
 			Settings_ModelView.IsNeedSaveSettings = true;
 		}
@@ -133,9 +133,9 @@ namespace REPEI.View.Settings
 			Sensor_Model vm = (Sensor_Model)((Button)sender).DataContext;
 			// The target copies the dropped sensor before the binding is recorded by index.
 			vm.LoadSensor(droppedData);
-			Int32 i1 = vm.Idx;
+			Int32 idxAkk = vm.Idx;
 
-			modelView.BindSensorsToAkk(i1, droppedData.Idx);
+			modelView.BindSensorsToAkk(idxAkk, droppedData.Idx);
 		}
 
 		private void AddSensor_Click(object sender, RoutedEventArgs e)
@@ -178,8 +178,8 @@ namespace REPEI.View.Settings
 			}
 			else
 			{
-				Int32 i2 = ((Sensor_Model)((MenuItem)sender).DataContext).Idx;
-				modelView.UnBindSensorsOfAkk(i2, false);
+				Int32 idxAkk = ((Sensor_Model)((MenuItem)sender).DataContext).Idx;
+				modelView.UnBindSensorsOfAkk(idxAkk, false);
 			}
 			Settings_ModelView.IsNeedSaveSettings = true;
 		}

@@ -195,18 +195,18 @@ namespace REPEI
             mainPage.checkedPass();
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void CloseUpdateDialog_Click(object sender, RoutedEventArgs e)
         {
             modelView.ProgressUpdate = 0;
             modelView.SUpdate = SostUpdate.SU_NotAction;
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void ShowUpdateDialog_Click(object sender, RoutedEventArgs e)
         {
             modelView.SUpdate = SostUpdate.SU_DialogUpdate;
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void DownloadUpdate_Click(object sender, RoutedEventArgs e)
         {
             AsynchUpdate();
         }

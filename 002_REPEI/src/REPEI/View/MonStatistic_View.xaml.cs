@@ -35,7 +35,7 @@ namespace REPEI.View
             this.InitializeComponent();
             // Registered with handledEventsToo so that the handler still receives wheel events the
             // list has already marked handled.
-            this.LBListOscills.AddHandler(MouseWheelEvent, new MouseWheelEventHandler(OnVerticalScrollEventHandled), true);
+            this.LBListStatistics.AddHandler(MouseWheelEvent, new MouseWheelEventHandler(OnVerticalScrollEventHandled), true);
             this.modelView = (MonStatistic_ModelView)this.DataContext;
             this.modelView.userControl = this;
             // Preload runs once at construction, before the first visibility-driven update starts.
@@ -66,7 +66,7 @@ namespace REPEI.View
         /* PRIVATE METHODS                                                      */
         /************************************************************************/
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SaveCsv_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog
             {
@@ -81,7 +81,7 @@ namespace REPEI.View
 
                 // Assumes the ItemsSource is a collection of AkbStatistic_Model with at least one
                 // entry, since list_lv[0] defines the rows.
-                var list_lv = ((ICollection<AkbStatistic_Model>)this.LBListOscills.ItemsSource).ToList();
+                var list_lv = ((ICollection<AkbStatistic_Model>)this.LBListStatistics.ItemsSource).ToList();
                 // header
                 builderDownloadStatistics.Append("Диапазон;");
                 // Each battery gets two columns, hours and percent, numbered from 1 in list order.
@@ -137,7 +137,7 @@ namespace REPEI.View
             return false;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ResetAllStatistic_Click(object sender, RoutedEventArgs e)
         {
             if (isResetStatisticOk())
             {
@@ -161,7 +161,7 @@ namespace REPEI.View
             e.Handled = false;
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void ResetAkbStatistic_Click(object sender, RoutedEventArgs e)
         {
             if (isResetStatisticOk())
             {

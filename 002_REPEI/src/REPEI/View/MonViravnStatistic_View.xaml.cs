@@ -29,7 +29,7 @@ namespace REPEI.View
         public MonViravnStatistic_View()
         {
             InitializeComponent();
-            LBListOscills.AddHandler(UIElement.MouseWheelEvent, new MouseWheelEventHandler(OnVerticalScrollEventHandled), true);
+            LBListStatistics.AddHandler(UIElement.MouseWheelEvent, new MouseWheelEventHandler(OnVerticalScrollEventHandled), true);
 
             modelView = (MonViravnStatistic_ModelView)DataContext;
             modelView.userControl = this;
@@ -58,7 +58,7 @@ namespace REPEI.View
             };
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SaveCsv_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
             saveFileDialog.Filter = "All files (*.*)|*.*|Image (*.csv)|*.csv";
@@ -68,7 +68,7 @@ namespace REPEI.View
             if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 StringBuilder strBuilder = new StringBuilder();
-                List<AkbViravnStatistic_Model> statData = LBListOscills.ItemsSource.Cast<AkbViravnStatistic_Model>().ToList();
+                List<AkbViravnStatistic_Model> statData = LBListStatistics.ItemsSource.Cast<AkbViravnStatistic_Model>().ToList();
 
                 strBuilder.Append("АКК №" + ";");
                 for (int j = 0; j < statData[0].Statistics.Count; j++)
@@ -110,7 +110,7 @@ namespace REPEI.View
                     , (string)rd["m_strExtend"]
                     , (string)rd["m_strCancel"]);      }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ResetAllStatistic_Click(object sender, RoutedEventArgs e)
         {
             if (isResetStatisticOk()) {
                 if (Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).ResetStatiscticVirav())
@@ -127,7 +127,7 @@ namespace REPEI.View
             e.Handled = false;
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void ResetAkbStatistic_Click(object sender, RoutedEventArgs e)
         {
             if (isResetStatisticOk()) {
                 ushort indexAkb = (ushort)((sender as Button).DataContext as AkbViravnStatistic_Model).NumAkb;

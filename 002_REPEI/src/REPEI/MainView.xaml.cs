@@ -220,7 +220,7 @@ namespace REPEI
             }
             IsStopFindDevice = false;
             FindDevice.IsChecked = true;
-            FindDevice1.IsChecked = true;
+            FindDeviceLarge.IsChecked = true;
             waitPoisk.Visibility = Visibility.Visible;
 
             // Runs FindDevices on a thread-pool thread through the delegate's asynchronous invoke,
@@ -295,7 +295,7 @@ namespace REPEI
                             Dispatcher.Invoke(new ThreadStart(() =>
                             {
                                 bg_repey.Visibility = Visibility.Visible;
-                                FindDevice1.Visibility = Visibility.Hidden;
+                                FindDeviceLarge.Visibility = Visibility.Hidden;
 
                                 (System.Windows.Application.Current.MainWindow as MainWindow).SetBackgroundColor((Brush)System.Windows.Application.Current.Resources["BackgroundColor1"]);
 
@@ -313,7 +313,7 @@ namespace REPEI
             {
                 IsStopFindDevice = true;
                 FindDevice.IsChecked = false;
-                FindDevice1.IsChecked = false;
+                FindDeviceLarge.IsChecked = false;
                 waitPoisk.Visibility = Visibility.Collapsed;
             });
             //мы закончили.
@@ -459,12 +459,12 @@ namespace REPEI
             {
                 portName = CB_ComPort.Text;
 
-                ITransport nrf = ModbusClient.GetTrasport(portName, baudrate, stopBit, parity);
+                ITransport transport = ModbusClient.GetTrasport(portName, baudrate, stopBit, parity);
                 // If the device does not answer, no handle or device data is set and the page
                 // stays.
-                if (Global.modbusClient.CheckDevice(addrMb, ref nrf))
+                if (Global.modbusClient.CheckDevice(addrMb, ref transport))
                 {
-                    Global.modbusClient.SetHandlePort(addrMb, ref nrf);
+                    Global.modbusClient.SetHandlePort(addrMb, ref transport);
                     // Data built here has ID 0 and serial 1 because the manual path does not read
                     // them from the device.
                     Global.DeviceData = new DeviceDataModel( (string)Application.Current.Resources["m_nameDevNiz"],
@@ -506,10 +506,10 @@ namespace REPEI
                 {
                     DeviceDataModel data = ((DeviceModelView)((Button)sender).DataContext).DeviceData;
                     Global.modbusClient.GetMemMap()?.modbusTransport.ResetSerial();
-                    ITransport nrf = ModbusClient.GetTrasport(data.PortName, data.Baudrate, data.StopBit, data.Parity);
-                    if (Global.modbusClient.CheckDevice(data.AddrMb, ref nrf))
+                    ITransport transport = ModbusClient.GetTrasport(data.PortName, data.Baudrate, data.StopBit, data.Parity);
+                    if (Global.modbusClient.CheckDevice(data.AddrMb, ref transport))
                     {
-                        Global.modbusClient.SetHandlePort(data.AddrMb, ref nrf);
+                        Global.modbusClient.SetHandlePort(data.AddrMb, ref transport);
                         Global.DeviceData = data;
                     }
                     else
@@ -526,10 +526,10 @@ namespace REPEI
             {
                 DeviceDataModel data = ((REPEI.ModelView.DeviceModelView)((StackPanel)((TextBox)sender).Parent).DataContext).DeviceData;
 
-                ITransport nrf = ModbusClient.GetTrasport(data.PortName, data.Baudrate, data.StopBit, data.Parity);
-                if (Global.modbusClient.CheckDevice(data.AddrMb, ref nrf))
+                ITransport transport = ModbusClient.GetTrasport(data.PortName, data.Baudrate, data.StopBit, data.Parity);
+                if (Global.modbusClient.CheckDevice(data.AddrMb, ref transport))
                 {
-                    Global.modbusClient.SetHandlePort(data.AddrMb, ref nrf);
+                    Global.modbusClient.SetHandlePort(data.AddrMb, ref transport);
                 }
             }
         }

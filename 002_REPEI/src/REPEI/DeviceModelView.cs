@@ -164,7 +164,7 @@ namespace REPEI
             {
                 Name = name;
                 Id = id;
-                AddrMb1 = addrMb.ToString();
+                AddrMb = addrMb.ToString();
                 PortName = portName;
                 Baudrate = baudrate;
                 SerialNum = serialNum;
@@ -191,7 +191,7 @@ namespace REPEI
             /// <summary>
             /// Modbus-адрес устройства
             /// </summary>
-            public string AddrMb1 { get; set; }
+            public string AddrMb { get; set; }
             /// <summary>
             /// Имя устройества ComPort
             /// </summary>

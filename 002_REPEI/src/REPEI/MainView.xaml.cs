@@ -393,7 +393,7 @@ namespace REPEI
 
                 // Any stored debug value above zero turns on debug mode; a non-int value throws
                 // into the catch.
-                Global.IsDebugFlag = debugFlag != null && (int)debugFlag > 0 ? true : false;
+                Global.IsDebugFlag = debugFlag != null && (int)debugFlag > 0;
             }
             catch (Exception)
             {

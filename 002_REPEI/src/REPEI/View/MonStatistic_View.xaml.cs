@@ -143,8 +143,7 @@ namespace REPEI.View
             {
                 // Local statistics are cleared only if the device confirms the reset, but a
                 // refresh is requested either way.
-                var res = Global.modbusClient.GetMemMap().ResetStatisctic();
-                if (res)
+                if (Global.modbusClient.GetMemMap().ResetStatisctic())
                 {
                     this.modelView.ResetAllStatistic();
                 }
@@ -169,9 +168,7 @@ namespace REPEI.View
                 // 0-based index.
                 ushort numAkb = (ushort)(((sender as Button).DataContext as AkbStatistic_Model).NumAkb - 1);
 
-                var res = Global.modbusClient.GetMemMap().ResetStatiscticAkk(numAkb);
-
-                if (res)
+                if (Global.modbusClient.GetMemMap().ResetStatiscticAkk(numAkb))
                 {
                     this.modelView.RestStatistic(numAkb);
                 }

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 namespace REPEI.View.Monitor
 {
     /// <summary>
-    /// Логика взаимодействия для MONView.xaml
+    /// Логика взаимодействия для MonCurrentParams.xaml
     /// </summary>
     public partial class MonCurrentParams : UserControl
     {

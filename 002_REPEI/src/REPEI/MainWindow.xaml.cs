@@ -21,8 +21,6 @@ namespace REPEI
 {
     public partial class MainWindow : Window
     {
-        public bool IsDevWindow { get => Global.IsDeviceWindow; set => Global.IsDeviceWindow = value; }
-
         private MainView mainPage;
         private RepeiView repeiPage=null;
         private AdBanner adBanner;

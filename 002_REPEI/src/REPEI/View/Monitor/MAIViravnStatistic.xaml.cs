@@ -16,16 +16,16 @@ namespace REPEI.View.Monitor
     {
         public static readonly DependencyProperty NumAkkProperty = DependencyProperty.Register(
             "NAkk", typeof(int), typeof(MAIViravnStatistic),
-            new FrameworkPropertyMetadata((int)0, OnNumAkkChanged));
+            new FrameworkPropertyMetadata(0, OnNumAkkChanged));
 
         /// <summary>
         /// The new value goes to sender and its model view, so a binding's SetValue reaches them too.
         /// </summary>
         private static void OnNumAkkChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            MAIViravnStatistic maig = (MAIViravnStatistic)sender;
-            maig.numAkk_ = (int)args.NewValue;
-            maig.modelView.NumAkk = maig.numAkk_;
+            MAIViravnStatistic view = (MAIViravnStatistic)sender;
+            view.numAkk_ = (int)args.NewValue;
+            view.modelView.NumAkk = view.numAkk_;
         }
 
         /// <summary>

@@ -457,7 +457,7 @@ namespace Modbus
                                                 // This recursive call goes to the same serial and
                                                 // addrMb and skips the lock, which the caller
                                                 // already holds.
-                                                byte[] responceBuf = SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, MB_Functions.MB_USER_FUNCTION_65, 241, 5, buf65);
+                                                byte[] responceBuf = SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, MB_Functions.MB_USER_FUNCTION_65, (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_BUFFER, 5, buf65);
                                                 if (responceBuf == null)
                                                 {
                                                     return null;
@@ -470,7 +470,7 @@ namespace Modbus
                                             }
                                             // An empty function-65 request is sent after the last
                                             // chunk; its reply is ignored.
-                                            SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, MB_Functions.MB_USER_FUNCTION_65, 241, 0, null);
+                                            SendRequestToPort_fun65WithOutMutex(ref serial, addrMb, MB_Functions.MB_USER_FUNCTION_65, (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_BUFFER, 0, null);
                                             return bufAll.ToArray();
                                         }
                                     }

@@ -2035,7 +2035,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         }
         public override Nullable<ushort> ReadCountTermoSnapShot()
         {
-            ushort addrSiglan = 0x0015;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_NUMBER_OF_OSCILLOGRAMS;
 
             // This is a user function 65 request with no payload, and the count is the first word
             // of the reply.
@@ -2050,7 +2050,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             List<TermoSnapShotInfomations> result = new List<TermoSnapShotInfomations>();
 
-            ushort addrSiglan = 0x0016; //чтение Заголовоков осциллограмм
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_OSCILLOGRAM_INFO; //чтение Заголовоков осциллограмм
 
             ushort count2 = 0;
             while (count > count2)
@@ -2096,7 +2096,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Файловый дескриптор</returns>
         public override byte[] OpenFile(byte typeOpen, string pathFile)
         {
-            ushort addrSiglan = 0x001F;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_OPEN_FILE;
             byte[] buff1 = System.Text.Encoding.ASCII.GetBytes(pathFile);
             // The request is laid out as [typeOpen][ASCII path][0]. Non-ASCII characters in the
             // path become '?'.
@@ -2119,7 +2119,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Файловый дескриптор</returns>
         public override byte[] CloseFile(byte id)
         {
-            ushort addrSiglan = 0x0022;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
             byte[] buff = new byte[1];
             buff[0] = id;
 
@@ -2137,7 +2137,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Файловый дескриптор(1) + смещение(4) + данные(0-241)</returns>
         public override byte[] GetBlockFile(byte id, int offset, byte lenghtData)
         {
-            ushort addrSiglan = 0x0021;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_FILE;
             // The request is descriptor (1 byte), offset (4 bytes) and length (1 byte), so one
             // block can be at most 255 bytes.
             byte[] buff = new byte[1 + 4 + 1];
@@ -2176,7 +2176,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData)
         {
-            ushort addrSiglan = 0x0020;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_FILE;
             // The request is descriptor, 4-byte offset, then lenghtData bytes of data taken from
             // the front of data.
             byte[] buff = new byte[1 + 4 + lenghtData];

@@ -2370,7 +2370,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetSettingsUsb()
         {
             // Function 65 sub-command 0xFA with a single byte argument of 1.
-            uint addr = 0xfa;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_READ_RS485_PARAMETERS;
             var data = new byte[] { 1 };
             var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 1, data);
             return buff;
@@ -2378,7 +2378,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] SetSettingsRs485Usb(byte[] settings)
         {
-            uint addr = 0xfb;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_RS485_PARAMETERS;
             var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, settings.Length, settings);
             return buff;
         }
@@ -2463,7 +2463,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// Чтение твердотельного накопителя --------------------------
         public override byte[] GetDevInfo(byte[] listParam)
         {
-            uint addr = 0xfe;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_GET_DEVICE_INFO;
             var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, listParam.Length, listParam);
             return buff;
         }
@@ -2471,7 +2471,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// включает загрузчик процессора!
         public override bool RebootToBootloader()
         {
-            uint addr = 0x03;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_UPDATE_FIRMWARE;
             modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 0, null);
             return true;
         }
@@ -2618,7 +2618,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override ushort? ReadCountOscill()
         {
-            uint addr = 0x15;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_GET_NUMBER_OF_OSCILLOGRAMS;
             var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 0, null);
             if (buff == null)
                 return null;
@@ -2629,7 +2629,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override List<OscillInfomations> GetOscillsList(ushort count, ushort idxBaseOscil)
         {
             var retAr = new List<OscillInfomations>();
-            uint addr = 0x16;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_GET_OSCILLOGRAM_INFO;
             ushort progress = 0;
             while (count > progress)
             {
@@ -2667,7 +2667,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //FUNKTION65
         public override byte[] OpenFile(byte typeOpen, string pathFile)
         {
-            uint addr = 0x1f;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_OPEN_FILE;
 
             var fileNameAr = System.Text.Encoding.ASCII.GetBytes(pathFile);
             // The request is the open-type byte, the ASCII path, then a terminating zero.
@@ -2684,7 +2684,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //FUNKTION65
         public override byte[] CloseFile(byte id)
         {
-            uint addr = 0x22;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
             var closeBuff = new byte[1] { id };
             var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, closeBuff.Length, closeBuff);
             return buff;
@@ -2693,7 +2693,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //FUNKTION65
         public override byte[] GetBlockFile(byte id, int offset, byte lenghtData)
         {
-            uint addr = 0x21;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_READ_FILE;
             var getFileBlockBuff = new byte[6];
             // The first byte is the file id returned by OpenFile.
             getFileBlockBuff[0] = id; //0 -  READ; 1 - WRITE
@@ -2735,7 +2735,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //FUNKTION65
         public override byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData)
         {
-            uint addr = 0x20;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_FILE;
             var setFileBlockBuff = new byte[5 + lenghtData];
             setFileBlockBuff[0] = id; //0 -  READ; 1 - WRITE
             Array.Copy(Convert.GetByte(offset), 0, setFileBlockBuff, 1, 4);
@@ -2811,7 +2811,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] ApplyFileConfig(byte typeApply = 0)
         {
-            uint addr = 0x24;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_APPLY_PROJECT;
             var data = new byte[] { typeApply };
             var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, data.Length, data);
             return buff;

@@ -485,7 +485,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         /// </summary>
         /// <returns></returns>
         public override byte[] GetSettingsRs485() {
-            ushort command = 250;//0xFA;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_RS485_PARAMETERS;
             byte[] address = new byte[1];
             // The one-byte argument picks the interface: 0 for RS-485 and 1 for USB, both under
             // command 0xFA.
@@ -495,7 +495,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         }
 
         public override byte[] GetSettingsUsb() {
-            ushort command = 0xFA;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_RS485_PARAMETERS;
             byte[] address = new byte[1];
             address[0] = 1;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65,
@@ -503,7 +503,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         }
 
         public override byte[] SetSettingsRs485Usb(byte[] settings) {
-            ushort command = 251;//0xFB;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_RS485_PARAMETERS;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65,
                 command, settings.Length, settings);
         }
@@ -591,7 +591,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         /// </param>
         /// <returns></returns>
         public override byte[] GetDevInfo(byte[] listParam) {
-            ushort command = 0xFE;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_DEVICE_INFO;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, command, listParam.Length, listParam);
         }
         #endregion
@@ -599,7 +599,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         #region методы выдачи настройки изменяющие состояние прибора
 
         public override bool RebootToBootloader() {
-            ushort command = 0x03;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_UPDATE_FIRMWARE;
             // The reply is ignored and true is always returned, because the unit may leave the
             // protocol before answering.
             modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, command, 0, null);
@@ -666,7 +666,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
 
         #region работа с файлом индивидуальных настроек
         public override byte[] OpenFile(byte typeOpen, string pathFile) {
-            ushort command = 31;// 0x1F;//31
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_OPEN_FILE;
             byte[] tArr = System.Text.Encoding.ASCII.GetBytes(pathFile);
             // The layout is the open-mode byte, then the ASCII path, then a terminating zero byte.
             var data = new byte[1 + tArr.Length + 1];
@@ -677,14 +677,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         }
 
         public override byte[] CloseFile(byte id) {
-            ushort command = 34;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
             var data = new byte[1];
             data[0] = id;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, command, data.Length, data);
         }
 
         public override byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData) {
-            ushort command = 32;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_FILE;
             var txData = new byte[1 + 4 + lenghtData];
             txData[0] = id;
             // The offset takes four bytes after the file id, in the order Convert.GetByte
@@ -745,7 +745,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
             return true;
         }
         public override byte[] ApplyFileConfig(byte typeApply = 0) {
-            ushort command = 36;
+            ushort command = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_APPLY_PROJECT;
             var data = new byte[1];
             data[0] = typeApply;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, command, data.Length, data);

@@ -2092,7 +2092,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>true - Ок; false - сбой</returns>
         public override bool UpdatePO()
         {
-            ushort addrDevice = 0x0003;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_UPDATE_FIRMWARE;
 
             byte[] data = new byte[1];
             data[0] = 0x00;
@@ -2106,7 +2106,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Текущие настройки</returns>
         public override byte[] GetSettingsUsb()
         {
-            ushort addrDevice = 0x00fa;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_RS485_PARAMETERS;
 
             byte[] data = new byte[1];
             data[0] = 0x01;
@@ -2117,7 +2117,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //Установка режима интерфейсов RS485 и USB с возвратом ответа
         public override byte[] SetSettingsRs485Usb(byte[] settings)
         {
-            ushort addrDevice = 0x00fb;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_RS485_PARAMETERS;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, settings.Length, settings, 500, 2);
         }
 
@@ -2193,7 +2193,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Полученный список параметров</returns>
         public override byte[] GetDevInfo(byte[] listParam)
         {
-            ushort addrDevice = 0x00fe;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_DEVICE_INFO;
 
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, listParam.Length, listParam, 500, 2);
         }
@@ -2204,7 +2204,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>true - Ок; false - сбой</returns>
         public override bool RebootToBootloader()
         {
-            ushort addrDevice = 0x0003;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_UPDATE_FIRMWARE;
 
             //Отправка сообщения без проверки ответа!!!
             modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, 0, null, 500, 2);
@@ -2417,7 +2417,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Количество осциллограмм, если null, то ошибка</returns>
         public override ushort? ReadCountOscill()
         {
-            ushort addrDevice = 0x0015;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_NUMBER_OF_OSCILLOGRAMS;
 
             byte[] res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, 0, null, 500, 2);
             if (res == null) return null;
@@ -2480,7 +2480,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns></returns>
         public override byte[] OpenFile(byte typeOpen, string pathFile)
         {
-            ushort addrDevice = 0x001F;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_OPEN_FILE;
 
             // The request is a type byte, the ASCII path, then a terminating zero. For example,
             // "/a" becomes 4 bytes.
@@ -2496,7 +2496,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] CloseFile(byte id)
         {
-            ushort addrDevice = 0x0022;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
 
             byte[] data = new byte[1];
             data[0] = id;
@@ -2505,7 +2505,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] GetBlockFile(byte id, int offset, byte lenghtData)
         {
-            ushort addrDevice = 0x0021;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_FILE;
 
             // The request is 6 bytes: file id, 4-byte offset, then the requested length.
             byte[] data = new byte[6];
@@ -2554,7 +2554,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData)
         {
-            ushort addrDevice = 0x0020;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_FILE;
 
             // The header is 5 bytes (id and 4-byte offset), followed by lenghtData bytes of
             // payload.
@@ -2766,7 +2766,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>true - Ок, false - ошибка</returns>
         public override byte[] ApplyFileConfig(byte typeApply = 0)
         {
-            ushort addrDevice = 0x0024;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_APPLY_PROJECT;
             byte[] data = new byte[1];
             data[0] = typeApply;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, data.Length, data, 500, 2);
@@ -2838,7 +2838,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         } 
         public override byte[] GetRecordsJournalSignalization(int NumRecord, int countRecord)
         {
-            ushort addrDevice = 0x0019;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_FULL_LOG_RECORDS;
 
             // The request is 9 bytes: a journal selector byte, a 4-byte first record number, and a
             // 4-byte record count.
@@ -2870,7 +2870,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] GetRecordsJournalAnalogMeas(int NumRecord, int countRecord)
         {
-            ushort addrDevice = 0x0019;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_FULL_LOG_RECORDS;
 
             byte[] data = new byte[9];
             int shiftData = 0;
@@ -2899,7 +2899,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] GetRecordsJournalSystem(int NumRecord, int countRecord)
         {
-            ushort addrDevice = 0x0019;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_FULL_LOG_RECORDS;
 
             byte[] data = new byte[9];
             int shiftData = 0;

@@ -60,17 +60,17 @@ namespace REPEI.ModelView.Monitor
         int CurentCountAkb;
         Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolU = new Dictionary<bfsw_BinaryOutputSignalID, UST>
         {
-            { bfsw_BinaryOutputSignalID.AK_AVARIYNYY_OSTATOCHNYY_RESURS, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_VNUTRENNEGO_SOPROTIVLENIYA, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.AK_PONIZHENNOE_ZNACHENIE_NAPR, UST.BFSW_SETID_V814 },
-            { bfsw_BinaryOutputSignalID.AK_AVARIINOE_ZNACHENIE_NAPR, UST.BFSW_SETID_V815 },
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_2, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_3, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_WARN_2, UST.BFSW_SETID_V814 },
+            { bfsw_BinaryOutputSignalID.SIGN_WARN_3, UST.BFSW_SETID_V815 },
         };
 
         Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolT = new Dictionary<bfsw_BinaryOutputSignalID, UST>
         {
-            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_TEMPERATURY, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.AK_NEGATIVNOE_ZNACHENIE_TEMPERATURY, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.CH_PROGREV_AKB_NEVOZMOZEN_IZ_ZA_NEZNACHITELNOY_YOMKOSTI, UST.BFSW_SETID_V816 }
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_4, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_5, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_WARN_4, UST.BFSW_SETID_V816 }
         };
 
         public static UST[] ListEnumSettings =

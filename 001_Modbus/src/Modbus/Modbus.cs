@@ -159,7 +159,7 @@ namespace Modbus
                 for (int i = 0; i < count; i++)
                 {
                     // val must hold at least count bytes when count > 0.
-                    buf[Counter++] = (byte)(val[i]);
+                    buf[Counter++] = val[i];
                 }
             }
 
@@ -386,7 +386,7 @@ namespace Modbus
                             sw.Stop();
                             // An exception reply (function code with the top bit set) carrying
                             // code 6 does not use up an attempt.
-                            if (head.Length == 5 && head[1] == (byte)((byte)bufSend[1] | (byte)0b1000_0000) && head[2] == 6)
+                            if (head.Length == 5 && head[1] == (byte)(bufSend[1] | 0b1000_0000) && head[2] == 6)
                             {
                                 nAttempt--;
                                 mControlReceive = true;
@@ -421,7 +421,7 @@ namespace Modbus
 
                                         // Top bit of byte 5 clear: the whole answer is here, byte
                                         // 4 minus 1 bytes starting at offset 6.
-                                        if ((bufTot[5] & (byte)0b1000_0000) == 0)
+                                        if ((bufTot[5] & 0b1000_0000) == 0)
                                         {
                                             bufRead = new byte[cnt_byte_add - 1];
 
@@ -836,7 +836,7 @@ namespace Modbus
                 return false;
             }
             Crc CRC = new Crc();
-            ushort CRCVal = CRC.crc16(buf, (uint)count - 2);
+            ushort CRCVal = CRC.crc16(buf, count - 2);
             // The CRC sits in the last two bytes, low byte first; count must be at least 2 or the
             // indexes go out of range.
             ushort CRCMsg = (ushort)((buf[count - 1] << 8) | buf[count - 2]);

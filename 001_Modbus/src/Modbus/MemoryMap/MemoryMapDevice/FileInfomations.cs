@@ -46,7 +46,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public FileInfomations(byte id, uint sizeFile, DateTime dateTimeFile)
         {
             // The cast is a no-op because id is already a byte.
-            this.id = (byte)id;
+            this.id = id;
             this.sizeFile = sizeFile;
             this.dateTimeFile = dateTimeFile;
         }

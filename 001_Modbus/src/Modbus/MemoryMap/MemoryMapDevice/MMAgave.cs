@@ -278,8 +278,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             idx++;
             buf[idx] = (byte)dateTime.Hour;
             ushort[] regs = new ushort[2];
-            regs[0] = (ushort)global::Modbus.Utility.Convert.GetWord(buf, 0);
-            regs[1] = (ushort)global::Modbus.Utility.Convert.GetWord(buf, 2);
+            regs[0] = global::Modbus.Utility.Convert.GetWord(buf, 0);
+            regs[1] = global::Modbus.Utility.Convert.GetWord(buf, 2);
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x0103, 2, regs, 500, 2); //2 слова
         }
 
@@ -346,7 +346,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             ushort[] data = new ushort[1];
             // A single bit is set in register 0x011F; numBit must be 0..15 for the value to fit in
             // the register.
-            data[0] = (ushort)(1 << (int)numBit);
+            data[0] = (ushort)(1 << numBit);
 
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, data.Length, data, 500, 2);
             return resp != null;
@@ -557,7 +557,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     usdat[idx] = (ushort)data[(int)Ust.s_pSETTINGS_0x0330_0x033E[idx]];
                 }
             }
-            if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)0x0330, countSettings, usdat, 500, 2) == null)
+            if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x0330, countSettings, usdat, 500, 2) == null)
             {
                 return false;
             }
@@ -745,7 +745,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override bool SynchTime(DateTime dateTime, TimeZoneInfo timeZone)
         {
-            ushort addrId = (ushort)0x0108;
+            ushort addrId = 0x0108;
             // The nine registers from 0x0108 use the same order that GetDateTime reads, plus a
             // ninth register for the time-zone offset.
             ushort[] data = new ushort[9];
@@ -775,7 +775,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] ReadTime()
         {
-            ushort startIdx = (ushort)0x0108;
+            ushort startIdx = 0x0108;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, startIdx, 9, null, 500, 2);
             if (resp != null && resp.Length >= 3 && resp[0] == 0xFF && resp[1] == 0xFF && resp[2] == 0x80)
             {
@@ -793,7 +793,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// </summary>
         public override bool[] GetSignalssSelfDiagnostic()
         {
-            ushort startIdx = (ushort)0x0390;  //912
+            ushort startIdx = 0x0390;  //912
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, startIdx, 2, null, 500, 2);
             // Returns null rather than an empty array when there is no reply, so callers must test
             // for null.
@@ -807,7 +807,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int count = 0;
             // The 17 flags come from the first 22 bits of two registers. Bit positions 3, 4, 9, 10
             // and 11 are skipped, so result[3] is bit 5 and result[16] is bit 21.
-            while (idx < (int)COUNT_SIGN_DIAG)
+            while (idx < COUNT_SIGN_DIAG)
             {
                 int ii = count / 8;
                 // Within each register the high byte arrives first. Bits 0–7 are therefore read
@@ -844,7 +844,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return null;
             }
             resp = Convert.GetByteModbus(resp);
-            for (int idx = 0; idx < (int)COUNT_DI; idx++)
+            for (int idx = 0; idx < COUNT_DI; idx++)
             {
                 int byteIdx = idx / 8;
                 // The shift is not reduced modulo 8. This is correct only while COUNT_DI is at
@@ -866,7 +866,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return null;
             }
             resp = Convert.GetByteModbus(resp);
-            for (int idx = 0; idx < (int)COUNT_DO; idx++)
+            for (int idx = 0; idx < COUNT_DO; idx++)
             {
                 int byteIdx = idx / 8;
                 result[idx] = (resp[byteIdx] & (1 << (idx % 8))) > 0;
@@ -1271,7 +1271,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 return null;
             }
-            for (int idx = 0; idx < (int)COUNT_BOS; idx++)
+            for (int idx = 0; idx < COUNT_BOS; idx++)
             {
                 int byteIdx = idx / 8;
                 result[idx] = (resp[byteIdx] & (1 << (idx % 8))) > 0;
@@ -1290,7 +1290,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 return null;
             }
-            for (int idx = 0; idx < (int)COUNT_DIODS; idx++)
+            for (int idx = 0; idx < COUNT_DIODS; idx++)
             {
                 int byteIdx = idx / 8;
                 result[idx] = (resp[byteIdx] & (1 << (idx % 8))) > 0;
@@ -1621,8 +1621,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort[] buff = new ushort[1];
             // Bit 15 of register 0x0127 is the watch-dog test request.
-            buff[0] = (ushort)(1 << 15);
-            ushort addrSiglan = (ushort)0x0127;
+            buff[0] = 1 << 15;
+            ushort addrSiglan = 0x0127;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSiglan, 1, buff, 500, 2);
             return resp != null;
         }
@@ -1640,11 +1640,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool SetTestKeyboard(byte timeoutTest = 0)
         {
             ushort[] buff = new ushort[1];
-            buff[0] = (ushort)(1);
+            buff[0] = 1;
             // Bit 0 starts the keyboard test and the high byte carries the timeout, so timeoutTest
             // 10 sends 0x0A01.
             buff[0] |= (ushort)(timeoutTest << 8); //значение таймера тайм-аута
-            ushort addrSiglan = (ushort)0x0125;
+            ushort addrSiglan = 0x0125;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSiglan, 1, buff, 500, 2);
             return resp != null;
         }
@@ -1653,7 +1653,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// </summary>
         public override byte[] GetSostTestKb()
         {
-            ushort addrSiglan = (ushort)0x0124;
+            ushort addrSiglan = 0x0124;
             return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addrSiglan, 1, null, 500, 2);
         }
 
@@ -2044,7 +2044,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 return null;
             }
-            return (ushort)(global::Modbus.Utility.Convert.GetWord(resp, 0));
+            return global::Modbus.Utility.Convert.GetWord(resp, 0);
         }
         public override List<TermoSnapShotInfomations> GetListTermoSnapShot(ushort count, ushort idxBaseOscil)
         {
@@ -2216,7 +2216,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort addrSignalCan = 0x2014;
             ushort[] buff = new ushort[1];
-            buff[0] = (ushort)0x0001; //Включение тестового режима
+            buff[0] = 0x0001; //Включение тестового режима
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSignalCan, buff.Length, buff, 500, 2);
             return resp != null;
         }
@@ -2225,7 +2225,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort addrSignalCan = 0x2020;
             ushort[] buff = new ushort[1];
-            buff[0] = (ushort)numSpeed;
+            buff[0] = numSpeed;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSignalCan, buff.Length, buff, 500, 2);
             return resp != null;
         }
@@ -2329,7 +2329,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public bool CommandExec(uint command)
         {
             Logger.Debug($"Отправка комманды {command}");
-            ushort addr = (ushort)0x0001;
+            ushort addr = 0x0001;
             // Every command is one value written to register 0x0001. The codes used here are 1
             // (snapshot save), 5 (reboot), 6 (snapshot erase), 9 (default settings), 11 (restore)
             // and 12 (apply).

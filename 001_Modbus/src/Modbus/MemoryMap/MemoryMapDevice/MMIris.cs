@@ -233,8 +233,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // device sees the same byte order as in the reply GetDateTimeProductionDevice parses.
             var buffInit = new ushort[2]
             {
-                (ushort) Convert.GetWord(buff, 0),
-                (ushort) Convert.GetWord(buff, 2)
+                Convert.GetWord(buff, 0),
+                Convert.GetWord(buff, 2)
             };
 
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 259, 2, buffInit);
@@ -1103,7 +1103,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
 
             // 0x030F
-            var dateSetting = Convert.GetWords((uint)data[(int)IvaIdUst.IVA_ID_SET_U1n]);
+            var dateSetting = Convert.GetWords(data[(int)IvaIdUst.IVA_ID_SET_U1n]);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 783, 2, dateSetting) == null)
                 return false;
             launchNum++;
@@ -1216,14 +1216,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
 
             // 0x0380
-            dateSetting = Convert.GetWords((uint)data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_1]);
+            dateSetting = Convert.GetWords(data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_1]);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 896, 2, dateSetting) == null)
                 return false;
             launchNum++;
 
 
             // 0x0384
-            dateSetting = Convert.GetWords((uint)data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2]);
+            dateSetting = Convert.GetWords(data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2]);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 900, 2, dateSetting) == null)
                 return false;
             launchNum++;
@@ -2418,7 +2418,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             var dataTest = new ushort[1] { 0x8000 };
             ushort addr = 0x0127;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2436,10 +2436,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             // The timeout goes in the high byte and the start flag in bit 0. For example, a
             // timeout of 5 gives 0x0501.
-            dataTest[0] |= (ushort)((ushort)timeoutTest << 8);
+            dataTest[0] |= (ushort)(timeoutTest << 8);
 
             ushort addr = 0x0125;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2489,7 +2489,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // bleeds into the neighbouring field.
             dataTest[0] = (ushort)(Sost | (Sost << 2) | (Sost << 4));
             ushort addr = 0x0122;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2507,7 +2507,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             dataTest[0] = (ushort)(Sost << (numSign * 2));
             ushort addr = 0x0122;
 
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2520,7 +2520,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 dataTest[0] |= (ushort)(Sost << i);
             }
             ushort addr = 0x0120;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2530,7 +2530,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // Only the chosen blinker's bit is set and all other blinkers are written as 0.
             dataTest[0] |= (ushort)(Sost << numBlinker);
             ushort addr = 0x0120;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
         #endregion
@@ -2623,7 +2623,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             if (buff == null)
                 return null;
 
-            return (ushort)Convert.GetWord(buff, 0);
+            return Convert.GetWord(buff, 0);
         }
 
         public override List<OscillInfomations> GetOscillsList(ushort count, ushort idxBaseOscil)
@@ -2858,7 +2858,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             var res = "";
             ushort addr = 0x3d0;
-            byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 6, null);
+            byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 6, null);
             if (buff != null)
             {
                 // Swaps the bytes of each register back, as SetBluetothName laid them out, and

@@ -532,7 +532,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
         /// </summary>
         public override bool SetTestWd() {
             // Bit 15 of register 0x0127 starts the watchdog test.
-            var data = new ushort[1]; data[0] = ((ushort)0x8000);
+            var data = new ushort[1]; data[0] = 0x8000;
             ushort addr = 0x0127;
             return modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, data) != null;
         }

@@ -266,8 +266,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             posShift++;
             daaa[posShift] = (byte)dateTime.Hour;
             ushort[] data = new ushort[2];
-            data[0] = (ushort)Convert.GetWord(daaa, 0);
-            data[1] = (ushort)Convert.GetWord(daaa, 2);
+            data[0] = Convert.GetWord(daaa, 0);
+            data[1] = Convert.GetWord(daaa, 2);
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 259, 2, data, 500, 2);
         }
 
@@ -498,7 +498,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // No answer, like a refusal, gives false.
             if (resOld == null || resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
                 return false;
-            oldVal = (ushort)Convert.GetWord(resOld, 0);
+            oldVal = Convert.GetWord(resOld, 0);
             ushort newVal = 0;
             if (val)
                 newVal = (ushort)(oldVal | (1 << numBit));
@@ -720,7 +720,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // No answer, like a refusal, gives false.
             if (resOld == null || resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
                 return false;
-            oldVal = (ushort)Convert.GetWord(resOld, 0);
+            oldVal = Convert.GetWord(resOld, 0);
             ushort newVal = 0;
             if (value)
                 newVal = (ushort)(oldVal | (1 << bitAddr));
@@ -750,7 +750,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
             for (int i = 0; i < countAkks; i++)
             {
-                res[i] = (uint)Convert.GetWord(buff, i * 2);
+                res[i] = Convert.GetWord(buff, i * 2);
             }
             return res;
         }
@@ -758,7 +758,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override uint GetIdSensorOnAkk(int idxAkk)
         {
             ushort Addr = (ushort)(1435 + idxAkk);
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -767,14 +767,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
           
-            res = (uint)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
                
             return res;
         }
 
         public override bool SetIdSensorOnAkk(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1435 + idxAkk*sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -803,7 +803,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
             for (int i = 0; i < countAkks; i++)
             {
-                res[i] = (ushort)Convert.GetWord(buff, i * 2);
+                res[i] = Convert.GetWord(buff, i * 2);
             }
             return res;
         }
@@ -811,7 +811,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override uint GetChanelSensorOnAkk(int idxAkk)
         {
             ushort Addr = (ushort)(1455 + idxAkk);
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -820,14 +820,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetChanelsSensorOnAkk(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1455 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -862,7 +862,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override bool SetSerialSensor(int idxSensor, uint val)
         {
-            ushort sizeWord = (ushort)(2);
+            ushort sizeWord = 2;
             ushort Addr = (ushort)(ADDR_SERIALNUM_SENSORS + idxSensor*sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -889,14 +889,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 // Each sensor version is two words shown as major.minor. For example, 0x0001
                 // 0x0003 gives "1.3".
-                res[i] = ((ushort)Convert.GetWord(buff, i * 4)).ToString() + "." +((ushort)Convert.GetWord(buff, i * 4+2)).ToString();
+                res[i] = Convert.GetWord(buff, i * 4).ToString() + "." +Convert.GetWord(buff, i * 4+2).ToString();
             }
             return res;
         }
 
         public override bool SetNumVersionSensor(int idxSensor, uint val)
         {
-            ushort sizeWord = (ushort)(2);
+            ushort sizeWord = 2;
             ushort Addr = (ushort)(ADDR_VERSHIONS_SENSORS + idxSensor * sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -910,8 +910,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Серийник датчика которого подключили к шалфею
         public override uint GetIdSensorCabinet()
         {
-            ushort Addr = (ushort)(1475);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1475;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -920,14 +920,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetIdSensorCabinet(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1475 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -941,8 +941,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Канал на котором подключили датчик к шалфею
         public override uint GetChanelSensorCabinet()
         {
-            ushort Addr = (ushort)(1476);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1476;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -951,14 +951,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetChanelsSensorCabinet(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1476 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -972,8 +972,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Серийник датчика которого подключили к помехозащите
         public override uint GetIdSensorPomesh()
         {
-            ushort Addr = (ushort)(1477);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1477;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -982,14 +982,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetIdSensorPomesh(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1477 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -1003,8 +1003,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Канала подключения датчика к помехозащите
         public override uint GetChanelSensorPomesh()
         {
-            ushort Addr = (ushort)(1478);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1478;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -1013,14 +1013,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetChanelsSensorPomesh(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1478 + idxAkk * sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -1638,7 +1638,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override Maximetr GetMaximetr(int numMaxim)
         {
             // Each maximeter takes 8 registers, so number 3 starts at 384.
-            int startAddr = 360 + (int)(16 * numMaxim / 2);
+            int startAddr = 360 + (16 * numMaxim / 2);
             byte[] res = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)startAddr, 8, null, 500, 2);
             if (res == null) return null;
 
@@ -2036,7 +2036,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null, 500, 2);
             if (buff == null) return dres;
 
-            dres = (ushort)Convert.GetWord(buff, 0);
+            dres = Convert.GetWord(buff, 0);
 
             return dres;
         }
@@ -2422,7 +2422,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             byte[] res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, 0, null, 500, 2);
             if (res == null) return null;
 
-            return (ushort)Convert.GetWord(res, 0);
+            return Convert.GetWord(res, 0);
         }
 
         /// <summary>
@@ -2607,12 +2607,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             // байта сегда выкидывает  неправильный ответ
              // возможно есть повторное сообщение, которое не успела обработать микросхема
-            byte[] res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addrDevice, data.Length, data, 1000, 30);
+            byte[] res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, data.Length, data, 1000, 30);
             if (res == null)
             {
                   // If this retry also fails, null is returned and GetFilePack gives up on the
                   // whole file.
-                  res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addrDevice, data.Length, data, 500, 2);
+                  res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, data.Length, data, 500, 2);
             }
 
             return res;
@@ -2827,7 +2827,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     // The next start moves by newRecondCont minus one when several records
                     // arrived, otherwise by one. For example, 5 new records from 10 give a next
                     // start of 14.
-                    NumRecord = (uint)NumRecord + ((dres.newRecondCont > 1) ? (uint)(dres.newRecondCont - 1) : 1);
+                    NumRecord = NumRecord + ((dres.newRecondCont > 1) ? (dres.newRecondCont - 1) : 1);
                 }
             }
             catch (Exception)
@@ -2948,7 +2948,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             UInt16 count = 0;
             UInt16 Addr = 0x0119;
             int lenBuff = 1;
-            byte[] dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)Addr, (int)lenBuff, null, 500, 2);
+            byte[] dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, lenBuff, null, 500, 2);
             if (dres == null)
                 return 0;
 

@@ -91,7 +91,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
                 // After this field offset has moved 19 bytes from where it started, matching
                 // CountByteOscillograms.
-                IdSign = (ushort)Convert.GetWord(data, offset);
+                IdSign = Convert.GetWord(data, offset);
                 offset += sizeof(UInt16);
 
                 // The list shows the reason as text; an unknown type leaves it empty.

@@ -69,17 +69,17 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // paired with its field, as the byte orders differ.
             SignalLevel = (short)Convert.GetWord(data, offset);
             offset += 2;
-            VersionBoard = (ushort)Convert.GetWordInv(data, offset);
+            VersionBoard = Convert.GetWordInv(data, offset);
             offset += 2;
-            VershionPoNumHi = (ushort)Convert.GetWordInv(data, offset);
+            VershionPoNumHi = Convert.GetWordInv(data, offset);
             offset += 2;
-            VershionPoNumLow = (ushort)Convert.GetWordInv(data, offset);
+            VershionPoNumLow = Convert.GetWordInv(data, offset);
             offset += 2;
             IndicationSost = (short)Convert.GetWord(data, offset);
             offset += 2;
-            ULevel = (ushort)Convert.GetWordInv(data, offset);
+            ULevel = Convert.GetWordInv(data, offset);
             offset += 2;
-            Diagnostic = (ushort)Convert.GetWordInv(data, offset);
+            Diagnostic = Convert.GetWordInv(data, offset);
             offset += 2;
             // Work time starts at offset + 22 and needs 4 bytes, so it reads up to offset + 26,
             // two bytes past the checked 24.

@@ -57,10 +57,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
                 // Height comes before width in the record; swapping the two reads would swap the
                 // preview dimensions.
-                sizeHeigh = (ushort)Convert.GetWord(data, offset);
+                sizeHeigh = Convert.GetWord(data, offset);
                 offset += sizeof(UInt16);
 
-                sizeWeight = (ushort)Convert.GetWord(data, offset);
+                sizeWeight = Convert.GetWord(data, offset);
                 offset += sizeof(UInt16);
 
                 sizeFile = (uint)Convert.GetDWordInd(data, offset);
@@ -68,7 +68,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
                 // The last field ends 18 bytes after the start offset, equal to
                 // CountByteTermoSnapShot.
-                oscNum = (ushort)Convert.GetWord(data, offset);
+                oscNum = Convert.GetWord(data, offset);
                 offset += sizeof(UInt16);
 
             }

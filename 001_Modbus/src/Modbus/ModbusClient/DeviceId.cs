@@ -1,5 +1,3 @@
-using Modbus.ModbusClient;
-
 namespace Modbus.ModbusClient
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using Modbus.ModbusClient;
 using NLog;
-using Modbus.MemoryMap;
 using Modbus.Utility;
 
 namespace Modbus.MemoryMap.MemoryMapDevice

@@ -1,5 +1,4 @@
 using Modbus.ModbusClient;
-using Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClient.MemoryMapDevice;
 using System;
 using System.IO;

@@ -1,4 +1,3 @@
-using Modbus.MemoryMap;
 using Modbus.Utility;
 using static Modbus.MemoryMap.MMBaseDevice;
 

@@ -26,7 +26,7 @@ namespace ModbusLib.ModbusClient.MemoryMapDevice.Param {
             get {
                 // Lazy creation with no lock, so concurrent first calls may each build an
                 // instance.
-                if (_model == null && _model == null) {
+                if (_model == null) {
                     _model = new RepeySignsDO();
                 }
                 return _model;

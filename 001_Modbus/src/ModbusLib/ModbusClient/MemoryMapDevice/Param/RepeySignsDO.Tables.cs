@@ -22,7 +22,7 @@ namespace ModbusLib.ModbusClient.MemoryMapDevice.Param {
 
         /// <summary>
         /// Блоки сигналов аккумуляторов в порядке возрастания номера бита: начало блока и его имя.
-        /// Это все блоки, которые называет вызывающий код (List.cs, MonAkbInfo_ModelView).
+        /// Это все блоки, которые называет вызывающий код.
         /// </summary>
         private static readonly KeyValuePair<bfsw_BinaryOutputSignalID, string>[] Blocks = new KeyValuePair<bfsw_BinaryOutputSignalID, string>[]
         {

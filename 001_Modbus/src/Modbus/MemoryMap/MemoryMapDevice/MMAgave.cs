@@ -2123,9 +2123,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             byte[] buff = new byte[1];
             buff[0] = id;
 
-            byte[] resp = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
-
-            return resp;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
         }
 
         /// <summary>
@@ -2146,9 +2144,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             Array.Copy(bytes, 0, buff, 1, bytes.Length);
             buff[5] = lenghtData;
 
-            byte[] resp = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
-
-            return resp;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
         }
 
         public override byte[] GetFile(FileInfomations inf)
@@ -2184,9 +2180,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             Array.Copy(global::Modbus.Utility.Convert.GetByte(offset), 0, buff, 1, 4);
             Array.Copy(data, 0, buff, 1 + 4, lenghtData);
 
-            byte[] resp = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
-
-            return resp;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
         }
 
 

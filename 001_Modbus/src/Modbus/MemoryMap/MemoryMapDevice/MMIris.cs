@@ -1510,8 +1510,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             var numberElmentFromStart = 0x108;
             // Returns the raw 18 bytes of the nine clock registers, or null.
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)numberElmentFromStart, 9, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)numberElmentFromStart, 9, null);
         }
 
         #endregion
@@ -2372,15 +2371,13 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // Function 65 sub-command 0xFA with a single byte argument of 1.
             uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_READ_RS485_PARAMETERS;
             var data = new byte[] { 1 };
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 1, data);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 1, data);
         }
 
         public override byte[] SetSettingsRs485Usb(byte[] settings)
         {
             uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_RS485_PARAMETERS;
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, settings.Length, settings);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, settings.Length, settings);
         }
 
         /// <summary>
@@ -2425,8 +2422,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetSostTestWd()
         {
             uint addr = 0x127;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
         }
 
 
@@ -2448,15 +2444,13 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             // The state is read from 0x124, while the test is started through 0x125.
             uint addr = 0x124;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
         }
 
         public override byte[] get4toto()
         {
             uint addr = 0x1000;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
         }
 
 
@@ -2464,8 +2458,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetDevInfo(byte[] listParam)
         {
             uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_GET_DEVICE_INFO;
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, listParam.Length, listParam);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, listParam.Length, listParam);
         }
 
         /// включает загрузчик процессора!
@@ -2677,8 +2670,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             Array.Copy(fileNameAr, 0, openBuff, 1, fileNameAr.Length);
             openBuff[openBuff.Length - 1] = 0;
 
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, (ushort)openBuff.Length, openBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, (ushort)openBuff.Length, openBuff);
         }
 
         //FUNKTION65
@@ -2686,8 +2678,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
             var closeBuff = new byte[1] { id };
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, closeBuff.Length, closeBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, closeBuff.Length, closeBuff);
         }
 
         //FUNKTION65
@@ -2701,8 +2692,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             var buf = Convert.GetByte(offset);
             Array.Copy(buf, 0, getFileBlockBuff, 1, buf.Length);
             getFileBlockBuff[5] = lenghtData;
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, getFileBlockBuff.Length, getFileBlockBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, getFileBlockBuff.Length, getFileBlockBuff);
         }
 
         public override byte[] GetFile(FileInfomations inf)
@@ -2740,8 +2730,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             setFileBlockBuff[0] = id; //0 -  READ; 1 - WRITE
             Array.Copy(Convert.GetByte(offset), 0, setFileBlockBuff, 1, 4);
             Array.Copy(data, 0, setFileBlockBuff, 5, lenghtData);
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, setFileBlockBuff.Length, setFileBlockBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, setFileBlockBuff.Length, setFileBlockBuff);
         }
 
 
@@ -2813,8 +2802,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_APPLY_PROJECT;
             var data = new byte[] { typeApply };
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, data.Length, data);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, data.Length, data);
         }
 
         #endregion

@@ -119,7 +119,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort[] data = new ushort[1];
             data[0] = 41121;
-            var res = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
+            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
             return true;
         }
 
@@ -132,7 +132,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort[] data = new ushort[1];
             data[0] = 41120;
-            var res = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
+            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
             return true;
         }
 
@@ -328,8 +328,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             ushort addr = 287;
             ushort[] data = new ushort[1];
             data[0] = (ushort)(1 << numBit);
-            var res = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, data.Length, data, 500, 2) != null;
-            return res;
+            return modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, data.Length, data, 500, 2) != null;
         }
 
         /// <summary>
@@ -489,7 +488,6 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override bool SetUst(int idUstt, bool val, int numBit)
         {
-            RepeyIdUst idUst = (RepeyIdUst)idUstt;
             //Получим старое значение
             ushort addr = RepeyUst.Instance.GetAddrSetting(idUstt);
             int countRegisters = 1;
@@ -1642,9 +1640,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             byte[] res = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)startAddr, 8, null, 500, 2);
             if (res == null) return null;
 
-            Maximetr maximetr = new Maximetr(res, 0);
-
-            return maximetr;
+            return new Maximetr(res, 0);
         }
 
         public override List<Maximetr> GetMaximetrs()
@@ -1864,9 +1860,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             bool IsAdcValue = IsAdcValFCiC();
 
-            ChannelsSetting dres = new ChannelsSetting(buff, 0, IsAdcValue);
-
-            return dres;
+            return new ChannelsSetting(buff, 0, IsAdcValue);
         }
 
 #pragma warning disable 0108
@@ -2150,8 +2144,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetSostTestWd()
         {
             ushort addr = 0x0127;
-            var dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
-            return dres;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
         }
 
         /// <summary>
@@ -2175,8 +2168,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetSostTestKb()
         {
             ushort addr = 0x0124;
-            var dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
-            return dres;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
 
         }
 

@@ -569,9 +569,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // the word order, and they are laid out back to back from 0x0360.
             for (int idx = 0; idx < usdat.Length / 2; idx++)
             {
-                ushort[] scxd = Convert.GetWords(data[(int)Ust.s_pSETTINGS_0x0360_0x036D[idx]]);
-                usdat[idx * 2] = scxd[0];
-                usdat[idx * 2 + 1] = scxd[1];
+                ushort[] words = Convert.GetWords(data[(int)Ust.s_pSETTINGS_0x0360_0x036D[idx]]);
+                usdat[idx * 2] = words[0];
+                usdat[idx * 2 + 1] = words[1];
             }
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x0360, countSettings, usdat, 500, 2) == null)
             {
@@ -1946,12 +1946,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int count = 0;
             while (count < fileFk.Length)
             {
-                // The last chunk may be shorter; ffg bytes are sent and the offset advances by
-                // ffg.
-                int ffg = fileFk.Read(buff, 0, lenthBuff);
+                // The last chunk may be shorter; bytesRead bytes are sent and the offset advances by
+                // bytesRead.
+                int bytesRead = fileFk.Read(buff, 0, lenthBuff);
                 for (int trys = 0x03, idx = 0x01; idx <= trys; idx++)
                 {
-                    if (SetBlockFile(infFile[0], count, buff, ffg) != null)
+                    if (SetBlockFile(infFile[0], count, buff, bytesRead) != null)
                     {
                         break;
                     }
@@ -1960,7 +1960,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                         return false;
                     }
                 }
-                count += ffg;
+                count += bytesRead;
             }
             // The descriptor is closed only after every chunk has been written.
             CloseFile(infFile[0]);

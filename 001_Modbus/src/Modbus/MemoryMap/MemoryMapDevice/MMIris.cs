@@ -281,16 +281,16 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // The last word is passed as the year argument and each following word fills the next
             // DateTime parameter, so the words must be in year, month, day, hour, minute, second,
             // millisecond order from the end of the block.
-            var doy = (buff[i - 1] << 8) + buff[i];
-            i -= 2;
             var year = (buff[i - 1] << 8) + buff[i];
             i -= 2;
-            var mounth = (buff[i - 1] << 8) + buff[i];
+            var month = (buff[i - 1] << 8) + buff[i];
+            i -= 2;
+            var day = (buff[i - 1] << 8) + buff[i];
             i -= 2;
             // This word carries two separate bytes. The high byte (here named dw) is not used;
-            // only the low byte is taken as the day.
+            // only the low byte is taken as the weekday.
             var dw = buff[i - 1];
-            var day = buff[i];
+            var weekday = buff[i];
             i -= 2;
             var hour = (buff[i - 1] << 8) + buff[i];
             i -= 2;
@@ -302,7 +302,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             // The seven ints map positionally onto DateTime(year, month, day, hour, minute,
             // second, millisecond); values outside their ranges throw ArgumentOutOfRangeException.
-            return new DateTime(doy, year, mounth, hour, min, sec, mls);
+            return new DateTime(year, month, day, hour, min, sec, mls);
         }
 
         #endregion
@@ -1898,12 +1898,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // machine, sees the float in its expected order.
             for (var i = 0; i < 2; i++)
             {
-                int num = i * 2;
+                int byteIdx = i * 2;
 
                 // поменять местами
-                var buf = buff[num];
-                buff[num] = buff[num + 1];
-                buff[num + 1] = buf;
+                var buf = buff[byteIdx];
+                buff[byteIdx] = buff[byteIdx + 1];
+                buff[byteIdx + 1] = buf;
             }
 
             return BitConverter.ToSingle(buff, 0);
@@ -2812,9 +2812,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool SetModeTestCan()
         {
             int reg = 0x2014;
-            var dataa = new ushort[1] { 1 };
+            var data = new ushort[1] { 1 };
 
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, dataa);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, data);
             return buff != null;
         }
 
@@ -2822,19 +2822,19 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool SetSpeedTestCan(ushort numSpeed)
         {
             int reg = 0x2020;
-            var dataa = new ushort[1];
-            dataa[0] = numSpeed;
+            var data = new ushort[1];
+            data[0] = numSpeed;
 
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, dataa);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, data);
             return buff != null;
         }
 
         public override bool ResetModeTestCan()
         {
             // Writes the value 0x2015 to command register 1 and ignores the reply.
-            var dtaa = new ushort[1] { 0x2015 };
+            var data = new ushort[1] { 0x2015 };
 
-            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, dtaa);
+            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data);
 
             return true;
         }

@@ -250,24 +250,24 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override void SetDateTimeProductionDevice(DateTime dateTime)
         {
-            byte[] daaa = new byte[4];
+            byte[] dateBytes = new byte[4];
             int posShift = 0;
             // The day goes in the top 5 bits of byte 0, the month is split across bytes 0 and 1,
             // and the year minus 2000 fills the low 7 bits of byte 1. Day 10, month 3, year 2024
             // give 0x51 0x98.
-            daaa[posShift] = (byte)(dateTime.Day << 3);
-            daaa[posShift] = (byte)((daaa[posShift] & 0xF8) | (dateTime.Month >> 1));
+            dateBytes[posShift] = (byte)(dateTime.Day << 3);
+            dateBytes[posShift] = (byte)((dateBytes[posShift] & 0xF8) | (dateTime.Month >> 1));
             posShift++;
-            daaa[posShift] = (byte)((dateTime.Month & 0x01) << 7);
-            daaa[posShift] = (byte)((daaa[posShift] & 0x80) | (dateTime.Year - 2000));
+            dateBytes[posShift] = (byte)((dateTime.Month & 0x01) << 7);
+            dateBytes[posShift] = (byte)((dateBytes[posShift] & 0x80) | (dateTime.Year - 2000));
             posShift++;
             // Bytes 2 and 3 carry the minute and hour, so two registers are written at 259.
-            daaa[posShift] = (byte)dateTime.Minute;
+            dateBytes[posShift] = (byte)dateTime.Minute;
             posShift++;
-            daaa[posShift] = (byte)dateTime.Hour;
+            dateBytes[posShift] = (byte)dateTime.Hour;
             ushort[] data = new ushort[2];
-            data[0] = Convert.GetWord(daaa, 0);
-            data[1] = Convert.GetWord(daaa, 2);
+            data[0] = Convert.GetWord(dateBytes, 0);
+            data[1] = Convert.GetWord(dateBytes, 2);
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 259, 2, data, 500, 2);
         }
 

@@ -17,9 +17,9 @@ namespace ModbusLib.ModbusClient.MemoryMapDevice.Param
         {
             get
             {
-                // Repeating the check without a lock gives no thread protection. Whichever thread
+                // The check has no lock, so it gives no thread protection. Whichever thread
                 // assigns last wins.
-                if (_model == null) { if (_model == null) { _model = new RepeyUst(); } }
+                if (_model == null) { _model = new RepeyUst(); }
                 return _model;
             }
         }

@@ -278,8 +278,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             idx++;
             buf[idx] = (byte)dateTime.Hour;
             ushort[] regs = new ushort[2];
-            regs[0] = (ushort)global::Modbus.Utility.Convert.GetWord(buf, 0);
-            regs[1] = (ushort)global::Modbus.Utility.Convert.GetWord(buf, 2);
+            regs[0] = global::Modbus.Utility.Convert.GetWord(buf, 0);
+            regs[1] = global::Modbus.Utility.Convert.GetWord(buf, 2);
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x0103, 2, regs, 500, 2); //2 слова
         }
 
@@ -346,7 +346,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             ushort[] data = new ushort[1];
             // A single bit is set in register 0x011F; numBit must be 0..15 for the value to fit in
             // the register.
-            data[0] = (ushort)(1 << (int)numBit);
+            data[0] = (ushort)(1 << numBit);
 
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, data.Length, data, 500, 2);
             return resp != null;
@@ -557,7 +557,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     usdat[idx] = (ushort)data[(int)Ust.s_pSETTINGS_0x0330_0x033E[idx]];
                 }
             }
-            if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, (ushort)0x0330, countSettings, usdat, 500, 2) == null)
+            if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x0330, countSettings, usdat, 500, 2) == null)
             {
                 return false;
             }
@@ -569,9 +569,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // the word order, and they are laid out back to back from 0x0360.
             for (int idx = 0; idx < usdat.Length / 2; idx++)
             {
-                ushort[] scxd = Convert.GetWords(data[(int)Ust.s_pSETTINGS_0x0360_0x036D[idx]]);
-                usdat[idx * 2] = scxd[0];
-                usdat[idx * 2 + 1] = scxd[1];
+                ushort[] words = Convert.GetWords(data[(int)Ust.s_pSETTINGS_0x0360_0x036D[idx]]);
+                usdat[idx * 2] = words[0];
+                usdat[idx * 2 + 1] = words[1];
             }
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 0x0360, countSettings, usdat, 500, 2) == null)
             {
@@ -745,7 +745,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override bool SynchTime(DateTime dateTime, TimeZoneInfo timeZone)
         {
-            ushort addrId = (ushort)0x0108;
+            ushort addrId = 0x0108;
             // The nine registers from 0x0108 use the same order that GetDateTime reads, plus a
             // ninth register for the time-zone offset.
             ushort[] data = new ushort[9];
@@ -775,7 +775,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] ReadTime()
         {
-            ushort startIdx = (ushort)0x0108;
+            ushort startIdx = 0x0108;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, startIdx, 9, null, 500, 2);
             if (resp != null && resp.Length >= 3 && resp[0] == 0xFF && resp[1] == 0xFF && resp[2] == 0x80)
             {
@@ -793,7 +793,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// </summary>
         public override bool[] GetSignalssSelfDiagnostic()
         {
-            ushort startIdx = (ushort)0x0390;  //912
+            ushort startIdx = 0x0390;  //912
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, startIdx, 2, null, 500, 2);
             // Returns null rather than an empty array when there is no reply, so callers must test
             // for null.
@@ -807,7 +807,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int count = 0;
             // The 17 flags come from the first 22 bits of two registers. Bit positions 3, 4, 9, 10
             // and 11 are skipped, so result[3] is bit 5 and result[16] is bit 21.
-            while (idx < (int)COUNT_SIGN_DIAG)
+            while (idx < COUNT_SIGN_DIAG)
             {
                 int ii = count / 8;
                 // Within each register the high byte arrives first. Bits 0–7 are therefore read
@@ -844,7 +844,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return null;
             }
             resp = Convert.GetByteModbus(resp);
-            for (int idx = 0; idx < (int)COUNT_DI; idx++)
+            for (int idx = 0; idx < COUNT_DI; idx++)
             {
                 int byteIdx = idx / 8;
                 // The shift is not reduced modulo 8. This is correct only while COUNT_DI is at
@@ -866,7 +866,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return null;
             }
             resp = Convert.GetByteModbus(resp);
-            for (int idx = 0; idx < (int)COUNT_DO; idx++)
+            for (int idx = 0; idx < COUNT_DO; idx++)
             {
                 int byteIdx = idx / 8;
                 result[idx] = (resp[byteIdx] & (1 << (idx % 8))) > 0;
@@ -1271,7 +1271,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 return null;
             }
-            for (int idx = 0; idx < (int)COUNT_BOS; idx++)
+            for (int idx = 0; idx < COUNT_BOS; idx++)
             {
                 int byteIdx = idx / 8;
                 result[idx] = (resp[byteIdx] & (1 << (idx % 8))) > 0;
@@ -1290,7 +1290,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 return null;
             }
-            for (int idx = 0; idx < (int)COUNT_DIODS; idx++)
+            for (int idx = 0; idx < COUNT_DIODS; idx++)
             {
                 int byteIdx = idx / 8;
                 result[idx] = (resp[byteIdx] & (1 << (idx % 8))) > 0;
@@ -1621,8 +1621,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort[] buff = new ushort[1];
             // Bit 15 of register 0x0127 is the watch-dog test request.
-            buff[0] = (ushort)(1 << 15);
-            ushort addrSiglan = (ushort)0x0127;
+            buff[0] = 1 << 15;
+            ushort addrSiglan = 0x0127;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSiglan, 1, buff, 500, 2);
             return resp != null;
         }
@@ -1640,11 +1640,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool SetTestKeyboard(byte timeoutTest = 0)
         {
             ushort[] buff = new ushort[1];
-            buff[0] = (ushort)(1);
+            buff[0] = 1;
             // Bit 0 starts the keyboard test and the high byte carries the timeout, so timeoutTest
             // 10 sends 0x0A01.
             buff[0] |= (ushort)(timeoutTest << 8); //значение таймера тайм-аута
-            ushort addrSiglan = (ushort)0x0125;
+            ushort addrSiglan = 0x0125;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSiglan, 1, buff, 500, 2);
             return resp != null;
         }
@@ -1653,7 +1653,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// </summary>
         public override byte[] GetSostTestKb()
         {
-            ushort addrSiglan = (ushort)0x0124;
+            ushort addrSiglan = 0x0124;
             return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addrSiglan, 1, null, 500, 2);
         }
 
@@ -1946,12 +1946,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             int count = 0;
             while (count < fileFk.Length)
             {
-                // The last chunk may be shorter; ffg bytes are sent and the offset advances by
-                // ffg.
-                int ffg = fileFk.Read(buff, 0, lenthBuff);
+                // The last chunk may be shorter; bytesRead bytes are sent and the offset advances by
+                // bytesRead.
+                int bytesRead = fileFk.Read(buff, 0, lenthBuff);
                 for (int trys = 0x03, idx = 0x01; idx <= trys; idx++)
                 {
-                    if (SetBlockFile(infFile[0], count, buff, ffg) != null)
+                    if (SetBlockFile(infFile[0], count, buff, bytesRead) != null)
                     {
                         break;
                     }
@@ -1960,7 +1960,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                         return false;
                     }
                 }
-                count += ffg;
+                count += bytesRead;
             }
             // The descriptor is closed only after every chunk has been written.
             CloseFile(infFile[0]);
@@ -2035,7 +2035,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         }
         public override Nullable<ushort> ReadCountTermoSnapShot()
         {
-            ushort addrSiglan = 0x0015;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_NUMBER_OF_OSCILLOGRAMS;
 
             // This is a user function 65 request with no payload, and the count is the first word
             // of the reply.
@@ -2044,13 +2044,13 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 return null;
             }
-            return (ushort)(global::Modbus.Utility.Convert.GetWord(resp, 0));
+            return global::Modbus.Utility.Convert.GetWord(resp, 0);
         }
         public override List<TermoSnapShotInfomations> GetListTermoSnapShot(ushort count, ushort idxBaseOscil)
         {
             List<TermoSnapShotInfomations> result = new List<TermoSnapShotInfomations>();
 
-            ushort addrSiglan = 0x0016; //чтение Заголовоков осциллограмм
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_OSCILLOGRAM_INFO; //чтение Заголовоков осциллограмм
 
             ushort count2 = 0;
             while (count > count2)
@@ -2096,7 +2096,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Файловый дескриптор</returns>
         public override byte[] OpenFile(byte typeOpen, string pathFile)
         {
-            ushort addrSiglan = 0x001F;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_OPEN_FILE;
             byte[] buff1 = System.Text.Encoding.ASCII.GetBytes(pathFile);
             // The request is laid out as [typeOpen][ASCII path][0]. Non-ASCII characters in the
             // path become '?'.
@@ -2119,13 +2119,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Файловый дескриптор</returns>
         public override byte[] CloseFile(byte id)
         {
-            ushort addrSiglan = 0x0022;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
             byte[] buff = new byte[1];
             buff[0] = id;
 
-            byte[] resp = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
-
-            return resp;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
         }
 
         /// <summary>
@@ -2137,7 +2135,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Файловый дескриптор(1) + смещение(4) + данные(0-241)</returns>
         public override byte[] GetBlockFile(byte id, int offset, byte lenghtData)
         {
-            ushort addrSiglan = 0x0021;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_FILE;
             // The request is descriptor (1 byte), offset (4 bytes) and length (1 byte), so one
             // block can be at most 255 bytes.
             byte[] buff = new byte[1 + 4 + 1];
@@ -2146,9 +2144,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             Array.Copy(bytes, 0, buff, 1, bytes.Length);
             buff[5] = lenghtData;
 
-            byte[] resp = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
-
-            return resp;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
         }
 
         public override byte[] GetFile(FileInfomations inf)
@@ -2176,7 +2172,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData)
         {
-            ushort addrSiglan = 0x0020;
+            ushort addrSiglan = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_FILE;
             // The request is descriptor, 4-byte offset, then lenghtData bytes of data taken from
             // the front of data.
             byte[] buff = new byte[1 + 4 + lenghtData];
@@ -2184,9 +2180,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             Array.Copy(global::Modbus.Utility.Convert.GetByte(offset), 0, buff, 1, 4);
             Array.Copy(data, 0, buff, 1 + 4, lenghtData);
 
-            byte[] resp = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
-
-            return resp;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrSiglan, buff.Length, buff, 500, 2);
         }
 
 
@@ -2216,7 +2210,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort addrSignalCan = 0x2014;
             ushort[] buff = new ushort[1];
-            buff[0] = (ushort)0x0001; //Включение тестового режима
+            buff[0] = 0x0001; //Включение тестового режима
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSignalCan, buff.Length, buff, 500, 2);
             return resp != null;
         }
@@ -2225,7 +2219,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort addrSignalCan = 0x2020;
             ushort[] buff = new ushort[1];
-            buff[0] = (ushort)numSpeed;
+            buff[0] = numSpeed;
             byte[] resp = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addrSignalCan, buff.Length, buff, 500, 2);
             return resp != null;
         }
@@ -2329,7 +2323,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public bool CommandExec(uint command)
         {
             Logger.Debug($"Отправка комманды {command}");
-            ushort addr = (ushort)0x0001;
+            ushort addr = 0x0001;
             // Every command is one value written to register 0x0001. The codes used here are 1
             // (snapshot save), 5 (reboot), 6 (snapshot erase), 9 (default settings), 11 (restore)
             // and 12 (apply).

@@ -233,8 +233,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // device sees the same byte order as in the reply GetDateTimeProductionDevice parses.
             var buffInit = new ushort[2]
             {
-                (ushort) Convert.GetWord(buff, 0),
-                (ushort) Convert.GetWord(buff, 2)
+                Convert.GetWord(buff, 0),
+                Convert.GetWord(buff, 2)
             };
 
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 259, 2, buffInit);
@@ -281,16 +281,16 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // The last word is passed as the year argument and each following word fills the next
             // DateTime parameter, so the words must be in year, month, day, hour, minute, second,
             // millisecond order from the end of the block.
-            var doy = (buff[i - 1] << 8) + buff[i];
-            i -= 2;
             var year = (buff[i - 1] << 8) + buff[i];
             i -= 2;
-            var mounth = (buff[i - 1] << 8) + buff[i];
+            var month = (buff[i - 1] << 8) + buff[i];
+            i -= 2;
+            var day = (buff[i - 1] << 8) + buff[i];
             i -= 2;
             // This word carries two separate bytes. The high byte (here named dw) is not used;
-            // only the low byte is taken as the day.
+            // only the low byte is taken as the weekday.
             var dw = buff[i - 1];
-            var day = buff[i];
+            var weekday = buff[i];
             i -= 2;
             var hour = (buff[i - 1] << 8) + buff[i];
             i -= 2;
@@ -302,7 +302,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             // The seven ints map positionally onto DateTime(year, month, day, hour, minute,
             // second, millisecond); values outside their ranges throw ArgumentOutOfRangeException.
-            return new DateTime(doy, year, mounth, hour, min, sec, mls);
+            return new DateTime(year, month, day, hour, min, sec, mls);
         }
 
         #endregion
@@ -1103,7 +1103,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
 
             // 0x030F
-            var dateSetting = Convert.GetWords((uint)data[(int)IvaIdUst.IVA_ID_SET_U1n]);
+            var dateSetting = Convert.GetWords(data[(int)IvaIdUst.IVA_ID_SET_U1n]);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 783, 2, dateSetting) == null)
                 return false;
             launchNum++;
@@ -1216,14 +1216,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
 
             // 0x0380
-            dateSetting = Convert.GetWords((uint)data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_1]);
+            dateSetting = Convert.GetWords(data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_1]);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 896, 2, dateSetting) == null)
                 return false;
             launchNum++;
 
 
             // 0x0384
-            dateSetting = Convert.GetWords((uint)data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2]);
+            dateSetting = Convert.GetWords(data[(int)IvaIdUst.IVA_ID_SET_OSC_COUNT_2]);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 900, 2, dateSetting) == null)
                 return false;
             launchNum++;
@@ -1510,8 +1510,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             var numberElmentFromStart = 0x108;
             // Returns the raw 18 bytes of the nine clock registers, or null.
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)numberElmentFromStart, 9, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)numberElmentFromStart, 9, null);
         }
 
         #endregion
@@ -1899,12 +1898,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // machine, sees the float in its expected order.
             for (var i = 0; i < 2; i++)
             {
-                int num = i * 2;
+                int byteIdx = i * 2;
 
                 // поменять местами
-                var buf = buff[num];
-                buff[num] = buff[num + 1];
-                buff[num + 1] = buf;
+                var buf = buff[byteIdx];
+                buff[byteIdx] = buff[byteIdx + 1];
+                buff[byteIdx + 1] = buf;
             }
 
             return BitConverter.ToSingle(buff, 0);
@@ -2370,17 +2369,15 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetSettingsUsb()
         {
             // Function 65 sub-command 0xFA with a single byte argument of 1.
-            uint addr = 0xfa;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_READ_RS485_PARAMETERS;
             var data = new byte[] { 1 };
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 1, data);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 1, data);
         }
 
         public override byte[] SetSettingsRs485Usb(byte[] settings)
         {
-            uint addr = 0xfb;
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, settings.Length, settings);
-            return buff;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_RS485_PARAMETERS;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, settings.Length, settings);
         }
 
         /// <summary>
@@ -2418,15 +2415,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             var dataTest = new ushort[1] { 0x8000 };
             ushort addr = 0x0127;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
         public override byte[] GetSostTestWd()
         {
             uint addr = 0x127;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
         }
 
 
@@ -2436,10 +2432,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             // The timeout goes in the high byte and the start flag in bit 0. For example, a
             // timeout of 5 gives 0x0501.
-            dataTest[0] |= (ushort)((ushort)timeoutTest << 8);
+            dataTest[0] |= (ushort)(timeoutTest << 8);
 
             ushort addr = 0x0125;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2448,30 +2444,27 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             // The state is read from 0x124, while the test is started through 0x125.
             uint addr = 0x124;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
         }
 
         public override byte[] get4toto()
         {
             uint addr = 0x1000;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
-            return buff;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null);
         }
 
 
         /// Чтение твердотельного накопителя --------------------------
         public override byte[] GetDevInfo(byte[] listParam)
         {
-            uint addr = 0xfe;
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, listParam.Length, listParam);
-            return buff;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_GET_DEVICE_INFO;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, listParam.Length, listParam);
         }
 
         /// включает загрузчик процессора!
         public override bool RebootToBootloader()
         {
-            uint addr = 0x03;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_UPDATE_FIRMWARE;
             modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 0, null);
             return true;
         }
@@ -2489,7 +2482,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // bleeds into the neighbouring field.
             dataTest[0] = (ushort)(Sost | (Sost << 2) | (Sost << 4));
             ushort addr = 0x0122;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2507,7 +2500,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             dataTest[0] = (ushort)(Sost << (numSign * 2));
             ushort addr = 0x0122;
 
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2520,7 +2513,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 dataTest[0] |= (ushort)(Sost << i);
             }
             ushort addr = 0x0120;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
 
@@ -2530,7 +2523,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // Only the chosen blinker's bit is set and all other blinkers are written as 0.
             dataTest[0] |= (ushort)(Sost << numBlinker);
             ushort addr = 0x0120;
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)addr, 1, dataTest);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, 1, dataTest);
             return buff != null;
         }
         #endregion
@@ -2618,18 +2611,18 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override ushort? ReadCountOscill()
         {
-            uint addr = 0x15;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_GET_NUMBER_OF_OSCILLOGRAMS;
             var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, 0, null);
             if (buff == null)
                 return null;
 
-            return (ushort)Convert.GetWord(buff, 0);
+            return Convert.GetWord(buff, 0);
         }
 
         public override List<OscillInfomations> GetOscillsList(ushort count, ushort idxBaseOscil)
         {
             var retAr = new List<OscillInfomations>();
-            uint addr = 0x16;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_GET_OSCILLOGRAM_INFO;
             ushort progress = 0;
             while (count > progress)
             {
@@ -2667,7 +2660,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //FUNKTION65
         public override byte[] OpenFile(byte typeOpen, string pathFile)
         {
-            uint addr = 0x1f;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_OPEN_FILE;
 
             var fileNameAr = System.Text.Encoding.ASCII.GetBytes(pathFile);
             // The request is the open-type byte, the ASCII path, then a terminating zero.
@@ -2677,23 +2670,21 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             Array.Copy(fileNameAr, 0, openBuff, 1, fileNameAr.Length);
             openBuff[openBuff.Length - 1] = 0;
 
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, (ushort)openBuff.Length, openBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, (ushort)openBuff.Length, openBuff);
         }
 
         //FUNKTION65
         public override byte[] CloseFile(byte id)
         {
-            uint addr = 0x22;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
             var closeBuff = new byte[1] { id };
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, closeBuff.Length, closeBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, closeBuff.Length, closeBuff);
         }
 
         //FUNKTION65
         public override byte[] GetBlockFile(byte id, int offset, byte lenghtData)
         {
-            uint addr = 0x21;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_READ_FILE;
             var getFileBlockBuff = new byte[6];
             // The first byte is the file id returned by OpenFile.
             getFileBlockBuff[0] = id; //0 -  READ; 1 - WRITE
@@ -2701,8 +2692,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             var buf = Convert.GetByte(offset);
             Array.Copy(buf, 0, getFileBlockBuff, 1, buf.Length);
             getFileBlockBuff[5] = lenghtData;
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, getFileBlockBuff.Length, getFileBlockBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, getFileBlockBuff.Length, getFileBlockBuff);
         }
 
         public override byte[] GetFile(FileInfomations inf)
@@ -2735,13 +2725,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //FUNKTION65
         public override byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData)
         {
-            uint addr = 0x20;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_FILE;
             var setFileBlockBuff = new byte[5 + lenghtData];
             setFileBlockBuff[0] = id; //0 -  READ; 1 - WRITE
             Array.Copy(Convert.GetByte(offset), 0, setFileBlockBuff, 1, 4);
             Array.Copy(data, 0, setFileBlockBuff, 5, lenghtData);
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, setFileBlockBuff.Length, setFileBlockBuff);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, setFileBlockBuff.Length, setFileBlockBuff);
         }
 
 
@@ -2811,10 +2800,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] ApplyFileConfig(byte typeApply = 0)
         {
-            uint addr = 0x24;
+            uint addr = (uint)mbuf65_SubfunctionCode.MBUF65_SC_APPLY_PROJECT;
             var data = new byte[] { typeApply };
-            var buff = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, data.Length, data);
-            return buff;
+            return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addr, data.Length, data);
         }
 
         #endregion
@@ -2824,9 +2812,9 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool SetModeTestCan()
         {
             int reg = 0x2014;
-            var dataa = new ushort[1] { 1 };
+            var data = new ushort[1] { 1 };
 
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, dataa);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, data);
             return buff != null;
         }
 
@@ -2834,19 +2822,19 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override bool SetSpeedTestCan(ushort numSpeed)
         {
             int reg = 0x2020;
-            var dataa = new ushort[1];
-            dataa[0] = numSpeed;
+            var data = new ushort[1];
+            data[0] = numSpeed;
 
-            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, dataa);
+            var buff = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, (ushort)reg, 1, data);
             return buff != null;
         }
 
         public override bool ResetModeTestCan()
         {
             // Writes the value 0x2015 to command register 1 and ignores the reply.
-            var dtaa = new ushort[1] { 0x2015 };
+            var data = new ushort[1] { 0x2015 };
 
-            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, dtaa);
+            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data);
 
             return true;
         }
@@ -2858,7 +2846,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             var res = "";
             ushort addr = 0x3d0;
-            byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 6, null);
+            byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 6, null);
             if (buff != null)
             {
                 // Swaps the bytes of each register back, as SetBluetothName laid them out, and

@@ -119,7 +119,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort[] data = new ushort[1];
             data[0] = 41121;
-            var res = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
+            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
             return true;
         }
 
@@ -132,7 +132,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         {
             ushort[] data = new ushort[1];
             data[0] = 41120;
-            var res = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
+            modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, 1, 1, data, 500, 2);
             return true;
         }
 
@@ -250,24 +250,24 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override void SetDateTimeProductionDevice(DateTime dateTime)
         {
-            byte[] daaa = new byte[4];
+            byte[] dateBytes = new byte[4];
             int posShift = 0;
             // The day goes in the top 5 bits of byte 0, the month is split across bytes 0 and 1,
             // and the year minus 2000 fills the low 7 bits of byte 1. Day 10, month 3, year 2024
             // give 0x51 0x98.
-            daaa[posShift] = (byte)(dateTime.Day << 3);
-            daaa[posShift] = (byte)((daaa[posShift] & 0xF8) | (dateTime.Month >> 1));
+            dateBytes[posShift] = (byte)(dateTime.Day << 3);
+            dateBytes[posShift] = (byte)((dateBytes[posShift] & 0xF8) | (dateTime.Month >> 1));
             posShift++;
-            daaa[posShift] = (byte)((dateTime.Month & 0x01) << 7);
-            daaa[posShift] = (byte)((daaa[posShift] & 0x80) | (dateTime.Year - 2000));
+            dateBytes[posShift] = (byte)((dateTime.Month & 0x01) << 7);
+            dateBytes[posShift] = (byte)((dateBytes[posShift] & 0x80) | (dateTime.Year - 2000));
             posShift++;
             // Bytes 2 and 3 carry the minute and hour, so two registers are written at 259.
-            daaa[posShift] = (byte)dateTime.Minute;
+            dateBytes[posShift] = (byte)dateTime.Minute;
             posShift++;
-            daaa[posShift] = (byte)dateTime.Hour;
+            dateBytes[posShift] = (byte)dateTime.Hour;
             ushort[] data = new ushort[2];
-            data[0] = (ushort)Convert.GetWord(daaa, 0);
-            data[1] = (ushort)Convert.GetWord(daaa, 2);
+            data[0] = Convert.GetWord(dateBytes, 0);
+            data[1] = Convert.GetWord(dateBytes, 2);
             modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, 259, 2, data, 500, 2);
         }
 
@@ -328,8 +328,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             ushort addr = 287;
             ushort[] data = new ushort[1];
             data[0] = (ushort)(1 << numBit);
-            var res = modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, data.Length, data, 500, 2) != null;
-            return res;
+            return modbusTransport.SendRequest(MB_Functions.MB_WRITE_SINGLE_REGISTER, addr, data.Length, data, 500, 2) != null;
         }
 
         /// <summary>
@@ -489,7 +488,6 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override bool SetUst(int idUstt, bool val, int numBit)
         {
-            RepeyIdUst idUst = (RepeyIdUst)idUstt;
             //Получим старое значение
             ushort addr = RepeyUst.Instance.GetAddrSetting(idUstt);
             int countRegisters = 1;
@@ -498,7 +496,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // No answer, like a refusal, gives false.
             if (resOld == null || resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
                 return false;
-            oldVal = (ushort)Convert.GetWord(resOld, 0);
+            oldVal = Convert.GetWord(resOld, 0);
             ushort newVal = 0;
             if (val)
                 newVal = (ushort)(oldVal | (1 << numBit));
@@ -720,7 +718,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             // No answer, like a refusal, gives false.
             if (resOld == null || resOld.Length >= 3 && resOld[0] == 0xFF && resOld[1] == 0xFF && resOld[2] == 0x80)
                 return false;
-            oldVal = (ushort)Convert.GetWord(resOld, 0);
+            oldVal = Convert.GetWord(resOld, 0);
             ushort newVal = 0;
             if (value)
                 newVal = (ushort)(oldVal | (1 << bitAddr));
@@ -750,7 +748,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
             for (int i = 0; i < countAkks; i++)
             {
-                res[i] = (uint)Convert.GetWord(buff, i * 2);
+                res[i] = Convert.GetWord(buff, i * 2);
             }
             return res;
         }
@@ -758,7 +756,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override uint GetIdSensorOnAkk(int idxAkk)
         {
             ushort Addr = (ushort)(1435 + idxAkk);
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -767,14 +765,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
           
-            res = (uint)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
                
             return res;
         }
 
         public override bool SetIdSensorOnAkk(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1435 + idxAkk*sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -803,7 +801,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
             for (int i = 0; i < countAkks; i++)
             {
-                res[i] = (ushort)Convert.GetWord(buff, i * 2);
+                res[i] = Convert.GetWord(buff, i * 2);
             }
             return res;
         }
@@ -811,7 +809,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override uint GetChanelSensorOnAkk(int idxAkk)
         {
             ushort Addr = (ushort)(1455 + idxAkk);
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -820,14 +818,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetChanelsSensorOnAkk(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1455 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -862,7 +860,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override bool SetSerialSensor(int idxSensor, uint val)
         {
-            ushort sizeWord = (ushort)(2);
+            ushort sizeWord = 2;
             ushort Addr = (ushort)(ADDR_SERIALNUM_SENSORS + idxSensor*sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -889,14 +887,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             {
                 // Each sensor version is two words shown as major.minor. For example, 0x0001
                 // 0x0003 gives "1.3".
-                res[i] = ((ushort)Convert.GetWord(buff, i * 4)).ToString() + "." +((ushort)Convert.GetWord(buff, i * 4+2)).ToString();
+                res[i] = Convert.GetWord(buff, i * 4).ToString() + "." +Convert.GetWord(buff, i * 4+2).ToString();
             }
             return res;
         }
 
         public override bool SetNumVersionSensor(int idxSensor, uint val)
         {
-            ushort sizeWord = (ushort)(2);
+            ushort sizeWord = 2;
             ushort Addr = (ushort)(ADDR_VERSHIONS_SENSORS + idxSensor * sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -910,8 +908,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Серийник датчика которого подключили к шалфею
         public override uint GetIdSensorCabinet()
         {
-            ushort Addr = (ushort)(1475);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1475;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -920,14 +918,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetIdSensorCabinet(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1475 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -941,8 +939,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Канал на котором подключили датчик к шалфею
         public override uint GetChanelSensorCabinet()
         {
-            ushort Addr = (ushort)(1476);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1476;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -951,14 +949,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetChanelsSensorCabinet(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1476 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -972,8 +970,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Серийник датчика которого подключили к помехозащите
         public override uint GetIdSensorPomesh()
         {
-            ushort Addr = (ushort)(1477);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1477;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -982,14 +980,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetIdSensorPomesh(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1477 + idxAkk * sizeWord);
             ushort[] Id = new ushort[] { (ushort)val };
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -1003,8 +1001,8 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         #region Канала подключения датчика к помехозащите
         public override uint GetChanelSensorPomesh()
         {
-            ushort Addr = (ushort)(1478);
-            ushort sizeWord = (ushort)(1);
+            ushort Addr = 1478;
+            ushort sizeWord = 1;
             uint res = 0;
             var buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, sizeWord, null, 500, 2);
             if (buff == null)
@@ -1013,14 +1011,14 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 return res;
             }
 
-            res = (ushort)Convert.GetWord(buff, 0);
+            res = Convert.GetWord(buff, 0);
 
             return res;
         }
 
         public override bool SetChanelsSensorPomesh(int idxAkk, uint val)
         {
-            ushort sizeWord = (ushort)(1);
+            ushort sizeWord = 1;
             ushort Addr = (ushort)(1478 + idxAkk * sizeWord);
             ushort[] Id = Convert.GetWords(val);
             if (modbusTransport.SendRequest(MB_Functions.MB_WRITE_MULTIPLE_REGISTERS, Addr, sizeWord, Id, 500, 2) == null)
@@ -1638,13 +1636,11 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override Maximetr GetMaximetr(int numMaxim)
         {
             // Each maximeter takes 8 registers, so number 3 starts at 384.
-            int startAddr = 360 + (int)(16 * numMaxim / 2);
+            int startAddr = 360 + (16 * numMaxim / 2);
             byte[] res = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)startAddr, 8, null, 500, 2);
             if (res == null) return null;
 
-            Maximetr maximetr = new Maximetr(res, 0);
-
-            return maximetr;
+            return new Maximetr(res, 0);
         }
 
         public override List<Maximetr> GetMaximetrs()
@@ -1864,9 +1860,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             bool IsAdcValue = IsAdcValFCiC();
 
-            ChannelsSetting dres = new ChannelsSetting(buff, 0, IsAdcValue);
-
-            return dres;
+            return new ChannelsSetting(buff, 0, IsAdcValue);
         }
 
 #pragma warning disable 0108
@@ -2036,7 +2030,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             byte[] buff = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)addr, 1, null, 500, 2);
             if (buff == null) return dres;
 
-            dres = (ushort)Convert.GetWord(buff, 0);
+            dres = Convert.GetWord(buff, 0);
 
             return dres;
         }
@@ -2092,7 +2086,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>true - Ок; false - сбой</returns>
         public override bool UpdatePO()
         {
-            ushort addrDevice = 0x0003;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_UPDATE_FIRMWARE;
 
             byte[] data = new byte[1];
             data[0] = 0x00;
@@ -2106,7 +2100,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Текущие настройки</returns>
         public override byte[] GetSettingsUsb()
         {
-            ushort addrDevice = 0x00fa;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_RS485_PARAMETERS;
 
             byte[] data = new byte[1];
             data[0] = 0x01;
@@ -2117,7 +2111,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         //Установка режима интерфейсов RS485 и USB с возвратом ответа
         public override byte[] SetSettingsRs485Usb(byte[] settings)
         {
-            ushort addrDevice = 0x00fb;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_RS485_PARAMETERS;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, settings.Length, settings, 500, 2);
         }
 
@@ -2150,8 +2144,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetSostTestWd()
         {
             ushort addr = 0x0127;
-            var dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
-            return dres;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
         }
 
         /// <summary>
@@ -2175,8 +2168,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         public override byte[] GetSostTestKb()
         {
             ushort addr = 0x0124;
-            var dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
-            return dres;
+            return modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, addr, 1, null, 500, 2);
 
         }
 
@@ -2193,7 +2185,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Полученный список параметров</returns>
         public override byte[] GetDevInfo(byte[] listParam)
         {
-            ushort addrDevice = 0x00fe;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_DEVICE_INFO;
 
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, listParam.Length, listParam, 500, 2);
         }
@@ -2204,7 +2196,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>true - Ок; false - сбой</returns>
         public override bool RebootToBootloader()
         {
-            ushort addrDevice = 0x0003;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_UPDATE_FIRMWARE;
 
             //Отправка сообщения без проверки ответа!!!
             modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, 0, null, 500, 2);
@@ -2417,12 +2409,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>Количество осциллограмм, если null, то ошибка</returns>
         public override ushort? ReadCountOscill()
         {
-            ushort addrDevice = 0x0015;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_NUMBER_OF_OSCILLOGRAMS;
 
             byte[] res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, 0, null, 500, 2);
             if (res == null) return null;
 
-            return (ushort)Convert.GetWord(res, 0);
+            return Convert.GetWord(res, 0);
         }
 
         /// <summary>
@@ -2480,7 +2472,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns></returns>
         public override byte[] OpenFile(byte typeOpen, string pathFile)
         {
-            ushort addrDevice = 0x001F;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_OPEN_FILE;
 
             // The request is a type byte, the ASCII path, then a terminating zero. For example,
             // "/a" becomes 4 bytes.
@@ -2496,7 +2488,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] CloseFile(byte id)
         {
-            ushort addrDevice = 0x0022;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_CLOSE_FILE;
 
             byte[] data = new byte[1];
             data[0] = id;
@@ -2505,7 +2497,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] GetBlockFile(byte id, int offset, byte lenghtData)
         {
-            ushort addrDevice = 0x0021;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_READ_FILE;
 
             // The request is 6 bytes: file id, 4-byte offset, then the requested length.
             byte[] data = new byte[6];
@@ -2554,7 +2546,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] SetBlockFile(byte id, int offset, byte[] data, int lenghtData)
         {
-            ushort addrDevice = 0x0020;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_WRITE_FILE;
 
             // The header is 5 bytes (id and 4-byte offset), followed by lenghtData bytes of
             // payload.
@@ -2607,12 +2599,12 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
             // байта сегда выкидывает  неправильный ответ
              // возможно есть повторное сообщение, которое не успела обработать микросхема
-            byte[] res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addrDevice, data.Length, data, 1000, 30);
+            byte[] res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, data.Length, data, 1000, 30);
             if (res == null)
             {
                   // If this retry also fails, null is returned and GetFilePack gives up on the
                   // whole file.
-                  res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, (ushort)addrDevice, data.Length, data, 500, 2);
+                  res = modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, data.Length, data, 500, 2);
             }
 
             return res;
@@ -2766,7 +2758,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         /// <returns>true - Ок, false - ошибка</returns>
         public override byte[] ApplyFileConfig(byte typeApply = 0)
         {
-            ushort addrDevice = 0x0024;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_APPLY_PROJECT;
             byte[] data = new byte[1];
             data[0] = typeApply;
             return modbusTransport.SendRequest_fun65(MB_Functions.MB_USER_FUNCTION_65, addrDevice, data.Length, data, 500, 2);
@@ -2827,7 +2819,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                     // The next start moves by newRecondCont minus one when several records
                     // arrived, otherwise by one. For example, 5 new records from 10 give a next
                     // start of 14.
-                    NumRecord = (uint)NumRecord + ((dres.newRecondCont > 1) ? (uint)(dres.newRecondCont - 1) : 1);
+                    NumRecord = NumRecord + ((dres.newRecondCont > 1) ? (dres.newRecondCont - 1) : 1);
                 }
             }
             catch (Exception)
@@ -2838,7 +2830,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
         } 
         public override byte[] GetRecordsJournalSignalization(int NumRecord, int countRecord)
         {
-            ushort addrDevice = 0x0019;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_FULL_LOG_RECORDS;
 
             // The request is 9 bytes: a journal selector byte, a 4-byte first record number, and a
             // 4-byte record count.
@@ -2870,7 +2862,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] GetRecordsJournalAnalogMeas(int NumRecord, int countRecord)
         {
-            ushort addrDevice = 0x0019;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_FULL_LOG_RECORDS;
 
             byte[] data = new byte[9];
             int shiftData = 0;
@@ -2899,7 +2891,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
 
         public override byte[] GetRecordsJournalSystem(int NumRecord, int countRecord)
         {
-            ushort addrDevice = 0x0019;
+            ushort addrDevice = (ushort)mbuf65_SubfunctionCode.MBUF65_SC_GET_FULL_LOG_RECORDS;
 
             byte[] data = new byte[9];
             int shiftData = 0;
@@ -2948,7 +2940,7 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             UInt16 count = 0;
             UInt16 Addr = 0x0119;
             int lenBuff = 1;
-            byte[] dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, (ushort)Addr, (int)lenBuff, null, 500, 2);
+            byte[] dres = modbusTransport.SendRequest(MB_Functions.MB_READ_HOLDING_REGISTERS, Addr, lenBuff, null, 500, 2);
             if (dres == null)
                 return 0;
 

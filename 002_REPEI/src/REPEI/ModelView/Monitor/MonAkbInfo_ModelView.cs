@@ -215,13 +215,13 @@ namespace REPEI.ModelView.Monitor
       // Nothing is refreshed while the port is closed, yet the method still returns true.
       if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.SerialIsOpen())
       {
-        // Batteries are numbered from 1; num is the zero-based offset. Each battery has 6 analog
-        // slots, voltage at num*6 and temperature at num*6+1, e.g. battery 3 reads slots 12 and
+        // Batteries are numbered from 1; akkIdx is the zero-based offset. Each battery has 6 analog
+        // slots, voltage at akkIdx*6 and temperature at akkIdx*6+1, e.g. battery 3 reads slots 12 and
         // 13.
-        var num = Akk.NumAkb - 1;
-        var count = 6;
-        var aosSecondaryAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondaryAkk(num * count);
-        var aosSecondaryAkk2 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondaryAkk(num * count + 1);
+        var akkIdx = Akk.NumAkb - 1;
+        var count = (int)AnalogSignalSecondaryAkk.ANALOG_SIGNAL_SEC_AKK_Count;
+        var voltAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondaryAkk(akkIdx * count);
+        var tempAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondaryAkk(akkIdx * count + 1);
         var dos = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDOS();
         if (dos == null || dos.Length == 0)
         {
@@ -240,53 +240,52 @@ namespace REPEI.ModelView.Monitor
           return false;
         }
 
-        var chanelSensorOnAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetChanelSensorOnAkk(num);
+        var chanelSensorOnAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetChanelSensorOnAkk(akkIdx);
         // Only sensor channel 1 or 2 counts as an assigned battery; any other value resets the
         // shown battery state.
-        if (chanelSensorOnAkk != 1 && chanelSensorOnAkk != 2)
+        if (chanelSensorOnAkk != (int)itypeChanelsSensorOnAkk.Chanel_Inet && chanelSensorOnAkk != (int)itypeChanelsSensorOnAkk.Chanel_Ble)
         {
           Akk.Reset();
         }
         else
         {
-          var flag = num;
-          var flag2 = false;
-          var flag3 = false;
-          var flag4 = false;
-          // Each signal ID is the base of a block, one bit per battery, so base + num picks this
+          var algAlignment = false;
+          var isAlarmWarning = false;
+          var isAlarmWarningError = false;
+          // Each signal ID is the base of a block, one bit per battery, so base + akkIdx picks this
           // battery's bit, e.g. 96 + 2 = 98 for battery 3.
           for (var i = 0; i < ListBaseSign.Length; i++)
           {
-            var flag5 = dos[(int)ListBaseSign[i] + flag];
+            var isSignalSet = dos[(int)ListBaseSign[i] + akkIdx];
             for (var j = 0; j < listSignForViewAkk.Length; j++)
             {
               if (ListBaseSign[i] == listSignForViewAkk[j])
               {
-                SostAkk[j].Value = flag5;
+                SostAkk[j].Value = isSignalSet;
               }
             }
 
             // Signal 672 sets the balancing state, which overrides every other state below.
-            if (flag5 && ListBaseSign[i] == (bfsw_BinaryOutputSignalID)672)
+            if (isSignalSet && ListBaseSign[i] == bfsw_BinaryOutputSignalID.SIGN_Z_ALG_BALANS_ON)
             {
-              flag2 = true;
+              algAlignment = true;
             }
 
             // Once a signal whose setting is true has been found, later signals still update the
             // check boxes but no longer change the state.
-            if (flag4)
+            if (isAlarmWarningError)
             {
               continue;
             }
 
-            if (!flag5)
+            if (!isSignalSet)
             {
               continue;
             }
 
-            if (ListBaseSign[i] == (bfsw_BinaryOutputSignalID)192)
+            if (ListBaseSign[i] == bfsw_BinaryOutputSignalID.SIGN_WARN_1)
             {
-              flag3 = true;
+              isAlarmWarning = true;
               continue;
             }
 
@@ -308,34 +307,34 @@ namespace REPEI.ModelView.Monitor
 
               if (ustsConsBool[k])
               {
-                flag4 = true;
+                isAlarmWarningError = true;
                 break;
               }
 
-              flag3 = true;
+              isAlarmWarning = true;
               break;
             }
           }
 
-          var flag6 = false;
-          var flag7 = false;
+          var isWarningSignal = false;
+          var isAlarmSignal = false;
           // Same rule for alarm signals; 512 always gives level 2. Every other entry here must be
           // in mapBosSignToUstBool or the lookup throws.
           for (var l = 0; l < ListBaseAvarSign.Length; l++)
           {
-            if (flag7)
+            if (isAlarmSignal)
             {
               break;
             }
 
-            if (!dos[(int)ListBaseAvarSign[l] + flag])
+            if (!dos[(int)ListBaseAvarSign[l] + akkIdx])
             {
               continue;
             }
 
-            if (ListBaseAvarSign[l] == (bfsw_BinaryOutputSignalID)512)
+            if (ListBaseAvarSign[l] == bfsw_BinaryOutputSignalID.SIGN_Z_WARN_BAC)
             {
-              flag6 = true;
+              isWarningSignal = true;
               continue;
             }
 
@@ -349,18 +348,18 @@ namespace REPEI.ModelView.Monitor
 
               if (ustsConsBool[m])
               {
-                flag7 = true;
+                isAlarmSignal = true;
                 break;
               }
 
-              flag6 = true;
+              isWarningSignal = true;
               break;
             }
           }
           
           // A disconnected battery keeps its last voltage and temperature and clears the
           // short-circuit flag.
-          if (bss[6 + flag])
+          if (bss[(int)TypeBitArrayBSS_Sign.CONNECT_SIGN + akkIdx])
           {
             Akk.SostValue = SostAkb.SA_Disconnect;
             Akk.IsNotConnectBle = true;
@@ -368,19 +367,19 @@ namespace REPEI.ModelView.Monitor
           }
           else
           {
-            // State priority: balancing, then 3, then 2, else 1.
-            Akk.SostValue = flag2 ? SostAkb.SA_AlgViravnivanie : (SostAkb)(flag4 ? 3 : flag3 ? 2 : 1);
-            Akk.SostValueSignalization = (SostAkb)(flag7 ? 3 : flag6 ? 2 : 1);
-            Akk.IsKz = dos[256 + flag];
+            // State priority: balancing, then error, then warning, else normal.
+            Akk.SostValue = algAlignment ? SostAkb.SA_AlgViravnivanie : (isAlarmWarningError ? SostAkb.SA_Error : isAlarmWarning ? SostAkb.SA_Warning : SostAkb.SA_Normal);
+            Akk.SostValueSignalization = isAlarmSignal ? SostAkb.SA_Error : isWarningSignal ? SostAkb.SA_Warning : SostAkb.SA_Normal;
+            Akk.IsKz = dos[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_3 + akkIdx];
             Akk.IsNotConnectBle = false;
-            Akk.VoltValue = aosSecondaryAkk;
-            Akk.TempValue = aosSecondaryAkk2;
+            Akk.VoltValue = voltAkk;
+            Akk.TempValue = tempAkk;
           }
           
-          SostAkk[5].Value = dos[480 + flag];
-          SostAkk[6].Value = bss[28 + flag];
+          SostAkk[5].Value = dos[480 + akkIdx];
+          SostAkk[6].Value = bss[28 + akkIdx];
           // Voltage alarm when either of blocks 64 or 96 is set for this battery.
-          if (dos[96 + flag] || dos[64 + flag])
+          if (dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_3 + akkIdx] || dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_2 + akkIdx])
           {
             Akk.isAlarmU = true;
           }
@@ -389,7 +388,7 @@ namespace REPEI.ModelView.Monitor
             Akk.isAlarmU = false;
           }
 
-          if (dos[128 + flag] || dos[160 + flag] || dos[288 + flag])
+          if (dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_4 + akkIdx] || dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_5 + akkIdx] || dos[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_4 + akkIdx])
           {
             Akk.isAlarmT = true;
           }
@@ -409,9 +408,8 @@ namespace REPEI.ModelView.Monitor
         Akb.VoltValue = aosSecondary[0];
         Akb.TokValue = aosSecondary[1];
         Akb.TempValue = aosSecondary[17];
-        AkkInfo.NameAkb = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetNameAkk(num);
-        var dateTimeAkk = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTimeAkk(num);
-        AkkInfo.DateTimeAkb = dateTimeAkk;
+        AkkInfo.NameAkb = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetNameAkk(akkIdx);
+        AkkInfo.DateTimeAkb = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTimeAkk(akkIdx);
       }
 
       return true;
@@ -432,16 +430,16 @@ namespace REPEI.ModelView.Monitor
     /// </summary>
     public static bfsw_BinaryOutputSignalID[] ListBaseSign =
     {
-      (bfsw_BinaryOutputSignalID)32, (bfsw_BinaryOutputSignalID)64, (bfsw_BinaryOutputSignalID)96,
-      (bfsw_BinaryOutputSignalID)128, (bfsw_BinaryOutputSignalID)160, (bfsw_BinaryOutputSignalID)192,
-      (bfsw_BinaryOutputSignalID)224, (bfsw_BinaryOutputSignalID)256, (bfsw_BinaryOutputSignalID)288,
-      (bfsw_BinaryOutputSignalID)608, (bfsw_BinaryOutputSignalID)672
+      bfsw_BinaryOutputSignalID.SIGN_ALARM_1, bfsw_BinaryOutputSignalID.SIGN_ALARM_2, bfsw_BinaryOutputSignalID.SIGN_ALARM_3,
+      bfsw_BinaryOutputSignalID.SIGN_ALARM_4, bfsw_BinaryOutputSignalID.SIGN_ALARM_5, bfsw_BinaryOutputSignalID.SIGN_WARN_1,
+      bfsw_BinaryOutputSignalID.SIGN_WARN_2, bfsw_BinaryOutputSignalID.SIGN_WARN_3, bfsw_BinaryOutputSignalID.SIGN_WARN_4,
+      (bfsw_BinaryOutputSignalID)608, bfsw_BinaryOutputSignalID.SIGN_Z_ALG_BALANS_ON
     };
 
     public static bfsw_BinaryOutputSignalID[] ListBaseAvarSign =
     {
-      (bfsw_BinaryOutputSignalID)352, (bfsw_BinaryOutputSignalID)384, (bfsw_BinaryOutputSignalID)416,
-      (bfsw_BinaryOutputSignalID)448, (bfsw_BinaryOutputSignalID)512
+      bfsw_BinaryOutputSignalID.SIGN_WarnT_1, bfsw_BinaryOutputSignalID.SIGN_WarnT_2, bfsw_BinaryOutputSignalID.SIGN_WarnT_3,
+      bfsw_BinaryOutputSignalID.SIGN_WarnT_4, bfsw_BinaryOutputSignalID.SIGN_Z_WARN_BAC
     };
 
     private readonly object _collectionOfObjectsSync = new object();
@@ -453,30 +451,30 @@ namespace REPEI.ModelView.Monitor
     private readonly Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst> mapBosToUstBool =
       new Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst>
       {
-        { (bfsw_BinaryOutputSignalID)32, (RepeyIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)64, (RepeyIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)96, (RepeyIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)128, (RepeyIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)160, (RepeyIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)224, (RepeyIdUst)100 },
-        { (bfsw_BinaryOutputSignalID)256, (RepeyIdUst)101 },
-        { (bfsw_BinaryOutputSignalID)288, (RepeyIdUst)102 }
+        { bfsw_BinaryOutputSignalID.SIGN_ALARM_1, RepeyIdUst.BFSW_SETID_V813 },
+        { bfsw_BinaryOutputSignalID.SIGN_ALARM_2, RepeyIdUst.BFSW_SETID_V813 },
+        { bfsw_BinaryOutputSignalID.SIGN_ALARM_3, RepeyIdUst.BFSW_SETID_V813 },
+        { bfsw_BinaryOutputSignalID.SIGN_ALARM_4, RepeyIdUst.BFSW_SETID_V813 },
+        { bfsw_BinaryOutputSignalID.SIGN_ALARM_5, RepeyIdUst.BFSW_SETID_V813 },
+        { bfsw_BinaryOutputSignalID.SIGN_WARN_2, RepeyIdUst.BFSW_SETID_V814 },
+        { bfsw_BinaryOutputSignalID.SIGN_WARN_3, RepeyIdUst.BFSW_SETID_V815 },
+        { bfsw_BinaryOutputSignalID.SIGN_WARN_4, RepeyIdUst.BFSW_SETID_V816 }
       };
 
     private readonly Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst> mapBosSignToUstBool =
       new Dictionary<bfsw_BinaryOutputSignalID, RepeyIdUst>
       {
-        { (bfsw_BinaryOutputSignalID)352, (RepeyIdUst)99 },
-        { (bfsw_BinaryOutputSignalID)384, (RepeyIdUst)100 },
-        { (bfsw_BinaryOutputSignalID)416, (RepeyIdUst)101 },
-        { (bfsw_BinaryOutputSignalID)448, (RepeyIdUst)102 }
+        { bfsw_BinaryOutputSignalID.SIGN_WarnT_1, RepeyIdUst.BFSW_SETID_V813 },
+        { bfsw_BinaryOutputSignalID.SIGN_WarnT_2, RepeyIdUst.BFSW_SETID_V814 },
+        { bfsw_BinaryOutputSignalID.SIGN_WarnT_3, RepeyIdUst.BFSW_SETID_V815 },
+        { bfsw_BinaryOutputSignalID.SIGN_WarnT_4, RepeyIdUst.BFSW_SETID_V816 }
       };
 
     public bool IsVolt_ = true;
     private ModbusLib.ModbusClient.MemoryMapDevice.Param.bfsw_BinaryOutputSignalID[] listSignForViewAkk =
     {
-      (bfsw_BinaryOutputSignalID)32, (bfsw_BinaryOutputSignalID)224, (bfsw_BinaryOutputSignalID)288,
-      (bfsw_BinaryOutputSignalID)608, (bfsw_BinaryOutputSignalID)672
+      bfsw_BinaryOutputSignalID.SIGN_ALARM_1, bfsw_BinaryOutputSignalID.SIGN_WARN_2, bfsw_BinaryOutputSignalID.SIGN_WARN_4,
+      (bfsw_BinaryOutputSignalID)608, bfsw_BinaryOutputSignalID.SIGN_Z_ALG_BALANS_ON
     };
 
     private kiwi_BinarySystemSignalID[] listBSSForViewAkk =

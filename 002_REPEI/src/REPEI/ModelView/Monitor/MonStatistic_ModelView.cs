@@ -144,7 +144,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     // Setting 7 holds the number of batteries; a boxed int is required for the
                     // cast.
-                    var konfProg = Global.modbusClient.GetMemMap().GetUstObj(7);
+                    var konfProg = Global.modbusClient.GetMemMap().GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
                     if (konfProg == null)
                     {
                         return false;
@@ -153,7 +153,7 @@ namespace REPEI.ModelView.Monitor
 
                     // The list is rebuilt only when the count changes; otherwise the existing
                     // items are refreshed in place.
-                    if ((int)AkbStatics.Count() != akb_count)
+                    if (AkbStatics.Count() != akb_count)
                     {
                         AkbStatics.Clear();
 

@@ -55,7 +55,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     // Setting 7 holds the number of batteries. It is cast to int, so the stored
                     // object must be a boxed int, or the cast throws.
-                    var konfProg = Global.modbusClient.GetMemMap().GetUstObj(7);
+                    var konfProg = Global.modbusClient.GetMemMap().GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
                     if (konfProg == null)
                     {
                         return false;
@@ -65,7 +65,7 @@ namespace REPEI.ModelView.Monitor
                     // The list is rebuilt only when the count differs; otherwise the existing
                     // items are updated in place, which keeps the UI items and their bindings
                     // stable. A count of 0 leaves the list empty.
-                    if ((int)AkbStatics.Count() != akb_count)
+                    if (AkbStatics.Count() != akb_count)
                     {
                         AkbStatics.Clear();
 

@@ -47,12 +47,12 @@ namespace REPEI.ModelView.Monitor
                 });
             }
 
-            var signList2 = RepeySignsPO.Instance.GetSignList();
-            for (var i = 0; i < signList2.Length; i++)
+            var poSignList = RepeySignsPO.Instance.GetSignList();
+            for (var i = 0; i < poSignList.Length; i++)
             {
-                PO.Add(new SignalDO_Model(i, false, signList2[i].GetNameForView, true)
+                PO.Add(new SignalDO_Model(i, false, poSignList[i].GetNameForView, true)
                 {
-                    IsVisible = signList2[i].IsView
+                    IsVisible = poSignList[i].IsView
                 });
             }
 
@@ -91,15 +91,15 @@ namespace REPEI.ModelView.Monitor
 
             for (var i = 0; i < dos.Length; i++)
             {
-                var bfsw_BinaryOutputSignalID =
+                var signalId =
                     (bfsw_BinaryOutputSignalID)i;
-                if (!RepeySignsDO.KiwiBosId.ContainsKey(bfsw_BinaryOutputSignalID))
+                if (!RepeySignsDO.KiwiBosId.ContainsKey(signalId))
                 {
                     continue;
                 }
 
                 // KiwiBosId maps a raw DOS bit to its row in PO; unmapped bits are skipped.
-                var id = (int)RepeySignsDO.KiwiBosId[bfsw_BinaryOutputSignalID];
+                var id = (int)RepeySignsDO.KiwiBosId[signalId];
                 PO[id].Value = dos[i];
             }
 

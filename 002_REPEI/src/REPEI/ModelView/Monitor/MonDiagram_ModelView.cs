@@ -60,17 +60,17 @@ namespace REPEI.ModelView.Monitor
         int CurentCountAkb;
         Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolU = new Dictionary<bfsw_BinaryOutputSignalID, UST>
         {
-            { bfsw_BinaryOutputSignalID.AK_AVARIYNYY_OSTATOCHNYY_RESURS, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_VNUTRENNEGO_SOPROTIVLENIYA, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.AK_PONIZHENNOE_ZNACHENIE_NAPR, UST.BFSW_SETID_V814 },
-            { bfsw_BinaryOutputSignalID.AK_AVARIINOE_ZNACHENIE_NAPR, UST.BFSW_SETID_V815 },
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_2, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_3, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_WARN_2, UST.BFSW_SETID_V814 },
+            { bfsw_BinaryOutputSignalID.SIGN_WARN_3, UST.BFSW_SETID_V815 },
         };
 
         Dictionary<bfsw_BinaryOutputSignalID, UST> MapBosToUstBoolT = new Dictionary<bfsw_BinaryOutputSignalID, UST>
         {
-            { bfsw_BinaryOutputSignalID.AK_VYSOKOE_ZNACHENIE_TEMPERATURY, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.AK_NEGATIVNOE_ZNACHENIE_TEMPERATURY, UST.BFSW_SETID_V813 },
-            { bfsw_BinaryOutputSignalID.CH_PROGREV_AKB_NEVOZMOZEN_IZ_ZA_NEZNACHITELNOY_YOMKOSTI, UST.BFSW_SETID_V816 }
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_4, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_ALARM_5, UST.BFSW_SETID_V813 },
+            { bfsw_BinaryOutputSignalID.SIGN_WARN_4, UST.BFSW_SETID_V816 }
         };
 
         public static UST[] ListEnumSettings =
@@ -86,7 +86,7 @@ namespace REPEI.ModelView.Monitor
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
             var mapVelralio = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN);
-            object valueCount = mapVelralio.GetUstObj(7);
+            object valueCount = mapVelralio.GetUstObj((int)UST.BFSW_SETID_NA);
 
             if (valueCount == null)
                 return false;
@@ -146,15 +146,15 @@ namespace REPEI.ModelView.Monitor
                     if (AOS == null)
                         return false;
 
-                    bool[] ds = memMap.GetDOS();
-                    if (ds == null)
+                    bool[] dos = memMap.GetDOS();
+                    if (dos == null)
                         return false;
 
-                var uustic = memMap.GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
-                    if (uustic == null)
+                var ustBool = memMap.GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
+                    if (ustBool == null)
                         return false;
 
-                    int nn = Math.Min(AOS.Length / coefficientPlot, CurentCountAkb);
+                    int countAkbToDraw = Math.Min(AOS.Length / coefficientPlot, CurentCountAkb);
 
                     double tminU = 300, tmaxU = -300;
                     double tminT = 273, tmaxT = -273;
@@ -170,7 +170,7 @@ namespace REPEI.ModelView.Monitor
                         tmaxT = (double)AOS[1];
                     }
 
-                    for (int i = 0; i < nn; i++)
+                    for (int i = 0; i < countAkbToDraw; i++)
                     {
                         bool isLowVoltage = false, isHighVoltage = false, isBlockingVoltage = false;
                         bool isLowTemp = false, isHighTemp = false;
@@ -178,14 +178,14 @@ namespace REPEI.ModelView.Monitor
                         // Обработка напряжений
                         for (int k = 0; k < MapBosToUstBoolU.Count; k++)
                         {
-                            if (ds[(int)MapBosToUstBoolU.Keys.ElementAt(k) + i])
+                            if (dos[(int)MapBosToUstBoolU.Keys.ElementAt(k) + i])
                             {
                                 var val = MapBosToUstBoolU[MapBosToUstBoolU.Keys.ElementAt(k)];
-                                for (int j = 0; j < uustic.Length; j++)
+                                for (int j = 0; j < ustBool.Length; j++)
                                 {
                                     if (RepeyUst.ALG_SETTINGS_BOOL[j] == val)
                                     {
-                                        if (uustic[j])
+                                        if (ustBool[j])
                                         {
                                             isBlockingVoltage = true;
                                             break;
@@ -205,14 +205,14 @@ namespace REPEI.ModelView.Monitor
                         // Обработка температуры
                         for (int k = 0; k < MapBosToUstBoolT.Count; k++)
                         {
-                            if (ds[(int)MapBosToUstBoolT.Keys.ElementAt(k) + i])
+                            if (dos[(int)MapBosToUstBoolT.Keys.ElementAt(k) + i])
                             {
                                 var val = MapBosToUstBoolT[MapBosToUstBoolT.Keys.ElementAt(k)];
-                                for (int j = 0; j < uustic.Length; j++)
+                                for (int j = 0; j < ustBool.Length; j++)
                                 {
                                     if (RepeyUst.ALG_SETTINGS_BOOL[j] == val)
                                     {
-                                        if (uustic[j])
+                                        if (ustBool[j])
                                         {
                                             isHighTemp = true;
                                             break;

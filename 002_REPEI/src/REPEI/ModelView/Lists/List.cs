@@ -117,31 +117,31 @@ namespace REPEI.ModelView.Lists
                 int kolDate = (int)AnalogSignalSecondaryAkk.ANALOG_SIGNAL_SEC_AKK_Count;
 
                 //Analog
-                float[]? payload1 = Global.modbusClient.GetMemMap().GetAOSSecondaryAkk();
-                if (payload1 == null) return false;
+                float[]? aosAkk = Global.modbusClient.GetMemMap().GetAOSSecondaryAkk();
+                if (aosAkk == null) return false;
 
                 //Discrete
-                bool[]? payload2 = Global.modbusClient.GetMemMap().GetDOS();
-                if (payload2 == null) return false;
+                bool[]? dos = Global.modbusClient.GetMemMap().GetDOS();
+                if (dos == null) return false;
 
                 //Состояние блоков
-                bool[]? payload4 = Global.modbusClient.GetMemMap().GetBSS();
-                if (payload4 == null) return false;
+                bool[]? bss = Global.modbusClient.GetMemMap().GetBSS();
+                if (bss == null) return false;
 
                 bool[] ustBool = Global.modbusClient.GetMemMap().GetUstsConsBool(RepeyUst.ALG_SETTINGS_BOOL);
                 if (ustBool == null) return false;
 
 
                 //Chanels
-                int sizeAkbsToUpdate = Math.Min(payload1.Length / kolDate, Akbs.Count);
+                int sizeAkbsToUpdate = Math.Min(aosAkk.Length / kolDate, Akbs.Count);
 
-                ushort[]? payload3 = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(sizeAkbsToUpdate);
-                if (payload3 == null) return false;
+                ushort[]? chanelsSensorOnAkk = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(sizeAkbsToUpdate);
+                if (chanelsSensorOnAkk == null) return false;
 
                 for (int i = 0; i < sizeAkbsToUpdate; i++)
                 {
                     //Проверка на привязанность
-                    if (payload3[i] != (int)itypeChanelsSensorOnAkk.Chanel_Inet && payload3[i] != (int)itypeChanelsSensorOnAkk.Chanel_Ble)
+                    if (chanelsSensorOnAkk[i] != (int)itypeChanelsSensorOnAkk.Chanel_Inet && chanelsSensorOnAkk[i] != (int)itypeChanelsSensorOnAkk.Chanel_Ble)
                     {
                         Akbs[i].Reset();
                         continue;
@@ -158,7 +158,7 @@ namespace REPEI.ModelView.Lists
                         // Each signal ID is the base of a per-battery block of flags; adding the
                         // battery index i selects this battery's flag, so signal IDs must be
                         // spaced at least as far apart as the battery count.
-                        if (payload2[(int)ListBaseSign[k] + i] == true)
+                        if (dos[(int)ListBaseSign[k] + i] == true)
                         {
                             // Balancing is not an alarm. It only sets algAlignment, which then
                             // overrides the error and warning state when SostValue is chosen
@@ -220,7 +220,7 @@ namespace REPEI.ModelView.Lists
                         if (isAlarmSignal) break;  // Если уже найдена ошибка, выходим из цикла
 
                         // Основная логика
-                        if (payload2[(int)ListBaseAvarSign[k] + i] == true)
+                        if (dos[(int)ListBaseAvarSign[k] + i] == true)
                         {
                             // SIGN_Z_WARN_BAC is never looked up in the settings and always counts
                             // only as a warning.
@@ -254,7 +254,7 @@ namespace REPEI.ModelView.Lists
 
                     // When this BSS flag is set, SostValue, IsNotConnectBle and IsKz are updated,
                     // but voltage, temperature and SostValueSignalization keep their last values.
-                    if (payload4[(int)TypeBitArrayBSS_Sign.CONNECT_SIGN + i] == true)
+                    if (bss[(int)TypeBitArrayBSS_Sign.CONNECT_SIGN + i] == true)
                     {
                          Akbs[i].SostValue = SostAkb.SA_Disconnect;
                          Akbs[i].IsNotConnectBle = true;
@@ -268,17 +268,17 @@ namespace REPEI.ModelView.Lists
                         Akbs[i].SostValueSignalization = (isAlarmSignal == true) ? SostAkb.SA_Error : (isWarningSignal == true) ? SostAkb.SA_Warning : SostAkb.SA_Normal;
 
                         //Kz
-                        Akbs[i].IsKz = payload2[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_3 + i];
+                        Akbs[i].IsKz = dos[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_3 + i];
                         Akbs[i].IsNotConnectBle=false;
 
                         //Datas
-                        Akbs[i].VoltValue = payload1[i*kolDate + 0];
-                        Akbs[i].TempValue = payload1[i*kolDate + 1];
+                        Akbs[i].VoltValue = aosAkk[i*kolDate + 0];
+                        Akbs[i].TempValue = aosAkk[i*kolDate + 1];
                     }
 
                     // These voltage and temperature alarm flags are recomputed for every bound
                     // battery, including disconnected ones.
-                    if (payload2[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_3 + i] == true || payload2[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_2 + i] == true)
+                    if (dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_3 + i] == true || dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_2 + i] == true)
                     {
                         Akbs[i].isAlarmU = true;
                     }
@@ -287,9 +287,9 @@ namespace REPEI.ModelView.Lists
                         Akbs[i].isAlarmU = false;
                     }
 
-                    if (payload2[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_4 + i] == true ||
-                        payload2[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_5 + i] == true ||
-                        payload2[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_4 + i] == true)
+                    if (dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_4 + i] == true ||
+                        dos[(int)bfsw_BinaryOutputSignalID.SIGN_ALARM_5 + i] == true ||
+                        dos[(int)bfsw_BinaryOutputSignalID.SIGN_WARN_4 + i] == true)
                     {
                         Akbs[i].isAlarmT = true;
                     }
@@ -365,19 +365,19 @@ namespace REPEI.ModelView.Lists
                 }
 
                 //IdsSensorOnAkk
-                ushort[]? payload1 = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(number);
-                if (payload1 == null)
+                ushort[]? chanelsOnAkk = Global.modbusClient.GetMemMap().GetChanelsSensorOnAkk(number);
+                if (chanelsOnAkk == null)
                 {
                     return false;
                 }
-                List<ushort> chanels = new List<ushort>(payload1);
+                List<ushort> chanels = new List<ushort>(chanelsOnAkk);
                 //GetIdsSensorOnAkk
-                uint[]? payload2 = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(number);
-                if (payload2 == null)
+                uint[]? idsOnAkk = Global.modbusClient.GetMemMap().GetIdsSensorOnAkk(number);
+                if (idsOnAkk == null)
                 {
                     return false;
                 }
-                List<uint> Ids = new List<uint>(payload2);
+                List<uint> Ids = new List<uint>(idsOnAkk);
 
                 // The cabinet and then the room sensor are appended after the per-battery entries,
                 // so their positions match the two extra rows added above.
@@ -388,8 +388,8 @@ namespace REPEI.ModelView.Lists
                 Ids.Add(Global.modbusClient.GetMemMap().GetIdSensorPomesh());
 
                 //Версии
-                string[]? payload3 = Global.modbusClient.GetMemMap().GetNumVersionSensor((int)IdsSens_NumVersion.ID_INFO_NUM_VERSION, 0);
-                if (payload3 == null)
+                string[]? versions = Global.modbusClient.GetMemMap().GetNumVersionSensor((int)IdsSens_NumVersion.ID_INFO_NUM_VERSION, 0);
+                if (versions == null)
                 {
                     return false;
                 }
@@ -415,7 +415,7 @@ namespace REPEI.ModelView.Lists
                             numSerial = numSerial.TrimStart(new char[] { '0' });
 
                             Sensors[y].SerialNum = numSerial;
-                            Sensors[y].VersionPo = payload3[j];
+                            Sensors[y].VersionPo = versions[j];
                             Sensors[y].IsBinding = true;
                             // The extra cabinet and room rows keep their own "not battery" state
                             // family, while battery rows switch to the plain normal state.

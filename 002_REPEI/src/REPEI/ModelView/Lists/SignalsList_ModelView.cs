@@ -353,14 +353,14 @@ namespace REPEI.ModelView.Lists
                 // rows are rebuilt.
                 if (JournalList.Count() > countLastEvents)
                 {
-                    List<ulong> l1 = new List<ulong>();
+                    List<ulong> keysToRemove = new List<ulong>();
                     for (int z=0;z<JournalList.Count()- countLastEvents;z++)
                     {
-                        l1.Add(JournalList.ElementAt(z).Key);
+                        keysToRemove.Add(JournalList.ElementAt(z).Key);
                     }
-                    for (int z = 0; z < l1.Count(); z++)
+                    for (int z = 0; z < keysToRemove.Count(); z++)
                     {
-                        JournalList.Remove(l1[z]);
+                        JournalList.Remove(keysToRemove[z]);
                     }
                     isRebuild = true;
                 }
@@ -382,9 +382,9 @@ namespace REPEI.ModelView.Lists
                     // keys, IndexOf returns -1 and indOld becomes 0, so every stored record is
                     // listed again. Example: keys 10, 11, 12 with lastId 11 give indOld 2, so only
                     // record 12 is added.
-                    if ((int)JournalList.Keys.ToList().IndexOf(maxId) + 1 > 0)
+                    if (JournalList.Keys.ToList().IndexOf(maxId) + 1 > 0)
                     {
-                        indOld = (int)JournalList.Keys.ToList().IndexOf(lastId) + 1;
+                        indOld = JournalList.Keys.ToList().IndexOf(lastId) + 1;
                     }
 
                     for (int i = indOld; i < JournalList.Count(); i++)

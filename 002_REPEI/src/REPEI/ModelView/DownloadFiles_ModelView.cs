@@ -142,7 +142,7 @@ namespace REPEI.ModelView
             FileName = CurrentPath + "Статистика_эксплуатации_аккумуляторов.csv";
             currentOffsetPercent += currentRangePercent;
             currentRangePercent = 2;
-            res &= DownloadStatistic2(ref worker, FileName, currentOffsetPercent, currentRangePercent);
+            res &= DownloadStatistic(ref worker, FileName, currentOffsetPercent, currentRangePercent);
             if (worker.CancellationPending) { e.Cancel = true; return; }
             FileName = CurrentPath + "Статистика_балансировки_аккумуляторов.csv";
             currentOffsetPercent += currentRangePercent;
@@ -209,7 +209,7 @@ namespace REPEI.ModelView
             int offsetPercent = 0, int range = 100)
         {
             Modbus.MemoryMap.MemoryMapDevice.JournalInformation journalInf =
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation(1);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation((byte)Modbus.MemoryMap.MemoryMapDevice.TypeJournal.TJ_Signalization);
             if (journalInf == null) return false;
             int recCount = (int)journalInf.RecordCount;
             int countRec = 3;
@@ -268,8 +268,7 @@ namespace REPEI.ModelView
                         // stay under their headers.
                         if(codeEvent.ListSignalIds.Count() > 0)
                         {
-                            var count = 0;
-                            var sign = JournalSignalization.Instance.GetSignList(codeEvent.ListSignalIds[count].SignalId);
+                            var sign = JournalSignalization.Instance.GetSignList(codeEvent.ListSignalIds[0].SignalId);
                             if (sign != null)
                             {
                                 string nameGroup = (string)Application.Current.Resources["m_strNeispravnostRepei"];
@@ -351,7 +350,7 @@ namespace REPEI.ModelView
             int offsetPercent = 0, int range = 100)
         {
             Modbus.MemoryMap.MemoryMapDevice.JournalInformation journalInf =
-                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation(2);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetJournalInformation((byte)Modbus.MemoryMap.MemoryMapDevice.TypeJournal.TJ_SystemJournal);
             if (journalInf == null) return false;
             int recCount = (int)journalInf.RecordCount;
             int countRec = 20;
@@ -402,10 +401,10 @@ namespace REPEI.ModelView
             }
             return true;
         }
-        private bool DownloadStatistic2(ref BackgroundWorker worker, string FileName,
+        private bool DownloadStatistic(ref BackgroundWorker worker, string FileName,
             int offsetPercent = 0, int range = 100)
         {
-            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetUstObj(7);
+            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
             if (objAkbCount == null) return false;
             // Setting 7 is used as the battery count. This unboxing throws if the returned object
             // is not a boxed int.
@@ -475,7 +474,7 @@ namespace REPEI.ModelView
         private bool DownloadStatisticViravn(ref BackgroundWorker worker, string FileName,
             int offsetPercent = 0, int range = 100)
         {
-            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetUstObj(7);
+            object objAkbCount = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
             if (objAkbCount == null) return false;
             int akbCount = (int)objAkbCount;
             List<AkbViravnStatistic_Model> Statistics = new List<AkbViravnStatistic_Model>();

@@ -96,8 +96,7 @@ namespace REPEI.ModelView
             Files[2].CurrentVershion = Global.modbusClient.GetMemMap().GetVersionBLE();
             if (IsReconnectDevice)
             {
-                var stest = UpdateSettings(cancellationToken);
-                if (!stest)
+                if (!UpdateSettings(cancellationToken))
                 {
                     return false;
                 }
@@ -199,8 +198,7 @@ namespace REPEI.ModelView
                     // returns with Result null and UpdatePO is never called.
                     for (int iter = 1; iter <= iterCount; iter++)
                     {
-                        bool t = Global.modbusClient.GetMemMap().SetBlockFile(id[0], Offset, pkt, curLen) != null;
-                        if (t)
+                        if (Global.modbusClient.GetMemMap().SetBlockFile(id[0], Offset, pkt, curLen) != null)
                             break;
                         if (iter == iterCount)
                             return;

@@ -16,7 +16,7 @@ namespace REPEI.ModelView.Calibration
         {
             get
             {
-                if (_model == null || _model == null)
+                if (_model == null)
                 {
                     _model = new DiagnosticInfo();
                 }

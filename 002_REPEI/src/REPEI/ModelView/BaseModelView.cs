@@ -142,14 +142,14 @@ namespace REPEI.ModelView
                     break;
                 // If the port is no longer listed, the device is treated as unplugged and the page
                 // closes with no retry option.
-                String[] a = SerialPort.GetPortNames();
-                String b = ((IrisTransport.SerialTransport)Global.modbusClient.GetMemMap().modbusTransport.SerialPortActive).serialPort.PortName;
-                bool isWord = false;
-                foreach (String item in a)
+                String[] portNames = SerialPort.GetPortNames();
+                String activePortName = ((IrisTransport.SerialTransport)Global.modbusClient.GetMemMap().modbusTransport.SerialPortActive).serialPort.PortName;
+                bool isPortListed = false;
+                foreach (String item in portNames)
                 {
-                    if (item == b)
+                    if (item == activePortName)
                     {
-                        isWord = true;
+                        isPortListed = true;
                         break;
                     }
                 }
@@ -158,7 +158,7 @@ namespace REPEI.ModelView
                     isCallCheckConnect = false;
                     return false;
                 }
-                if (isWord == false)
+                if (isPortListed == false)
                 {
                     userControl.Dispatcher.Invoke(new ThreadStart(delegate
                     {

@@ -86,10 +86,10 @@ namespace REPEI.ModelView
                 // gets 15.03.2030.
                 InfoBasa.Assurance = date.AddYears(10).ToString("dd.MM.yyyy");
 
-                bool[] ls = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetDOS();
+                bool[] dos = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetDOS();
                 // IsOk follows bits 320 and 321 at each read (true only while both are clear); a
                 // failed read (null or shorter array) leaves it unchanged.
-                if (ls != null && ls.Length > 321) IsOk = !ls[320] && !ls[321];
+                if (dos != null && dos.Length > 321) IsOk = !dos[320] && !dos[321];
             }
 
             return true;
@@ -116,9 +116,9 @@ namespace REPEI.ModelView
 
         public bool IsOldVershion()
         {
-            string ss = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetVersionPO().ToUpper();
-            Files[0].CurrentVershion = ss;
-            Files[1].CurrentVershion = ss;
+            string version = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetVersionPO().ToUpper();
+            Files[0].CurrentVershion = version;
+            Files[1].CurrentVershion = version;
             Files[2].CurrentVershion = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetVersionBLE();
             // A missing Firmware folder next to the working directory gives no new files. When
             // several files match one prefix, the last one listed wins.

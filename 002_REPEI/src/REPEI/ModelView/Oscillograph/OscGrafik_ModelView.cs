@@ -600,13 +600,13 @@ namespace REPEI.ModelView.Oscillograph
       {
         if (log.RecordsAddedEvent.WaitOne(100))
         {
-          log.GetNumberOfRecords(out int tt, out int td);
+          log.GetNumberOfRecords(out int total, out int downloaded);
           // Percentage of downloaded over device total, e.g. 250 of 1000 records reports 25. The
           // total comes from the device count read before download, so it is the denominator for
           // the whole run; while it is 0 (journal cleared) the progress reads 0.
-          worker.ReportProgress(tt > 0 ? td * 100 / tt : 0);
+          worker.ReportProgress(total > 0 ? downloaded * 100 / total : 0);
           Logger.Debug($"LogExporter_DoWork(): CancellationPending={worker.CancellationPending}, " +
-            $"records downloaded / total = {td} / {tt}.");
+            $"records downloaded / total = {downloaded} / {total}.");
         }
       }
       arg.Result = false;

@@ -521,22 +521,22 @@ namespace REPEI.ModelView.Monitor
                     return false;
                 }
                 // РЭПЭУ
-                var soVComms = Global.modbusClient.GetMemMap().GetDOS(16, 0);
-                if (soVComms == null)
+                var dos = Global.modbusClient.GetMemMap().GetDOS(16, 0);
+                if (dos == null)
                 {
                     return false;
                 }
                 // The flags are tested in priority order: 4, then 6, then 5. If none of them is
                 // set, SostValue keeps its previous mode instead of being reset.
-                if (soVComms[4] == true)
+                if (dos[4] == true)
                 {
                     SostValue = 0;
                 }
-                else if (soVComms[6] == true)
+                else if (dos[6] == true)
                 {
                     SostValue = 1;
                 }
-                else if (soVComms[5] == true)
+                else if (dos[5] == true)
                 {
                     SostValue = 2;
                 }
@@ -550,17 +550,17 @@ namespace REPEI.ModelView.Monitor
                 // Each group of limit flags is checked in order and the first set flag wins. The
                 // matching boolean setting then decides the colour: true marks the condition as an
                 // error (red), and false marks it only as a warning (yellow).
-                if(soVComms[0] == true)
+                if(dos[0] == true)
                 {
                     // The boolean settings array must reach index 16. The flag-to-setting pairs
                     // are 0→5, 1→6, 3→8, 2→7, 7→10, 9→11, 10→12, 11→13, 12→14, 13→15 and 14→16.
                     USost = alg_warnings[5] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
-                else if (soVComms[1] == true)
+                else if (dos[1] == true)
                 {
                     USost = alg_warnings[6] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
-                else if (soVComms[3] == true)
+                else if (dos[3] == true)
                 {
                     USost = alg_warnings[8] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
@@ -568,7 +568,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     USost = MISostSign.MSII_Normal;
                 }
-                if (soVComms[2] == true)
+                if (dos[2] == true)
                 {
                     PulsUSost = alg_warnings[7] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
@@ -576,7 +576,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     PulsUSost = MISostSign.MSII_Normal;
                 }
-                if (soVComms[7] == true)
+                if (dos[7] == true)
                 {
                     ISost = alg_warnings[10] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
@@ -584,7 +584,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     ISost = MISostSign.MSII_Normal;
                 }
-                if (soVComms[9] == true)
+                if (dos[9] == true)
                 {
                     PulsISost = alg_warnings[11] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
@@ -592,15 +592,15 @@ namespace REPEI.ModelView.Monitor
                 {
                     PulsISost = MISostSign.MSII_Normal;
                 }
-                if (soVComms[10] == true)
+                if (dos[10] == true)
                 {
                     TShkafSost = alg_warnings[12] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
-                else if (soVComms[11] == true)
+                else if (dos[11] == true)
                 {
                     TShkafSost = alg_warnings[13] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
-                else if (soVComms[12] == true)
+                else if (dos[12] == true)
                 {
                     TShkafSost = alg_warnings[14] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
@@ -608,11 +608,11 @@ namespace REPEI.ModelView.Monitor
                 {
                     TShkafSost = MISostSign.MSII_Normal;
                 }
-                if (soVComms[13] == true)
+                if (dos[13] == true)
                 {
                     TPomeshSost = alg_warnings[15] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }
-                else if (soVComms[14] == true)
+                else if (dos[14] == true)
                 {
                     TPomeshSost = alg_warnings[16] ? MISostSign.MSII_Err : MISostSign.MSII_Warning;
                 }

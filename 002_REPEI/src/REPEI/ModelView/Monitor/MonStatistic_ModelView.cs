@@ -144,12 +144,12 @@ namespace REPEI.ModelView.Monitor
                 {
                     // Setting 7 holds the number of batteries; a boxed int is required for the
                     // cast.
-                    var konfProg = Global.modbusClient.GetMemMap().GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
-                    if (konfProg == null)
+                    var akbCountObj = Global.modbusClient.GetMemMap().GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
+                    if (akbCountObj == null)
                     {
                         return false;
                     }
-                    int akb_count = (int)konfProg;
+                    int akb_count = (int)akbCountObj;
 
                     // The list is rebuilt only when the count changes; otherwise the existing
                     // items are refreshed in place.
@@ -159,16 +159,16 @@ namespace REPEI.ModelView.Monitor
 
                         for (int i = 0; i < akb_count; i++)
                         {
-                            var stst_tmr = Global.modbusClient.GetMemMap().GetStatistic(i);
-                            AkbStatics.Add(new AkbStatistic_Model((i + 1), stst_tmr, 0));
+                            var statBytes = Global.modbusClient.GetMemMap().GetStatistic(i);
+                            AkbStatics.Add(new AkbStatistic_Model((i + 1), statBytes, 0));
                         }
                     }
                     else
                     {
                         for (int i = 0; i < akb_count; i++)
                         {
-                            var stst_tmr = Global.modbusClient.GetMemMap().GetStatistic(i);
-                            AkbStatics[i].SetParamStatistic((i + 1), stst_tmr, 0);
+                            var statBytes = Global.modbusClient.GetMemMap().GetStatistic(i);
+                            AkbStatics[i].SetParamStatistic((i + 1), statBytes, 0);
                         }
                     }
                 }

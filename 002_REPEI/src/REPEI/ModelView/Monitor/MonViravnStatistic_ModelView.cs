@@ -55,12 +55,12 @@ namespace REPEI.ModelView.Monitor
                 {
                     // Setting 7 holds the number of batteries. It is cast to int, so the stored
                     // object must be a boxed int, or the cast throws.
-                    var konfProg = Global.modbusClient.GetMemMap().GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
-                    if (konfProg == null)
+                    var akbCountObj = Global.modbusClient.GetMemMap().GetUstObj((int)Modbus.MemoryMap.MemoryMapDevice.RepeyIdUst.BFSW_SETID_NA);
+                    if (akbCountObj == null)
                     {
                         return false;
                     }
-                    int akb_count = (int)konfProg;
+                    int akb_count = (int)akbCountObj;
 
                     // The list is rebuilt only when the count differs; otherwise the existing
                     // items are updated in place, which keeps the UI items and their bindings
@@ -71,16 +71,16 @@ namespace REPEI.ModelView.Monitor
 
                         for (int i = 0; i < akb_count; i++)
                         {
-                            var stst_tmr = Global.modbusClient.GetMemMap().GetViravnivanieStatistic(i);
-                            AkbStatics.Add(new AkbViravnStatistic_Model((i + 1), stst_tmr, 0));
+                            var statBytes = Global.modbusClient.GetMemMap().GetViravnivanieStatistic(i);
+                            AkbStatics.Add(new AkbViravnStatistic_Model((i + 1), statBytes, 0));
                         }
                     }
                     else
                     {
                         for (int i = 0; i < akb_count; i++)
                         {
-                            var stst_tmr = Global.modbusClient.GetMemMap().GetViravnivanieStatistic(i);
-                            AkbStatics[i].SetParamsStatistic((i + 1), stst_tmr, 0);
+                            var statBytes = Global.modbusClient.GetMemMap().GetViravnivanieStatistic(i);
+                            AkbStatics[i].SetParamsStatistic((i + 1), statBytes, 0);
                         }
                     }
                 }

@@ -124,7 +124,7 @@ namespace REPEI.ModelView.Calibration
                 }
                 IsFKiK = isFCiC.Value;
 
-                var sensIds = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetIsUseSensorsIdx(); ;
+                var sensIds = Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).GetIsUseSensorsIdx();
                 if (sensIds == null)
                 {
                     return false;

@@ -29,14 +29,14 @@ namespace REPEI.ModelView.Monitor
             {
                 BindingOperations.EnableCollectionSynchronization(PO, _collectionOfObjectsSync);
             }), new object[0]);
-            InitAosDictionary();
+            InitSignalLists();
         }
 
         /// <summary>
         /// PO holds the DO signals first and then the PO signals; UpdateData relies on that order
         /// and on the DO count as the split point.
         /// </summary>
-        private void InitAosDictionary()
+        private void InitSignalLists()
         {
             var signList = RepeySignsDO.Instance.GetSignList();
             for (var i = 0; i < signList.Length; i++)

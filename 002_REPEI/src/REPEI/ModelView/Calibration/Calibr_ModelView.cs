@@ -250,8 +250,7 @@ namespace REPEI.ModelView.Calibration
             var idxCurSens = CurrentIdxSensor;
             // Only an explicit failure skips the channel read. A null status (read failure) still
             // continues. The method returns true either way, so polling goes on.
-            bool? res = SetCommand(5);
-            if (res == false)
+            if (SetCommand(5) == false)
             {
                 return true;
             }
@@ -370,8 +369,7 @@ namespace REPEI.ModelView.Calibration
                 }
                 var numSens = CalibrSensors[i].NumSensor - 1;
                 Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetIdxCurSens((ushort)numSens);
-                bool? res = SetCommand(0);
-                if (res == false)
+                if (SetCommand(0) == false)
                 {
                     continue;
                 }
@@ -419,8 +417,7 @@ namespace REPEI.ModelView.Calibration
             // The index comes from the list entry. It equals curSens when the CurrentSensor setter
             // found a match.
             Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetIdxCurSens((ushort)(CalibrSensors[idxCurSens].NumSensor - 1));
-            bool? res = SetCommand(0);
-            if (res == false)
+            if (SetCommand(0) == false)
             {
                 return;
             }

@@ -12,13 +12,5 @@ namespace REPEI.Utilites
         /// с шириной графика (PlotWidth).
         /// </summary>
         public double ZoomScale { get; set; } = 1;
-
-        /// <summary>
-        /// Сбрасывает видимый диапазон оси: после перезагрузки журнала он берётся по новым точкам.
-        /// </summary>
-        public void ResetMyMinMax()
-        {
-            Reset();
-        }
     }
 }

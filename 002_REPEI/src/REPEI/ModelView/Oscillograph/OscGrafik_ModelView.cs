@@ -1006,9 +1006,9 @@ namespace REPEI.ModelView.Oscillograph
       PlotModelU.InvalidatePlot(true);
       PlotModelI.InvalidatePlot(true);
             PlotModelT.InvalidatePlot(true);
-            ((Oxyplot_DatetimeAxis)PlotModelU.GetAxis("Horizontal")).ResetMyMinMax();
-      ((Oxyplot_DatetimeAxis)PlotModelI.GetAxis("Horizontal")).ResetMyMinMax();
-            ((Oxyplot_DatetimeAxis)PlotModelT.GetAxis("Horizontal")).ResetMyMinMax();
+            ((Oxyplot_DatetimeAxis)PlotModelU.GetAxis("Horizontal")).Reset();
+      ((Oxyplot_DatetimeAxis)PlotModelI.GetAxis("Horizontal")).Reset();
+            ((Oxyplot_DatetimeAxis)PlotModelT.GetAxis("Horizontal")).Reset();
         }
 
 

@@ -129,7 +129,7 @@ namespace REPEI
                 // Assigning only raises the notification; the color always comes from Status.
                 set
                 {
-                    NotifyPropertyChangedNew("StatusColor");
+                    NotifyPropertyChanged("StatusColor");
                 }
             }
 
@@ -150,7 +150,7 @@ namespace REPEI
 
                 set
                 {
-                    NotifyPropertyChangedNew("StatusText");
+                    NotifyPropertyChanged("StatusText");
                 }
             }
         }

@@ -6,21 +6,21 @@ namespace REPEI
     public class MainWindowsModelView : Notifier
     {
         private bool isNeedUpdate_;
-        public bool IsNeedUpdate { get => isNeedUpdate_; set { isNeedUpdate_ = value; NotifyPropertyChangedNew("IsNeedUpdate"); } }
+        public bool IsNeedUpdate { get => isNeedUpdate_; set { isNeedUpdate_ = value; NotifyPropertyChanged("IsNeedUpdate"); } }
         private bool IsStartDownUpdate_;
-        public bool IsStartDownUpdate { get => IsStartDownUpdate_; set { IsStartDownUpdate_ = value; NotifyPropertyChangedNew("IsStartDownUpdate"); } }
+        public bool IsStartDownUpdate { get => IsStartDownUpdate_; set { IsStartDownUpdate_ = value; NotifyPropertyChanged("IsStartDownUpdate"); } }
 
         private SostUpdate sostUpdate_;
-        public SostUpdate SUpdate { get => sostUpdate_; set { sostUpdate_ = value; NotifyPropertyChangedNew("SUpdate"); } }
+        public SostUpdate SUpdate { get => sostUpdate_; set { sostUpdate_ = value; NotifyPropertyChanged("SUpdate"); } }
 
         private int progressUpdate_;
-        public int ProgressUpdate { get => progressUpdate_; set { progressUpdate_ = value; NotifyPropertyChangedNew("ProgressUpdate"); } }
+        public int ProgressUpdate { get => progressUpdate_; set { progressUpdate_ = value; NotifyPropertyChanged("ProgressUpdate"); } }
 
         private string version_;
-        public string Version { get => version_; set { version_ = value; NotifyPropertyChangedNew("Version"); } }
+        public string Version { get => version_; set { version_ = value; NotifyPropertyChanged("Version"); } }
 
         private string versionNew_;
-        public string VersionNew { get => versionNew_; set { versionNew_ = value; NotifyPropertyChangedNew("VersionNew"); } }
+        public string VersionNew { get => versionNew_; set { versionNew_ = value; NotifyPropertyChanged("VersionNew"); } }
 
         private Brush backgroundColorMainWindow_;
         public Brush BagroundColorMainWindow
@@ -29,7 +29,7 @@ namespace REPEI
             set
             {
                 backgroundColorMainWindow_ = value;
-                NotifyPropertyChangedNew("BagroundColorMainWindow");
+                NotifyPropertyChanged("BagroundColorMainWindow");
             }
         }
     }

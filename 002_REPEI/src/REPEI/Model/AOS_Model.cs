@@ -37,7 +37,7 @@ namespace REPEI.Model
         public string Value
         {
             get { return Value_; }
-            set { Value_ = value; NotifyPropertyChangedNew(); }
+            set { Value_ = value; NotifyPropertyChanged(); }
         }
     }
 }

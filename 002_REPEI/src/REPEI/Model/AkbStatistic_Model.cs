@@ -50,7 +50,7 @@ namespace REPEI.Model
         public int NumAkb
         {
             get { return NumAkb_; }
-            set { NumAkb_ = value; NotifyPropertyChangedNew(); }
+            set { NumAkb_ = value; NotifyPropertyChanged(); }
         }
 
         private bool IsUStat_ = true;
@@ -60,7 +60,7 @@ namespace REPEI.Model
         public bool IsUStat
         {
             get { return IsUStat_; }
-            set { IsUStat_ = value; NotifyPropertyChangedNew(); NotifyPropertyChanged(nameof(Statistics)); }
+            set { IsUStat_ = value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(Statistics)); }
         }
 
         public List<StatisticRange_Model> StatisticsT { get; } = new List<StatisticRange_Model>();
@@ -108,14 +108,14 @@ namespace REPEI.Model
         public uint HourCount
         {
             get { return HourCount_; }
-            set { HourCount_ = value; NotifyPropertyChangedNew(); }
+            set { HourCount_ = value; NotifyPropertyChanged(); }
         }
 
         private double PercentCount_;
         public double PercentCount
         {
             get { return PercentCount_; }
-            set { PercentCount_ = value; NotifyPropertyChangedNew(); }
+            set { PercentCount_ = value; NotifyPropertyChanged(); }
         }
 
         public void SetHours(uint hours, uint total)

@@ -32,7 +32,7 @@ namespace REPEI.Model
         public int NumAkb
         {
             get { return NumAkb_; }
-            set { NumAkb_ = value; NotifyPropertyChangedNew(); }
+            set { NumAkb_ = value; NotifyPropertyChanged(); }
         }
 
         public List<StatisticMonth_Model> Statistics { get; } = new List<StatisticMonth_Model>();
@@ -71,7 +71,7 @@ namespace REPEI.Model
         public uint ValueCounter
         {
             get { return ValueCounter_; }
-            set { ValueCounter_ = value; NotifyPropertyChangedNew(); }
+            set { ValueCounter_ = value; NotifyPropertyChanged(); }
         }
     }
 }

@@ -25,7 +25,7 @@ namespace REPEI.Model
         public int NumAkb
         {
             get { return NumAkb_; }
-            set { NumAkb_ = value; NotifyPropertyChangedNew(); }
+            set { NumAkb_ = value; NotifyPropertyChanged(); }
         }
 
         private string VoltValueString_ = "——";
@@ -37,7 +37,7 @@ namespace REPEI.Model
         public string VoltValueString
         {
             get { return VoltValueString_; }
-            set { VoltValueString_ = value; NotifyPropertyChangedNew(); NotifyPropertyChanged(nameof(VoltValue)); }
+            set { VoltValueString_ = value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(VoltValue)); }
         }
 
         private string TempValueString_ = "——";
@@ -49,7 +49,7 @@ namespace REPEI.Model
         public string TempValueString
         {
             get { return TempValueString_; }
-            set { TempValueString_ = value; NotifyPropertyChangedNew(); NotifyPropertyChanged(nameof(TempValue)); }
+            set { TempValueString_ = value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(TempValue)); }
         }
 
         private string TokValueString_ = "——";
@@ -61,7 +61,7 @@ namespace REPEI.Model
         public string TokValueString
         {
             get { return TokValueString_; }
-            set { TokValueString_ = value; NotifyPropertyChangedNew(); NotifyPropertyChanged(nameof(TokValue)); }
+            set { TokValueString_ = value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(TokValue)); }
         }
 
         private SostAkb SostValue_ = SostAkb.SA_Normal;
@@ -71,7 +71,7 @@ namespace REPEI.Model
         public SostAkb SostValue
         {
             get { return SostValue_; }
-            set { SostValue_ = value; NotifyPropertyChangedNew(); }
+            set { SostValue_ = value; NotifyPropertyChanged(); }
         }
 
         private SostAkb SostValueSignalization_ = SostAkb.SA_Normal;
@@ -81,7 +81,7 @@ namespace REPEI.Model
         public SostAkb SostValueSignalization
         {
             get { return SostValueSignalization_; }
-            set { SostValueSignalization_ = value; NotifyPropertyChangedNew(); }
+            set { SostValueSignalization_ = value; NotifyPropertyChanged(); }
         }
 
         private bool IsNotConnectBle_;
@@ -91,7 +91,7 @@ namespace REPEI.Model
         public bool IsNotConnectBle
         {
             get { return IsNotConnectBle_; }
-            set { IsNotConnectBle_ = value; NotifyPropertyChangedNew(); }
+            set { IsNotConnectBle_ = value; NotifyPropertyChanged(); }
         }
 
         private bool IsKz_;
@@ -101,7 +101,7 @@ namespace REPEI.Model
         public bool IsKz
         {
             get { return IsKz_; }
-            set { IsKz_ = value; NotifyPropertyChangedNew(); }
+            set { IsKz_ = value; NotifyPropertyChanged(); }
         }
 
         private bool isAlarmU_;
@@ -111,7 +111,7 @@ namespace REPEI.Model
         public bool isAlarmU
         {
             get { return isAlarmU_; }
-            set { isAlarmU_ = value; NotifyPropertyChangedNew(); }
+            set { isAlarmU_ = value; NotifyPropertyChanged(); }
         }
 
         private bool isAlarmT_;
@@ -121,7 +121,7 @@ namespace REPEI.Model
         public bool isAlarmT
         {
             get { return isAlarmT_; }
-            set { isAlarmT_ = value; NotifyPropertyChangedNew(); }
+            set { isAlarmT_ = value; NotifyPropertyChanged(); }
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace REPEI.Model
         /// Setting IsRead also raises DateTimeCalibr, because that text stays empty until the data
         /// has been read.
         /// </summary>
-        public bool IsRead { get => IsRead_; set { IsRead_ = value; NotifyPropertyChangedNew("IsRead"); NotifyPropertyChanged("DateTimeCalibr"); } }
+        public bool IsRead { get => IsRead_; set { IsRead_ = value; NotifyPropertyChanged("IsRead"); NotifyPropertyChanged("DateTimeCalibr"); } }
 
         private String DateTimeCalibr_ = "";
         private int LevelSignal_ = 0;      
@@ -82,14 +82,14 @@ namespace REPEI.Model
                 // Assigning a date marks the model as read, so the formatted text appears at once.
                 this.IsRead = true;
                 DateTimeCalibr_ = value;
-                NotifyPropertyChangedNew("DateTimeCalibr");
+                NotifyPropertyChanged("DateTimeCalibr");
             }
         }
 
         public BindingList<CalibrChanel_Model> CalibrSensors
         {
             get { return CalibrSensors_; }
-            set { CalibrSensors_ = value; NotifyPropertyChangedNew("CalibrSensors"); }
+            set { CalibrSensors_ = value; NotifyPropertyChanged("CalibrSensors"); }
         }
 
         public String SerialNum
@@ -101,7 +101,7 @@ namespace REPEI.Model
             set
             {
                 SerialNum_ = value;
-                NotifyPropertyChangedNew("SerialNum");
+                NotifyPropertyChanged("SerialNum");
             }
         }
 
@@ -114,7 +114,7 @@ namespace REPEI.Model
             set
             {
                 LevelSignal_ = value;
-                NotifyPropertyChangedNew("LevelSignal");
+                NotifyPropertyChanged("LevelSignal");
                 // LevelSignalStr is derived from LevelSignal, so it must be refreshed with it.
                 NotifyPropertyChanged("LevelSignalStr");
             }
@@ -135,7 +135,7 @@ namespace REPEI.Model
             // LevelSignal.
             set
             {
-                NotifyPropertyChangedNew("LevelSignalStr");
+                NotifyPropertyChanged("LevelSignalStr");
             }
         }
 
@@ -179,7 +179,7 @@ namespace REPEI.Model
             {
                 KoefK_ = value;
                 NotifyPropertyChanged("KoefKView");
-                NotifyPropertyChangedNew("KoefK");
+                NotifyPropertyChanged("KoefK");
             }
         }
 
@@ -216,7 +216,7 @@ namespace REPEI.Model
                         Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetSensKoefTransform(idxSensor, idxChannel, idxInterval, KoefK_);
                     }
                 }
-                NotifyPropertyChangedNew("KoefKView");
+                NotifyPropertyChanged("KoefKView");
             }
         }
 
@@ -231,7 +231,7 @@ namespace REPEI.Model
             {
                 KoefB_ = value;
                 NotifyPropertyChanged("KoefBView");
-                NotifyPropertyChangedNew("KoefB");
+                NotifyPropertyChanged("KoefB");
             }
         }
         public string KoefBView
@@ -261,7 +261,7 @@ namespace REPEI.Model
                         Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetSensKoefOffset(idxSensor, idxChannel, idxInterval, KoefB_);
                     }
                 }
-                NotifyPropertyChangedNew("KoefBView");
+                NotifyPropertyChanged("KoefBView");
             }
         }
     }
@@ -294,7 +294,7 @@ namespace REPEI.Model
         public BindingList<Garmonic_Model> Garmonic_Models
         {
             get { return Garmonic_Models_; }
-            set { Garmonic_Models_ = value; NotifyPropertyChangedNew("Garmonic_Models"); }
+            set { Garmonic_Models_ = value; NotifyPropertyChanged("Garmonic_Models"); }
         }
 
         private String Namee_ = "1230";
@@ -306,7 +306,7 @@ namespace REPEI.Model
             }
             set
             {
-                Namee_ = value; NotifyPropertyChangedNew("Namee");
+                Namee_ = value; NotifyPropertyChanged("Namee");
             }
         }
 
@@ -320,7 +320,7 @@ namespace REPEI.Model
             set
             {
                 Measure_ = value;
-                NotifyPropertyChangedNew("Measure");
+                NotifyPropertyChanged("Measure");
             }
         }
 
@@ -333,7 +333,7 @@ namespace REPEI.Model
             set
             {
                 Amin_ = value;
-                NotifyPropertyChangedNew("Amin");
+                NotifyPropertyChanged("Amin");
             }
         }
 
@@ -346,7 +346,7 @@ namespace REPEI.Model
             set
             {
                 Amax_ = value;
-                NotifyPropertyChangedNew("Amax");
+                NotifyPropertyChanged("Amax");
             }
         }
     }

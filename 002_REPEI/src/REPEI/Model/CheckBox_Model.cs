@@ -18,7 +18,7 @@ namespace REPEI.Model
             set
             {
                 Name_ = value;
-                NotifyPropertyChangedNew("Name");
+                NotifyPropertyChanged("Name");
             }
         }
 
@@ -32,7 +32,7 @@ namespace REPEI.Model
             set
             {
                 Value_ = value;
-                NotifyPropertyChangedNew("Value");
+                NotifyPropertyChanged("Value");
             }
         }
 

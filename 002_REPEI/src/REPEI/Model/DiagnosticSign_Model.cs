@@ -20,7 +20,7 @@ namespace REPEI.Model
 
             set
             {
-                NotifyPropertyChangedNew("GetStrConnectSens");
+                NotifyPropertyChanged("GetStrConnectSens");
             }
         }
 
@@ -35,7 +35,7 @@ namespace REPEI.Model
 
             set
             {
-                NotifyPropertyChangedNew("GetNameDevices");
+                NotifyPropertyChanged("GetNameDevices");
             }
         }
 
@@ -53,7 +53,7 @@ namespace REPEI.Model
 
             set
             {
-                NotifyPropertyChangedNew("GetAkkToSens");
+                NotifyPropertyChanged("GetAkkToSens");
             }
         }
 
@@ -69,7 +69,7 @@ namespace REPEI.Model
             set
             {
                 IsAvarSign_ = value;
-                NotifyPropertyChangedNew("IsAvarSign");
+                NotifyPropertyChanged("IsAvarSign");
             }
         }
 
@@ -96,7 +96,7 @@ namespace REPEI.Model
 
             set
             {
-                NotifyPropertyChangedNew("TextDiagnostic");
+                NotifyPropertyChanged("TextDiagnostic");
             }
         }
 
@@ -109,7 +109,7 @@ namespace REPEI.Model
 
             set
             {
-                NotifyPropertyChangedNew("Recommendations");
+                NotifyPropertyChanged("Recommendations");
             }
         }
 
@@ -127,7 +127,7 @@ namespace REPEI.Model
 
             set
             {
-                NotifyPropertyChangedNew("EllipseFill");
+                NotifyPropertyChanged("EllipseFill");
             }
         }
     }

@@ -17,14 +17,14 @@ namespace REPEI.Model
         public String CurrentVershion
         {
             get { return CurrentVershion_; }
-            set { CurrentVershion_ = value; NotifyPropertyChangedNew("CurrentVershion"); }
+            set { CurrentVershion_ = value; NotifyPropertyChanged("CurrentVershion"); }
         }
 
         private String NewVershion_;
         public String NewVershion
         {
             get { return NewVershion_; }
-            set { NewVershion_ = value; NotifyPropertyChangedNew("NewVershion"); }
+            set { NewVershion_ = value; NotifyPropertyChanged("NewVershion"); }
         }
 
         private String PathToNewFIle_;
@@ -63,7 +63,7 @@ namespace REPEI.Model
                 NotifyPropertyChanged("NewVershion");
 
                 NotifyPropertyChanged("IsNeedUpdate");
-                NotifyPropertyChangedNew("PathToNewFIle");
+                NotifyPropertyChanged("PathToNewFIle");
             }
         }
 
@@ -71,7 +71,7 @@ namespace REPEI.Model
         public bool IsNeedUpdate
         {
             get { return IsNeedUpdate_; }
-            set { IsNeedUpdate_ = value; NotifyPropertyChangedNew("IsNeedUpdate"); }
+            set { IsNeedUpdate_ = value; NotifyPropertyChanged("IsNeedUpdate"); }
         }
 
         private String FileFormat_;
@@ -84,7 +84,7 @@ namespace REPEI.Model
             set
             {
                 FileFormat_ = value;
-                NotifyPropertyChangedNew("FileFormat");
+                NotifyPropertyChanged("FileFormat");
             }
         }
     }

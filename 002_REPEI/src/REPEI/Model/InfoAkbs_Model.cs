@@ -19,7 +19,7 @@ namespace REPEI.Model
             set
             {
                 IsNeedCopy_ = value;
-                NotifyPropertyChangedNew("IsNeedCopy");
+                NotifyPropertyChanged("IsNeedCopy");
             }
         }
 
@@ -33,7 +33,7 @@ namespace REPEI.Model
             set
             {
                 NumAkb_ = value;
-                NotifyPropertyChangedNew("NumAkb");
+                NotifyPropertyChanged("NumAkb");
             }
         }
 
@@ -47,7 +47,7 @@ namespace REPEI.Model
             set
             {
                 NameAkb_ = value;
-                NotifyPropertyChangedNew("NameAkb");
+                NotifyPropertyChanged("NameAkb");
                 NotifyPropertyChanged("NameAkbView");
             }
         }
@@ -65,7 +65,7 @@ namespace REPEI.Model
                 // slot 0. The edit also marks settings as needing save.
                 Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetNameAkk(NumAkb_ - 1, NameAkb_);
                 Settings_ModelView.IsNeedSaveSettings = true;
-                NotifyPropertyChangedNew("NameAkbView");
+                NotifyPropertyChanged("NameAkbView");
             }
         }
 
@@ -79,7 +79,7 @@ namespace REPEI.Model
             set
             {                
                 DateTimeAkb_ = value;               
-                NotifyPropertyChangedNew("DateTimeAkb");
+                NotifyPropertyChanged("DateTimeAkb");
                 NotifyPropertyChanged("DateTimeAkbView");
                 NotifyPropertyChanged("StringDateTimeAkb");
             }
@@ -99,7 +99,7 @@ namespace REPEI.Model
             }
             set
             {
-                NotifyPropertyChangedNew("StringDateTimeAkb");
+                NotifyPropertyChanged("StringDateTimeAkb");
                 NotifyPropertyChanged("DateTimeAkbView");
             }
         }
@@ -121,7 +121,7 @@ namespace REPEI.Model
                DateTimeAkb_ = Convert.ToDateTime(value, DateTimeFormatInfo.InvariantInfo);                             
                 Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).SetDateTimeAkk(NumAkb_ - 1, DateTimeAkb_);
                 Settings_ModelView.IsNeedSaveSettings = true;
-                NotifyPropertyChangedNew("DateTimeAkbView");
+                NotifyPropertyChanged("DateTimeAkbView");
             }
         }
 

@@ -11,42 +11,42 @@ namespace REPEI.Model
         public String NameDevice
         {
             get { return NameDevice_; }
-            set { NameDevice_ = value; NotifyPropertyChangedNew("NameDevice"); }
+            set { NameDevice_ = value; NotifyPropertyChanged("NameDevice"); }
         }
 
         private String SerialNum_;
         public String SerialNum
         {
             get { return SerialNum_; }
-            set { SerialNum_ = value; NotifyPropertyChangedNew("SerialNum"); }
+            set { SerialNum_ = value; NotifyPropertyChanged("SerialNum"); }
         }
 
         private String DateProduction_;
         public String DateProduction
         {
             get { return DateProduction_; }
-            set { DateProduction_ = value; NotifyPropertyChangedNew("DateProduction"); }
+            set { DateProduction_ = value; NotifyPropertyChanged("DateProduction"); }
         }
 
         private String VersionPO_;
         public String VersionPO
         {
             get { return VersionPO_; }
-            set { VersionPO_ = value; NotifyPropertyChangedNew("VersionPO"); }
+            set { VersionPO_ = value; NotifyPropertyChanged("VersionPO"); }
         }
 
         private bool IsActualVersion_;
         public bool IsActualVersion
         {
             get { return IsActualVersion_; }
-            set { IsActualVersion_ = value; NotifyPropertyChangedNew("IsActualVersion"); }
+            set { IsActualVersion_ = value; NotifyPropertyChanged("IsActualVersion"); }
         }
 
         private UInt32 CountSensors_;
         public UInt32 CountSensors
         {
             get { return CountSensors_; }
-            set { CountSensors_ = value; NotifyPropertyChangedNew("CountSensors"); }
+            set { CountSensors_ = value; NotifyPropertyChanged("CountSensors"); }
         }
        
         /// <summary>
@@ -56,7 +56,7 @@ namespace REPEI.Model
         public string TitleRepei
         {
             get { return TitleRepei_; }
-            set { TitleRepei_ = value; NotifyPropertyChangedNew("TitleRepei"); }
+            set { TitleRepei_ = value; NotifyPropertyChanged("TitleRepei"); }
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace REPEI.Model
         public String Assurance
         {
             get { return Assurance_; }
-            set { Assurance_ = value; NotifyPropertyChangedNew("Assurance"); }
+            set { Assurance_ = value; NotifyPropertyChanged("Assurance"); }
         }
     }
 }

@@ -26,7 +26,7 @@ namespace REPEI.Model
             }
             set {
                 paramSign_ = value;
-                NotifyPropertyChangedNew("ParamSign");
+                NotifyPropertyChanged("ParamSign");
             }
         }
 
@@ -39,7 +39,7 @@ namespace REPEI.Model
                 // Equal values are ignored so no redundant change notice is raised.
                 if (_menuText == value) return;
                 _menuText = value;
-                NotifyPropertyChangedNew("MenuText");
+                NotifyPropertyChanged("MenuText");
             }
         }
 
@@ -52,7 +52,7 @@ namespace REPEI.Model
             {
                 if (_menuIcon == value) return;
                 _menuIcon = value;
-                NotifyPropertyChangedNew("MenuIcon");
+                NotifyPropertyChanged("MenuIcon");
             }
         }
 
@@ -63,7 +63,7 @@ namespace REPEI.Model
             set
             {
                 _children = value;
-                NotifyPropertyChangedNew("Items");
+                NotifyPropertyChanged("Items");
             }
         }
     }

@@ -17,14 +17,6 @@ namespace REPEI.Model
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
         }
 
-        /// <summary>
-        /// Второе имя того же уведомления.
-        /// </summary>
-        protected void NotifyPropertyChangedNew([CallerMemberName] string propName = null)
-        {
-            NotifyPropertyChanged(propName);
-        }
-
         protected bool SetProperty<T>(ref T backingStore, T value,
             [CallerMemberName] string propertyName = "",
             Action onChanged = null,

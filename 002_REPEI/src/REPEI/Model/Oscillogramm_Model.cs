@@ -142,7 +142,7 @@ namespace REPEI.Model
             set
             {
                 percentDownload_ = value;
-                NotifyPropertyChangedNew("PercentDownload");
+                NotifyPropertyChanged("PercentDownload");
             }
         }
 
@@ -153,7 +153,7 @@ namespace REPEI.Model
             set
             {
                 isStartDonwloadOsc_ = value;
-                NotifyPropertyChangedNew("IsStartDonwloadOsc");
+                NotifyPropertyChanged("IsStartDonwloadOsc");
             }
         }
 

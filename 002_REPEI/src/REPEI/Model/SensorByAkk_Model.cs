@@ -32,9 +32,9 @@ namespace REPEI.Model
         {            
         }       
 
-        public int NumChannel { get => numChannel_; set { numChannel_ = value; NotifyPropertyChangedNew("NumChannel"); } }
+        public int NumChannel { get => numChannel_; set { numChannel_ = value; NotifyPropertyChanged("NumChannel"); } }
 
-        public bool IsViewAsAkk { get => isViewAsAkk_; set { isViewAsAkk_ = value; NotifyPropertyChangedNew("IsViewAsAkk"); } }
+        public bool IsViewAsAkk { get => isViewAsAkk_; set { isViewAsAkk_ = value; NotifyPropertyChanged("IsViewAsAkk"); } }
 
         /// <summary>
         /// Setting DopName raises no change notice.

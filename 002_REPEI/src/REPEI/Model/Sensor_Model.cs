@@ -9,14 +9,14 @@ namespace REPEI.Model
     internal class Sensor_Model : Notifier
     {
         private int NumSensor_;
-        public int NumSensor { get { return NumSensor_; } set { NumSensor_ = value; NotifyPropertyChangedNew("NumSensor"); } }
-        public string IdString { get { return NumSensor_.ToString(); } set { NotifyPropertyChangedNew("IdString"); } }
+        public int NumSensor { get { return NumSensor_; } set { NumSensor_ = value; NotifyPropertyChanged("NumSensor"); } }
+        public string IdString { get { return NumSensor_.ToString(); } set { NotifyPropertyChanged("IdString"); } }
 
         /// <summary>
         /// Converts 1-based NumSensor to an index; values of 0 or less are returned unchanged, so 0
         /// maps to 0.
         /// </summary>
-        public int Idx { get { if (NumSensor_ - 1 > -1) { return NumSensor_ - 1; } return NumSensor_; } set { NotifyPropertyChangedNew("Idx"); } }
+        public int Idx { get { if (NumSensor_ - 1 > -1) { return NumSensor_ - 1; } return NumSensor_; } set { NotifyPropertyChanged("Idx"); } }
 
         private string SerialNum_ = "——";
         public string SerialNum
@@ -34,7 +34,7 @@ namespace REPEI.Model
             set
             {
                 this.SerialNum_ = value;                
-                this.NotifyPropertyChangedNew("SerialNum");                
+                this.NotifyPropertyChanged("SerialNum");                
                 this.NotifyPropertyChanged("SerialNumForConnect");
             }
 
@@ -50,7 +50,7 @@ namespace REPEI.Model
             {
                 this.SerialNum_ = value;
                 this.NotifyPropertyChanged("SerialNum");
-                this.NotifyPropertyChangedNew("SerialNumForConnect");
+                this.NotifyPropertyChanged("SerialNumForConnect");
             }
 
         }
@@ -71,7 +71,7 @@ namespace REPEI.Model
             set {
                 // value.ToString() throws on null.
                 VersionPo_ = value.ToString();                
-                NotifyPropertyChangedNew("VersionPo");
+                NotifyPropertyChanged("VersionPo");
             }
         }           
 
@@ -111,7 +111,7 @@ namespace REPEI.Model
         private SostSensor SostValue_;
         public SostSensor SostValue { get => SostValue_;
             set { SostValue_ = value;
-                NotifyPropertyChangedNew("SostValue");
+                NotifyPropertyChanged("SostValue");
                 // Image, version and serial text all depend on the state, so they are refreshed
                 // with it.
                 NotifyPropertyChanged("SostBackgrountImages"); 
@@ -146,6 +146,6 @@ namespace REPEI.Model
         }
         
         protected bool isBinding_ = false;
-        public bool IsBinding { get => isBinding_; set { isBinding_ = value; NotifyPropertyChangedNew("IsBinding"); } }
+        public bool IsBinding { get => isBinding_; set { isBinding_ = value; NotifyPropertyChanged("IsBinding"); } }
     }
 }

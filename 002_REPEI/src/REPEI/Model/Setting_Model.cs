@@ -137,7 +137,7 @@ namespace REPEI.Model
             set
             {
                 this.itemSourceCb_ = value;
-                this.NotifyPropertyChangedNew("itemSourceCb");
+                this.NotifyPropertyChanged("itemSourceCb");
             }
         }
 
@@ -153,7 +153,7 @@ namespace REPEI.Model
             set
             {
                 ShortName_ = value;
-                NotifyPropertyChangedNew("ShortName");
+                NotifyPropertyChanged("ShortName");
             }
         }
 
@@ -171,7 +171,7 @@ namespace REPEI.Model
             set
             {
                 LongName_ = value;
-                NotifyPropertyChangedNew("LongName");
+                NotifyPropertyChanged("LongName");
             }
         }
 
@@ -187,7 +187,7 @@ namespace REPEI.Model
             set
             {
                 this.Value_ = value;
-                this.NotifyPropertyChangedNew("Value");
+                this.NotifyPropertyChanged("Value");
                 // ActualValue is computed from Value_, so its binding has to refresh whenever
                 // Value changes.
                 this.NotifyPropertyChanged("ActualValue");
@@ -203,7 +203,7 @@ namespace REPEI.Model
             set
             {
                 StringValue_ = value;
-                NotifyPropertyChangedNew("StringValue");
+                NotifyPropertyChanged("StringValue");
                 NotifyPropertyChanged("ActualValue");
             }
         }
@@ -265,7 +265,7 @@ namespace REPEI.Model
                 // Any edit through ActualValue, including a type not handled above, marks the
                 // settings as needing to be saved.
                 REPEI.ModelView.Settings_ModelView.IsNeedSaveSettings = true;
-                this.NotifyPropertyChangedNew("ActualValue");
+                this.NotifyPropertyChanged("ActualValue");
             }
         }
 
@@ -281,7 +281,7 @@ namespace REPEI.Model
             set
             {
                 this.Divider_ = value;
-                this.NotifyPropertyChangedNew("Divider");
+                this.NotifyPropertyChanged("Divider");
             }
         }
 
@@ -297,7 +297,7 @@ namespace REPEI.Model
             set
             {
                 this.Dimension_ = value;
-                this.NotifyPropertyChangedNew("Dimension");
+                this.NotifyPropertyChanged("Dimension");
             }
         }
 
@@ -313,7 +313,7 @@ namespace REPEI.Model
             set
             {
                 UstType_ = value;
-                this.NotifyPropertyChangedNew("UstType");
+                this.NotifyPropertyChanged("UstType");
             }
         }
 
@@ -329,7 +329,7 @@ namespace REPEI.Model
             set
             {
                 this.IdUst_ = value;
-                this.NotifyPropertyChangedNew("IdUst");
+                this.NotifyPropertyChanged("IdUst");
             }
         }
 
@@ -345,7 +345,7 @@ namespace REPEI.Model
             set
             {
                 this.NumGroup_ = value;
-                this.NotifyPropertyChangedNew("NumGroup");
+                this.NotifyPropertyChanged("NumGroup");
             }
         }
 
@@ -411,7 +411,7 @@ namespace REPEI.Model
             set
             {
                 KeyName_ = value;
-                this.NotifyPropertyChangedNew("KeyName");
+                this.NotifyPropertyChanged("KeyName");
                 // LongName is looked up through KeyName, so it has to refresh when the key
                 // changes.
                 this.NotifyPropertyChanged("LongName");

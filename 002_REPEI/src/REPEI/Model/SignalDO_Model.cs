@@ -46,7 +46,7 @@ namespace REPEI.Model
             set
             {
                 this.Value_ = value;
-                this.NotifyPropertyChangedNew("Value");
+                this.NotifyPropertyChanged("Value");
             }
         }
 
@@ -81,7 +81,7 @@ namespace REPEI.Model
             set
             {
                 this.Name_ = value;
-                this.NotifyPropertyChangedNew("Name");
+                this.NotifyPropertyChanged("Name");
             }
         }
 
@@ -97,7 +97,7 @@ namespace REPEI.Model
             set
             {
                 this.KeyName_ = value;
-                this.NotifyPropertyChangedNew("KeyName");
+                this.NotifyPropertyChanged("KeyName");
             }
         }
     }

@@ -36,7 +36,7 @@ namespace REPEI.Model
                 else
                     this.KeyName = "";
 
-                this.NotifyPropertyChangedNew("IdSign");
+                this.NotifyPropertyChanged("IdSign");
                 this.NotifyPropertyChanged("Name");
                 this.NotifyPropertyChanged("PercentOpacity");
                 this.NotifyPropertyChanged("IsNotSelectSign");
@@ -53,7 +53,7 @@ namespace REPEI.Model
             set
             {
                 IdSign = value;
-                this.NotifyPropertyChangedNew("IdSignView");
+                this.NotifyPropertyChanged("IdSignView");
                 // Only a change made through IdSignView marks settings as unsaved; setting IdSign
                 // directly, as the constructors do, does not.
                 REPEI.ModelView.Settings_ModelView.IsNeedSaveSettings = true;
@@ -102,7 +102,7 @@ namespace REPEI.Model
             set
             {
                 sostSign_ = value;
-                this.NotifyPropertyChangedNew("SostSign");
+                this.NotifyPropertyChanged("SostSign");
                 this.NotifyPropertyChanged("BrushBackground");
             }
         }
@@ -119,7 +119,7 @@ namespace REPEI.Model
             set
             {
                 this.KeyName_ = value;
-                this.NotifyPropertyChangedNew("KeyName");
+                this.NotifyPropertyChanged("KeyName");
             }
         }
 
@@ -141,7 +141,7 @@ namespace REPEI.Model
             }
             set
             {
-                NotifyPropertyChangedNew("Name");
+                NotifyPropertyChanged("Name");
             }
         }
 
@@ -156,7 +156,7 @@ namespace REPEI.Model
             }
             set
             {
-                NotifyPropertyChangedNew("IsNotSelectSign");
+                NotifyPropertyChanged("IsNotSelectSign");
             }
         }
 
@@ -176,7 +176,7 @@ namespace REPEI.Model
             }
             set
             {
-                NotifyPropertyChangedNew("PercentOpacity");
+                NotifyPropertyChanged("PercentOpacity");
                 
             }
         }

@@ -42,7 +42,7 @@ namespace REPEI.Model
             set
             {
                 this.isSelected_ = value;
-                this.NotifyPropertyChangedNew("IsSelected");
+                this.NotifyPropertyChanged("IsSelected");
                 // The selection highlight depends on IsSelected, so the brush binding refreshes
                 // with it.
                 this.NotifyPropertyChanged("BrushBackground");
@@ -60,7 +60,7 @@ namespace REPEI.Model
             }
             set
             {
-                this.NotifyPropertyChangedNew("BrushBackground");
+                this.NotifyPropertyChanged("BrushBackground");
             }
         }
 
@@ -86,7 +86,7 @@ namespace REPEI.Model
             }
             set
             {
-                this.NotifyPropertyChangedNew("ColorSign");
+                this.NotifyPropertyChanged("ColorSign");
             }
         }
 
@@ -102,9 +102,9 @@ namespace REPEI.Model
             set
             {
                 typeSign_ = value;
-                this.NotifyPropertyChangedNew("TypeSign");
+                this.NotifyPropertyChanged("TypeSign");
                 // The colour is derived from TypeSign and must refresh when the type changes.
-                this.NotifyPropertyChangedNew("ColorSign");
+                this.NotifyPropertyChanged("ColorSign");
             }
         }
 
@@ -120,7 +120,7 @@ namespace REPEI.Model
             set
             {
                 IsNewEvent_ = value;
-                this.NotifyPropertyChangedNew("IsNewEvent");
+                this.NotifyPropertyChanged("IsNewEvent");
             }
         }
 
@@ -142,7 +142,7 @@ namespace REPEI.Model
             }
             set
             {
-                this.NotifyPropertyChangedNew("DateTime");
+                this.NotifyPropertyChanged("DateTime");
             }
         }
 

@@ -39,7 +39,7 @@ namespace REPEI.Model
             }
             set
             {
-                this.NotifyPropertyChangedNew("DateTime");
+                this.NotifyPropertyChanged("DateTime");
             }
         }
 

@@ -33,7 +33,7 @@ namespace REPEI.ModelView
                 if (_progressPercentage != value)
                 {
                     _progressPercentage = value;
-                    NotifyPropertyChangedNew("ProgressPercentage");
+                    NotifyPropertyChanged("ProgressPercentage");
                 }
             }
         }
@@ -46,7 +46,7 @@ namespace REPEI.ModelView
                 if (_output != value)
                 {
                     _output = value;
-                    NotifyPropertyChangedNew("Output");
+                    NotifyPropertyChanged("Output");
                 }
             }
         }
@@ -61,7 +61,7 @@ namespace REPEI.ModelView
                 if (_startEnabled != value)
                 {
                     _startEnabled = value;
-                    NotifyPropertyChangedNew("StartEnabled");
+                    NotifyPropertyChanged("StartEnabled");
                 }
             }
         }
@@ -76,7 +76,7 @@ namespace REPEI.ModelView
                 if (_cancelEnabled != value)
                 {
                     _cancelEnabled = value;
-                    NotifyPropertyChangedNew("CancelEnabled");
+                    NotifyPropertyChanged("CancelEnabled");
                 }
             }
         }

@@ -25,7 +25,7 @@ namespace REPEI.ModelView
             set
             {
                 isOk_ = value;
-                NotifyPropertyChangedNew("IsOk");
+                NotifyPropertyChanged("IsOk");
             }
         }
         public Info_Model InfoBasa_;
@@ -35,7 +35,7 @@ namespace REPEI.ModelView
             set
             {
                 InfoBasa_ = value;
-                NotifyPropertyChangedNew("InfoBasa");
+                NotifyPropertyChanged("InfoBasa");
             }
         }
 
@@ -47,7 +47,7 @@ namespace REPEI.ModelView
             set
             {
                 ProgressUpdate_ = value;
-                NotifyPropertyChangedNew("ProgressUpdate");
+                NotifyPropertyChanged("ProgressUpdate");
             }
         }
 
@@ -101,7 +101,7 @@ namespace REPEI.ModelView
             set
             {
                 Files_ = value;
-                NotifyPropertyChangedNew("Files");
+                NotifyPropertyChanged("Files");
             }
         }
         public DownloadFiles_ModelView DownloadFiles
@@ -110,7 +110,7 @@ namespace REPEI.ModelView
             set
             {
                 downloadFiles_ModelView = value;
-                NotifyPropertyChangedNew("DownloadFiles");
+                NotifyPropertyChanged("DownloadFiles");
             }
         }
 

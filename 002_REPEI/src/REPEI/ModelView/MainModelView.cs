@@ -59,7 +59,7 @@ namespace REPEI.ModelView
         public bool IsWriteUst
         {
             get => isWriteUst_;
-            set { isWriteUst_ = value; NotifyPropertyChangedNew("IsWriteUst"); }
+            set { isWriteUst_ = value; NotifyPropertyChanged("IsWriteUst"); }
         }
         bool isWriteUst_;
         public uint CountDev

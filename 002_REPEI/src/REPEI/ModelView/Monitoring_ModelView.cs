@@ -20,7 +20,7 @@ namespace REPEI.ModelView
         public bool IsSensorSelect
         {
             get => isSensorSelect_;
-            set { isSensorSelect_ = value; NotifyPropertyChangedNew("IsSensorSelect"); }
+            set { isSensorSelect_ = value; NotifyPropertyChanged("IsSensorSelect"); }
         }
         #endregion
     }

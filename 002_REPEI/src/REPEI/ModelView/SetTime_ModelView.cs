@@ -23,7 +23,7 @@ namespace REPEI.ModelView
             set
             {
                 IsEditTime_ = value;
-                this.NotifyPropertyChangedNew("IsEditTime");
+                this.NotifyPropertyChanged("IsEditTime");
             }
         }
 
@@ -38,7 +38,7 @@ namespace REPEI.ModelView
             set
             {
                 this.CurrentTime_ = value;
-                this.NotifyPropertyChangedNew("CurrentTime");
+                this.NotifyPropertyChanged("CurrentTime");
                 // TimePk and DatePk are formatted from CurrentTime, so they refresh together with
                 // it.
                 this.NotifyPropertyChanged("TimePk");

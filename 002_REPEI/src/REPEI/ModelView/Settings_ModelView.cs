@@ -47,7 +47,7 @@ namespace REPEI.ModelView
         public bool IsHaveSign
         {
             get => IsHaveSign_;
-            set { IsHaveSign_ = value; NotifyPropertyChangedNew("IsHaveSign"); }
+            set { IsHaveSign_ = value; NotifyPropertyChanged("IsHaveSign"); }
         }
         bool IsHaveSign_ = true;
 

@@ -25,7 +25,7 @@ namespace REPEI.ModelView
         public bool ButtonUpdateEnabled
         {
             get => ButtonUpdateEnabled_;
-            set { ButtonUpdateEnabled_ = value; NotifyPropertyChangedNew("ButtonUpdateEnabled"); }
+            set { ButtonUpdateEnabled_ = value; NotifyPropertyChanged("ButtonUpdateEnabled"); }
         }
         bool ButtonUpdateEnabled_ = true;
 
@@ -38,7 +38,7 @@ namespace REPEI.ModelView
         public ObservableCollection<FirmwareInfo_Model> Files
         {
             get => Files_;
-            set { Files_ = value; NotifyPropertyChangedNew("Files"); }
+            set { Files_ = value; NotifyPropertyChanged("Files"); }
         }
         public Update_ModelView()
         {

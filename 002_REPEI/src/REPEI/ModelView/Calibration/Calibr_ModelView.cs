@@ -52,7 +52,7 @@ namespace REPEI.ModelView.Calibration
                 }
 
                 SetCurrentIdxSensorThread();
-                NotifyPropertyChangedNew(nameof(CurrentSensor));
+                NotifyPropertyChanged(nameof(CurrentSensor));
             }
         }
         private bool IsFKiK_;
@@ -65,7 +65,7 @@ namespace REPEI.ModelView.Calibration
             set
             {
                 IsFKiK_ = value;
-                NotifyPropertyChangedNew(nameof(IsFKiK));
+                NotifyPropertyChanged(nameof(IsFKiK));
                 NotifyPropertyChanged("IsFKiKView");
             }
         }
@@ -80,7 +80,7 @@ namespace REPEI.ModelView.Calibration
             }
             set
             {
-                NotifyPropertyChangedNew(nameof(IsFKiKView));
+                NotifyPropertyChanged(nameof(IsFKiKView));
             }
         }
         public bool IsStartReadDataSens = false;

@@ -126,7 +126,7 @@ namespace REPEI.ModelView.Lists
             set
             {
                 IsHaveSign_ = value;
-                NotifyPropertyChangedNew("IsHaveSign");
+                NotifyPropertyChanged("IsHaveSign");
             }
         }
         /// <summary>

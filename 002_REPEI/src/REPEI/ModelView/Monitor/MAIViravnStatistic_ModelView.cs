@@ -24,7 +24,7 @@ namespace REPEI.ModelView.Monitor
         public int NumAkk
         {
             get { return NumAkk_; }
-            set { NumAkk_ = value; AkbStatistic.NumAkb = value; NotifyPropertyChangedNew(); }
+            set { NumAkk_ = value; AkbStatistic.NumAkb = value; NotifyPropertyChanged(); }
         }
 
         protected override bool UpdateData(CancellationToken cancellationToken)

@@ -48,7 +48,7 @@ namespace REPEI.ModelView.Monitor
       set
       {
         akb_ = value;
-        NotifyPropertyChangedNew("Akb");
+        NotifyPropertyChanged("Akb");
       }
     }
 
@@ -72,7 +72,7 @@ namespace REPEI.ModelView.Monitor
           ((MonAkbInfo_View)userControl).MaiStat.NumAkk = akk_.NumAkb;
           ((MonAkbInfo_View)userControl).MaiStatViravn.NAkk = akk_.NumAkb;
         }
-        NotifyPropertyChangedNew("Akk");
+        NotifyPropertyChanged("Akk");
       }
     }
 
@@ -87,7 +87,7 @@ namespace REPEI.ModelView.Monitor
       set
       {
         akkInfo_ = value;
-        NotifyPropertyChangedNew("AkkInfo");
+        NotifyPropertyChanged("AkkInfo");
       }
     }
 
@@ -105,9 +105,9 @@ namespace REPEI.ModelView.Monitor
       set
       {
         sostViewAkb_ = 0;
-        NotifyPropertyChangedNew("IsChart");
-        NotifyPropertyChangedNew("IsStatistic");
-        NotifyPropertyChangedNew("IsStatisticViravn");
+        NotifyPropertyChanged("IsChart");
+        NotifyPropertyChanged("IsStatistic");
+        NotifyPropertyChanged("IsStatisticViravn");
       }
     }
 
@@ -120,9 +120,9 @@ namespace REPEI.ModelView.Monitor
       set
       {
         sostViewAkb_ = 1;
-        NotifyPropertyChangedNew("IsChart");
-        NotifyPropertyChangedNew("IsStatistic");
-        NotifyPropertyChangedNew("IsStatisticViravn");
+        NotifyPropertyChanged("IsChart");
+        NotifyPropertyChanged("IsStatistic");
+        NotifyPropertyChanged("IsStatisticViravn");
       }
     }
 
@@ -135,9 +135,9 @@ namespace REPEI.ModelView.Monitor
       set
       {
         sostViewAkb_ = 2;
-        NotifyPropertyChangedNew("IsChart");
-        NotifyPropertyChangedNew("IsStatistic");
-        NotifyPropertyChangedNew("IsStatisticViravn");
+        NotifyPropertyChanged("IsChart");
+        NotifyPropertyChanged("IsStatistic");
+        NotifyPropertyChanged("IsStatisticViravn");
       }
     }
 
@@ -167,7 +167,7 @@ namespace REPEI.ModelView.Monitor
       set
       {
         isViewInfJournalEvent_ = value;
-        NotifyPropertyChangedNew("IsViewInfJournalEvent");
+        NotifyPropertyChanged("IsViewInfJournalEvent");
       }
     }
 

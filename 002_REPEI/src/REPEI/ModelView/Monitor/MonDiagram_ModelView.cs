@@ -18,42 +18,42 @@ namespace REPEI.ModelView.Monitor
         public double MaxValueU
         {
             get => MaxValueU_;
-            set { MaxValueU_ = value; NotifyPropertyChangedNew(); }
+            set { MaxValueU_ = value; NotifyPropertyChanged(); }
         }
         double MaxValueU_;
 
         public double MaxValueT
         {
             get => MaxValueT_;
-            set { MaxValueT_ = value; NotifyPropertyChangedNew(); }
+            set { MaxValueT_ = value; NotifyPropertyChanged(); }
         }
         double MaxValueT_;
 
         public double MinValueU
         {
             get => MinValueU_;
-            set { MinValueU_ = value; NotifyPropertyChangedNew(); }
+            set { MinValueU_ = value; NotifyPropertyChanged(); }
         }
         double MinValueU_;
 
         public double MinValueT
         {
             get => MinValueT_;
-            set { MinValueT_ = value; NotifyPropertyChangedNew(); }
+            set { MinValueT_ = value; NotifyPropertyChanged(); }
         }
         double MinValueT_;
 
         public PlotModel PlotModel
         {
             get => PlotModel_;
-            set { PlotModel_ = value; NotifyPropertyChangedNew(); }
+            set { PlotModel_ = value; NotifyPropertyChanged(); }
         }
         PlotModel PlotModel_;
 
         public PlotModel PlotModel1
         {
             get => PlotModel1_;
-            set { PlotModel1_ = value; NotifyPropertyChangedNew(); }
+            set { PlotModel1_ = value; NotifyPropertyChanged(); }
         }
         PlotModel PlotModel1_;
 

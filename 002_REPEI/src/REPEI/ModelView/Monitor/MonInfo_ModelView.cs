@@ -26,7 +26,7 @@ namespace REPEI.ModelView.Monitor
                 // Setting the mode also notifies the icon and label, because both are computed
                 // from this value and have no stored state of their own.
                 SostValue_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(SostBackgrountImages));
                 NotifyPropertyChanged(nameof(NameSostAb));
             }
@@ -85,7 +85,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 isEnableButtonViravn_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
         /// <summary>
@@ -98,7 +98,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 isSensorSelect_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
         private bool isViewInfJournalEvent_;
@@ -108,7 +108,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 isViewInfJournalEvent_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -141,7 +141,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     VoltValueString_ = "——";
                 }
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 // The text property is a separate binding source, so it needs its own notification
                 // when the double changes.
                 NotifyPropertyChanged(nameof(VoltValueString));
@@ -155,7 +155,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 VoltValueString_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
         
@@ -182,7 +182,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     TokValueString_ = "——";
                 }
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(TokValueString));
             }
         }
@@ -193,7 +193,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 TokValueString_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -204,7 +204,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 pulsU_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -215,7 +215,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 pulsI_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -239,7 +239,7 @@ namespace REPEI.ModelView.Monitor
                     TempAbValueString_ = "——";
                 }
 
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(TempAbValueString));
             }
         }
@@ -250,7 +250,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 TempAbValueString_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -273,7 +273,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     TempCabValueString_ = "——";
                 }
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(TempCabValueString));
             }
         }
@@ -286,7 +286,7 @@ namespace REPEI.ModelView.Monitor
                 // value is already a string, so ToString returns the same text; a null value
                 // throws here.
                 TempCabValueString_ = value.ToString();
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -310,7 +310,7 @@ namespace REPEI.ModelView.Monitor
                 {
                     TempOutValueString_ = "——";
                 }
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(TempOutValueString));
             }
         }
@@ -321,7 +321,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 TempOutValueString_ = value.ToString();
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -355,7 +355,7 @@ namespace REPEI.ModelView.Monitor
             {
                 // This setter also stores nothing; the brush is always computed from the matching
                 // state field.
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -368,7 +368,7 @@ namespace REPEI.ModelView.Monitor
                 USost_ = value;
                 // The brush is derived from the state, so a change of state must also notify the
                 // brush binding.
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(BrushBackgroundUSost));
             }
         }
@@ -381,7 +381,7 @@ namespace REPEI.ModelView.Monitor
             }
             set
             {
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -392,7 +392,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 PulsUSost_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(BrushBackgroundPulsUSost));
             }
         }
@@ -404,7 +404,7 @@ namespace REPEI.ModelView.Monitor
             }
             set
             {
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
         private MISostSign ISost_ = MISostSign.MSII_Normal;
@@ -414,7 +414,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 ISost_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(BrushBackgroundISost));
             }
         }
@@ -426,7 +426,7 @@ namespace REPEI.ModelView.Monitor
             }
             set
             {
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
         private MISostSign PulsISost_ = MISostSign.MSII_Normal;
@@ -436,7 +436,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 PulsISost_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(BrushBackgroundPulsISost));
             }
         }
@@ -448,7 +448,7 @@ namespace REPEI.ModelView.Monitor
             }
             set
             {
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
         private MISostSign TShkafSost_ = MISostSign.MSII_Normal;
@@ -458,7 +458,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 TShkafSost_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(BrushBackgroundTShkafSost));
             }
         }
@@ -470,7 +470,7 @@ namespace REPEI.ModelView.Monitor
             }
             set
             {
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
         private MISostSign TPomeshSost_ = MISostSign.MSII_Normal;
@@ -480,7 +480,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 TPomeshSost_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(BrushBackgroundTPomeshSost));
             }
         }

@@ -24,7 +24,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 IsHaveSign_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -43,7 +43,7 @@ namespace REPEI.ModelView.Monitor
                     AkbStatics[i].IsUStat = IsUStat_;
                 }
                 
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(RangeString));
                 NotifyPropertyChanged(nameof(Dimenshion));
             }
@@ -100,7 +100,7 @@ namespace REPEI.ModelView.Monitor
             }
             set
             {
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 
@@ -114,7 +114,7 @@ namespace REPEI.ModelView.Monitor
             }
             set
             {
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 

@@ -24,7 +24,7 @@ namespace REPEI.ModelView.Monitor
             set
             {
                 IsHaveSign_ = value;
-                NotifyPropertyChangedNew();
+                NotifyPropertyChanged();
             }
         }
 

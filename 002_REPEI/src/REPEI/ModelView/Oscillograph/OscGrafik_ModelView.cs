@@ -39,7 +39,7 @@ namespace REPEI.ModelView.Oscillograph
         if (plotModelU != value)
         {
           plotModelU = value;
-          NotifyPropertyChangedNew("PlotModelU");
+          NotifyPropertyChanged("PlotModelU");
         }
       }
     }
@@ -53,7 +53,7 @@ namespace REPEI.ModelView.Oscillograph
         if (plotModelI != value)
         {
           plotModelI = value;
-          NotifyPropertyChangedNew("PlotModelI");
+          NotifyPropertyChanged("PlotModelI");
         }
       }
     }
@@ -66,7 +66,7 @@ namespace REPEI.ModelView.Oscillograph
                 if (plotModelT != value)
                 {
                     plotModelT = value;
-                    NotifyPropertyChangedNew("PlotModelT");
+                    NotifyPropertyChanged("PlotModelT");
                 }
             }
         }
@@ -81,7 +81,7 @@ namespace REPEI.ModelView.Oscillograph
         if (plotWidth != value)
         {
           plotWidth = value;
-          NotifyPropertyChangedNew("PlotWidth");
+          NotifyPropertyChanged("PlotWidth");
         }
       }
     }
@@ -97,7 +97,7 @@ namespace REPEI.ModelView.Oscillograph
         if (maxValueU != value)
         {
           maxValueU = value;
-          NotifyPropertyChangedNew("MaxValueU");
+          NotifyPropertyChanged("MaxValueU");
         }
       }
     }
@@ -110,7 +110,7 @@ namespace REPEI.ModelView.Oscillograph
                 if (maxValueT != value)
                 {
                     maxValueT = value;
-                    NotifyPropertyChangedNew("MaxValueT");
+                    NotifyPropertyChanged("MaxValueT");
                 }
             }
         }
@@ -123,7 +123,7 @@ namespace REPEI.ModelView.Oscillograph
         if (minValueU != value)
         {
           minValueU = value;
-          NotifyPropertyChangedNew("MinValueU");
+          NotifyPropertyChanged("MinValueU");
         }
       }
     }
@@ -136,7 +136,7 @@ namespace REPEI.ModelView.Oscillograph
                 if (minValueT != value)
                 {
                     minValueT = value;
-                    NotifyPropertyChangedNew("MinValueT");
+                    NotifyPropertyChanged("MinValueT");
                 }
             }
         }
@@ -149,7 +149,7 @@ namespace REPEI.ModelView.Oscillograph
         if (maxValueI != value)
         {
           maxValueI = value;
-          NotifyPropertyChangedNew("MaxValueI");
+          NotifyPropertyChanged("MaxValueI");
         }
       }
     }
@@ -162,7 +162,7 @@ namespace REPEI.ModelView.Oscillograph
         if (minValueI != value)
         {
           minValueI = value;
-          NotifyPropertyChangedNew("MinValueI");
+          NotifyPropertyChanged("MinValueI");
         }
       }
     }
@@ -177,7 +177,7 @@ namespace REPEI.ModelView.Oscillograph
         if (logExporterProgress != value)
         {
           logExporterProgress = value;
-          NotifyPropertyChangedNew("LogExporterProgress");
+          NotifyPropertyChanged("LogExporterProgress");
         }
       }
     }
@@ -191,7 +191,7 @@ namespace REPEI.ModelView.Oscillograph
         if(visibilityOfProgressBar != value)
         {
           visibilityOfProgressBar = value;
-          NotifyPropertyChangedNew("VisibilityOfProgressBar");
+          NotifyPropertyChanged("VisibilityOfProgressBar");
         }
       }
     }
@@ -208,7 +208,7 @@ namespace REPEI.ModelView.Oscillograph
         if(isSavingEnabled != value)
         {
           isSavingEnabled = value;
-          NotifyPropertyChangedNew("IsSavingEnabled");
+          NotifyPropertyChanged("IsSavingEnabled");
         }
       }
     }
@@ -239,7 +239,7 @@ namespace REPEI.ModelView.Oscillograph
         if (totalNumberOfPoints != value)
         {
           totalNumberOfPoints = value;
-          NotifyPropertyChangedNew("TotalNumberOfPoints");
+          NotifyPropertyChanged("TotalNumberOfPoints");
         }
       }
     }

@@ -43,7 +43,7 @@ namespace REPEI.ModelView.Settings
             set
             {
                 IsHaveSign_ = value;
-                NotifyPropertyChangedNew("IsHaveSign");
+                NotifyPropertyChanged("IsHaveSign");
             }
         }
 

@@ -79,7 +79,7 @@ namespace REPEI.ModelView.Settings
                 TypeDev_ = value;
                 // Any negative type marks the entry as not connected.
                 IsNotConnect = TypeDev < 0;
-                NotifyPropertyChangedNew("TypeDev");
+                NotifyPropertyChanged("TypeDev");
                 NotifyPropertyChanged("NameDevice");
                 NotifyPropertyChanged("IsNotConnect");
             }
@@ -100,7 +100,7 @@ namespace REPEI.ModelView.Settings
             }
             set
             {
-                NotifyPropertyChangedNew("NameDevice");
+                NotifyPropertyChanged("NameDevice");
             }
         }
 
@@ -113,7 +113,7 @@ namespace REPEI.ModelView.Settings
             set
             {
                 IsNotConnect_ = value;
-                NotifyPropertyChangedNew("IsNotConnect");
+                NotifyPropertyChanged("IsNotConnect");
             }
         }
         public bool IsNotBusy
@@ -125,7 +125,7 @@ namespace REPEI.ModelView.Settings
             set
             {
                 IsNotBusy_ = value;
-                NotifyPropertyChangedNew("IsNotBusy");
+                NotifyPropertyChanged("IsNotBusy");
                 NotifyPropertyChanged("BrushBackgroundBusy");
             }
         }
@@ -140,7 +140,7 @@ namespace REPEI.ModelView.Settings
             }
             set
             {
-                NotifyPropertyChangedNew("BrushBackgroundBusy");
+                NotifyPropertyChanged("BrushBackgroundBusy");
             }
         }
     }
@@ -175,7 +175,7 @@ namespace REPEI.ModelView.Settings
             }
             set
             {
-                NotifyPropertyChangedNew("AkbsView");
+                NotifyPropertyChanged("AkbsView");
             }
         }
 
@@ -195,7 +195,7 @@ namespace REPEI.ModelView.Settings
             }
             set
             {
-                NotifyPropertyChangedNew("ShkafView");
+                NotifyPropertyChanged("ShkafView");
             }
         }
 
@@ -216,7 +216,7 @@ namespace REPEI.ModelView.Settings
             }
             set
             {
-                NotifyPropertyChangedNew("PomeshView");
+                NotifyPropertyChanged("PomeshView");
             }
         }
 
@@ -225,26 +225,26 @@ namespace REPEI.ModelView.Settings
         public InfoAkbs_ModelForView SelectAkb1
         {
             get { return SelectAkb1_; }
-            set { SelectAkb1_ = value; NotifyPropertyChangedNew("SelectAkb1"); }
+            set { SelectAkb1_ = value; NotifyPropertyChanged("SelectAkb1"); }
         }
         public InfoAkbs_ModelForView SelectAkb2_ { get; set; } = new InfoAkbs_ModelForView(0);
         public InfoAkbs_ModelForView SelectAkb2
         {
             get { return SelectAkb2_; }
-            set { SelectAkb2_ = value; NotifyPropertyChangedNew("SelectAkb2"); }
+            set { SelectAkb2_ = value; NotifyPropertyChanged("SelectAkb2"); }
         }
         private string SerialSensor_ = "";
         public string SerialSensor
         {
             get { return SerialSensor_; }
-            set { SerialSensor_ = value; NotifyPropertyChangedNew("SerialSensor"); }
+            set { SerialSensor_ = value; NotifyPropertyChanged("SerialSensor"); }
         }
 
 
         public bool IsHaveSign
         {
             get { return IsHaveSign_; }
-            set { IsHaveSign_ = value; NotifyPropertyChangedNew("IsHaveSign"); }
+            set { IsHaveSign_ = value; NotifyPropertyChanged("IsHaveSign"); }
         }
         private bool IsHaveSign_ = true;
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

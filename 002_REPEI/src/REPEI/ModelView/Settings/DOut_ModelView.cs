@@ -44,7 +44,7 @@ namespace REPEI.ModelView.Settings
             set
             {
                 sostSign_ = value;
-                NotifyPropertyChangedNew("SostSign");
+                NotifyPropertyChanged("SostSign");
             }
         }
         private bool do1Val_;
@@ -60,7 +60,7 @@ namespace REPEI.ModelView.Settings
             set
             {
                 do1Val_ = value;
-                NotifyPropertyChangedNew("Do1");
+                NotifyPropertyChanged("Do1");
             }
         }
 
@@ -73,7 +73,7 @@ namespace REPEI.ModelView.Settings
             set
             {
                 do2Val_ = value;
-                NotifyPropertyChangedNew("Do2");
+                NotifyPropertyChanged("Do2");
             }
         }
 

@@ -19,7 +19,7 @@ namespace REPEI.ModelView.Settings
         public bool IsHaveSign
         {
             get { return IsHaveSign_; }
-            set { IsHaveSign_ = value; NotifyPropertyChangedNew("IsHaveSign"); }
+            set { IsHaveSign_ = value; NotifyPropertyChanged("IsHaveSign"); }
         }
         private bool IsHaveSign_ = true;
         public ObservableCollection<Setting_Model> Settings { get; set; } = new ObservableCollection<Setting_Model>();

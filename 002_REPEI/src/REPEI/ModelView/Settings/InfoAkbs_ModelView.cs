@@ -23,7 +23,7 @@ namespace REPEI.ModelView.Settings
             set
             {
                 IsHaveSign_= value;
-                NotifyPropertyChangedNew("IsHaveSign");
+                NotifyPropertyChanged("IsHaveSign");
             }
         }
         private bool IsHaveSign_ = true;

@@ -31,7 +31,7 @@ namespace REPEI.ModelView.Settings.Function
             set
             {
                 IsHaveSign_ = value;
-                NotifyPropertyChangedNew("IsHaveSign");
+                NotifyPropertyChanged("IsHaveSign");
             }
         }
 

@@ -33,7 +33,7 @@ namespace REPEI.ModelView.Settings.Function
             set
             {
                 IsHaveSign_ = value;
-                NotifyPropertyChangedNew("IsHaveSign");
+                NotifyPropertyChanged("IsHaveSign");
             }
         }
 

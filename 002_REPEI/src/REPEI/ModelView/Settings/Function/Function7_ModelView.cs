@@ -26,7 +26,7 @@ namespace REPEI.ModelView.Settings.Function
             set
             {
                 IsHaveSign_= value;
-                NotifyPropertyChangedNew("IsHaveSign");
+                NotifyPropertyChanged("IsHaveSign");
             }
         }
         private bool IsHaveSign_ = true;

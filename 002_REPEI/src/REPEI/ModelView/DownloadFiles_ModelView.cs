@@ -546,8 +546,8 @@ namespace REPEI.ModelView
                 // at offset 5. Neither the status nor the checksum is checked.
                 byte status_block = arrdata[0];
                 uint check_sum = (uint)Modbus.Utility.Convert.GetDWord(arrdata, 1);
-                Array.Copy(arrdata, 5, dataFile, index_start, (int)count);
-                index_start += (int)count;
+                Array.Copy(arrdata, 5, dataFile, index_start, count);
+                index_start += count;
             }
             Global.modbusClient.GetMemMap(Modbus.ModbusClient.DeviceId.UNKNOWN).CloseFilePack(inf.id);
 

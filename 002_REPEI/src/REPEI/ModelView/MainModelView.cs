@@ -96,28 +96,28 @@ namespace REPEI.ModelView
             // Every device added here gets the same IdDevice, which this class never changes, so
             // the id does not tell devices apart.
             CountDev++;
-            DeviceModelView devMV = new DeviceModelView(name, (uint)IdDevice, addrMb, portName, baudrate, serialNum, stopBit, parity, _isCanConnect);
+            DeviceModelView devMV = new DeviceModelView(name, IdDevice, addrMb, portName, baudrate, serialNum, stopBit, parity, _isCanConnect);
             DevicesData.Add(devMV);
             Logger.Info(string.Format("добавлен:{0},a:{1},p:{2}", name, addrMb, portName));
         }
         public void addDevicesData(string name, int addrMb, string portName, int baudrate, int serialNum, int stopBit = 1, int parity = 0, bool _isCanConnect = false, uint status = 0)
         {
             CountDev++;
-            DeviceModelView devMV = new DeviceModelView(name, (uint)IdDevice, addrMb, portName, baudrate, serialNum, stopBit, parity, _isCanConnect, status);
+            DeviceModelView devMV = new DeviceModelView(name, IdDevice, addrMb, portName, baudrate, serialNum, stopBit, parity, _isCanConnect, status);
             DevicesData.Add(devMV);
             Logger.Info(string.Format("добавлен:{0},a:{1},p:{2}", name, addrMb, portName));
         }
         public void addDevicesData(string name, int addrMb, string portName, int baudrate, int serialNum, int stopBit = 1, int parity = 0)
         {
             CountDev++;
-            DeviceModelView devMV = new DeviceModelView(name, (uint)IdDevice, addrMb, portName, baudrate, serialNum, stopBit, parity);
+            DeviceModelView devMV = new DeviceModelView(name, IdDevice, addrMb, portName, baudrate, serialNum, stopBit, parity);
             DevicesData.Add(devMV);
             Logger.Info(string.Format("добавлен:{0},a:{1},p:{2}", name, addrMb, portName));
         }
         public void addDevicesData(string name, int addrMb, int serialNum,long mac,string bleName)
         {
             CountDev++;
-            DeviceModelView devMV = new DeviceModelView(name, (uint)IdDevice, addrMb, serialNum, mac,bleName);
+            DeviceModelView devMV = new DeviceModelView(name, IdDevice, addrMb, serialNum, mac,bleName);
             DevicesData.Add(devMV);
             Logger.Info(string.Format("добавлен:{0},a:{1},bt:{2}", name, addrMb, bleName));
         }

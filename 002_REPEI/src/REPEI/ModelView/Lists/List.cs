@@ -401,7 +401,7 @@ namespace REPEI.ModelView.Lists
                     {
                         // The values in Ids are 1-based sensor indices, so sensor j matches the ID
                         // j + 1. An ID of 0 never matches any sensor.
-                        if ((long)Ids[y] == j + 1)
+                        if (Ids[y] == j + 1)
                         {
                             // A channel of 0 means the sensor is not bound on this position, so
                             // the row is left as a placeholder.

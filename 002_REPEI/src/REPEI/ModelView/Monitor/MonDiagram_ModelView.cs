@@ -161,13 +161,13 @@ namespace REPEI.ModelView.Monitor
 
                     if (REPEI.Helpers.Helpers.IsNumber(AOS[0]))
                     {
-                        tminU = (double)AOS[0];
-                        tmaxU = (double)AOS[0];
+                        tminU = AOS[0];
+                        tmaxU = AOS[0];
                     }
                     if (REPEI.Helpers.Helpers.IsNumber(AOS[1]))
                     {
-                        tminT = (double)AOS[1];
-                        tmaxT = (double)AOS[1];
+                        tminT = AOS[1];
+                        tmaxT = AOS[1];
                     }
 
                     for (int i = 0; i < countAkbToDraw; i++)
@@ -236,15 +236,15 @@ namespace REPEI.ModelView.Monitor
 
                         if (REPEI.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot]))
                         {
-                            ((CustomColumnSeries)PlotModel.Series[0]).GetValidItems()[i].Value = (double)AOS[i * coefficientPlot];
-                            tminU = Math.Min(tminU, (double)AOS[i * coefficientPlot]);
-                            tmaxU = Math.Max(tmaxU, (double)AOS[i * coefficientPlot]);
+                            ((CustomColumnSeries)PlotModel.Series[0]).GetValidItems()[i].Value = AOS[i * coefficientPlot];
+                            tminU = Math.Min(tminU, AOS[i * coefficientPlot]);
+                            tmaxU = Math.Max(tmaxU, AOS[i * coefficientPlot]);
                         }
                         if (REPEI.Helpers.Helpers.IsNumber(AOS[i * coefficientPlot + 1]))
                         {
-                            ((CustomColumnSeries)PlotModel1.Series[0]).GetValidItems()[i].Value = (double)AOS[i * coefficientPlot + 1];
-                            tminT = Math.Min(tminT, (double)AOS[i * coefficientPlot + 1]);
-                            tmaxT = Math.Max(tmaxT, (double)AOS[i * coefficientPlot + 1]);
+                            ((CustomColumnSeries)PlotModel1.Series[0]).GetValidItems()[i].Value = AOS[i * coefficientPlot + 1];
+                            tminT = Math.Min(tminT, AOS[i * coefficientPlot + 1]);
+                            tmaxT = Math.Max(tmaxT, AOS[i * coefficientPlot + 1]);
                         }
                     }
                     MinValueT = tminT;

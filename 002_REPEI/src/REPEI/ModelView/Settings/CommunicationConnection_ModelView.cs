@@ -247,7 +247,7 @@ namespace REPEI.ModelView.Settings
                                 Sensors[b].SerialNum = numName;
                                 Sensors[b].IsBinding = true;
                                 Sensors[b].SostValue = SostSensor.SS_IsConnect;
-                                Sensors[b].IdxSensInList = (uint)(idsArrayList[b] - 1);
+                                Sensors[b].IdxSensInList = idsArrayList[b] - 1;
                                 Sensors[b].NumChannel = chanelArrayList[b];
                                 IsFindBindSensor = true;
                             }

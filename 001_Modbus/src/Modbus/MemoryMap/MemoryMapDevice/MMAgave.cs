@@ -2058,10 +2058,10 @@ namespace Modbus.MemoryMap.MemoryMapDevice
                 // Each request carries the start index and a batch size of 10 as two 2-byte
                 // fields. Headers are 18 bytes each, and the loop advances by the number of
                 // headers actually returned.
-                ushort temp = (ushort)(idxBaseOscil + count2);
-                ushort temp2 = (ushort)(((count - count2) / 10) < 0 ? count % 10 : 10);
-                byte[] bytes1 = global::Modbus.Utility.Convert.GetByte(temp);
-                byte[] bytes2 = global::Modbus.Utility.Convert.GetByte(temp2);
+                ushort startIdx = (ushort)(idxBaseOscil + count2);
+                ushort batchSize = (ushort)(((count - count2) / 10) < 0 ? count % 10 : 10);
+                byte[] bytes1 = global::Modbus.Utility.Convert.GetByte(startIdx);
+                byte[] bytes2 = global::Modbus.Utility.Convert.GetByte(batchSize);
 
                 byte[] buff1 = new byte[4];
                 buff1[0] = bytes1[0];

@@ -299,11 +299,11 @@ namespace REPEI.ModelView.Monitor
             };
             lineSeriesMax.Points.Add(new DataPoint(-1, 0));
             lineSeriesMax.Points.Add(new DataPoint(countAkb, 0));
-            for (int innerT = 0; innerT < countAkb; innerT++)
+            for (int i = 0; i < countAkb; i++)
             {
                 columnSeries.Items.Add(new ColumnItem { Value = 0, Color = OxyColor.Parse("#b0fff444") });
-                lineSeriesMax.Points.Add(new DataPoint(innerT, 0));
-                lineSeriesMin.Points.Add(new DataPoint(innerT, 0));
+                lineSeriesMax.Points.Add(new DataPoint(i, 0));
+                lineSeriesMin.Points.Add(new DataPoint(i, 0));
             }
 
             CustomCategoryAxis axisHg = new CustomCategoryAxis
@@ -320,9 +320,9 @@ namespace REPEI.ModelView.Monitor
                 Font = "Segoe UI Semibold",
                 FontSize = 14,
             };
-            for (int xxi = 0; xxi < countAkb; xxi++)
+            for (int i = 0; i < countAkb; i++)
             {
-                axisHg.Labels.Add((xxi + 1).ToString());
+                axisHg.Labels.Add((i + 1).ToString());
             }
 
             LinearAxis axisVerticalG = new LinearAxis
